@@ -1,0 +1,492 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace OptionsNet
+{
+    /// <summary>
+    /// A class that wraps methods that calculate theoretical option values.
+    /// By calculating your own theoretical option values, you can compare
+    /// them to quotes from your data provider and determine which options
+    /// are mispriced.
+    /// </summary>
+    public sealed partial class OptionsNET : Component
+    {
+        #region OptionsNet Interface
+        /// <summary>
+        /// OptionsNET's American Method computes American option values and sensitivities.
+        /// </summary>
+        /// <param name="optionType">Selects the computation, 0 through 8.  Types 7 and 8
+        /// solve for the implied volatility of the call and the put market price.</param>
+        /// <param name="message">The message passed on to the Done event.</param>
+        /// <param name="s">The price of the underlying asset.</param>
+        /// <param name="x">The exercise price of the option.</param>
+        /// <param name="r">The annualized risk-free interest rate.</param>
+        /// <param name="t">The time to expiration, expressed in years.</param>
+        /// <param name="v">The annualized volatility of returns of the underlying asset.</param>
+        /// <param name="q">The annualized continuously compounded yield of the underlying asset.</param>
+        /// <param name="callMarketPrice">The traded call market price, used by option type 7.</param>
+        /// <param name="putMarketPrice">The traded put market price, used by option type 8.</param>
+        /// <param name="iterationLimit">The maximum number of bisection steps.</param>
+        /// <param name="result">The computed value, or -999 on error.</param>
+        /// <param name="secondResult">The second computed value, or -999 on error.</param>
+        private void American(int optionType, string message, double s, double x,
+            double r, double t, double v, double q, double callMarketPrice, double putMarketPrice,
+            int iterationLimit, ref double result, ref double secondResult)
+        {
+            DoneEventArgs args;
+            double volHigh = x2fd6262477e10ed5;
+            double volLow = 0;
+            result = -999;
+            secondResult = -999;
+            x27c9cbdeff4fb450 = xa4eb5ef84195d170(message, s, x, r, t, v, q);
+            if (x27c9cbdeff4fb450 != 0)
+                message += " Invalid input parameter(s).";
+            // The rate is transformed only after validation has run on the raw value, so the
+            // validation code sees the rate exactly as the caller passed it.
+            r = xd31cebabd627a008(r);
+
+            // On a validation failure no computation runs, result and secondResult stay -999, and
+            // the Done event still fires, carrying the error code.
+            if (x27c9cbdeff4fb450 == 0)
+            {
+                // A valid input replaces the caller's message entirely, and the text appended
+                // above is dropped.
+                message = "No error";
+                int count;
+                switch (optionType)
+                {
+                    case 0:
+                        result = xa4be07b238c15156(2, s, x, r, 0, t, q, v);
+                        break;
+                    case 1:
+                        result = x93beb3719edc90c2(2, s, x, r, 0, t, q, v);
+                        break;
+                    case 2:
+                        x60c96ad198181e47(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
+                        break;
+                    case 3:
+                        x1d061fe5848b7a4c(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
+                        break;
+                    case 4:
+                        x9e5e7559ca19e501(2, s, x, r, 0, t, q, v, ref result);
+                        break;
+                    case 5:
+                        xde6fea7616fb8d64(2, s, x, r, 0, t, q, v, ref result);
+                        break;
+                    case 6:
+                        xfa503f5b974d4e45(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
+                        break;
+                    case 7:
+                        count = 0;
+                        // The search starts on the range from zero to the upper volatility bound
+                        // and halves it each step, stopping when the range is narrower than the
+                        // tolerance, when EndThread is set, or after iterationLimit steps,
+                        // whichever comes first.
+                        do
+                        {
+                            v = (volHigh + volLow) / 2;
+                            // Bisection assumes the model value rises with volatility: a value
+                            // above the market price means the true volatility lies in the lower
+                            // half, so the upper bound moves down.
+                            if (System.Math.Abs(xa4be07b238c15156(2, s, x, r, 0, t, q, v)) > callMarketPrice)
+                                volHigh = (volHigh + volLow) / 2;
+                            else
+                                volLow = (volHigh + volLow) / 2;
+                            count++;
+
+                        } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread)
+                            && (count < iterationLimit));
+                        // The answer is the midpoint of the final bracket. If the market price is
+                        // above the model value even at the upper bound, the search only raises
+                        // the lower bound, so the result ends just under that bound and is not
+                        // reported as an error.
+                        v = (volHigh + volLow) / 2;
+                        // A midpoint below the tolerance cannot be told apart from zero, so it is
+                        // reported as exactly zero.
+                        if (v < x8ad2147f700fd751)
+                            v = 0;
+                        result = v; break;
+                    case 8:
+                        count = 0;
+                        do
+                        {
+                            v = (volHigh + volLow) / 2;
+                            // Unlike the call search, the put value is compared without Math.Abs.
+                            if (x93beb3719edc90c2(2, s, x, r, 0, t, q, v) > putMarketPrice)
+                                volHigh = (volHigh + volLow) / 2;
+                            else
+                                volLow = (volHigh + volLow) / 2;
+                            count++;
+
+                        } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (count < iterationLimit));
+                        v = (volHigh + volLow) / 2;
+                        if (v < x8ad2147f700fd751)
+                            v = 0;
+                        result = v; break;
+                    // Types outside 0 through 8 take code 6010 and keep -999 in both outputs, so
+                    // callers can tell an unknown type from a computed value.
+                    default:
+                        x27c9cbdeff4fb450 = 6010;
+                        message += " Invalid input parameter(s).";
+                        result = -999;
+                        secondResult = -999;
+                        break;
+                }
+            }
+            args = new DoneEventArgs(message, x27c9cbdeff4fb450);
+            // Any exception thrown by a Done handler is swallowed, so a failing subscriber cannot
+            // disturb the caller.
+            try
+            {
+                c(this, args);
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Fills the index array with 0..count-1 and sorts the values together with it.
+        /// </summary>
+        private void SortWithIndex(ref double[] values, ref long[] index, long count, int sortOrder)
+        {
+            // The index starts as the identity permutation. After the paired sort, index[k] gives
+            // the original position of values[k].
+            for (long i = 0; i < count; i++)
+                index[i] = i;
+            // Any nonzero sortOrder selects the first sort routine, and zero selects the second.
+            // Both sort the range 0 to count-1 inclusive.
+            if (sortOrder != 0)
+                x4a51ef688ef46148(0, count - 1, ref values, ref index);
+            else
+                x2100956e34a8c237(0, count - 1, ref values, ref index);
+        }
+
+        /// <summary>
+        /// Computes American option values and sensitivities for an asset paying a discrete dividend.
+        /// </summary>
+        /// <param name="optionType">Selects the computation: 0, 2 through 6, or 7 for implied volatility.</param>
+        /// <param name="message">The message passed on to the Done event.</param>
+        /// <param name="s">The price of the underlying asset.</param>
+        /// <param name="x">The exercise price of the option.</param>
+        /// <param name="r">The annualized risk-free interest rate.</param>
+        /// <param name="t">The time to expiration, expressed in years.</param>
+        /// <param name="v">The annualized volatility of returns of the underlying asset.</param>
+        /// <param name="dividend">The amount of the discrete dividend.</param>
+        /// <param name="dividendTime">The time to the dividend, expressed in years.</param>
+        /// <param name="marketPrice">The traded option market price, used by option type 7.</param>
+        /// <param name="iterationLimit">The maximum number of bisection steps.</param>
+        /// <param name="result">The computed value, or -999 on error.</param>
+        private void AmericanDiscreteDividend(int optionType, string message, double s, double x,
+            double r, double t, double v, double dividend, double dividendTime, double marketPrice,
+            int iterationLimit, ref double result)
+        {
+            DoneEventArgs args;
+            double volHigh = x2fd6262477e10ed5;
+            double volLow = 0;
+            result = -999;
+            // The dividend model has no continuous yield, so validation is passed zero for it.
+            x27c9cbdeff4fb450 = xa4eb5ef84195d170(message, s, x, r, t, v, 0);
+            // Unlike other invalid input, a negative dividend or dividend time throws before any
+            // Done event fires. The error code is still set first, so it can be read after the
+            // catch.
+            if (dividend < 0)
+            {
+                x27c9cbdeff4fb450 = 6014;
+                throw new OptionsNETException(message + " Dividend cannot be less than 0.");
+            }
+            if (dividendTime < 0)
+            {
+                x27c9cbdeff4fb450 = 6015;
+                throw new OptionsNETException(message + " DividendTime cannot be less than 0.");
+            }
+            if (x27c9cbdeff4fb450 != 0)
+                message += " Invalid input parameter(s).";
+            r = xd31cebabd627a008(r);
+
+            if (x27c9cbdeff4fb450 == 0)
+            {
+                message = "No error";
+                // Type 1 has no case here and falls to the default error 6010.
+                switch (optionType)
+                {
+                    case 0:
+                        result = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v);
+                        break;
+                    case 2:
+                        DiscreteDividendDelta(s, x, r, t, dividend, dividendTime, v, ref result);
+                        break;
+                    case 3:
+                        x5269fcb55903122b(s, x, r, t, dividend, dividendTime, v, ref result);
+                        break;
+                    case 4:
+                        xc6280bd0b2bc8427(s, x, r, t, dividend, dividendTime, v, ref result);
+                        break;
+                    case 5:
+                        DiscreteDividendVega(s, x, r, t, dividend, dividendTime, v, ref result);
+                        break;
+                    case 6:
+                        xc9b1179ef78989ac(s, x, r, t, dividend, dividendTime, v, ref result);
+                        break;
+                    case 7:
+                        int count = 0;
+                        do
+                        {
+                            v = (volHigh + volLow) / 2;
+                            if (System.Math.Abs(x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v)) > marketPrice)
+                                volHigh = (volHigh + volLow) / 2;
+                            else
+                                volLow = (volHigh + volLow) / 2;
+                            count++;
+
+                        } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (count < iterationLimit));
+                        v = (volHigh + volLow) / 2;
+                        if (v < x8ad2147f700fd751)
+                            v = 0;
+                        result = v; break;
+                    default:
+                        x27c9cbdeff4fb450 = 6010;
+                        message += " Invalid input parameter(s).";
+                        result = -999;
+                        break;
+                }
+            }
+            args = new DoneEventArgs(message, x27c9cbdeff4fb450);
+            try
+            {
+                c(this, args);
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Generalized Black-Scholes value with separate interest and volatility time fractions.
+        /// </summary>
+        private double GeneralizedBlackScholes(int modelType, double s, double x, double r,
+            double rateDays, double rateDaysPerYear, double volDays, double volDaysPerYear,
+            double q, double v)
+        {
+            double carry = 0;
+            double d1 = 0;
+            double d2 = 0;
+            // The discount time uses interest days, while volatility uses its own day count inside
+            // ComputeD1D2. For example, 30 of 365 gives a rate time of about 0.0822.
+            double rateTime = rateDays / rateDaysPerYear;
+            ComputeD1D2(modelType, s, x, r, rateDays, rateDaysPerYear, volDays, volDaysPerYear, q, v,
+                ref d1, ref d2, ref carry);
+            double nd1 = x97d15d34570907b7(d1);
+            double nd2 = x97d15d34570907b7(d2);
+            // The carry minus r term discounts the underlying. With carry equal to r the factor is
+            // 1, and with carry equal to zero it is e^(-r*T), so one formula covers several model
+            // types.
+            return s * System.Math.Exp((carry - r) * rateTime) * nd1 - x * System.Math.Exp(-r * rateTime) * nd2;
+        }
+
+        /// <summary>
+        /// Delta of the discrete dividend value, averaged over a 1% move up and down in the underlying.
+        /// </summary>
+        private void DiscreteDividendDelta(double s, double x, double r, double t,
+            double dividend, double dividendTime, double v, ref double delta)
+        {
+            double value = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v);
+            // When s is zero both differences divide by zero.
+            double bumped = 1.01 * s;
+            double bumpedValue = x2bb253ad510f4d95(bumped, x, r, t, dividend, dividendTime, v);
+            // Both bumps divide by (s - bumped), which is -0.01*s and +0.01*s. With s = 100, for
+            // example, the moves are to 101 and 99, and averaging them gives a central difference.
+            double upDelta = (value - bumpedValue) / (s - bumped);
+            bumped = 0.99 * s;
+            bumpedValue = x2bb253ad510f4d95(bumped, x, r, t, dividend, dividendTime, v);
+            double downDelta = (value - bumpedValue) / (s - bumped);
+            delta = (upDelta + downDelta) / 2;
+        }
+
+        /// <summary>
+        /// Vega of the discrete dividend value, averaged over a 1% move up and down in the volatility.
+        /// </summary>
+        private void DiscreteDividendVega(double s, double x, double r, double t,
+            double dividend, double dividendTime, double v, ref double vega)
+        {
+            double value = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v);
+            // When v is zero both differences divide by zero, unlike ComputeDeltas, which returns
+            // -999 in that case.
+            double bumped = 1.01 * v;
+            double bumpedValue = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, bumped);
+            double upVega = (value - bumpedValue) / (v - bumped);
+            bumped = 0.99 * v;
+            bumpedValue = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, bumped);
+            double downVega = (value - bumpedValue) / (v - bumped);
+            vega = (upVega + downVega) / 2;
+        }
+
+        /// <summary>
+        /// Binomial coefficient n over k, rounded to the nearest integer.
+        /// </summary>
+        private double BinomialCoefficient(int n, int k)
+        {
+            // The coefficient is found as exp(f(n) - f(k) - f(n-k)) and then rounded by adding 0.5
+            // and taking the floor, which removes the floating error from exp. For example, a raw
+            // 9.9999999 becomes 10.
+            return System.Math.Floor(0.5 + System.Math.Exp(x75d246e50fcae7f8(n) - x75d246e50fcae7f8(k) - x75d246e50fcae7f8(n - k)));
+        }
+
+        private void ThreadProc()
+        {
+            xab73f87053762107();
+            try
+            {
+                // A ZenrilinUserException maps to code 9000 and any other failure to 7001. Each sets
+                // its own message before the final step, which runs on both the success and the
+                // failure paths.
+                x8d3b65d028ff3f8d = x674d62df19bd26cf(xf8f703854555c387);
+            }
+            catch (ZenrilinUserException)
+            {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = x57232dfe9e110a18;
+            }
+            catch
+            {
+                x27c9cbdeff4fb450 = 7001;
+                x44309cddc50f860a = x2262cb510bff0c14;
+            }
+            x5fef72a8e39bbd07();
+        }
+
+        /// <summary>
+        /// Computes d1, d2 and the cost of carry for the given model type.
+        /// </summary>
+        private void ComputeD1D2(int modelType, double s, double x, double r,
+            double rateDays, double rateDaysPerYear, double volDays, double volDaysPerYear,
+            double q, double v, ref double d1, ref double d2, ref double carry)
+        {
+            double logMoneyness;
+            double tolerance = 0.00001;
+            // Model types above 3 leave carry at the value passed in by reference, and
+            // GeneralizedBlackScholes passes 0.
+            if (modelType == 0)
+                carry = r;
+            else if (modelType == 1)
+                carry = r - q;
+            else if (modelType == 2)
+                carry = 0;
+            else if (modelType == 3)
+                carry = r - q;
+            double volTime = volDays / volDaysPerYear;
+            double rateTime = rateDays / rateDaysPerYear;
+            // A strike below 1e-5 skips Log(s/x), which would divide by nearly zero, and uses a
+            // fixed log-moneyness of 1 instead.
+            if (x < tolerance)
+                logMoneyness = 1;
+            else
+                logMoneyness = System.Math.Log(s / x);
+            double numerator = logMoneyness + carry * rateTime + 0.5 * v * v * volTime;
+            // A volatility or volatility time of zero makes this zero, so d1 divides by zero and
+            // gives infinity or NaN.
+            double volSqrtTime = v * System.Math.Sqrt(volTime);
+            d1 = numerator / volSqrtTime;
+            d2 = d1 - volSqrtTime;
+        }
+
+        /// <summary>
+        /// Solves by bisection for the implied volatilities of calls and puts at each strike.
+        /// </summary>
+        private void ImpliedVolatilities(double s, ref double[] strikes, double r, double t, double q,
+            double[] callPrices, double[] putPrices, int iterationLimit,
+            double[] callVols, double[] putVols, long count)
+        {
+            double vol;
+            // computePuts is never cleared, so put volatilities are always solved, and putVols
+            // must have at least count entries.
+            bool computePuts = true;
+            for (long i = 0; i < count; i++)
+            {
+                // Each strike restarts the bracket and step count, so one strike hitting
+                // iterationLimit does not affect the next.
+                double volHigh = x2fd6262477e10ed5;
+                double volLow = 0;
+                int steps = 0;
+                do
+                {
+                    vol = (volHigh + volLow) / 2;
+                    if (xa4be07b238c15156(3, s, strikes[i], r, 0, t, q, vol) > callPrices[i])
+                        volHigh = (volHigh + volLow) / 2;
+                    else
+                        volLow = (volHigh + volLow) / 2;
+                    steps++;
+                } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (steps < iterationLimit));
+                // The results go into the caller's callVols and putVols arrays. Both must hold at
+                // least count entries, as must strikes and the price arrays.
+                callVols[i] = (volHigh + volLow) / 2;
+                if (callVols[i] < x8ad2147f700fd751)
+                    callVols[i] = 0;
+                if (computePuts)
+                {
+                    volHigh = x2fd6262477e10ed5;
+                    volLow = 0;
+                    steps = 0;
+                    do
+                    {
+                        vol = (volHigh + volLow) / 2;
+                        if (x93beb3719edc90c2(3, s, strikes[i], r, 0, t, q, vol) > putPrices[i])
+                            volHigh = (volHigh + volLow) / 2;
+                        else
+                            volLow = (volHigh + volLow) / 2;
+                        steps++;
+                    } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (steps < iterationLimit));
+                    putVols[i] = (volHigh + volLow) / 2;
+                    if (putVols[i] < x8ad2147f700fd751)
+                        putVols[i] = 0;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Deltas of both tree values, averaged over a 1% move up and down in the underlying.
+        /// Both are -999 when the volatility is zero.
+        /// </summary>
+        private void ComputeDeltas(double s, double x, double r, double t, double q,
+            int steps, double extra, double v, ref double firstDelta, ref double secondDelta)
+        {
+            double tolerance = 1e-12;
+            // A volatility within 1e-12 of zero reports -999 for both deltas and skips the tree
+            // calls entirely.
+            if (System.Math.Abs(v) < tolerance)
+            {
+                firstDelta = -999;
+                secondDelta = -999;
+            }
+            else
+            {
+                double value = xb3d396d620d3c03a(s, x, r, t, q, steps, extra, v);
+                double bumped = 1.01 * s;
+                double bumpedValue = xb3d396d620d3c03a(bumped, x, r, t, q, steps, extra, v);
+                double upDelta = (value - bumpedValue) / (s - bumped);
+                bumped = 0.99 * s;
+                bumpedValue = xb3d396d620d3c03a(bumped, x, r, t, q, steps, extra, v);
+                double downDelta = (value - bumpedValue) / (s - bumped);
+                firstDelta = (upDelta + downDelta) / 2;
+                // The second delta repeats the same 1% central difference on the second tree
+                // routine, using identical steps and extra arguments.
+                value = xfbc7c0cc35644687(s, x, r, t, q, steps, extra, v);
+                bumped = 1.01 * s;
+                bumpedValue = xfbc7c0cc35644687(bumped, x, r, t, q, steps, extra, v);
+                upDelta = (value - bumpedValue) / (s - bumped);
+                bumped = 0.99 * s;
+                bumpedValue = xfbc7c0cc35644687(bumped, x, r, t, q, steps, extra, v);
+                downDelta = (value - bumpedValue) / (s - bumped);
+                secondDelta = (upDelta + downDelta) / 2;
+            }
+        }
+
+        private int ValidateArraySize(string message, long size)
+        {
+            // Always returns 0, so every size passes.
+            return 0;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,707 @@
+using System; //For Math, Convert
+using System.ComponentModel; //For Component
+using System.IO; //For file routines
+using System.Reflection; //For Assembly
+using System.Windows.Forms; //For DoEvents 
+using System.Threading; //To run some tasks in background
+
+
+namespace OptionsNet
+{
+
+	public sealed partial class OptionsNET : Component
+	{
+		private void BinomialTree(double[,] Vcall, double[,] pMat, double[,] Vstock, double Price, double Strike, double IntRate, double TimeToMat, double Volatility, double Div, int DivType, double DivAsPercent, int BinSteps, int FlagEurAm, double[] DivAmt, double[] DivDate, long nDividends)
+		{
+			long I = 0;
+			long Y = 0;
+			long m = 0;
+			double J = 0;
+			double K = 0;
+			double KRow1 = 0;
+
+			double Dk = 0;
+			double pUp = 0;
+			double pDwn = 0;
+			double ErdT = 0;
+			double B = 0;
+
+			double Drift = 0;
+			double dK = 0;
+			double Temp = 0;
+			double SumDiv = 0;
+
+			Drift = GetDrift(DivType, IntRate, Div, DivAsPercent);
+
+			dK = TimeToMat / BinSteps;
+
+			Dk = Math.Exp(-IntRate * dK);
+			// Up factor u = e^(sigma*sqrt(dt)) and down factor 1/u keep the tree recombining.
+			// Example: sigma 0.2, 100 steps over 1 year gives dt 0.01, u = e^0.02 ≈ 1.0202, d ≈
+			// 0.9802.
+			pUp = Math.Exp(Volatility * Math.Sqrt(dK));
+			pDwn = 1 / pUp;
+			// Risk-neutral up-move probability from the drift: (e^(Drift*dK) - d) / (u - d). It
+			// stays within 0..1 only while e^(Drift*dK) lies between pDwn and pUp, so a large
+			// drift against a small volatility or few steps gives negative weights.
+			ErdT = (Math.Exp(Drift * dK) - pDwn) / (pUp - pDwn);
+
+			// build the lattice of relative stock moves
+			Vstock[0, 0] = 1;
+			I = 1;
+			while (!(I > BinSteps)) {
+
+				// Every loop polls EndThread so that a cancelled background run returns quickly,
+				// leaving the matrices partly filled.
+				if (EndThread) {
+					return;
+				}
+
+				Y = I;
+				while (!(Y < 1)) {
+					Vstock[Y, I] = pUp * Vstock[Y - 1, I - 1];
+					Y -= 1;
+				}
+				Vstock[0, I] = pDwn * Vstock[0, I - 1];
+				I += 1;
+			}
+
+			SumDiv = 0;
+        // Present value of all cash dividends is taken out of the spot before the multipliers are
+        // applied. K is still 0 here, so every dividend with a non-negative date is counted.
+        if (DivType == 1) 
+        {
+            for (m = nDividends - 1; m>=0; m--)
+            {
+                if (EndThread) {
+                    return;
+                }
+
+                if (K <= DivDate[m])
+                {
+                    SumDiv += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - 0));
+                }
+            }
+        }
+
+			I = 0;
+
+			while (!(I > BinSteps)) {
+
+				if (EndThread) {
+					return;
+				}
+
+				// J and K both hold the time of step I; KRow1 holds the time of the step before,
+				// or the same time at step 0.
+				K = I * dK;
+				J = I * dK;
+
+				if (I > 0) {
+					KRow1 = (I - 1) * dK;
+				} else {
+					KRow1 = K;
+				}
+
+				Temp = 0;
+        // B adds back the dividends still to be paid after this step, discounted to the step's
+        // time, so the tree works on the dividend-free part of the price. Temp is computed the
+        // same way but is not used below.
+        if (DivType == 1) 
+        {
+            for (m = nDividends-1; m>=0; m--)
+            {
+                if (EndThread) {
+                    return;
+                }
+
+                if (K <= DivDate[m])
+                {
+                    Temp += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - KRow1));
+                }
+            }
+
+            B = 0;
+
+            for (m = nDividends-1; m>=0; m--) 
+            {
+                if (EndThread) {
+                    return;
+                }
+
+                if (K <= DivDate[m])
+                {
+                    B += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - J));
+                }
+            }
+
+        }
+
+
+				// set stock prices at step i
+				Y = 0;
+				for (; !(Y > I); Y++) {
+					if (EndThread) {
+						return;
+					}
+					// Multiplies the relative move by the spot net of dividends, then adds the
+					// remaining dividend value. This must run once per node, because the lattice
+					// is overwritten in place.
+					Vstock[Y, I] = (Price - SumDiv) * Vstock[Y, I];
+					Vstock[Y, I] = Vstock[Y, I] +  B;
+				}
+
+				I += 1;
+			}
+
+			// option values at maturity
+			Y = 0;
+			while (!(Y > BinSteps)) {
+				if (EndThread) {
+					return;
+				}
+				// Terminal payoffs: the put is max(K - S, 0) and the call is max(S - K, 0).
+				pMat[Y, BinSteps] = Math.Max((Strike - Vstock[Y, BinSteps]), 0);
+				Vcall[Y, BinSteps] = Math.Max((Vstock[Y, BinSteps] - Strike), 0);
+
+				Y += 1;
+			}
+
+
+
+			// A FlagEurAm of 0 selects American exercise. Any other value, which ValidateBinoParam
+			// limits to 1, prices a European option.
+			if (FlagEurAm == 0)
+            {
+                //CASE OF AMERICAN OPTION
+
+                // loop over all nodes to find American put and call value
+            	I = BinSteps ;
+				for (; !(I < 1) ; I--) {
+
+					if (EndThread) {
+						return;
+					}
+
+
+					Y = 0;
+					// Y runs over 0..BinSteps-1 on every step, so cells beyond the ones the tree
+					// actually uses are filled too. Only the [0,0] entries carry the price.
+					while (Y < BinSteps  ) {
+						// American rollback: the discounted expectation is compared with the
+						// intrinsic value at the node one step earlier, and the larger is kept.
+						pMat[Y, I - 1] = Math.Max((ErdT * (pMat[Y + 1, I]) + (1 - ErdT) * pMat[Y, I]) * Dk, Math.Max((Strike - Vstock[Y, I - 1]), 0));
+						Vcall[Y, I - 1] = Math.Max((ErdT * (Vcall[Y + 1, I]) + (1 - ErdT) * Vcall[Y, I]) * Dk, Math.Max((Vstock[Y, I - 1] - Strike), 0));
+						Y += 1;
+					}
+				}
+
+            }
+            else
+            {
+                //CASE OF EUROPEAN OPTION                 
+            	// loop over all nodes to find EURO put and call value
+            	I = BinSteps ;
+				for (; !(I < 1); I--) {
+
+					if (EndThread) {
+						return;
+					}
+
+
+					Y = 0;
+					while (Y < BinSteps  ) {
+						pMat[Y, I - 1] = ( ErdT * (pMat[Y + 1, I]) + ( 1 - ErdT) * pMat[Y, I]) * Dk;
+						Vcall[Y, I - 1] = ( ErdT * (Vcall[Y + 1, I]) + (1 - ErdT) * Vcall[Y, I]) * Dk;
+						Y += 1;
+					}
+				}
+
+            }
+
+		}
+
+		private double factorial(int value)
+		{
+			if (value == 0)
+			{
+				return 1;
+			}
+			else if (value == 1)
+			{
+				return 1;
+			}
+			else if (value == 2)
+			{
+				return 2;
+			}
+			else
+			{
+				double temp = 1;
+				// Multiplies value down to 1. A negative value returns 1, because the loop then
+				// never runs.
+				for (int dummy = 0; dummy < value; dummy++)
+				{
+					double temp1 = value - dummy;
+					temp = temp * temp1;
+				}
+				return temp;
+			}
+		}
+
+		private void CheckExcelCase()
+		{
+			if (x4a7a2cc7bc4fc675)
+			{
+				x4a7a2cc7bc4fc675 = false;
+				throw new ZenrilinUserException();
+			}
+		}
+
+		private void gamma(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double gamma)
+		{
+			double BasePrice = OptPrice(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double PriceUp = 1.01 * Price;
+			double Up = OptPrice(PriceUp, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double PriceDown = 0.99 * Price;
+			double Down = OptPrice(PriceDown, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			// A central second difference with a 1% bump each way. dS2 equals (0.01*Price)^2,
+			// which is zero when Price is 0.
+			double dS2 = (PriceUp - Price) * (Price - PriceDown);
+			gamma = (Up - 2 * BasePrice + Down) / dS2;
+		}
+
+		private void Theta(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
+		{
+			double CostOfCarry = 0;
+			double d1 = 0;
+			double d2 = 0;
+			double T = DaysToMat / DaysPerYear;
+			double TVol = TradingDaysToMat / TradingDaysPerYear;
+			CalcD1D2(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			double Nd1 = CumNorm(d1);
+			double Nd2 = CumNorm(d2);
+			double NMinusD1 = CumNorm(-d1);
+			double NMinusD2 = CumNorm(-d2);
+			// Time decay uses the trading-day year fraction, while discounting uses the calendar
+			// fraction T.
+			double TwoSqrtT = 2 * Math.Sqrt(TVol);
+			double Carry = CostOfCarry - IntRate;
+			double CarryFactor = Math.Exp(Carry * T);
+			double Pdf = sqrt_sigma(d1);
+			double TimeDecay = -Price * CarryFactor * Pdf * Volatility / TwoSqrtT;
+			double CallCarry = -Carry * Price * Math.Exp(Carry * T) * Nd1;
+			double CallRate = -IntRate * Strike * Math.Exp(-IntRate * T) * Nd2;
+			double PutCarry = Carry * Price * Math.Exp(Carry * T) * NMinusD1;
+			double PutRate = IntRate * Strike * Math.Exp(-IntRate * T) * NMinusD2;
+			CallTheta = TimeDecay + CallCarry + CallRate;
+			PutTheta = TimeDecay + PutCarry + PutRate;
+		}
+
+		private void rho(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double rho)
+		{
+			double Tol = 0;
+			Tol = 0.000000000001;
+			// The rate is floored at 1e-12 so that the relative bumps of ±1% never divide by zero.
+			if (IntRate < Tol)
+			{
+				IntRate = Tol;
+			}
+			double BasePrice = OptPrice(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+
+			double NewRate = 1.01 * IntRate;
+			double tempPrice = OptPrice(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
+			// Forward and backward slopes are averaged, which gives a central estimate of the
+			// derivative.
+			double RhoUp = (BasePrice - tempPrice) / (IntRate - NewRate);
+
+			NewRate = 0.99 * IntRate;
+			tempPrice = OptPrice(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
+			double RhoDown = (BasePrice - tempPrice) / (IntRate - NewRate);
+
+			rho = (RhoUp + RhoDown) / 2;
+		}
+
+		private void ExtraThreadProc()
+		{
+			PrepareExtraThread();
+			try {
+				CalcExtraData(ref x842db8d512b6fe41, ref x282eefcbf8f6401b, x3fe07aa28d0c5e5c);
+			}
+			catch {
+			}
+		}
+
+		private void binVega(double Price, double Strike, double IntRate, double TimeToMat, double div, int DivType, double DivAsPercent, double Volatility, ref double vega)
+		{
+			double Tol = 0;
+			Tol = 0.000000000001;
+			// A volatility near zero cannot be bumped relatively, so -999 is returned as a
+			// sentinel.
+			if (Math.Abs(Volatility) < Tol)
+			{
+				vega = -999;
+			}
+			else
+			{
+				double obj_ReferenceOptionPrice = BinOptPrice(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, Volatility);
+
+				double NewVol = 1.01 * Volatility;
+				double tempPrice = BinOptPrice(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
+				double I = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
+
+				NewVol = 0.99 * Volatility;
+				tempPrice = BinOptPrice(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
+				double J = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
+
+				vega = ((I + J) / 2);
+			}
+		}
+
+		private double sign(double num)
+		{
+			if (num > 0)
+			{
+				return 1;
+			}
+			else if (num < 0)
+			{
+				return -1;
+			}
+			else
+				return 0;
+		}
+
+		private void readSavedFile(ref double[] w, long cnt, string fName, int DelimiterSelection)
+		{
+			StreamReader parseFile = null;
+			char delimChar = ' ';
+			Stream storefile = new FileStream(fName, FileMode.Open, FileAccess.Read, FileShare.Read);
+
+			parseFile = new StreamReader(storefile);
+			switch (DelimiterSelection) {
+				case 0:
+					delimChar = ' ';
+					//Space
+					break;
+				case 1:
+					delimChar = ',';
+					//Comma
+					break;
+				case 2:
+					delimChar = '\t';
+					//tab
+					break;
+				case 3:
+					delimChar = '\r';
+					//13 space (Carriage Return)
+					break;
+				case 4:
+					delimChar = '\n';
+					//10 space (Line Feed)
+					break;
+				default:
+					delimChar = '\n';
+					break;
+			}
+			string strStreamData = parseFile.ReadToEnd().Trim();
+			if ((strStreamData != null) && strStreamData.CompareTo("") != 0) {
+				string[] strMultiStrings = strStreamData.Split(delimChar);
+
+				for (long i = 0; i < cnt; i++) {
+					w[i] = Convert.ToDouble(strMultiStrings[i].Trim());
+				}
+			}
+
+			parseFile.Close();
+		}
+
+		private void setArrays(ref double[] p, ref double[] ret, int t)
+		{
+			long arrLen = p.GetLength(0);
+			for (long i = 0; i < arrLen; i++) {
+				// ret must be at least t + p.Length long. Elements are copied starting at offset
+				// t.
+				ret[i + t] = p[i];
+			}
+		}
+
+		private void startThreadClassic(int OptPricingType, string Subfunc, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate, double CallPrice, double PutPrice, int MaxIterations, ref double Greek, ref double ContraGreek)
+		{
+			DoneEventArgs objMessage = null;
+            // The bisection bracket starts at [0, Hi]. If the target price lies above the model
+            // price at Hi, the result converges to Hi.
+            double Hi = x2fd6262477e10ed5;
+            double Lo = 0;
+			double volatility_local = 0;
+			int i = 0;
+
+			Greek = -999;
+			ContraGreek = -999;
+			// ErrorCheck throws on bad input instead of returning a code, so this path runs only
+			// with valid parameters.
+			x27c9cbdeff4fb450 = ErrorCheck(Subfunc, StockPrice, StrikePrice, InterestRate, TimeToMaturity, Volatility, ForeignInterestRate);
+			if (x27c9cbdeff4fb450 != 0) {
+				Subfunc = Subfunc + " Invalid input parameter(s).";
+			}
+			// Keeps the rate away from 0 at ±1e-8 before it is used in the pricing calls.
+			InterestRate = EnsureNonZero(InterestRate);
+			if (x27c9cbdeff4fb450 == 0) {
+				Subfunc = "No error";
+
+				switch (OptPricingType)
+				{
+					case 0:
+						Greek = grCallPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						break;
+					case 1:
+						Greek = grPutPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						break;
+					case 2:
+						grDelta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						break;
+					case 3:
+						grTheta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						break;
+					case 4:
+						grVega(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						break;
+					case 5:
+						grGamma(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						break;
+					case 6:
+						grRho(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						break;
+					case 7: //Implied Volatility from the call price
+						i = 0;
+						do {
+							volatility_local = (Hi + Lo) / 2;
+							// Bisection assumes that the price rises with volatility: if the model
+							// is too high, the upper bound moves down.
+							if (System.Math.Abs(grCallPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local)) > CallPrice)
+							{
+								Hi = (Hi + Lo) / 2;
+							}
+							else
+							{
+								Lo = (Hi + Lo) / 2;
+							}
+
+							i += 1;
+						} while (!(!(Hi - Lo > x8ad2147f700fd751) | EndThread | i >= MaxIterations));
+						volatility_local = (Hi + Lo) / 2;
+						// Results below the tolerance are reported as 0.
+						if (volatility_local < x8ad2147f700fd751)
+						{
+							volatility_local = 0;
+						}
+						Greek = volatility_local;
+						break;
+					case 8: //Implied Volatility from the put price
+						i = 0;
+						do
+						{
+							volatility_local = (Hi + Lo) / 2;
+							if (grPutPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local) > PutPrice)
+							{
+								Hi = (Hi + Lo) / 2;
+							}
+							else
+							{
+								Lo = (Hi + Lo) / 2;
+							}
+
+							i += 1;
+						} while (!(!(Hi - Lo > x8ad2147f700fd751) | EndThread | i >= MaxIterations));
+						volatility_local = (Hi + Lo) / 2;
+						if (volatility_local < x8ad2147f700fd751)
+						{
+							volatility_local = 0;
+						}
+						Greek = volatility_local;
+						break;
+						default:
+						x27c9cbdeff4fb450 = 6010;
+						Subfunc = Subfunc + " Invalid input parameter(s).";
+						Greek = -999;
+						ContraGreek = -999;
+						break;
+				}
+
+			}
+			objMessage = new DoneEventArgs(Subfunc, x27c9cbdeff4fb450);
+			try {
+				// The completion event is raised on this worker thread. Exceptions from handlers
+				// are swallowed so that they cannot end the thread.
+				c(this, objMessage);
+			}
+			catch {
+			}
+		}
+
+		private void swap(ref double x, ref double y, ref long xi, ref long yi)
+		{
+			double temp = x;
+			x = y;
+			y = temp;
+
+			long ti = xi;
+			xi = yi;
+			yi = ti;
+		}
+
+		private double EnsureNonZero(double x)
+		{
+			const double eps = 0.00000001;
+
+			// Values in (-eps, eps) are pushed to ±eps while keeping their sign; an exact 0
+			// becomes +eps.
+			if ((x < 0)) {
+				if ((x > -eps)) {
+					return (-eps);
+				} else {
+					return x;
+				}
+			} else if ((x < eps)) {
+				return eps;
+			} else {
+				return x;
+			}
+		}
+
+		private int ErrorCheck(string Subfunc, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate)
+		{
+			int retErr = 0;
+			if (StockPrice <= 0)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " Stock Price must be greater than 0.");
+			}
+			if (StrikePrice <= 0)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " Exercise Price must be greater than 0.");
+			}
+			if (InterestRate < 0)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " Interest Rate must be greater than than 0.");
+			}
+			if (TimeToMaturity <= 0)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " Time To Maturity must be greater than than 0.");
+			}
+			if (Volatility <= 0)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " Volatility must be greater than than 0.");
+			}
+			if (ForeignInterestRate < 0)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + "  Foreign Interest Rate cannot be less than 0.");
+			}
+			if (ForeignInterestRate > 1)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + "  Foreign Interest Rate cannot be greater than 1.");
+			}
+			return retErr;
+		}
+
+		private void Vega(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double vega)
+		{
+			double CostOfCarry = 0;
+			double d1 = 0;
+			double d2 = 0;
+			double T = DaysToMat / DaysPerYear;
+			double TVol = TradingDaysToMat / TradingDaysPerYear;
+			CalcD1D2(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			double CarryFactor = Math.Exp((CostOfCarry - IntRate) * T);
+			vega = Price * Math.Sqrt(TVol) * sqrt_sigma(d1) * CarryFactor;
+		}
+
+		private int ExtraDataCheck(string Subfunc, long nDataPoints, long MaxLags)
+		{
+			int retErr = 0;
+
+			// A valid count returns 0. Otherwise an exception is thrown, so the 3078 code is never
+			// returned.
+			if (nDataPoints <= MaxLags)
+			{
+				return retErr;
+			}
+			else
+			{
+				retErr = 3078;
+				if (x27c9cbdeff4fb450 == 0) {
+					Subfunc = "No Error ";
+				} else {
+					Subfunc = "";
+				}
+
+				throw new OptionsNETException(Subfunc + " MaxLags must not be greater than the number of data points.");
+			}
+		}
+
+		private void WaiterExtraThread()
+		{
+			if (x3ad142f8986f25b2 != null)
+			{
+				if (x3ad142f8986f25b2.IsAlive)
+				{
+					// Waits in 5 ms slices and pumps the message loop between them, so the UI
+					// thread stays responsive while the worker runs.
+					while (x3ad142f8986f25b2.IsAlive)
+					{
+						ManualResetEvent[] tmpResetEvent = { x3896820350c45b35 };
+						if (WaitHandle.WaitAll(tmpResetEvent, 5, true))
+						{
+							break; //break if event raised
+						}
+
+						//otherwise check for events and stay in the busy wait loop
+						Application.DoEvents();
+					}
+				}
+			}
+		}
+
+		private double sqrt_sigma(double tmp)
+		{
+			// Standard normal density; 0.398942... is 1/sqrt(2*pi).
+			return 0.398942280401433 * Math.Exp(-tmp * tmp * 0.5);
+		}
+
+		private string GetFileVersion(System.Reflection.Assembly TargAssem)
+		{
+			// Only the major and minor parts of the assembly version are returned.
+			Version FileVersionInfo = TargAssem.GetName().Version;
+			return (FileVersionInfo.Major.ToString() + "." + FileVersionInfo.Minor.ToString());
+		}
+
+		private int ValidateBinoParam(string Subfunc, int BinSteps, int FlagEurAm)
+		{
+			int retErr = 0;
+			if (!(BinSteps > 0))
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " BinSteps must be greater than than 0.");
+			}
+			// The upper bound caps the tree arrays, which grow as the square of BinSteps.
+			if (BinSteps > 5000)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " BinSteps cannot be greater than 5000.");
+			}
+			if (FlagEurAm < 0 | FlagEurAm > 1)
+			{
+				retErr = 6010;
+				throw new OptionsNETException(Subfunc + " FlagEurAm must be set to either 0 or 1.");
+			}
+			return retErr;
+		}
+	}
+
+}

@@ -1,0 +1,601 @@
+#region Using Directives 
+using System;
+using System.Windows.Forms;
+using System.IO;
+using OptionsNet.Utilities;
+using System.ComponentModel;
+#endregion
+
+namespace OptionsNet
+{
+    /// <summary>
+    /// This is the Option.NET File, allowing C# to interface with the Zenrilin Pricing Library. 
+    /// </summary>
+
+    public sealed partial class OptionsNET : System.ComponentModel.Component
+    {
+        #region Constants
+        static string UserInt = "User interrupted method";
+        static double SmallNum = .000001;
+        static string Err17 = "Error in computing Implied Volatility Skew";
+        #endregion
+
+        #region Overhead Functions
+
+        /// <summary>
+        /// Finite-difference kernel. errcode selects which grid slice is differenced: 0 takes
+        /// column 1 between rows 0 and 1, anything else takes column 2 between rows 0 and 2. Both
+        /// results share the same divisor so they stay on one scale.
+        /// </summary>
+        private void callIvKernelLogNormTbill(int errcode, double Sigma_Low, double Sigma_High, double Step_High, double Step_Low, double Span_High, double Span_Low, double[,] trials, double[,] payoff, ref double PayoffLow, ref double PayoffHigh)
+        {
+            double incmnt;
+
+            if (errcode == 0)
+            {
+                incmnt = (Sigma_High - Sigma_Low) * (Step_High - Step_Low);
+                PayoffLow = (trials[1, 1] - trials[0, 1]) / incmnt;
+                PayoffHigh = (payoff[1, 1] - payoff[0, 1]) / incmnt;
+            }
+            else
+            {
+                incmnt = Sigma_High * (Span_High - Span_Low);
+                PayoffLow = (trials[2, 2] - trials[0, 2]) / incmnt;
+                PayoffHigh = (payoff[2, 2] - payoff[0, 2]) / incmnt;
+            }
+        }
+        /// <summary>
+        /// Single-option implied volatility. Both outputs start at the -999 sentinel, so a caller
+        /// reading them after a rejected input or an unknown model sees -999 rather than a stale
+        /// value. The completion event is raised on every path, including failed validation.
+        /// </summary>
+        private void doneCalcIVol(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Divs, double Carry, double OptionVal, double Vol, double MaxVol, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
+        {
+            DoneEventArgs e;
+            double volhigh = x2fd6262477e10ed5; // max allowable volatility
+            double vollow = 0; // minimum allowable volatility
+            returnValue1 = -999;
+            returnValue2 = -999;
+
+
+            // A nonzero validation code skips the whole model switch, leaves the outputs at -999
+            // and is passed unchanged to the event.
+            x27c9cbdeff4fb450 = tstInputs(ErrMess, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, Vol, MaxVol);
+            if (x27c9cbdeff4fb450 != 0) ErrMess += " Invalid input parameter(s).";
+
+            // Rate is adjusted here before any model sees it, so every branch below prices with
+            // the same adjusted rate.
+            Rate = noDivs(Rate);
+            if (x27c9cbdeff4fb450 == 0)
+            {
+                ErrMess = "No error";
+                switch (PricingModel)
+                {
+                    // Models 0 to 6 hand off to model-specific routines. Models 7 and 8 run the
+                    // bisection inline against the caller's target call or put value.
+                    case 0:
+                        returnValue1 = calc_GBS_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
+                        break;
+                    case 1:
+                        returnValue1 = calc_B_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
+                        break;
+                    case 2:
+                        callIVol_Asian(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        break;
+                    case 3:
+                        callIVol_Fd(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        break;
+                    case 4:
+                        callBS_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
+                        break;
+                    case 5:
+                        callPAW_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
+                        break;
+                    case 6:
+                        callIV_MC(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        break;
+                    case 7:
+                        // Bisection on [0, volhigh]. A model value above the target means the
+                        // trial volatility is too high, so the upper bound drops; otherwise the
+                        // lower bound rises. This relies on the value increasing with volatility.
+                        // The interval halves on each pass. For example, with an upper bound of 5,
+                        // 23 passes bring the width to about 6e-7, below SmallNum. The loop also
+                        // stops early when EndThread is set or after MaxIter passes, so a
+                        // cancelled run returns the midpoint reached so far.
+                        int ix_1 = 0;
+                        do
+                        {
+                            Vol = (vollow + volhigh) / 2;
+                            if (Math.Abs(calc_GBS_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol)) > CallVal)
+                            {
+                                volhigh = (vollow + volhigh) / 2;
+                            }
+                            else
+                            {
+                                vollow = (vollow + volhigh) / 2;
+                            }
+                            ix_1++;
+                        }
+                        while ((volhigh - vollow > SmallNum & !EndThread && ix_1 < MaxIter) == true);
+
+                        Vol = (vollow + volhigh) / 2;
+
+                        // A midpoint within SmallNum of the lower bound is reported as exactly
+                        // zero, so a target at or below the zero-volatility value gives 0 rather
+                        // than a tiny residue.
+                        if (Vol < SmallNum)
+                        {
+                            Vol = 0;
+                        }
+
+                        returnValue1 = Vol;
+                        break;
+                    case 8:
+                        int ix_2 = 0;
+                        do
+                        {
+                            Vol = (vollow + volhigh) / 2;
+                            if (calc_B_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol) > PutVal)
+                            {
+                                volhigh = (vollow + volhigh) / 2;
+                            }
+                            else
+                            {
+                                vollow = (vollow + volhigh) / 2;
+                            }
+                            ix_2++;
+                        }
+                        while ((volhigh - vollow > SmallNum & !EndThread && ix_2 < MaxIter) == true);
+
+                        Vol = (vollow + volhigh) / 2;
+
+                        if (Vol < SmallNum)
+                        {
+                            Vol = 0;
+                        }
+
+                        returnValue1 = Vol;
+                        break;
+                    // An unknown model number gets code 6010, and both outputs are set back to
+                    // -999.
+                    default:
+                        x27c9cbdeff4fb450 = 6010;
+                        ErrMess = ErrMess + " Invalid input parameter(s).";
+                        returnValue1 = -999;
+                        returnValue2 = -999;
+                        break;
+                }
+            }
+
+            e = new DoneEventArgs(ErrMess, x27c9cbdeff4fb450);
+            // Exceptions thrown by the completion handler are swallowed, so a failing subscriber
+            // cannot turn a finished calculation into an error for the caller.
+            try
+            {
+                c(this, e);
+            }
+            catch { }
+        }
+        /// <summary>
+        /// Input-array checks. The array needs at least 3 rows, and days must lie in 1..367. Each
+        /// failure throws OptionsNETException with ErrMess prefixed. The local code is set only
+        /// before the throw, so a normal return is always 0.
+        /// </summary>
+        private int dataIn(string ErrMess, ref double[,] data, int days)
+        {
+            int ret = 0;
+            if (data.GetLength(0) < 3)
+            {
+                ret = 5070;
+                throw new OptionsNETException(ErrMess + " Invalid input data array.");
+            }
+            if (days < 1 || days > 367)
+            {
+                ret = 3053;
+                throw new OptionsNETException(ErrMess + " Invalid number of trading days.");
+            }
+            if (data.Rank > 2)
+            {
+                ret = 3055;
+                throw new OptionsNETException(ErrMess + " Input array must be 2-D (" + data.Rank + "-d array detected).");
+            }
+            return ret;
+        }
+        /// <summary>
+        /// Skew runs share one pattern: instantiateArrays before the run and arraytoHeap after it.
+        /// arraytoHeap runs whether or not the launcher threw. A user interruption maps to code
+        /// 9000; any other exception maps to 6016 with the skew error text.
+        /// </summary>
+        private void doneCalcImpliedVolSkew()
+        {
+            instantiateArrays();
+            x27c9cbdeff4fb450 = 0;
+            try
+            {
+                callImpVolSurfaceBasic(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, xd84d5de2e7ded47d, xe492792abbd4df9b, x02c242311eb2a9fe, x6a6c596ac13dfe58, xa3793e72634f162b, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+            }
+            catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
+            catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
+            arraytoHeap();
+        }
+        /// <summary>
+        /// Outputs -999 when |Vol| is below 1e-12, so d1 and d2 are never requested at zero
+        /// volatility. Otherwise the result is S·√T·φ(d1)·e^((carry−r)T), with carry and d1 taken
+        /// from callImpVolNT.
+        /// </summary>
+        private void doneCalcImpliedVolSkewNT(int PricingModel, double Stock, double Strike, double Rate, double Divs, double TTime, double Offset, double Vol, ref double retVal)
+        {
+            double carry = 0;
+            double d1 = 0;
+            double d2 = 0;
+            double locDelta = 1E-12;
+
+            if (Math.Abs(Vol) < locDelta)
+            {
+                retVal = -999;
+            }
+            else
+            {
+                callImpVolNT(PricingModel, Stock, Strike, Rate, Divs, TTime, Offset, Vol, ref d1, ref d2, ref carry);
+
+                retVal = Stock * Math.Sqrt(TTime) * normalPDF(d1) * Math.Exp((carry - Rate) * TTime);
+            }
+        }
+        private void doneCalcIVSNoTbillSkew()
+        {
+            instantiateArrays();
+            x27c9cbdeff4fb450 = 0;
+            try
+            {
+                runLauncher(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, xf71dad5677518ff5, x69e8a92a28d764ba, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+            }
+            catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
+            catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
+            arraytoHeap();
+        }
+        private void getDatafromFiles(ref double[,] data, long numberofopts, string filepath, int delimittertype)
+        {
+            StreamReader iReadStream = null;
+            // FileShare.Read lets other readers keep the file open while it is being loaded.
+            System.IO.Stream iStream = new FileStream(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+            iReadStream = new StreamReader(iStream);
+
+            string aLine;
+
+            char d1 = ',';
+            switch (delimittertype)
+            {
+                case 0:
+                    d1 = ' ';
+                    break;
+                case 1:
+                    d1 = ',';
+                    break;
+                case 2:
+                    d1 = '\t';
+                    break;
+                default:
+                    d1 = ',';
+                    break;
+            }
+
+            long row = 0;
+            while ((aLine = iReadStream.ReadLine()) != null)
+            {
+                string t1 = aLine.Trim();
+                if (t1 != null && t1.CompareTo("") != 0 && t1.Substring(0, 1).CompareTo("%") != 0)
+                {
+                    string[] vals = t1.Split(d1);
+                    for (long col = 0; col < numberofopts; ++col)
+                    {
+                        data[row, col] = Convert.ToDouble(vals[col].Trim());
+                    }
+                    row++;
+                }
+            }
+            iReadStream.Close();
+        }
+
+        /// <summary>
+        /// Rejects a non-positive order by throwing. The 3034 code is also stored in the shared
+        /// error field before the throw.
+        /// </summary>
+        private int sortOrderchk(string ErrMess, long order, string ErrString)
+        {
+            int ret = 0;
+            if (order <= 0)
+            {
+                ret = 3034;
+                x27c9cbdeff4fb450 = ret;
+                throw new OptionsNETException(ErrString + " Order must be greater than zero.");
+            }
+            return ret;
+        }
+        /// <summary>
+        /// Swaps an element across two arrays: ary[posIndex] takes inputArray[negIndex], and the
+        /// old ary value moves into inputArray[negIndex].
+        /// </summary>
+        static void sortSwapAtIndex(ref double[] ary, ref double[] inputArray, long posIndex, long negIndex)
+        {
+            double nDeltaPos = ary[posIndex];
+            ary[posIndex] = inputArray[negIndex];
+            inputArray[negIndex] = nDeltaPos;
+        }
+
+        /// <summary>
+        /// Same flow as doneCalcIVol, but validation and pricing take Steps and Offset in place of
+        /// dividends and carry.
+        /// </summary>
+        private void doneCalcIVolNT(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double MaxVol, int Steps, double Offset, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
+        {
+            DoneEventArgs e;
+            double volhigh = x2fd6262477e10ed5; // max allowable volatility
+            double vollow = 0; // minimum allowable volatility
+            returnValue1 = -999;
+            returnValue2 = -999;
+
+            x27c9cbdeff4fb450 = tstInputsNT(ErrMess, Stock, Strike, Rate, TTime, Vol, MaxVol, Steps, Offset);
+            if (x27c9cbdeff4fb450 != 0) ErrMess += " Invalid input parameter(s).";
+
+            Rate = noDivs(Rate);
+            if (x27c9cbdeff4fb450 == 0)
+            {
+                ErrMess = "No error";
+                switch (PricingModel)
+                {
+                    case 0:
+                        returnValue1 = calcCallNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        break;
+                    case 1:
+                        returnValue1 = calcPutNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        break;
+                    case 2:
+                        callIVol_AsianNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        break;
+                    case 3:
+                        callIVol_FdNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        break;
+                    case 4:
+                        callBS_IVNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
+                        break;
+                    case 5:
+                        callPAW_IVNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
+                        break;
+                    case 6:
+                        callIV_MCNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        break;
+                    case 7:
+                        int ix_1 = 0;
+                        do
+                        {
+                            Vol = (vollow + volhigh) / 2;
+                            if (Math.Abs(calcCallNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol)) > CallVal)
+                            {
+                                volhigh = (vollow + volhigh) / 2;
+                            }
+                            else
+                            {
+                                vollow = (vollow + volhigh) / 2;
+                            }
+                            ix_1++;
+                        }
+                        while ((volhigh - vollow > SmallNum & !EndThread && ix_1 < MaxIter) == true);
+
+                        Vol = (vollow + volhigh) / 2;
+
+                        if (Vol < SmallNum)
+                        {
+                            Vol = 0;
+                        }
+
+                        returnValue1 = Vol;
+                        break;
+                    case 8:
+                        int ix_2 = 0;
+                        do
+                        {
+                            Vol = (vollow + volhigh) / 2;
+                            if (calcPutNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol) > PutVal)
+                            {
+                                volhigh = (vollow + volhigh) / 2;
+                            }
+                            else
+                            {
+                                vollow = (vollow + volhigh) / 2;
+                            }
+                            ix_2++;
+                        }
+                        while ((volhigh - vollow > SmallNum & !EndThread && ix_2 < MaxIter) == true);
+
+                        Vol = (vollow + volhigh) / 2;
+
+                        if (Vol < SmallNum)
+                        {
+                            Vol = 0;
+                        }
+
+                        returnValue1 = Vol;
+                        break;
+                    default:
+                        x27c9cbdeff4fb450 = 6010;
+                        ErrMess = ErrMess + " Invalid input parameter(s).";
+                        returnValue1 = -999;
+                        returnValue2 = -999;
+                        break;
+                }
+            }
+
+            e = new DoneEventArgs(ErrMess, x27c9cbdeff4fb450);
+            try
+            {
+                c(this, e);
+            }
+            catch { }
+        }
+
+        /// <summary>
+        /// Builds the skew row by row. Each strike exTCs[row] gets its own bisection with fresh
+        /// bounds: the call is solved against expiredates[row] and the put against pxs[row].
+        /// Results below SmallNum become 0. The iteration cap comes from the shared field, not from
+        /// the maxiter argument.
+        /// </summary>
+        private void runLauncher(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, int problemClass, double offset, double[] expiredates, double[] pxs, int maxiter, double[] syn_calls, double[] syn_puts, long numRows)
+        {
+            double optionuser = 1E-5;
+            int putflag = 1;
+            // An EndThread interrupt stops each remaining row's loop after one pass, so later rows
+            // still receive a value.
+            for (long row = 0; row < numRows; row++)
+            {
+                double volhigh = x2fd6262477e10ed5; // max allowable volatility
+                double vollow = 0; // minimum allowable volatility
+
+                int ix = 0;
+                do
+                {
+                    optionuser = (volhigh + vollow) / 2;
+                    if (calcCallNT(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > expiredates[row])
+                    {
+                        volhigh = (volhigh + vollow) / 2;
+                    }
+                    else
+                    {
+                        vollow = (volhigh + vollow) / 2;
+                    }
+                    ix++;
+                }
+                while ((volhigh - vollow > SmallNum & !EndThread && ix < xe2fb6aad4d9bafcb) == true);
+
+                syn_calls[row] = (volhigh + vollow) / 2;
+                if (syn_calls[row] < SmallNum) syn_calls[row] = 0;
+
+                if (putflag == 1)
+                {
+                    volhigh = x2fd6262477e10ed5; // max allowable volatility
+                    vollow = 0; // minimum allowable volatility
+                    ix = 0;
+                    do
+                    {
+                        optionuser = (volhigh + vollow) / 2;
+                        if (calcPutNT(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > pxs[row])
+                        {
+                            volhigh = (volhigh + vollow) / 2;
+                        }
+                        else
+                        {
+                            vollow = (volhigh + vollow) / 2;
+                        }
+                        ix++;
+                    }
+                    while ((volhigh - vollow > SmallNum & !EndThread && ix < xe2fb6aad4d9bafcb) == true);
+                    syn_puts[row] = (volhigh + vollow) / 2;
+                    if (syn_puts[row] < SmallNum) syn_puts[row] = 0;
+                }
+            }
+        }
+        /// <summary>
+        /// Same skew procedure priced with calcGBSCall and calcGBSPut, with the second rate-like
+        /// argument fixed at 0. Here the counter rises before each evaluation, and the cap is the
+        /// maxiter argument.
+        /// </summary>
+        private void runLauncherGBS(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, ref double[] expiredates, ref double[] pxs, int maxiter, ref double[] syn_calls, ref double[] syn_puts, long numRows)
+        {
+            long ix = 0;
+            double optionuser = 1E-5;
+            int putflag = 1;
+            for (long row = 0; row < numRows; row++)
+            {
+                double volhigh = x2fd6262477e10ed5; // max allowable volatility
+                double vollow = 0; // minimum allowable volatility
+                ix = 0;
+                do
+                {
+                    ix++;
+                    optionuser = (volhigh + vollow) / 2;
+                    if (calcGBSCall(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > expiredates[row])
+                    {
+                        volhigh = (volhigh + vollow) / 2;
+                    }
+                    else
+                    {
+                        vollow = (volhigh + vollow) / 2;
+                    }
+                }
+                while ((volhigh - vollow > SmallNum & !EndThread && ix < maxiter) == true);
+
+                syn_calls[row] = (volhigh + vollow) / 2;
+                if (syn_calls[row] < SmallNum) syn_calls[row] = 0;
+
+                if (putflag == 1)
+                {
+                    volhigh = x2fd6262477e10ed5; // max allowable volatility
+                    vollow = 0; // minimum allowable volatility
+                    ix = 0;
+                    do
+                    {
+                        ix++;
+                        optionuser = (volhigh + vollow) / 2;
+                        if (calcGBSPut(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > pxs[row])
+                        {
+                            volhigh = (volhigh + vollow) / 2;
+                        }
+                        else
+                        {
+                            vollow = (volhigh + vollow) / 2;
+                        }
+                    }
+                    while ((volhigh - vollow > SmallNum & !EndThread && ix < maxiter) == true);
+                    syn_puts[row] = (volhigh + vollow) / 2;
+                    if (syn_puts[row] < SmallNum) syn_puts[row] = 0;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Rho by bumping the rate ±0.1% and averaging the forward and backward slopes. Rate is
+        /// floored at 1e-12 so the bump is never zero-width. For example, at Rate 0.05 the bumps
+        /// are 0.05005 and 0.04995, a step of 0.00005 each way.
+        /// </summary>
+        private void calcRhoNT(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double Offset, ref double callRho, ref double putRho)
+            {
+                double locDelta = 1E-12;
+                if (Rate < locDelta)
+                {
+                    Rate = locDelta;
+                }
+                double baseVal = calcCallValueNT(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                double shifted = 1.001 * Rate;
+                double upSlope = (calcCallValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset) - baseVal) / (shifted - Rate);
+                shifted = .999 * Rate;
+                double shiftedVal = calcCallValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                double downSlope = (baseVal - shiftedVal) / (Rate - shifted);
+                callRho = (upSlope + downSlope) / 2;
+
+                baseVal = calcPutValueNT(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                shifted = 1.001 * Rate;
+                shiftedVal = calcPutValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                // (base − up)/(Rate − up) is the same slope as (up − base)/(up − Rate), so the put
+                // uses the same forward difference as the call.
+                upSlope = (baseVal - shiftedVal) / (Rate - shifted);
+                shifted = .999 * Rate;
+                shiftedVal = calcPutValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                downSlope = (baseVal - shiftedVal) / (Rate - shifted);
+                putRho = (upSlope + downSlope) / 2;
+            }
+        private void doneCalcIVSNTR()
+        {
+            instantiateArrays();
+            x27c9cbdeff4fb450 = 0;
+            try
+            {
+                runLauncherGBS(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, ref x7433f5300f39691f, ref x1408243e3f65a6d9, xe2fb6aad4d9bafcb, ref xe8fdf5b81b12d103, ref x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+            }
+            catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
+            catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
+            arraytoHeap();
+        }
+
+
+        #endregion
+    }
+}

@@ -1,0 +1,786 @@
+using System;
+
+namespace OptionsNet {
+    #region Options.NET
+
+    public sealed partial class OptionsNET: System.ComponentModel.Component {
+        private static readonly object threadLock = new object();
+        private delegate void ThreadDelegate();
+
+        public int BinMethod {
+            get {
+                return x4f3c8855c1af11c8;
+            }
+            set {
+                x4f3c8855c1af11c8 = value;
+            }
+        }
+
+        /// <summary>
+        /// Overload without a sort order, so it always passes 0. The inputs and outputs are stored
+        /// in fields before any work starts, because the worker takes no arguments and reads only
+        /// those fields.
+        /// </summary>
+        private void SortData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks) {
+
+            int sortOrder = 0;
+
+            string errorPrefix = "Error in Sort:";
+
+            // The row and column counts are held as long, but elements are later indexed with an
+            // (int) cast.
+            long rowCount = source.GetLength(0);
+            long columnCount = source.GetLength(1);
+
+            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
+            x04eb11d0cdb831c2(errorPrefix, columnCount, "N");
+
+            x8b704bfec96e32ff(errorPrefix, rowCount, columnCount);
+
+            x19e080dfdeace618 = source;
+            x596d730c6e1ae85b = sortOrder;
+
+
+            // The output arrays are created here with the same shape as the source and handed back
+            // through ref. The caller therefore holds the same instances the worker fills, even
+            // when the worker runs on another thread.
+            sortedValues = new double[rowCount, columnCount];
+            sortedRanks = new double[rowCount, columnCount];
+
+            xe92741ebeb0dfe66 = sortedValues;
+            xfcdddc6632c3dba6 = sortedRanks;
+
+            // In thread mode the sort runs on a new thread created here, and the result comes back
+            // through the completion callback. Otherwise it runs inline on the calling thread
+            // before this method returns.
+            if (m_ThreadMode == true) {
+                x6dc6b19fb548c129();
+                x3ad142f8986f25b2 = new System.Threading.Thread(x5db502188cd4f039);
+                x0e4b398da3fc8816(errorPrefix);
+            } else {
+                x5db502188cd4f039();
+            }
+        }
+        /// <summary>
+        /// Vector form of the default-order sort. It runs SortVectorWorker directly instead of the
+        /// matrix worker.
+        /// </summary>
+        private void SortData(ref double[] source, ref double[] sortedValues, ref double[] sortedRanks) {
+
+            int sortOrder = 0;
+
+            string errorPrefix = "Error in Sort:";
+
+            long rowCount = source.GetLength(0);
+
+            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
+            x57ad6f3e6720bc5a(errorPrefix, rowCount);
+
+            xa5234e8d25efb80e = source;
+            x596d730c6e1ae85b = sortOrder;
+
+
+            sortedValues = new double[rowCount];
+            sortedRanks = new double[rowCount];
+
+            xc2be7aef9e7ebe78 = sortedValues;
+            x5b9c0e99410e506f = sortedRanks;
+
+            if (m_ThreadMode == true) {
+                x6dc6b19fb548c129();
+                x3ad142f8986f25b2 = new System.Threading.Thread(SortVectorWorker);
+                x0e4b398da3fc8816(errorPrefix);
+            } else {
+                SortVectorWorker();
+            }
+        }
+
+        /// <summary>
+        /// Same as the matrix overload above, except that the caller chooses the sort order.
+        /// </summary>
+        private void SortData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
+
+            string errorPrefix = "Error in Sort:";
+
+            long rowCount = source.GetLength(0);
+            long columnCount = source.GetLength(1);
+
+            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
+            x04eb11d0cdb831c2(errorPrefix, columnCount, "N");
+
+            x8b704bfec96e32ff(errorPrefix, rowCount, columnCount);
+            x19e080dfdeace618 = source;
+            x596d730c6e1ae85b = sortOrder;
+
+            sortedValues = new double[rowCount, columnCount];
+            sortedRanks = new double[rowCount, columnCount];
+
+            xe92741ebeb0dfe66 = sortedValues;
+            xfcdddc6632c3dba6 = sortedRanks;
+
+            if (m_ThreadMode == true) {
+                x6dc6b19fb548c129();
+                x3ad142f8986f25b2 = new System.Threading.Thread(x5db502188cd4f039);
+                x0e4b398da3fc8816(errorPrefix);
+            } else {
+                x5db502188cd4f039();
+            }
+        }
+
+        /// <summary>
+        /// Same as the vector overload above, except that the caller chooses the sort order.
+        /// </summary>
+        private void SortData(ref double[] source, ref double[] sortedValues, ref double[] sortedRanks, int sortOrder) {
+
+            string errorPrefix = "Error in Sort:";
+
+            long rowCount = source.GetLength(0);
+
+            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
+            x57ad6f3e6720bc5a(errorPrefix, rowCount);
+
+            xa5234e8d25efb80e = source;
+            x596d730c6e1ae85b = sortOrder;
+
+
+            sortedValues = new double[rowCount];
+            sortedRanks = new double[rowCount];
+
+            xc2be7aef9e7ebe78 = sortedValues;
+            x5b9c0e99410e506f = sortedRanks;
+
+            if (m_ThreadMode == true) {
+                x6dc6b19fb548c129();
+                x3ad142f8986f25b2 = new System.Threading.Thread(SortVectorWorker);
+                x0e4b398da3fc8816(errorPrefix);
+            } else {
+                SortVectorWorker();
+            }
+        }
+        /// <summary>
+        /// Bisection for volatility on a tree model. Each pass prices the tree at the midpoint of
+        /// [lower, upper] and keeps the half in which |z[0,0]| sits on the same side of the target
+        /// as before. The loop stops when the bracket is at most 1e-6 wide, when EndThread is set,
+        /// or at the iteration cap. For example, a starting upper bound of 5 needs 23 halvings,
+        /// because 5 / 2^23 is about 5.96e-7.
+        /// </summary>
+        private void SolveBinomialVolatility() {
+
+            const double tolerance = 0.000001d;
+
+            const string unknownErrorMessage = "Unknown error in computing this method";
+            const string userInterruptedMessage = "User interrupted method";
+
+            xab73f87053762107();
+
+            int iterationCount = 0;
+            int scheduleLength = xaa40c31183a3e930.GetLength(0);
+
+            // A tree with N steps has N + 1 nodes on its last level, so each work grid is (N+1) x
+            // (N+1).
+            int treeDimension = x98cbbc511a56790f + 1;
+
+            double[,] z, z_channel, z_logonly;
+            z = new double[treeDimension, treeDimension];
+            z_channel = new double[treeDimension, treeDimension];
+            z_logonly = new double[treeDimension, treeDimension];
+
+            try {
+
+                double interval;
+                double upper = x2fd6262477e10ed5;
+                // The lower end of the bracket is always zero, so this search never returns a
+                // negative volatility.
+                double lower = 0.0D / 1.0d;
+
+                // Bin American with Greek delta as termination criteria
+                do {
+                    x282eefcbf8f6401b = (((upper + lower)) / (2.0d));
+
+                    x783950fa555602d0(
+
+                    z, z_channel, z_logonly, x71b62cd0179d9059, x16d819009f0cd9a1, x4bbcd5fd30779fc1, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b, xf71dad5677518ff5,
+
+                    xbb86f2bfab73d171, x98cbbc511a56790f, x572b66695f736cba, xaa40c31183a3e930, xbee15acf00def45c, scheduleLength);
+
+                    double treeValue = z[0, 0];
+
+                    if (System.Math.Abs(treeValue) > xa8126ffc17e71156) {
+                        upper = (((upper + lower)) / (2.0d));
+                    } else {
+                        lower = (((upper + lower)) / (2.0d));
+                    }
+
+                    interval = upper - lower;
+
+                    iterationCount = iterationCount + 1;
+
+                } while (!(interval <= tolerance || EndThread == true || iterationCount >= xe2fb6aad4d9bafcb));
+
+                // The answer is the midpoint of the final bracket, not either end of it.
+                x282eefcbf8f6401b = ((upper + lower) ) / (2.0d);
+
+                // A midpoint below the tolerance cannot be told apart from zero, so it is reported
+                // as exactly 0.
+                if (x282eefcbf8f6401b < tolerance) {
+                    // IV is likely between -0.000001 and 0.000001
+                    x282eefcbf8f6401b = 0.0D / 1.0d;
+                }
+
+            } catch (ZenrilinUserException) {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = userInterruptedMessage;
+            } catch (System.Exception) {
+                x27c9cbdeff4fb450 = 7001;
+                x44309cddc50f860a = unknownErrorMessage;
+            }
+
+            // The three grids grow with the square of the step count, so they are dropped here
+            // before completion is reported.
+            z = new double[0, 0];
+            z_channel = new double[0, 0];
+            z_logonly = new double[0, 0];
+            z = null;
+            z_channel = null;
+            z_logonly = null;
+
+            x5fef72a8e39bbd07();
+        }
+
+        /// <summary>
+        /// Worker for the vector sort. It reads its inputs from the fields set by SortData and
+        /// reports errors only through the status code and message fields, never by throwing.
+        /// </summary>
+        private void SortVectorWorker() {
+            const string unknownErrorMessage = "Unknown error in computing this method";
+            const string userInterruptedMessage = "User interrupted method";
+
+            xab73f87053762107();
+            try {
+                RankData(ref xa5234e8d25efb80e, ref xc2be7aef9e7ebe78, ref x5b9c0e99410e506f, x596d730c6e1ae85b);
+            } catch (ZenrilinUserException) {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = userInterruptedMessage;
+            } catch (System.Exception) {
+                x27c9cbdeff4fb450 = 7001;
+                x44309cddc50f860a = unknownErrorMessage;
+            }
+            x5fef72a8e39bbd07();
+        }
+        /// <summary>
+        /// Tree-based skew. The status code is reset to 0 first, so a failure from an earlier run
+        /// does not carry over. A general failure here reports 6016, not 7001.
+        /// </summary>
+        private void ComputeVolatilitySkewTree() {
+
+            const string userInterruptedMessage = "User interrupted method";
+
+            xab73f87053762107();
+
+            x27c9cbdeff4fb450 = 0;
+            int treeDimension = x98cbbc511a56790f + 1;
+
+            double[,] firstTree = new double[treeDimension, treeDimension];
+            double[,] secondTree = new double[treeDimension, treeDimension];
+            double[,] thirdTree = new double[treeDimension, treeDimension];
+
+            try {
+                xa8f3d9084561d1d7(
+
+                firstTree, secondTree, thirdTree, x71b62cd0179d9059, x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b,
+
+                xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x98cbbc511a56790f, x572b66695f736cba, x7433f5300f39691f, x1408243e3f65a6d9,
+
+                xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x32a7d1a33cda7fac, x8d3b65d028ff3f8d);
+            } catch (ZenrilinUserException) {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = userInterruptedMessage;
+            } catch (System.Exception) {
+                x27c9cbdeff4fb450 = 6016;
+                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+            }
+
+            x5fef72a8e39bbd07();
+        }
+        /// <summary>
+        /// Closed-form skew. It uses the same status codes as the tree form, but the second
+        /// argument is passed by ref and may be updated.
+        /// </summary>
+        private void ComputeVolatilitySkew() {
+
+            const string userInterruptedMessage = "User interrupted method";
+
+            xab73f87053762107();
+
+            x27c9cbdeff4fb450 = 0;
+
+            try {
+                x28f2064e1d5bf5c8(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, x3cf998dd43d82bc0, xd0f75071d9a6d666, x7433f5300f39691f,
+                x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+            } catch (ZenrilinUserException) {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = userInterruptedMessage;
+            } catch (System.Exception) {
+                x27c9cbdeff4fb450 = 6016;
+                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+            }
+            
+            x5fef72a8e39bbd07();
+        }
+
+        public bool BlockingMode {
+            get {
+                return x57bb5653c9edfb14;
+            }
+            set {
+                x57bb5653c9edfb14 = value;
+            }
+        }
+
+        private bool EndThread {
+            get {
+                return x4a7a2cc7bc4fc675;
+            }
+            set {
+                x4a7a2cc7bc4fc675 = value;
+            }
+        }
+
+        public bool ThreadMode {
+            get {
+                return m_ThreadMode;
+            }
+            set {
+                m_ThreadMode = value;
+            }
+        }
+
+        public string ProductVersion {
+            get {
+                System.Reflection.AssemblyTitleAttribute titleAttribute;
+                object[] attributes;
+
+                attributes = System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(System.Reflection.AssemblyTitleAttribute), true);
+                titleAttribute = ((System.Reflection.AssemblyTitleAttribute)(attributes[0]));
+                // This needs an assembly title attribute. Without one, attributes[0] throws an
+                // index exception.
+                return titleAttribute.Title.ToString() + " Ver. " + xd82cd904f37d14cc(System.Reflection.Assembly.GetExecutingAssembly());
+            }
+        }
+        /// <summary>
+        /// Delimiter values up to 2 are accepted and return 0. Any larger value sets code 3072 and
+        /// throws OptionsNETException naming the file.
+        /// </summary>
+        private int ValidateDelimiter(string errorStr, string fileName, int delimiter) {
+            const string invalidDelimiterMessage = "Invalid delimiter value used to read file: ";
+
+            const int invalidDelimiterCode = 3072;
+
+            int function_ReturnValue = 0;
+            // check whether delimiter is invalid
+            if (delimiter > 2) {
+                // code for invalid delimiter
+                x27c9cbdeff4fb450 = invalidDelimiterCode;
+
+                if (x27c9cbdeff4fb450 == 0) {
+                    errorStr = "No Error ";
+                } else {
+                    errorStr = "";
+                }
+
+                throw new OptionsNETException(errorStr + " " + invalidDelimiterMessage + fileName + ".");
+            }
+
+            return function_ReturnValue;
+        }
+
+        /// <summary>
+        /// Method 0 to 6 selects a direct pricing or sensitivity model. Method 7 bisects on the
+        /// first model's absolute output against deltaTolerance, and method 8 bisects on the second
+        /// model's signed output against priceTolerance. Any other value returns code 6010.
+        /// </summary>
+        private void CalculateImpliedVolatility(int method,
+        string errorStr,
+        double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double volatility, double yieldRate, double deltaTolerance,
+        double priceTolerance,
+        int steps, ref double result, ref double delta) {
+
+            // Common calling function for the implied volatility calculation.
+            // Catches invalid inputs before being sent down the correct pipeline based on the method argument.
+
+            DoneEventArgs doneArgs;
+
+
+            double upper = x2fd6262477e10ed5;
+            double lower = 0.0D / 1.0d;
+
+            // -999 is the sentinel for "no result", and callers see it whenever validation or the
+            // method choice fails.
+            result = -999.0D;
+            delta = -999.0D;
+
+            // A nonzero code from the input check skips the whole switch, but the callback still
+            // fires with that code.
+            x27c9cbdeff4fb450 = xa4eb5ef84195d170(errorStr, underlyingPrice, strikePrice, interestRate, timeToExpiry, volatility, yieldRate);
+
+            if (x27c9cbdeff4fb450 != 0) {
+                errorStr = errorStr + " Invalid input parameter(s).";
+            }
+
+            if (x27c9cbdeff4fb450 == 0) {
+                errorStr = "No error";
+
+                switch (method) {
+                    case 0:
+                        result = xa4be07b238c15156(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate,
+                        volatility);
+                        break;
+                    case 1:
+
+                        result = x93beb3719edc90c2(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate,
+                        volatility);
+
+                        break;
+                    case 2:
+
+                        x60c96ad198181e47(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
+                        ref result, ref delta);
+
+                        break;
+                    case 3:
+
+                        x1d061fe5848b7a4c(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
+                        ref result, ref delta);
+                        break;
+                    case 4:
+
+                        x9e5e7559ca19e501(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility, ref result);
+                        break;
+                    case 5:
+
+                        xde6fea7616fb8d64(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
+                        ref result);
+
+                        break;
+                    case 6:
+
+                        ComputeRho(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
+                        ref result, ref delta);
+
+                        break;
+                    case 7:
+
+                        // This loop has no iteration cap. It ends only when the bracket width
+                        // drops to the stored tolerance. From an upper bound of 2 with a tolerance
+                        // of 1e-6, that takes 21 halvings.
+                        do {
+                            volatility = ((upper + lower)) / (2.0D);
+                            if (System.Math.Abs(xa4be07b238c15156(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility)) > deltaTolerance) {
+                                upper = ((upper + lower)) / (2.0D);
+                            } else {
+                                lower = ((upper + lower)) / (2.0D);
+                            }
+
+                        } while ((upper - lower) > x8ad2147f700fd751);
+                        volatility = ((upper + lower)) / (2.0D);
+
+                        // As in the tree search, a result smaller than the tolerance is reported
+                        // as 0.
+                        if (volatility < x8ad2147f700fd751) {
+                            volatility = 0.0D / 1.0d;
+                        }
+                        result = volatility;
+
+                        break;
+                    case 8:
+
+                        do {
+
+                            volatility = ((upper + lower)) / (2.0D);
+                            if (x93beb3719edc90c2(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility) > priceTolerance) {
+                                upper = ((upper + lower)) / (2.0D);
+                            } else {
+                                lower = ((upper + lower)) / (2.0D);
+                            }
+
+                        } while ((upper - lower) > x8ad2147f700fd751);
+                        volatility = ((upper + lower)) / (2.0D);
+
+                        if (volatility < x8ad2147f700fd751) {
+                            volatility = 0.0D / 1.0d;
+                        }
+                        result = volatility;
+                        break;
+                    default:
+
+                        x27c9cbdeff4fb450 = 6010;
+                        errorStr = errorStr + " Invalid input parameter(s).";
+                        result = -999.0D;
+                        delta = -999.0D;
+
+                        break;
+                }
+            }
+            // Every path through this method, including validation failure, ends in exactly one
+            // callback carrying the message and code.
+            doneArgs = new DoneEventArgs(errorStr, x27c9cbdeff4fb450);
+            try {
+                // Exceptions thrown by the subscriber are swallowed, so a faulty handler cannot
+                // turn a finished calculation into an error.
+                c.Invoke(this, doneArgs);
+            } catch (System.Exception) {
+                // DONT THROW ERRORS IN THIS SECTION OF CODE
+            }
+
+        }
+
+        /// <summary>
+        /// Returns -999 when |volatility| is below 1e-12, because the approximation is not
+        /// evaluated at essentially zero volatility.
+        /// </summary>
+        private double ComputeApproximation(double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double yieldRate, int k,
+                double carry, double volatility) {
+            const double minimumVolatility = 1e-12;
+
+            double approximation;
+
+            if (System.Math.Abs(volatility) < minimumVolatility) {
+                // Unknown problem
+                return -999;
+            }
+
+            // Approx
+            approximation = x44ae6d62f0a9c901(k, interestRate, yieldRate, carry);
+
+            approximation = xb65e09653fdcec4f(strikePrice, underlyingPrice, interestRate - approximation,
+            timeToExpiry, yieldRate, volatility, -approximation);
+
+            return approximation;
+        }
+        /// <summary>
+        /// Rate sensitivity. The rate is floored at 1e-12 before use, so a zero or negative rate is
+        /// priced as 1e-12. When dummy_d is 0, the results use both d terms. Otherwise only the bb
+        /// term is used.
+        /// </summary>
+        private void ComputeRho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double carry, double timeToExpiry,
+        double yieldRate, double volatility, ref double callValue, ref double putValue) {
+            double bb = 0;
+            double dd;
+            double d2;
+            double d = 0;
+            double nd1;
+            double nd2;
+            double Nnd1;
+            double Nnd2;
+            double dummy_d = 0;
+            double eps = Convert.ToDouble(0.000000000001);
+
+            if (interestRate < eps)
+                interestRate = eps;
+
+            x749c05d406ff7c88(optionType, underlyingPrice, strikePrice, interestRate, carry, timeToExpiry, yieldRate, volatility, ref d, ref bb, ref dummy_d);
+            nd1 = x97d15d34570907b7(bb);
+            nd2 = x97d15d34570907b7(-bb);
+
+            if (dummy_d == 0) {
+                dd = x97d15d34570907b7(d);
+                d2 = x97d15d34570907b7(-d);
+
+                // Every term here discounts by the same factor, exp(-r*T). With r = 0.05 and T =
+                // 0.5, that factor is about 0.9753.
+                Nnd1 = underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * dd - strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nd1;
+                Nnd2 = strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nd2 - underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * d2;
+                callValue = -timeToExpiry * Nnd1;
+                putValue = -timeToExpiry * Nnd2;
+            } else {
+
+                callValue = strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nd1;
+                putValue = -strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nd2;
+            }
+        }
+        /// <summary>
+        /// Same calculation as ComputeRho, but the time comes from separate day counts. Only the
+        /// collection time t_collection scales and discounts the result. For example, 30 / 365
+        /// gives 0.0822.
+        /// </summary>
+        private void ComputeRhoSplitTimes(int optionType, double underlyingPrice, double strikePrice, double interestRate, double collectionDays, double collectionDayBase,
+        double outlayDays, double outlayDayBase, double yieldRate, double volatility, ref double callValue, ref double putValue) {
+
+            double bb = 0;
+            double dd;
+            double d = 0;
+            double nd1;
+            double Nnd1;
+            double nd2;
+            double Nnd2;
+            double dummy_d = 0;
+            double eps = Convert.ToDouble(0.000000000001);
+
+            if (interestRate < eps)
+                interestRate = eps;
+
+            double t_collection = collectionDays / collectionDayBase;
+            // t_outlay is calculated but not used in the formulas below. The outlay day count
+            // affects the result only through the call that computes d and bb.
+            double t_outlay = outlayDays / outlayDayBase;
+            xc264305f80578a17(optionType, underlyingPrice, strikePrice, interestRate, collectionDays, collectionDayBase, outlayDays, outlayDayBase, yieldRate, volatility, ref d, ref bb, ref dummy_d);
+            nd1 = x97d15d34570907b7(bb);
+            nd2 = x97d15d34570907b7(-bb);
+
+            if (dummy_d == 0) {
+                dd = x97d15d34570907b7(d);
+                double d2 = x97d15d34570907b7(-d);
+
+                Nnd1 = underlyingPrice * System.Math.Exp(-interestRate * t_collection) * dd - strikePrice * System.Math.Exp(-interestRate * t_collection) * nd1;
+                Nnd2 = strikePrice * System.Math.Exp(
+                            -interestRate * t_collection) * nd2
+                        - underlyingPrice * System.Math.Exp(-interestRate * t_collection) * d2;
+                callValue = -t_collection * Nnd1;
+                putValue = -t_collection * Nnd2;
+            } else {
+
+                callValue = strikePrice * t_collection * System.Math.Exp(-interestRate * t_collection) * nd1;
+                putValue = -strikePrice * t_collection * System.Math.Exp(-interestRate * t_collection) * nd2;
+            }
+
+        }
+
+        /// <summary>
+        /// Each column is sorted and ranked on its own. The shared buffers are reused column by
+        /// column, so a column's ranks must be copied out before the next column is read.
+        /// </summary>
+        private void RankData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
+
+            long rowCount = source.GetLength(0);
+            long columnCount = source.GetLength(1);
+
+            double[] columnValues = new double[rowCount];
+            long[] columnRanks = new long[rowCount];
+
+            for (long column = 0L; column <= columnCount - 1; column++) {
+                // This call runs once per column and once per element in the vector form, so it is
+                // the point where a long sort can be stopped.
+                xc5d21e9d4b2b1e62();
+                x03d23fb93d94ffee(ref source, ref columnValues, rowCount, columnCount, column);
+                xb90458d18c790486(ref columnValues, ref columnRanks, rowCount, sortOrder);
+                x572e89e022426c75(ref columnValues, ref sortedValues, rowCount, columnCount, column);
+                long row = 0L;
+                while (row < rowCount) {
+                    // Ranks are stored as doubles in the output even though they are computed as
+                    // long.
+                    sortedRanks[(int)row, (int)column] = columnRanks[row];
+                    row = row + 1;
+                }
+            }
+        }
+
+
+
+        /// <summary>
+        /// The ranking call may reorder source in place through ref. Values are copied out only
+        /// after that call, so the copy holds the sorted order.
+        /// </summary>
+        private void RankData(ref double[] source, ref double[] sortedValues, ref double[] sortedRanks, int sortOrder) {
+
+            long index;
+            long rowCount = source.GetLength(0);
+            long[] ranks = new long[rowCount];
+
+            xb90458d18c790486(ref source, ref ranks, rowCount, sortOrder);
+
+            for (index = 0L; index <= rowCount - 1; index++) {
+                xc5d21e9d4b2b1e62();
+                sortedValues[(int)index] = source[(int)index];
+            }
+
+            for (index = 0L; index <= rowCount - 1; index++) {
+                xc5d21e9d4b2b1e62();
+                sortedRanks[(int)index] = ranks[index];
+            }
+
+        }
+
+        /// <summary>
+        /// Variant in which the caller supplies the scratch buffers and dimensions. Each buffer
+        /// must hold at least rowCount elements.
+        /// </summary>
+        private void RankData(ref double[,] source, ref double[,] sortedValues,
+
+        ref double[,] sortedRanks, ref double[] columnValues, ref long[] columnRanks, long rowCount,
+        long columnCount, short sortOrder) {
+
+            // the number of rows and columns of the input matrix
+            // was determined in the calling procedure
+            for (long column = 0L; column <= columnCount - 1; column++) {
+                // collect the corresponding values in each column
+                xc5d21e9d4b2b1e62();
+                x03d23fb93d94ffee(ref source, ref columnValues, rowCount, columnCount, column);
+                // now find the incremented ranking values in each row for the current column
+                xb90458d18c790486(ref columnValues, ref columnRanks, rowCount, sortOrder);
+                // store values into a temp variable
+                x572e89e022426c75(ref columnValues, ref sortedValues, rowCount, columnCount, column);
+                long row = 0L;
+
+                // make the ranking value the result
+                while (row < rowCount) {
+                    sortedRanks[(int)row, (int)column] = columnRanks[row];
+                    // increment
+                    row = row + 1;
+                }
+            }
+        }
+    }
+    #endregion
+}
+
+namespace OptionsNet {
+    #region DoneEventArgs
+
+    public sealed class DoneEventArgs: System.EventArgs {
+        public readonly int ErrorCode;
+        public readonly string Message;
+
+        /// <summary>
+        /// The message comes first and the code second, which is the reverse of the field order.
+        /// </summary>
+        public DoneEventArgs(string Message, int ErrorCode) {
+            this.Message = Message;
+            this.ErrorCode = ErrorCode;
+        }
+    }
+    #endregion
+    #region OptionsNETException
+    public sealed class OptionsNETException: System.ApplicationException {
+        public OptionsNETException(string Message): base(Message) {
+        }
+
+    }
+    #endregion
+    #region ZenrilinUserException
+
+    /// <summary>
+    /// Used only to signal a user interrupt. The workers map it to code 9000.
+    /// </summary>
+    internal sealed class ZenrilinUserException: System.ApplicationException {
+
+        public ZenrilinUserException() {
+        }
+
+        public ZenrilinUserException(String str): base(str) {
+        }
+
+        /// <summary>
+        /// Returns only the message, without the type name or stack trace.
+        /// </summary>
+        public override string ToString() {
+            return Message;
+        }
+    }
+    #endregion
+    #region DoneHandler
+    /// <summary>
+    /// Completion callback. The first argument is the component that raised it.
+    /// </summary>
+    public delegate void DoneHandler(object OptionsNET, DoneEventArgs DoneInformation);
+    #endregion
+}

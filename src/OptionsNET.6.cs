@@ -1,0 +1,921 @@
+using System;
+using System.ComponentModel;
+
+namespace OptionsNet
+{
+    public sealed partial class OptionsNET : Component
+    {
+        /// <summary>
+        /// Values an American call on an asset paying one known cash dividend before expiry
+        /// with the Roll-Geske-Whaley model.
+        /// </summary>
+        /// <param name="assetPrice">Price of the asset underlying the option</param>
+        /// <param name="exercisePrice">Exercise price of the option</param>
+        /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="timeToMaturity">Time remaining for the option to expire</param>
+        /// <param name="dividend">Cash dividend paid before expiry</param>
+        /// <param name="timeToDividend">Time until the dividend is paid</param>
+        /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
+        /// <returns>Value of the call option</returns>
+        private double RollGeskeWhaley(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility)
+        {
+            // Doubling the trial price stops once it reaches this cap; past it the
+            // dividend-adjusted European value is returned instead.
+            double upperLimit = 1e+08;
+            // Bisection stops once the exercise condition is met within this amount, or the price
+            // bracket is narrower than it.
+            double tolerance = 0.00001;
+            // Asset price less the present value of the dividend, discounted from the dividend
+            // date. For example, price 100, dividend 2, rate 0.05 and 0.25 years to the dividend
+            // give about 100 - 2 * 0.98758 = 98.025.
+            var adjustedPrice = assetPrice - dividend * Math.Exp(-riskFreeRate * timeToDividend);
+            var remainingTime = timeToMaturity - timeToDividend;
+            // This is the drift of d1 with no cash flow yield, r + sigma^2 / 2.
+            var drift = riskFreeRate + volatility * volatility / 2d;
+            var volatilityToMaturity = volatility * Math.Sqrt(timeToMaturity);
+            var volatilityToDividend = volatility * Math.Sqrt(timeToDividend);
+            // If the dividend is no larger than the interest earned on the exercise price after
+            // the dividend date, exercising just before the dividend never pays. The call is then
+            // valued as European on the adjusted price over the full term.
+            if (dividend <= exercisePrice * (1d - Math.Exp(-riskFreeRate * remainingTime)))
+            {
+                return xa4be07b238c15156(1, adjustedPrice, exercisePrice, riskFreeRate, 0d, timeToMaturity, 0d, volatility);
+            }
+            else
+            {
+                // The call left after the dividend date is valued over the remaining time.
+                // Exercise pays when the asset price is high enough that this value falls below S
+                // - X + D.
+                var callValue = xa4be07b238c15156(1, assetPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                var upperPrice = assetPrice;
+                // While c(S) - S - D + X is positive, exercise does not yet pay at S. Doubling S
+                // brackets the critical price from above.
+                while (callValue - upperPrice - dividend + exercisePrice > 0d && upperPrice < upperLimit)
+                {
+                    upperPrice *= 2d;
+                    callValue = xa4be07b238c15156(1, upperPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                }
+                // If no crossing was found below the cap, the European value on the adjusted price
+                // is used.
+                if (upperPrice > upperLimit)
+                {
+                    return xa4be07b238c15156(1, adjustedPrice, exercisePrice, riskFreeRate, 0d, timeToMaturity, 0d, volatility);
+                }
+                else
+                {
+                    // The root lies in [0, upperPrice]. The last doubling step either crossed zero
+                    // or this is the first trial at assetPrice.
+                    var lowerPrice = 0d;
+                    var criticalPrice = 0.5 * upperPrice;
+                    callValue = xa4be07b238c15156(1, criticalPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                    // Each step halves the bracket. The loop ends on a small residual or a narrow
+                    // bracket, whichever comes first.
+                    while (Math.Abs(callValue - criticalPrice - dividend + exercisePrice) > tolerance && upperPrice - lowerPrice > tolerance)
+                    {
+                        // A negative residual means exercise pays at criticalPrice, so the root
+                        // lies below it.
+                        if (callValue - criticalPrice - dividend + exercisePrice < 0d)
+                        {
+                            upperPrice = criticalPrice;
+                        }
+                        else
+                        {
+                            lowerPrice = criticalPrice;
+                        }
+                        criticalPrice = 0.5 * (upperPrice + lowerPrice);
+                        callValue = xa4be07b238c15156(1, criticalPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                    }
+                    // These d1 and d2 use the adjusted price to expiry; the dividend-date pair
+                    // below uses the critical price.
+                    var d1ToMaturity = (Math.Log(adjustedPrice / exercisePrice) + drift * timeToMaturity) / volatilityToMaturity;
+                    var d2ToMaturity = d1ToMaturity - volatilityToMaturity;
+                    var d1ToDividend = (Math.Log(adjustedPrice / criticalPrice) + drift * timeToDividend) / volatilityToDividend;
+                    var d2ToDividend = d1ToDividend - volatilityToDividend;
+                    // The correlation -sqrt(t / T) links the two exercise dates. For example, t =
+                    // 0.25 and T = 1 give -0.5. The terms combine the value of early exercise at
+                    // the dividend date with the value of holding to expiry.
+                    return adjustedPrice * x97d15d34570907b7(d1ToDividend) + adjustedPrice * xa787d66a0bb2dd18(d1ToMaturity, -d1ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - exercisePrice * Math.Exp(-riskFreeRate * timeToMaturity) * xa787d66a0bb2dd18(d2ToMaturity, -d2ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - (exercisePrice - dividend) * Math.Exp(-riskFreeRate * timeToDividend) * x97d15d34570907b7(d2ToDividend);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Computes, by central differences in the time to maturity, the theta of the option
+        /// value and the matching time derivative of its companion measure.
+        /// </summary>
+        /// <param name="assetPrice">Price of the asset underlying the option</param>
+        /// <param name="exercisePrice">Exercise price of the option</param>
+        /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="timeToMaturity">Time remaining for the option to expire</param>
+        /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
+        /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
+        /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
+        /// <param name="theta">Computed theta of the option value</param>
+        /// <param name="companionTheta">Computed time derivative of the companion measure</param>
+        private void NumericThetas(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double theta, ref double companionTheta)
+        {
+            // Theta is the negative of the time derivative. Each one-sided slope uses a 1%
+            // relative step in the time to maturity.
+            var baseValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            // The step scales with the time to maturity. For example, T = 0.5 gives steps of 0.005
+            // either way. T must be nonzero, or both steps are zero and the quotients are NaN.
+            var shiftedTime = 1.01 * timeToMaturity;
+            var upSlope = (x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
+            shiftedTime = 0.99 * timeToMaturity;
+            var shiftedValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
+            var downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
+            // Averaging the forward and backward slopes gives the central difference. Its sign is
+            // flipped so that theta measures value lost as time passes.
+            theta = -(upSlope + downSlope) / 2d;
+            // The same 1% central difference is taken on the second measure, reusing the local
+            // variables.
+            baseValue = x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedTime = 1.01 * timeToMaturity;
+            upSlope = (x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
+            shiftedTime = 0.99 * timeToMaturity;
+            shiftedValue = x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
+            downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
+            companionTheta = -(upSlope + downSlope) / 2d;
+        }
+
+        /// <summary>
+        /// Computes the vega of the option value by central differences in the volatility.
+        /// </summary>
+        /// <param name="assetPrice">Price of the asset underlying the option</param>
+        /// <param name="exercisePrice">Exercise price of the option</param>
+        /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="timeToMaturity">Time remaining for the option to expire</param>
+        /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
+        /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
+        /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
+        /// <param name="vega">Computed vega</param>
+        private void NumericVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double vega)
+        {
+            // Vega uses 1% relative steps in volatility on each side. A volatility of zero makes
+            // both denominators zero.
+            var baseValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var shiftedVolatility = 1.01 * volatility;
+            var shiftedValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
+            // The numerator and denominator are both negated, so this is still the forward slope.
+            var upSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
+            shiftedVolatility = 0.99 * volatility;
+            shiftedValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
+            var downSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
+            // This is the mean of the forward and backward slopes. No sign flip is applied, unlike
+            // theta.
+            vega = (upSlope + downSlope) / 2d;
+        }
+
+        /// <summary>
+        /// Taking the mutex and releasing it at once blocks until any current holder lets go,
+        /// without keeping it.
+        /// </summary>
+        private void WaitForLock()
+        {
+            x92e17860dbaa55e3.WaitOne();
+            x92e17860dbaa55e3.ReleaseMutex();
+        }
+
+        /// <summary>
+        /// The length comes from source, so result must be at least as long. Entries beyond that
+        /// length are left unchanged.
+        /// </summary>
+        private void ScaleArray(ref double[] result, ref double[] source, double factor)
+        {
+            var length = source.GetLength(0);
+            for (int index = 0; index < length; index++)
+            {
+                // Called once per element, before each write.
+                xc5d21e9d4b2b1e62();
+                result[index] = factor * source[index];
+            }
+        }
+
+        /// <summary>
+        /// Runs the implied volatility skew computation on the current inputs and records any error.
+        /// </summary>
+        private void ComputeImpliedVolatilitySkew()
+        {
+            // The error code is cleared before the run so that a successful run reports 0.
+            xab73f87053762107();
+            x27c9cbdeff4fb450 = 0;
+            try
+            {
+                x79d3d44b032d0f27(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, xf71dad5677518ff5, x69e8a92a28d764ba, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+            }
+            catch (ZenrilinUserException)
+            {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = x57232dfe9e110a18;
+            }
+            catch
+            {
+                x27c9cbdeff4fb450 = 6016;
+                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+            }
+            // Runs on both the success and the error paths.
+            x5fef72a8e39bbd07();
+        }
+
+        /// <summary>
+        /// Runs the implied volatility skew surface computation on the current inputs and records any error.
+        /// </summary>
+        private void ComputeVolatilitySurface()
+        {
+            xab73f87053762107();
+            x27c9cbdeff4fb450 = 0;
+            // The grids have one more row and column than the step count, one for each node
+            // including both ends.
+            int size = x98cbbc511a56790f + 1;
+            var firstGrid = new double[size, size];
+            var secondGrid = new double[size, size];
+            var thirdGrid = new double[size, size];
+            try
+            {
+                x11d6de705436e60b(firstGrid, secondGrid, thirdGrid, x71b62cd0179d9059, x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, xaa40c31183a3e930, xbee15acf00def45c, xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x98cbbc511a56790f, x572b66695f736cba, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x32a7d1a33cda7fac, x8d3b65d028ff3f8d);
+            }
+            catch (ZenrilinUserException)
+            {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = x57232dfe9e110a18;
+            }
+            catch
+            {
+                x27c9cbdeff4fb450 = 6016;
+                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+            }
+            x5fef72a8e39bbd07();
+        }
+
+        /// <summary>
+        /// Computes the annualized historical volatility of every column of the stored price matrix.
+        /// </summary>
+        private void ComputeHistoricalVolatilities()
+        {
+            // Any exception is swallowed here. No error code or message is recorded, and the error
+            // code is not cleared first.
+            xab73f87053762107();
+            try
+            {
+                HistoricalVolatility(ref x003743b0ae799b7d, ref x22025a758ba39c42, x3fe07aa28d0c5e5c);
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Throws, with error code 3035, only when there are more than two columns and more than
+        /// one row. A single row with many columns passes. Otherwise it returns 0.
+        /// </summary>
+        private int CheckVectorCount(string message, long rowCount, long columnCount)
+        {
+            var errorCode = 0;
+            if (columnCount > 2L && rowCount > 1L)
+            {
+                errorCode = 3035;
+                x27c9cbdeff4fb450 = errorCode;
+                throw new OptionsNETException(message + " No more than 2 vectors (columns) of data can be input.");
+            }
+            return errorCode;
+        }
+
+        /// <summary>
+        /// Returns the cost of carry of the underlying for the selected market.
+        /// </summary>
+        /// <param name="Mode">0 for an index, 1 for a commodity, 2 for a futures contract, 3 for a currency</param>
+        /// <param name="RiskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="StorageCostQ">Storage costs as a percentage of the spot price of the underlying (Mode 1)</param>
+        /// <param name="ForeignRiskFreeRate">Risk free interest rate of the foreign currency (Mode 3)</param>
+        /// <returns>Cost of carry of the underlying</returns>
+        private double CostOfCarry(int Mode, double RiskFreeRate, double StorageCostQ, double ForeignRiskFreeRate)
+        {
+            // Any mode outside 0 to 3 falls through to the foreign exchange branch and gets a
+            // carry of 0.
+            var carryCost = 0d;
+            if (Mode == 0)
+            {
+                return RiskFreeRate;
+            }
+            else if (Mode == 1)
+            {
+                return RiskFreeRate - StorageCostQ;
+            }
+            else if (Mode == 2)
+            {
+                // A futures contract has zero cost of carry.
+                return 0d;
+            }
+            else
+            {
+                //Foreign Exchange
+                if (Mode == 3)
+                {
+                    // For a currency, the carry is the domestic rate less the foreign rate.
+                    carryCost = RiskFreeRate - ForeignRiskFreeRate;
+                }
+                return carryCost;
+            }
+        }
+
+        /// <summary>
+        /// Computes the vega of the generalized option model by central differences in the volatility.
+        /// Returns -999 when the volatility is practically zero.
+        /// </summary>
+        /// <param name="assetPrice">Price of the asset underlying the option</param>
+        /// <param name="exercisePrice">Exercise price of the option</param>
+        /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="timeToMaturity">Time remaining for the option to expire</param>
+        /// <param name="storageCost">Storage cost of the underlying</param>
+        /// <param name="carryMode">Market whose cost of carry is used</param>
+        /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
+        /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
+        /// <param name="vega">Computed vega</param>
+        private void GeneralizedVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double vega)
+        {
+            // Below this magnitude the value is treated as zero volatility, and -999 is returned
+            // as a marker instead of a derivative.
+            var minimumVolatility = 0.000000000001;
+            if (Math.Abs(volatility) < minimumVolatility)
+            {
+                vega = -999;
+            }
+            else
+            {
+                var baseValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var shiftedVolatility = 1.01 * volatility;
+                var shiftedValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
+                // The numerator and denominator are both negated, so this is the forward slope
+                // over a 1% step.
+                var upSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
+                shiftedVolatility = 0.99 * volatility;
+                shiftedValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
+                var downSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
+                vega = (upSlope + downSlope) / 2d;
+            }
+        }
+
+        private double IntrinsicPutValue(double assetPrice, double exercisePrice)
+        {
+            if ((assetPrice < exercisePrice))
+            {
+                return (exercisePrice - assetPrice);
+            }
+            else
+                return 0d;
+        }
+
+        /// <summary>
+        /// Computes the gamma of the generalized option model by central differences in the asset price.
+        /// Returns -999 when the volatility is practically zero.
+        /// </summary>
+        /// <param name="assetPrice">Price of the asset underlying the option</param>
+        /// <param name="exercisePrice">Exercise price of the option</param>
+        /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="timeToMaturity">Time remaining for the option to expire</param>
+        /// <param name="storageCost">Storage cost of the underlying</param>
+        /// <param name="carryMode">Market whose cost of carry is used</param>
+        /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
+        /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
+        /// <param name="gamma">Computed gamma</param>
+        private void GeneralizedGamma(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double gamma)
+        {
+            var minimumVolatility = 0.000000000001;
+            if (Math.Abs(volatility) < minimumVolatility)
+            {
+                gamma = -999;
+            }
+            else
+            {
+                var baseValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                // Price steps are 1% of the asset price each side. An asset price of zero makes
+                // stepProduct zero.
+                var upperPrice = 1.01 * assetPrice;
+                var upperValue = x66ca4efe543d6c86(upperPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var lowerPrice = 0.99 * assetPrice;
+                var lowerValue = x66ca4efe543d6c86(lowerPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                // With equal steps h = 0.01 * S this is h^2. For example, S = 100 gives h = 1 and
+                // a divisor of 1.
+                var stepProduct = (upperPrice - assetPrice) * (assetPrice - lowerPrice);
+                // Second central difference: (V(S+h) - 2V(S) + V(S-h)) / h^2.
+                gamma = (upperValue - 2d * baseValue + lowerValue) / stepProduct;
+            }
+        }
+
+        /// <summary>
+        /// This is a recursive quicksort that leaves values in descending order. Each swap moves
+        /// the matching entry of indices too, so indices records where each sorted value came from.
+        /// </summary>
+        private void SortDescending(long first, long last, ref double[] values, ref long[] indices)
+        {
+            var left = first;
+            var right = last;
+            // The sum is cast to Int32 before halving. first + last must fit in an int.
+            double pivot = values[(Int32)(first + last) / 2];
+            do
+            {
+                xc5d21e9d4b2b1e62();
+                // Scans stop on values equal to the pivot from either side. Equal keys are then
+                // swapped, which keeps the partition balanced when there are many duplicates.
+                while (values[(Int32)left] > pivot && left < last)
+                {
+                    left++;
+                }
+                while (pivot > values[(Int32)right] && right > first)
+                {
+                    right--;
+                }
+                // When the pointers meet on the same element it is not swapped, but both pointers
+                // still step past it.
+                if (!(left > right))
+                {
+                    if (left < right)
+                    {
+                        xd22d269cae4d593f(ref values[(Int32)left], ref values[(Int32)right], ref indices[(Int32)left], ref indices[(Int32)right]);
+                    }
+                    left++;
+                    right--;
+                }
+            }
+            while (!(left > right));
+            // Each side is sorted only if it holds more than one element.
+            if (first < right)
+            {
+                SortDescending(first, right, ref values, ref indices);
+            }
+            if (left < last)
+            {
+                SortDescending(left, last, ref values, ref indices);
+            }
+        }
+
+        /// <summary>
+        /// Returns 0 when the sizes match. Otherwise it records error code 3031 and throws.
+        /// </summary>
+        private int CheckSameSize(string message, long size, long expectedSize)
+        {
+            var errorCode = 0;
+            if (size == expectedSize)
+            {
+                return errorCode;
+            }
+            else
+            {
+                errorCode = 3031;
+                x27c9cbdeff4fb450 = errorCode;
+                if (x27c9cbdeff4fb450 == 0)
+                {
+                    message = "No Error ";
+                }
+                else
+                {
+                    message = "";
+                }
+                throw new OptionsNETException(message + " Input arrays must be the same size.");
+            }
+        }
+
+        /// <summary>
+        /// Runs the data series computation on the stored array and records any error.
+        /// </summary>
+        private void ProcessDataSeries()
+        {
+            xab73f87053762107();
+            try
+            {
+                // Exceptions of this type record code 9000. Any other exception records 7001.
+                x9a5485e33e22f772(ref xa5234e8d25efb80e, xf8f703854555c387, x526703d92e955153);
+            }
+            catch (ZenrilinUserException)
+            {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = x57232dfe9e110a18;
+            }
+            catch
+            {
+                x27c9cbdeff4fb450 = 7001;
+                x44309cddc50f860a = x2262cb510bff0c14;
+            }
+            x5fef72a8e39bbd07();
+        }
+
+        /// <summary>
+        /// Solves, by bisection, the volatilities at which two pricing functions match the
+        /// given target prices for every element of the input array.
+        /// Results below 1e-06 are set to zero.
+        /// </summary>
+        private void ImpliedVolatilitiesByBisection(double leadingInput, ref double[] variedInputs, double input3, double input4, double input5, double input6, double input7, double input8, double[] firstTargetPrices, double[] secondTargetPrices, int iterationLimit, double[] firstVolatilities, double[] secondVolatilities, long count)
+        {
+            // Each element runs its own bisection between 0 and the stored upper bound. The price
+            // must rise with volatility for the halving rule to hold.
+            double volatility = 0;
+            var computeSecond = 1;
+            for (var index = 0L; index < count; index++)
+            {
+                var upper = x2fd6262477e10ed5;
+                var lower = 0d;
+                var iterations = 0;
+                bool continueFirst;
+                do
+                {
+                    // Each pass halves the bracket. For example, a starting width of 2 reaches
+                    // 1e-6 after 21 passes, unless iterationLimit or EndThread stops it sooner.
+                    volatility = (upper + lower) / 2;
+                    // A model price above the target means the volatility is too high, so the
+                    // upper bound moves down.
+                    if (xba485d7708c9b291(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > firstTargetPrices[(Int32)index])
+                    {
+                        upper = (upper + lower) / 2;
+                    }
+                    else
+                    {
+                        lower = (upper + lower) / 2;
+                    }
+                    iterations = iterations + 1;
+                    continueFirst = upper - lower > 0.000001 && !(EndThread || iterations >= iterationLimit);
+                }
+                while (continueFirst);
+                // The result is the midpoint of the final bracket. If the loop stopped early this
+                // is the best estimate so far, not a converged value.
+                volatility = (upper + lower) / 2;
+                // Results that end up within the tolerance of zero are reported as exactly zero.
+                if ((volatility < 0.000001))
+                {
+                    volatility = 0d;
+                }
+                firstVolatilities[(Int32)index] = volatility;
+                // The second target is solved by the same bisection, using the other pricing
+                // function and its own targets.
+                if ((computeSecond == 1))
+                {
+                    upper = x2fd6262477e10ed5;
+                    lower = 0d;
+                    iterations = 0;
+                    bool continueSecond;
+                    do
+                    {
+                        volatility = (upper + lower) / 2;
+                        if (x642de7fe04951c5d(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > secondTargetPrices[(Int32)index])
+                        {
+                            upper = (upper + lower) / 2;
+                        }
+                        else
+                        {
+                            lower = (upper + lower) / 2;
+                        }
+                        iterations = iterations + 1;
+                        continueSecond = upper - lower > 0.000001 && !(EndThread || iterations >= iterationLimit);
+                    }
+                    while (continueSecond);
+                    volatility = (upper + lower) / 2;
+                    if ((volatility < 0.000001))
+                    {
+                        volatility = 0d;
+                    }
+                    secondVolatilities[(Int32)index] = volatility;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The length comes from source, so destination must be at least as long.
+        /// </summary>
+        private void CopyArray(ref double[] source, ref double[] destination)
+        {
+            var length = source.GetLength(0);
+            for (int index = 0; index < length; index++)
+            {
+                destination[index] = source[index];
+            }
+        }
+
+        /// <summary>
+        /// Computes the theta of the Roll-Geske-Whaley value by central differences in the time to maturity.
+        /// </summary>
+        /// <param name="assetPrice">Price of the asset underlying the option</param>
+        /// <param name="exercisePrice">Exercise price of the option</param>
+        /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="timeToMaturity">Time remaining for the option to expire</param>
+        /// <param name="dividend">Cash dividend paid before expiry</param>
+        /// <param name="timeToDividend">Time until the dividend is paid</param>
+        /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
+        /// <param name="theta">Computed theta</param>
+        private void RollGeskeWhaleyTheta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility, ref double theta)
+        {
+            // Uses 1% relative steps in the time to maturity. Both shifted times keep the same
+            // dividend date, so timeToDividend should stay below 0.99 * timeToMaturity.
+            var baseValue = RollGeskeWhaley(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividend, timeToDividend, volatility);
+            var shiftedTime = 1.01 * timeToMaturity;
+            var upSlope = (RollGeskeWhaley(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility) - baseValue) / (shiftedTime - timeToMaturity);
+            shiftedTime = 0.99 * timeToMaturity;
+            var shiftedValue = RollGeskeWhaley(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility);
+            var downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
+            // Negated central difference, so a value that decays with time gives positive theta.
+            theta = -(upSlope + downSlope) / 2d;
+        }
+
+        private void SetMatrixColumn(ref double[] column, ref double[,] matrix, long rowCount, long columnCount, long columnIndex)
+        {
+            long row = 0;
+            // Copies rowCount entries into column columnIndex. Both column and the matrix must
+            // have at least rowCount rows.
+            while (row < rowCount)
+            {
+                matrix[(Int32)row, (Int32)columnIndex] = column[(Int32)row];
+                row++;
+            }
+        }
+
+
+        private int ValidateRowCount(string message, long rowCount)
+        {
+            return 0;
+        }
+
+
+        private void Swap(ref double first, ref double second)
+        {
+            var temporary = first;
+            first = second;
+            second = temporary;
+        }
+
+        /// <summary>
+        /// Each column is one price series and row 0 is the oldest. Returns are log price ratios of
+        /// consecutive rows. Every price must be positive, or Math.Log gives NaN or infinity.
+        /// </summary>
+        private void HistoricalVolatility(ref double[,] prices, ref double[] volatilities, int periodsPerYear)
+        {
+            var tolerance = 0.000000001;
+            var rowCount = prices.GetLength(0);
+            var columnCount = prices.GetLength(1);
+            for (Int32 column = 0; column < columnCount; column++)
+            {
+                double meanReturn = 0;
+                var row = 1;
+                while (row < rowCount)
+                {
+                    // Stopping mid-way leaves this and later columns of volatilities unchanged.
+                    if (EndThread)
+                    {
+                        return;
+                    }
+                    meanReturn = meanReturn + (Math.Log(prices[(Int32)row, (Int32)column]) - Math.Log(prices[(Int32)row - 1, (Int32)column]));
+                    row = row + 1;
+                }
+                // A near-zero sum is snapped to 0. Otherwise it is averaged over the rowCount - 1
+                // returns.
+                if (Math.Abs(meanReturn) < tolerance)
+                {
+                    meanReturn = 0;
+                }
+                else
+                {
+                    meanReturn = meanReturn / (rowCount - 1);
+                }
+                double sumOfSquares = 0;
+                row = 1;
+                while (row < rowCount)
+                {
+                    if (EndThread)
+                    {
+                        return;
+                    }
+                    var deviation = Math.Log(prices[(Int32)row, (Int32)column]) - Math.Log(prices[(Int32)row - 1, (Int32)column]) - meanReturn;
+                    sumOfSquares = sumOfSquares + deviation * deviation;
+                    row = row + 1;
+                }
+                // With one return, its deviation from the mean is zero, so the snap to zero avoids
+                // dividing by rowCount - 2 = 0.
+                if (Math.Abs(sumOfSquares) < tolerance)
+                {
+                    sumOfSquares = 0;
+                }
+                else
+                {
+                    // The sample variance divides by the number of returns less one, which is
+                    // rowCount - 2.
+                    sumOfSquares = sumOfSquares / (rowCount - 2);
+                }
+                double periodVolatility = Math.Sqrt(sumOfSquares);
+                // Scaled by the square root of the periods per year. For example, a daily standard
+                // deviation of 0.01 with 252 periods gives about 0.1587.
+                volatilities[(Int32)column] = periodVolatility * Math.Sqrt(periodsPerYear);
+            }
+        }
+
+
+        /// <summary>
+        /// Computes, by central differences in the asset price, the delta of the option value
+        /// and the matching price derivative of its companion measure.
+        /// </summary>
+        /// <param name="assetPrice">Price of the asset underlying the option</param>
+        /// <param name="exercisePrice">Exercise price of the option</param>
+        /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
+        /// <param name="timeToMaturity">Time remaining for the option to expire</param>
+        /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
+        /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
+        /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
+        /// <param name="delta">Computed delta of the option value</param>
+        /// <param name="companionDelta">Computed price derivative of the companion measure</param>
+
+        private void NumericDeltas(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double delta, ref double companionDelta)
+        {
+            // Delta uses 1% relative steps in the asset price on each side. An asset price of zero
+            // makes the denominators zero.
+            var baseValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var shiftedPrice = 1.01 * assetPrice;
+            var shiftedValue = x83adca1a3776201d(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            // The numerator and denominator are both negated, so this is the forward slope.
+            var upSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
+            shiftedPrice = 0.99 * assetPrice;
+            shiftedValue = x83adca1a3776201d(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var downSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
+            delta = (upSlope + downSlope) / 2d;
+            // The same central difference in price is taken on the second measure.
+            baseValue = x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedPrice = 1.01 * assetPrice;
+            shiftedValue = x14987b7120fe0a14(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            upSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
+            shiftedPrice = 0.99 * assetPrice;
+            shiftedValue = x14987b7120fe0a14(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            downSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
+            companionDelta = (upSlope + downSlope) / 2d;
+        }
+
+        /// <summary>
+        /// Solves the volatility of the stored inputs by bisection on the model's pricing error
+        /// and stores the result; records any error.
+        /// </summary>
+        private void SolveVolatilityByBisection()
+        {
+            xab73f87053762107();
+            var iterationCount = 0;
+            var pricingError = 0d;
+            var secondOutput = 0d;
+            // The grids hold one node more than the step count in each dimension.
+            int size = x98cbbc511a56790f + 1;
+            var firstGrid = new double[size, size];
+            var secondGrid = new double[size, size];
+            var thirdGrid = new double[size, size];
+            try
+            {
+                //Solve for volatility with the bisection method.
+                double gap;
+                int steps;
+                double upper = x2fd6262477e10ed5;
+                double lower = 0d;
+                // Above 50 steps, the search begins on a coarser grid and switches to the full
+                // count once the bracket narrows below 0.05.
+                if ((x98cbbc511a56790f > 50))
+                {
+                    steps = x3659c9a3b67226a6;
+                }
+                else
+                {
+                    steps = x98cbbc511a56790f;
+                }
+                bool continueSearch;
+                do
+                {
+                    // The trial volatility is written to the field before each model call, so the
+                    // model reads it.
+                    x282eefcbf8f6401b = (upper + lower) / 2;
+                    x227436f4598d0580(firstGrid, secondGrid, thirdGrid, x71b62cd0179d9059, x16d819009f0cd9a1, x4bbcd5fd30779fc1, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b, xf71dad5677518ff5, xbb86f2bfab73d171, steps, steps, x572b66695f736cba, ref pricingError, ref secondOutput);
+                    // A pricing error beyond the tolerance moves the upper bound down; otherwise
+                    // the lower bound moves up. This assumes such errors appear only above the
+                    // solution.
+                    if (Math.Abs(pricingError) > xa8126ffc17e71156)
+                    {
+                        upper = (upper + lower) / 2;
+                    }
+                    else
+                    {
+                        lower = (upper + lower) / 2;
+                    }
+                    gap = upper - lower;
+                    if (x98cbbc511a56790f > 50 && gap < 0.05)
+                    {
+                        steps = x98cbbc511a56790f;
+                    }
+                    iterationCount = iterationCount + 1;
+                    // Stops on a narrow bracket, on the iteration limit, or when EndThread is set.
+                    continueSearch = gap > x8ad2147f700fd751 && !(EndThread || iterationCount >= xe2fb6aad4d9bafcb);
+                }
+                while (continueSearch);
+                x282eefcbf8f6401b = (upper + lower) / 2;
+                // A result below the bracket tolerance is reported as zero.
+                if ((x282eefcbf8f6401b < x8ad2147f700fd751))
+                {
+                    x282eefcbf8f6401b = 0d;
+                }
+            }
+            catch (ZenrilinUserException)
+            {
+                x27c9cbdeff4fb450 = 9000;
+                x44309cddc50f860a = x57232dfe9e110a18;
+            }
+            catch
+            {
+                x27c9cbdeff4fb450 = 7001;
+                x44309cddc50f860a = x2262cb510bff0c14;
+            }
+            // Runs after both the success and the error paths.
+            firstGrid = new double[0, 0];
+            secondGrid = new double[0, 0];
+            thirdGrid = new double[0, 0];
+            firstGrid = null;
+            secondGrid = null;
+            thirdGrid = null;
+            x5fef72a8e39bbd07();
+        }
+
+        /// <summary>
+        /// Reads a delimited data file and counts its data rows and the number of values on the
+        /// first data row. Blank lines and lines starting with % are skipped.
+        ///  </summary>
+        ///  <param name="_MatRow"> Output number of rows. </param>
+        ///  <param name="_MatColumn"> Output number of columns. </param>
+        ///   <param name="_FileChoice">Input string of the exact name of the data file.</param>
+        ///   <param name="_DelimFlag">0 = Space, 1 = Comma, 2 = Tab. </param>
+        /// <returns>False when a data row holds a different number of values than the first one.</returns>
+        private bool ReadDataFileRetrieveRowColumn(ref int _MatRow, ref int _MatColumn, string _FileChoice, int _DelimFlag)
+        {
+            System.IO.StreamReader infile = default(System.IO.StreamReader);
+            int valuecount = 0;
+
+            int valuecount0 = 0;
+
+            string line;
+            string linetrim;
+            char delchar = ' ';
+
+            bool checkflag = true;
+            bool endfileflag = false;
+            // The file is opened read-only but shares read access, so other readers may hold it
+            // open at the same time.
+            infile = new System.IO.StreamReader(new System.IO.FileStream(_FileChoice, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read));
+            switch (_DelimFlag)
+            {
+                case 0:
+                    delchar = ' ';
+                    break;
+                case 1:
+                    delchar = ',';
+                    break;
+                case 2:
+                    delchar = '\t';
+                    break;
+                // Any unknown delimiter flag is treated as a comma.
+                default:
+                    delchar = ',';
+                    break;
+            }
+            int linecount = 0;
+            // This first loop looks for the first data line. Its field count becomes the reference
+            // column count.
+            while (!(endfileflag))
+            {
+                line = infile.ReadLine();
+                if ((line != null))
+                {
+                    linetrim = line.Trim();
+                    // The empty check comes first, so Substring(0, 1) always has a character to
+                    // read.
+                    if (linetrim != null && linetrim.CompareTo("") != 0 && linetrim.Substring(0, 1).CompareTo("%") != 0)
+                    {
+                        // Splitting on a single character keeps empty fields. With a space
+                        // delimiter, two spaces in a row count as an extra column.
+                        valuecount = linetrim.Split(delchar).GetLength(0);
+                        linecount = linecount + 1;
+                        endfileflag = true;
+                    }
+                }
+                else
+                {
+                    endfileflag = true;
+                }
+            }
+            // Every later data line is counted. A field count that differs from the first line
+            // sets the result to false, but counting goes on.
+            while ((line = infile.ReadLine()) != null)
+            {
+                linetrim = line.Trim();
+                if (linetrim != null && linetrim.CompareTo("") != 0 && linetrim.Substring(0, 1).CompareTo("%") != 0)
+                {
+                    valuecount0 = linetrim.Split(delchar).GetLength(0);
+                    if (!(valuecount == valuecount0))
+                        checkflag = false;
+                    linecount = linecount + 1;
+                }
+            }
+            infile.Close();
+            // A file with no data lines gives 0 rows and 0 columns and returns true.
+            _MatRow = linecount;
+            _MatColumn = valuecount;
+            return checkflag;
+        }
+
+    }
+
+}

@@ -1,0 +1,483 @@
+using System;
+
+namespace OptionsNet
+{
+	public sealed partial class OptionsNET : System.ComponentModel.Component
+	{
+		#region Methods
+
+		/// <summary>
+		/// Second difference with steps of 1% of the spot, divided by the product of the two steps.
+		/// For SPrice 100 the points are 101, 100 and 99, so DeltaS is 1 * 1 = 1.
+		/// </summary>
+		private void mExtrapolatePrice(double SPrice, double T, double X, double r, double b, double v, double Q, ref double Delta)
+		{
+			double FirstValue = x83adca1a3776201d(SPrice, T, X, r, b, v, Q);
+			double UpPrice = (1.0 + 0.01) * SPrice;
+			double SecondValue = x83adca1a3776201d(UpPrice, T, X, r, b, v, Q);
+			double DownPrice = (1.0 - 0.01) * SPrice;
+			double ThirdValue = x83adca1a3776201d(DownPrice, T, X, r, b, v, Q);
+			double DeltaS = (UpPrice - SPrice) * (SPrice - DownPrice);
+			Delta = (SecondValue - 2 * FirstValue + ThirdValue)
+				/ DeltaS;
+		}
+
+		private double mGBlackScholes(int CallPutFlag, double SPrice, double X, double r, double Q,
+			double T, double Yield, double v)
+		{
+			double CarryRate = 0;
+			double SecondDevTerm = 0;
+			double ThirdDevTerm = 0;
+			double SecondTerm = 0;
+			double ThirdTerm = 0;
+			x749c05d406ff7c88(CallPutFlag, SPrice, X, r, Q,
+				T, Yield, v, ref SecondDevTerm, ref ThirdDevTerm, ref CarryRate);
+			SecondTerm = x97d15d34570907b7(SecondDevTerm);
+			ThirdTerm = x97d15d34570907b7(ThirdDevTerm);
+			return SPrice * Math.Exp((CarryRate - r) * T)
+				* SecondTerm - X * Math.Exp(-r * T) * ThirdTerm;
+		}
+
+		/// <summary>
+		/// Each failed check throws, so the method only ever returns 0. A zero interest rate and a
+		/// zero volatility pass these checks.
+		/// </summary>
+		private int mCheckInputs(string File1, double SPrice, double X, double r,
+			double T, double v, double Dividend)
+		{
+			int ErrorCode = 0;
+			if (SPrice <= 0)
+			{
+				ErrorCode = 6010;
+				throw new OptionsNETException(File1
+					+ @" Stock Price must be greater than 0.");
+			}
+			if (X <= 0)
+			{
+				ErrorCode = 6010;
+				throw new OptionsNETException(File1
+					+ @" Exercise Price must be greater than 0.");
+			}
+			if (r < 0)
+			{
+				ErrorCode = 6010;
+				throw new OptionsNETException(File1
+					+ @" Interest Rate must be greater than 0.");
+			}
+			if (T <= 0)
+			{
+				ErrorCode = 6010;
+				throw new OptionsNETException(File1
+					+ @" Time To Maturity must be greater than 0.");
+			}
+			if (v < 0)
+			{
+				ErrorCode = 6010;
+				throw new OptionsNETException(File1
+					+ @" Volatility must be greater than or equal to 0.");
+			}
+			if (Dividend < 0)
+			{
+				ErrorCode = 6010;
+				throw new OptionsNETException(File1
+					+ @" Dividend Rate cannot be less than 0.");
+			}
+			// The dividend rate must lie in the closed range from 0 to 1.
+			if (Dividend > 1)
+			{
+				ErrorCode = 6010;
+				throw new OptionsNETException(File1
+					+ @" Dividend Rate cannot be greater than 1.");
+			}
+			return ErrorCode;
+		}
+
+		private double mPhi(double SPrice, double T, double Gamma, double H, double I,
+			double r, double b, double v)
+		{
+			double vSquare = v * v;
+			double Lambda = (-r + Gamma * b + 0.5 * Gamma * (Gamma - 1) * vSquare) * T;
+			double d = -(Math.Log(SPrice / H) + (b + (Gamma - 0.5) * vSquare) * T) / (v * Math.Sqrt(T));
+			double Kappa = 2 * b / vSquare + (2 * Gamma - 1);
+			return Math.Exp(Lambda) * Math.Pow(SPrice, Gamma)
+				* (x97d15d34570907b7(d) - Math.Pow(I / SPrice, Kappa)
+				* x97d15d34570907b7(d - 2 * Math.Log(I / SPrice) / (v * Math.Sqrt(T))));
+		}
+
+		/// <summary>
+		/// Starts the worker, then either runs the field-selected method on this thread or waits
+		/// for the worker to finish.
+		/// </summary>
+		private void mErrorCode(ref string File1)
+		{
+			this.x3ad142f8986f25b2.Start();
+			if (this.x57bb5653c9edfb14)
+			{
+				this.xd634a8632678302f();
+			}
+			else
+			{
+				this.x3ad142f8986f25b2.Join();
+			}
+			// Clears the interrupt flag so the next run does not stop at once.
+			if (this.EndThread) this.EndThread = false;
+			// Error code 0 replaces File1 with "No Error". Any other code appends the stored
+			// message.
+			if (this.x27c9cbdeff4fb450 == 0)
+			{
+				File1 = @"No Error";
+			}
+			else
+			{
+				File1 = File1 + this.x44309cddc50f860a;
+			}
+		}
+
+		/// <summary>
+		/// Handles the all-non-positive case with a 5 by 5 weighted sum. Every other sign pattern
+		/// of X, Y and Rho is reduced to that case by reflection or by splitting into two calls
+		/// with Y = 0.
+		/// </summary>
+		private double mdilog(double X, double Y, double Rho)
+		{
+			var Veg = new double[5];
+			var Wei = new double[5];
+			double Pi = 3.141592653589793;
+			double mRho = 0;
+			Veg[0] = 0.24840615;
+			Veg[1] = 0.39233107;
+			Veg[2] = 0.21141819;
+			Veg[3] = 0.03324666;
+			Veg[4] = 0.00082485334;
+			Wei[0] = 0.10024215;
+			Wei[1] = 0.48281397;
+			Wei[2] = 1.0609498;
+			Wei[3] = 1.7797294;
+			Wei[4] = 2.6697604;
+			double ORSquare = 1 - Rho * Rho, pcsr = Math.Sqrt(2 * ORSquare);
+			double upx = X / pcsr, upy = Y / pcsr, dpt = 1 / Math.Sqrt(X * X - 2 * Rho * X * Y + Y * Y);
+			if ((X <= 0) && (Y <= 0) && (Rho <= 0))
+			{
+				double Sum = 0;
+				for (int I = 0; I < 5; I++)
+					for (int J = 0; J < 5; J++)
+						Sum = Sum + Veg[I] * Veg[J] * Math.Exp(upx * (2 * Wei[I] - upx) + upy * (2 * Wei[J] - upy) + 2 * Rho * (Wei[I] - upx) * (Wei[J] - upy));
+				return Sum * Math.Sqrt(ORSquare) / Pi;
+			}
+			if ((X <= 0) && (Y >= 0) && (Rho >= 0))
+				return x97d15d34570907b7(X)
+					- mdilog(X, -Y, -Rho);
+			if ((X >= 0) && (Y <= 0) && (Rho >= 0))
+				return x97d15d34570907b7(Y) - mdilog(-X, Y, -Rho);
+			if ((X >= 0) && (Y >= 0) && (Rho <= 0))
+				return x97d15d34570907b7(X)
+					+ x97d15d34570907b7(Y) - 1 + mdilog(-X, -Y, Rho);
+			// A sign mix that matches none of the cases above and has X * Y * Rho <= 0 falls
+			// through and returns 0.
+			if (X * Y * Rho > 0)
+			{
+				double mU = (Rho * X - Y) * xce3f110709a7d652(X) * dpt;
+				double mPhiDP = (Rho * Y - X) * xce3f110709a7d652(Y) * dpt;
+				double mBiPhiID = 0.25 * (1 - xce3f110709a7d652(X) * xce3f110709a7d652(Y));
+				mRho = mdilog(X, 0, mU) + mdilog(Y, 0, mPhiDP)
+					- mBiPhiID;
+			}
+			return mRho;
+		}
+
+		/// <summary>
+		/// Finds one volatility per strike by bisection. The trial value is passed as Delta, and
+		/// the answers go into CallPrice and PutPrice, indexed by strike. The upper bound starts
+		/// from a field and the lower bound from zero.
+		/// </summary>
+		private void mImpliedVolatility(double[,] B, double[,] C, double[,] D, double SPrice, double[] X,
+			double r, double T, double b, int iCallPut, double Tolerance, int Successful, int Kount,
+			int iPrint, double[] Err1, double[] Err2, int MaxIter, double[] CallPrice, double[] PutPrice,
+			int iDoPut, long NumPerms)
+		{
+			int Count = 0;
+			double OutPut = 0;
+			double OutPutS = 0;
+			double Delta = 0.00001;
+			for (int IQ = 0; IQ < NumPerms; IQ++)
+			{
+				double Success = this.x2fd6262477e10ed5;
+				double failure = 0;
+				Count = 0;
+				bool loopvar_00002;
+				do
+				{
+					Delta = (Success + failure) / 2;
+					x227436f4598d0580(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
+						Tolerance, Successful, Kount, iPrint, ref OutPut, ref OutPutS);
+					// When the absolute output is still above that strike's Err1, the trial is
+					// treated as too high and becomes the new upper bound. Otherwise it becomes
+					// the new lower bound.
+					if (System.Math.Abs(OutPut) > Err1[IQ]) Success = ((Success + failure) / 2);
+					else failure = ((Success + failure) / 2);
+					Count = ((Count + 1));
+					// The loop stops when the bracket is narrower than the threshold field, when
+					// the user sets EndThread, or after MaxIter passes, whichever comes first. An
+					// interrupted run still stores the current midpoint.
+					loopvar_00002 = ((Success - failure) > x8ad2147f700fd751) && !this.EndThread
+						&& Count < MaxIter;
+				} while (loopvar_00002);
+				CallPrice[IQ] = ((Success + failure) / 2);
+				// A midpoint below the same threshold is stored as exactly 0, so a result that
+				// collapsed to the lower bound reads as zero rather than a tiny number.
+				if (CallPrice[IQ] < x8ad2147f700fd751) CallPrice[IQ] = 0;
+				// The put search runs only when iDoPut is 1. It repeats the call bisection but
+				// tests OutPutS against Err2.
+				if (iDoPut == 1)
+				{
+					Success = this.x2fd6262477e10ed5;
+					failure = 0;
+					Count = 0;
+					bool loopvar_00003;
+					do
+					{
+						Delta = (Success + failure) / 2;
+						x227436f4598d0580(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
+							Tolerance, Successful, Kount, iPrint, ref OutPut, ref OutPutS);
+						if (System.Math.Abs(OutPutS) > Err2[IQ])
+							Success = ((Success + failure) / 2);
+						else failure = ((Success + failure) / 2);
+						Count = ((Count + 1));
+						loopvar_00003 = ((Success - failure) > x8ad2147f700fd751) && !this.EndThread
+							&& Count < MaxIter;
+					} while (loopvar_00003);
+					PutPrice[IQ] = ((Success + failure) / 2);
+					if (PutPrice[IQ] < x8ad2147f700fd751) PutPrice[IQ] = 0;
+				}
+			}
+		}
+
+		/// <summary>
+		/// In thread mode, waits on the handle before resetting the run flags and clearing the
+		/// error code to 0.
+		/// </summary>
+		private void mBeginThread()
+		{
+			if (this.m_ThreadMode)
+			{
+				this.x92e17860dbaa55e3.WaitOne();
+				this.x21a6f28c247b3949 = true;
+				this.x4a7a2cc7bc4fc675 = false;
+				this.xbbe89b7ee4c5e73b = true;
+				this.x27c9cbdeff4fb450 = 0;
+			}
+		}
+
+		/// <summary>
+		/// Starts from a closed-form seed for the critical price, then refines Si until the two
+		/// sides differ by less than the threshold, relative to X. There is no iteration cap, so
+		/// the loop runs until that test passes.
+		/// </summary>
+		private double mCriticalPut(double X, double T, double r, double Yield, int CallPutFlag,
+			double Q, double v, double b)
+		{
+			double vSquare = v * v;
+			double N = 2 * b / vSquare;
+			double M = 2 * r / vSquare;
+			double NMinusOne = N - 1;
+			double NMinusOneSquare = NMinusOne * NMinusOne;
+			double q1u = 0.5 * (-NMinusOne - Math.Sqrt(NMinusOneSquare + 4 * M));
+			double su = X / (1 - 1 / q1u);
+			double h1 = (b * T - 2 * v * Math.Sqrt(T)) * X / (X - su);
+			double Si = su + (X - su) * Math.Exp(h1);
+			double K = 2 * r / (vSquare * (1 - Math.Exp(-r * T)));
+			double d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
+			double Q1 = 0.5 * (-NMinusOne - Math.Sqrt(NMinusOneSquare + 4 * K));
+			double LHS = X - Si;
+			double RHS = x93beb3719edc90c2(CallPutFlag, Si, X, r, Q, T, Yield, v)
+				- (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(-d1)) * Si / Q1;
+			double bi = -Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) * (1 - 1 / Q1)
+				- (1 + Math.Exp((b - r) * T) * xd75afedc91f738df(-d1) / (v * Math.Sqrt(T))) / Q1;
+			double E = x8ad2147f700fd751;
+			while (Math.Abs(LHS - RHS) / X > E)
+			{
+				Si = (X - RHS + bi * Si) / (1 + bi);
+				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
+				LHS = X - Si;
+				RHS = x93beb3719edc90c2(CallPutFlag, Si, X, r, Q, T, Yield, v)
+					- (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(-d1)) * Si / Q1;
+				bi = -Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) * (1 - 1 / Q1)
+					- (1 + Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) / (v * Math.Sqrt(T))) / Q1;
+			}
+			return Si;
+		}
+
+		/// <summary>
+		/// Call counterpart of mCriticalPut. It uses the positive root q2u in place of q1u and the
+		/// mirrored update for Si.
+		/// </summary>
+		private double mCriticalCall(double X, double T, double r, double Yield, int CallPutFlag,
+			double Q, double v, double b)
+		{
+			double vSquare = v * v;
+			double N = 2 * b / vSquare;
+			double NMinusOne = N - 1;
+			double NMinusOneSquare = NMinusOne * NMinusOne;
+			double M = 2 * r / vSquare;
+			double q2u = 0.5 * (-NMinusOne + Math.Sqrt(NMinusOneSquare + 4 * M));
+			double su = X / (1 - 1 / q2u);
+			double h2 = -(b * T + 2 * v * Math.Sqrt(T)) * X / (su - X);
+			double Si = X + (su - X) * (1 - Math.Exp(h2));
+			double K = 2 * r / (vSquare * (1 - Math.Exp(-r * T)));
+			double d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
+			double Q2 = 0.5 * (-NMinusOne + Math.Sqrt(NMinusOneSquare + 4 * K));
+			double LHS = Si - X;
+			double RHS = mGBlackScholes(CallPutFlag, Si, X, r, Q, T, Yield, v)
+				+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1)) * Si / Q2;
+			double bi = Math.Exp((b - r) * T) * x97d15d34570907b7(d1) * (1 - 1 / Q2)
+				+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1) / (v * Math.Sqrt(T))) / Q2;
+			double E = x8ad2147f700fd751;
+			while (Math.Abs(LHS - RHS) / X > E)
+			{
+				Si = (X + RHS - bi * Si) / (1 - bi);
+				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
+				LHS = Si - X;
+				RHS = mGBlackScholes(CallPutFlag, Si, X, r, Q, T, Yield, v)
+					+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1)) * Si / Q2;
+				bi = Math.Exp((b - r) * T) * x97d15d34570907b7(d1) * (1 - 1 / Q2)
+					+ (1 - Math.Exp((b - r) * T) * xd75afedc91f738df(d1) / (v * Math.Sqrt(T))) / Q2;
+			}
+			return Si;
+		}
+
+		/// <summary>
+		/// A Value equal to MaxValue passes. Only a larger value sets error 3072 and throws.
+		/// </summary>
+		private int mCheckDelimiter(string File1, string Delimiter, int Value, int MaxValue)
+		{
+			int ErrorCode = 0;
+			if (!(Value > MaxValue))
+			{
+				return ErrorCode;
+			}
+			ErrorCode = 3072;
+			this.x27c9cbdeff4fb450 = ErrorCode;
+			if (this.x27c9cbdeff4fb450 == 0)
+			{
+				File1 = @"No Error ";
+			}
+			else
+			{
+				File1 = "";
+			}
+			throw new OptionsNETException(File1
+				+ @" Invalid delimiter value used to read file: " + Delimiter + ".");
+		}
+
+		/// <summary>
+		/// When the carry rate b is at least r, the American call is priced with mGBlackScholes.
+		/// Otherwise the closed-form approximation is used.
+		/// </summary>
+		private double mAmericanCall(double SPrice, double X, double r, double T, double Yield,
+			int CallPutFlag, double Q, double v, double b)
+		{
+			if (b >= r)
+				return mGBlackScholes(CallPutFlag, SPrice, X, r, Q, T, Yield, v);
+			return mBSAmericanCallApprox(SPrice, X, r, T, Yield, v, b);
+		}
+
+		private double mAmericanCallPrice(double SPrice, double X, double r, double T, double Yield,
+			int CallPutFlag, double Q, double v)
+		{
+			double b = x44ae6d62f0a9c901(CallPutFlag, r, Yield, Q);
+			double Price = mAmericanCall(SPrice, X, r, T, Yield, CallPutFlag, Q, v, b);
+			return Price;
+		}
+
+		/// <summary>
+		/// ZenrilinUserException must be caught before Exception so it maps to 9000 rather than 7001.
+		/// </summary>
+		private void mSelect()
+		{
+			mBeginThread();
+			try
+			{
+				this.x8d3b65d028ff3f8d = x26443b64b424887e(this.xf8f703854555c387, this.x526703d92e955153);
+			}
+			catch (ZenrilinUserException)
+			{
+				this.x27c9cbdeff4fb450 = 9000;
+				this.x44309cddc50f860a = x57232dfe9e110a18;
+			}
+			catch (Exception)
+			{
+				this.x27c9cbdeff4fb450 = 7001;
+				this.x44309cddc50f860a = x2262cb510bff0c14;
+			}
+			this.x5fef72a8e39bbd07();
+		}
+
+		private double mBSAmericanCallApprox(double SPrice, double X, double r, double T, double Yield,
+			double v, double b)
+		{
+			double B0;
+			double vSquare = v * v;
+			double CarryRatio = b / vSquare;
+			double HalfTerm = 0.5 - CarryRatio;
+			double Beta = HalfTerm + Math.Sqrt(HalfTerm * HalfTerm + 2 * r / vSquare);
+			double BInfinity = Beta / (Beta - 1) * X;
+			// With a zero rate B0 is set to X directly rather than through the ratio r / (r - b).
+			if (r == 0)
+				B0 = X;
+			else
+				B0 = Math.Max(X, r / (r - b) * X);
+			double ht = -(b * T + 2 * v * Math.Sqrt(T)) * B0 / (BInfinity - B0);
+			double I = B0 + (BInfinity - B0) * (1 - Math.Exp(ht));
+			double Alpha = (I - X) * Math.Pow(I, -Beta);
+			// At or above the trigger price I, the value is immediate exercise, SPrice - X.
+			if (SPrice >= I)
+				return SPrice - X;
+			return Alpha * Math.Pow(SPrice, Beta)
+				- Alpha * mPhi(SPrice, T, Beta, I, I, r, b, v)
+				+ mPhi(SPrice, T, 1, I, I, r, b, v)
+				- mPhi(SPrice, T, 1, X, I, r, b, v)
+				- X * mPhi(SPrice, T, 0, I, I, r, b, v)
+				+ X * mPhi(SPrice, T, 0, X, I, r, b, v);
+		}
+
+		/// <summary>
+		/// Truncates toward zero. For example, -2.7 gives -2 and 2.7 gives 2.
+		/// </summary>
+		private double mFix(double Number)
+		{
+			if (Number < 0)
+				return -Math.Floor(-Number);
+			return Math.Floor(Number);
+		}
+
+		/// <summary>
+		/// Rho comes from shifting the rate by plus and minus 1% and averaging the two one-sided
+		/// slopes. For r = 0.05 the shifted rates are 0.0505 and 0.0495.
+		/// </summary>
+		private void mRho(double SPrice, double X, double r, double T, double Yield, int CallPutFlag,
+			double Q, double v, ref double CallRho, ref double PutRho)
+		{
+			double MinRate = 1e-12;
+			// A zero rate would make both shifts equal r, and each slope would divide 0 by 0. The
+			// floor keeps the denominators nonzero.
+			if (r < MinRate) r = MinRate;
+			double BaseValue = x66ca4efe543d6c86(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
+			double NewRate = 1.01 * r;
+			double NewValue = x66ca4efe543d6c86(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			double UpSlope = (BaseValue - NewValue) / (r - NewRate);
+			NewRate = 0.99 * r;
+			NewValue = x66ca4efe543d6c86(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			double DownSlope = (BaseValue - NewValue) / (r - NewRate);
+			CallRho = (UpSlope + DownSlope) / 2;
+			BaseValue = x94c70797fb959844(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
+			NewRate = 1.01 * r;
+			NewValue = x94c70797fb959844(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			UpSlope = (BaseValue - NewValue) / (r - NewRate);
+			NewRate = 0.99 * r;
+			NewValue = x94c70797fb959844(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			DownSlope = (BaseValue - NewValue) / (r - NewRate);
+			PutRho = (UpSlope + DownSlope) / 2;
+		}
+		#endregion
+	}
+}
