@@ -30,7 +30,7 @@ namespace OptionsNet
         /// <param name="iterationLimit">The maximum number of bisection steps.</param>
         /// <param name="result">The computed value, or -999 on error.</param>
         /// <param name="secondResult">The second computed value, or -999 on error.</param>
-        private void American(int optionType, string message, double s, double x,
+        private void xb8282fab8a57123e(int optionType, string message, double s, double x,
             double r, double t, double v, double q, double callMarketPrice, double putMarketPrice,
             int iterationLimit, ref double result, ref double secondResult)
         {
@@ -75,7 +75,7 @@ namespace OptionsNet
                         xde6fea7616fb8d64(2, s, x, r, 0, t, q, v, ref result);
                         break;
                     case 6:
-                        xfa503f5b974d4e45(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
+                        ComputeRho(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
                         break;
                     case 7:
                         count = 0;
@@ -139,7 +139,7 @@ namespace OptionsNet
             // disturb the caller.
             try
             {
-                c(this, args);
+                Done(this, args);
             }
             catch
             {
@@ -149,7 +149,7 @@ namespace OptionsNet
         /// <summary>
         /// Fills the index array with 0..count-1 and sorts the values together with it.
         /// </summary>
-        private void SortWithIndex(ref double[] values, ref long[] index, long count, int sortOrder)
+        private void xb90458d18c790486(ref double[] values, ref long[] index, long count, int sortOrder)
         {
             // The index starts as the identity permutation. After the paired sort, index[k] gives
             // the original position of values[k].
@@ -158,9 +158,9 @@ namespace OptionsNet
             // Any nonzero sortOrder selects the first sort routine, and zero selects the second.
             // Both sort the range 0 to count-1 inclusive.
             if (sortOrder != 0)
-                x4a51ef688ef46148(0, count - 1, ref values, ref index);
+                SortDescending(0, count - 1, ref values, ref index);
             else
-                x2100956e34a8c237(0, count - 1, ref values, ref index);
+                SortWithIndex(0, count - 1, ref values, ref index);
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace OptionsNet
         /// <param name="marketPrice">The traded option market price, used by option type 7.</param>
         /// <param name="iterationLimit">The maximum number of bisection steps.</param>
         /// <param name="result">The computed value, or -999 on error.</param>
-        private void AmericanDiscreteDividend(int optionType, string message, double s, double x,
+        private void xb97cc3b796abf677(int optionType, string message, double s, double x,
             double r, double t, double v, double dividend, double dividendTime, double marketPrice,
             int iterationLimit, ref double result)
         {
@@ -255,7 +255,7 @@ namespace OptionsNet
             args = new DoneEventArgs(message, x27c9cbdeff4fb450);
             try
             {
-                c(this, args);
+                Done(this, args);
             }
             catch
             {
@@ -265,7 +265,7 @@ namespace OptionsNet
         /// <summary>
         /// Generalized Black-Scholes value with separate interest and volatility time fractions.
         /// </summary>
-        private double GeneralizedBlackScholes(int modelType, double s, double x, double r,
+        private double calc_GBS_IV(int modelType, double s, double x, double r,
             double rateDays, double rateDaysPerYear, double volDays, double volDaysPerYear,
             double q, double v)
         {
@@ -275,7 +275,7 @@ namespace OptionsNet
             // The discount time uses interest days, while volatility uses its own day count inside
             // ComputeD1D2. For example, 30 of 365 gives a rate time of about 0.0822.
             double rateTime = rateDays / rateDaysPerYear;
-            ComputeD1D2(modelType, s, x, r, rateDays, rateDaysPerYear, volDays, volDaysPerYear, q, v,
+            xc264305f80578a17(modelType, s, x, r, rateDays, rateDaysPerYear, volDays, volDaysPerYear, q, v,
                 ref d1, ref d2, ref carry);
             double nd1 = x97d15d34570907b7(d1);
             double nd2 = x97d15d34570907b7(d2);
@@ -333,7 +333,7 @@ namespace OptionsNet
             return System.Math.Floor(0.5 + System.Math.Exp(x75d246e50fcae7f8(n) - x75d246e50fcae7f8(k) - x75d246e50fcae7f8(n - k)));
         }
 
-        private void ThreadProc()
+        private void LoadData1Thd()
         {
             xab73f87053762107();
             try
@@ -359,7 +359,7 @@ namespace OptionsNet
         /// <summary>
         /// Computes d1, d2 and the cost of carry for the given model type.
         /// </summary>
-        private void ComputeD1D2(int modelType, double s, double x, double r,
+        private void xc264305f80578a17(int modelType, double s, double x, double r,
             double rateDays, double rateDaysPerYear, double volDays, double volDaysPerYear,
             double q, double v, ref double d1, ref double d2, ref double carry)
         {
@@ -394,7 +394,7 @@ namespace OptionsNet
         /// <summary>
         /// Solves by bisection for the implied volatilities of calls and puts at each strike.
         /// </summary>
-        private void ImpliedVolatilities(double s, ref double[] strikes, double r, double t, double q,
+        private void xc2bf0d039ea7707e(double s, ref double[] strikes, double r, double t, double q,
             double[] callPrices, double[] putPrices, int iterationLimit,
             double[] callVols, double[] putVols, long count)
         {
@@ -448,7 +448,7 @@ namespace OptionsNet
         /// Deltas of both tree values, averaged over a 1% move up and down in the underlying.
         /// Both are -999 when the volatility is zero.
         /// </summary>
-        private void ComputeDeltas(double s, double x, double r, double t, double q,
+        private void callIVol_AsianNT(double s, double x, double r, double t, double q,
             int steps, double extra, double v, ref double firstDelta, ref double secondDelta)
         {
             double tolerance = 1e-12;
@@ -482,7 +482,7 @@ namespace OptionsNet
             }
         }
 
-        private int ValidateArraySize(string message, long size)
+        private int x57ad6f3e6720bc5a(string message, long size)
         {
             // Always returns 0, so every size passes.
             return 0;

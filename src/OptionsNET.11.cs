@@ -11,7 +11,7 @@ namespace OptionsNet
 
 	public sealed partial class OptionsNET : Component
 	{
-		private void BinomialTree(double[,] Vcall, double[,] pMat, double[,] Vstock, double Price, double Strike, double IntRate, double TimeToMat, double Volatility, double Div, int DivType, double DivAsPercent, int BinSteps, int FlagEurAm, double[] DivAmt, double[] DivDate, long nDividends)
+		private void xc46427b0cb860a20(double[,] Vcall, double[,] pMat, double[,] Vstock, double Price, double Strike, double IntRate, double TimeToMat, double Volatility, double Div, int DivType, double DivAsPercent, int BinSteps, int FlagEurAm, double[] DivAmt, double[] DivDate, long nDividends)
 		{
 			long I = 0;
 			long Y = 0;
@@ -31,7 +31,7 @@ namespace OptionsNet
 			double Temp = 0;
 			double SumDiv = 0;
 
-			Drift = GetDrift(DivType, IntRate, Div, DivAsPercent);
+			Drift = x44ae6d62f0a9c901(DivType, IntRate, Div, DivAsPercent);
 
 			dK = TimeToMat / BinSteps;
 
@@ -221,7 +221,7 @@ namespace OptionsNet
 
 		}
 
-		private double factorial(int value)
+		private double Z_FACTORIAL(int value)
 		{
 			if (value == 0)
 			{
@@ -249,7 +249,7 @@ namespace OptionsNet
 			}
 		}
 
-		private void CheckExcelCase()
+		private void xc5d21e9d4b2b1e62()
 		{
 			if (x4a7a2cc7bc4fc675)
 			{
@@ -258,37 +258,37 @@ namespace OptionsNet
 			}
 		}
 
-		private void gamma(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double gamma)
+		private void xc6280bd0b2bc8427(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double gamma)
 		{
-			double BasePrice = OptPrice(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double BasePrice = x2bb253ad510f4d95(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 			double PriceUp = 1.01 * Price;
-			double Up = OptPrice(PriceUp, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double Up = x2bb253ad510f4d95(PriceUp, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 			double PriceDown = 0.99 * Price;
-			double Down = OptPrice(PriceDown, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double Down = x2bb253ad510f4d95(PriceDown, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 			// A central second difference with a 1% bump each way. dS2 equals (0.01*Price)^2,
 			// which is zero when Price is 0.
 			double dS2 = (PriceUp - Price) * (Price - PriceDown);
 			gamma = (Up - 2 * BasePrice + Down) / dS2;
 		}
 
-		private void Theta(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
+		private void callIVol_Fd(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
 		{
 			double CostOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double T = DaysToMat / DaysPerYear;
 			double TVol = TradingDaysToMat / TradingDaysPerYear;
-			CalcD1D2(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
-			double Nd1 = CumNorm(d1);
-			double Nd2 = CumNorm(d2);
-			double NMinusD1 = CumNorm(-d1);
-			double NMinusD2 = CumNorm(-d2);
+			xc264305f80578a17(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			double Nd1 = x97d15d34570907b7(d1);
+			double Nd2 = x97d15d34570907b7(d2);
+			double NMinusD1 = x97d15d34570907b7(-d1);
+			double NMinusD2 = x97d15d34570907b7(-d2);
 			// Time decay uses the trading-day year fraction, while discounting uses the calendar
 			// fraction T.
 			double TwoSqrtT = 2 * Math.Sqrt(TVol);
 			double Carry = CostOfCarry - IntRate;
 			double CarryFactor = Math.Exp(Carry * T);
-			double Pdf = sqrt_sigma(d1);
+			double Pdf = Z_PDF(d1);
 			double TimeDecay = -Price * CarryFactor * Pdf * Volatility / TwoSqrtT;
 			double CallCarry = -Carry * Price * Math.Exp(Carry * T) * Nd1;
 			double CallRate = -IntRate * Strike * Math.Exp(-IntRate * T) * Nd2;
@@ -298,7 +298,7 @@ namespace OptionsNet
 			PutTheta = TimeDecay + PutCarry + PutRate;
 		}
 
-		private void rho(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double rho)
+		private void xc9b1179ef78989ac(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double rho)
 		{
 			double Tol = 0;
 			Tol = 0.000000000001;
@@ -307,24 +307,24 @@ namespace OptionsNet
 			{
 				IntRate = Tol;
 			}
-			double BasePrice = OptPrice(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double BasePrice = x2bb253ad510f4d95(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 
 			double NewRate = 1.01 * IntRate;
-			double tempPrice = OptPrice(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
+			double tempPrice = x2bb253ad510f4d95(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
 			// Forward and backward slopes are averaged, which gives a central estimate of the
 			// derivative.
 			double RhoUp = (BasePrice - tempPrice) / (IntRate - NewRate);
 
 			NewRate = 0.99 * IntRate;
-			tempPrice = OptPrice(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
+			tempPrice = x2bb253ad510f4d95(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
 			double RhoDown = (BasePrice - tempPrice) / (IntRate - NewRate);
 
 			rho = (RhoUp + RhoDown) / 2;
 		}
 
-		private void ExtraThreadProc()
+		private void HvolThd()
 		{
-			PrepareExtraThread();
+			xab73f87053762107();
 			try {
 				CalcExtraData(ref x842db8d512b6fe41, ref x282eefcbf8f6401b, x3fe07aa28d0c5e5c);
 			}
@@ -332,7 +332,7 @@ namespace OptionsNet
 			}
 		}
 
-		private void binVega(double Price, double Strike, double IntRate, double TimeToMat, double div, int DivType, double DivAsPercent, double Volatility, ref double vega)
+		private void callPAW_IVNT(double Price, double Strike, double IntRate, double TimeToMat, double div, int DivType, double DivAsPercent, double Volatility, ref double vega)
 		{
 			double Tol = 0;
 			Tol = 0.000000000001;
@@ -344,21 +344,21 @@ namespace OptionsNet
 			}
 			else
 			{
-				double obj_ReferenceOptionPrice = BinOptPrice(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, Volatility);
+				double obj_ReferenceOptionPrice = xb3d396d620d3c03a(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, Volatility);
 
 				double NewVol = 1.01 * Volatility;
-				double tempPrice = BinOptPrice(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
+				double tempPrice = xb3d396d620d3c03a(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
 				double I = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
 
 				NewVol = 0.99 * Volatility;
-				tempPrice = BinOptPrice(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
+				tempPrice = xb3d396d620d3c03a(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
 				double J = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
 
 				vega = ((I + J) / 2);
 			}
 		}
 
-		private double sign(double num)
+		private double xce3f110709a7d652(double num)
 		{
 			if (num > 0)
 			{
@@ -372,7 +372,7 @@ namespace OptionsNet
 				return 0;
 		}
 
-		private void readSavedFile(ref double[] w, long cnt, string fName, int DelimiterSelection)
+		private void xce665beb8d5f463c(ref double[] w, long cnt, string fName, int DelimiterSelection)
 		{
 			StreamReader parseFile = null;
 			char delimChar = ' ';
@@ -426,7 +426,7 @@ namespace OptionsNet
 			}
 		}
 
-		private void startThreadClassic(int OptPricingType, string Subfunc, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate, double CallPrice, double PutPrice, int MaxIterations, ref double Greek, ref double ContraGreek)
+		private void GKCore(int OptPricingType, string Subfunc, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate, double CallPrice, double PutPrice, int MaxIterations, ref double Greek, ref double ContraGreek)
 		{
 			DoneEventArgs objMessage = null;
             // The bisection bracket starts at [0, Hi]. If the target price lies above the model
@@ -445,32 +445,32 @@ namespace OptionsNet
 				Subfunc = Subfunc + " Invalid input parameter(s).";
 			}
 			// Keeps the rate away from 0 at ±1e-8 before it is used in the pricing calls.
-			InterestRate = EnsureNonZero(InterestRate);
+			InterestRate = xd31cebabd627a008(InterestRate);
 			if (x27c9cbdeff4fb450 == 0) {
 				Subfunc = "No error";
 
 				switch (OptPricingType)
 				{
 					case 0:
-						Greek = grCallPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						Greek = xa4be07b238c15156(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
 						break;
 					case 1:
-						Greek = grPutPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						Greek = x93beb3719edc90c2(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
 						break;
 					case 2:
-						grDelta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						x60c96ad198181e47(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
 						break;
 					case 3:
-						grTheta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						x1d061fe5848b7a4c(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
 						break;
 					case 4:
-						grVega(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						xde6fea7616fb8d64(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
 						break;
 					case 5:
-						grGamma(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						x9e5e7559ca19e501(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
 						break;
 					case 6:
-						grRho(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						ComputeRho(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
 						break;
 					case 7: //Implied Volatility from the call price
 						i = 0;
@@ -478,7 +478,7 @@ namespace OptionsNet
 							volatility_local = (Hi + Lo) / 2;
 							// Bisection assumes that the price rises with volatility: if the model
 							// is too high, the upper bound moves down.
-							if (System.Math.Abs(grCallPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local)) > CallPrice)
+							if (System.Math.Abs(xa4be07b238c15156(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local)) > CallPrice)
 							{
 								Hi = (Hi + Lo) / 2;
 							}
@@ -502,7 +502,7 @@ namespace OptionsNet
 						do
 						{
 							volatility_local = (Hi + Lo) / 2;
-							if (grPutPrice(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local) > PutPrice)
+							if (x93beb3719edc90c2(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local) > PutPrice)
 							{
 								Hi = (Hi + Lo) / 2;
 							}
@@ -533,13 +533,13 @@ namespace OptionsNet
 			try {
 				// The completion event is raised on this worker thread. Exceptions from handlers
 				// are swallowed so that they cannot end the thread.
-				c(this, objMessage);
+				Done(this, objMessage);
 			}
 			catch {
 			}
 		}
 
-		private void swap(ref double x, ref double y, ref long xi, ref long yi)
+		private void xd22d269cae4d593f(ref double x, ref double y, ref long xi, ref long yi)
 		{
 			double temp = x;
 			x = y;
@@ -550,7 +550,7 @@ namespace OptionsNet
 			yi = ti;
 		}
 
-		private double EnsureNonZero(double x)
+		private double xd31cebabd627a008(double x)
 		{
 			const double eps = 0.00000001;
 
@@ -610,16 +610,16 @@ namespace OptionsNet
 			return retErr;
 		}
 
-		private void Vega(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double vega)
+		private void callPAW_IV(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double vega)
 		{
 			double CostOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double T = DaysToMat / DaysPerYear;
 			double TVol = TradingDaysToMat / TradingDaysPerYear;
-			CalcD1D2(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			xc264305f80578a17(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
 			double CarryFactor = Math.Exp((CostOfCarry - IntRate) * T);
-			vega = Price * Math.Sqrt(TVol) * sqrt_sigma(d1) * CarryFactor;
+			vega = Price * Math.Sqrt(TVol) * Z_PDF(d1) * CarryFactor;
 		}
 
 		private int ExtraDataCheck(string Subfunc, long nDataPoints, long MaxLags)
@@ -645,7 +645,7 @@ namespace OptionsNet
 			}
 		}
 
-		private void WaiterExtraThread()
+		private void xd634a8632678302f()
 		{
 			if (x3ad142f8986f25b2 != null)
 			{
@@ -655,7 +655,7 @@ namespace OptionsNet
 					// thread stays responsive while the worker runs.
 					while (x3ad142f8986f25b2.IsAlive)
 					{
-						ManualResetEvent[] tmpResetEvent = { x3896820350c45b35 };
+						ManualResetEvent[] tmpResetEvent = { _doneEvent };
 						if (WaitHandle.WaitAll(tmpResetEvent, 5, true))
 						{
 							break; //break if event raised
@@ -668,7 +668,7 @@ namespace OptionsNet
 			}
 		}
 
-		private double sqrt_sigma(double tmp)
+		private double Z_PDF(double tmp)
 		{
 			// Standard normal density; 0.398942... is 1/sqrt(2*pi).
 			return 0.398942280401433 * Math.Exp(-tmp * tmp * 0.5);
@@ -681,7 +681,7 @@ namespace OptionsNet
 			return (FileVersionInfo.Major.ToString() + "." + FileVersionInfo.Minor.ToString());
 		}
 
-		private int ValidateBinoParam(string Subfunc, int BinSteps, int FlagEurAm)
+		private int xd8a0fad86501d83c(string Subfunc, int BinSteps, int FlagEurAm)
 		{
 			int retErr = 0;
 			if (!(BinSteps > 0))

@@ -27,7 +27,7 @@ namespace OptionsNet
         /// column 1 between rows 0 and 1, anything else takes column 2 between rows 0 and 2. Both
         /// results share the same divisor so they stay on one scale.
         /// </summary>
-        private void callIvKernelLogNormTbill(int errcode, double Sigma_Low, double Sigma_High, double Step_High, double Step_Low, double Span_High, double Span_Low, double[,] trials, double[,] payoff, ref double PayoffLow, ref double PayoffHigh)
+        private void xd91e82afb266dde3(int errcode, double Sigma_Low, double Sigma_High, double Step_High, double Step_Low, double Span_High, double Span_Low, double[,] trials, double[,] payoff, ref double PayoffLow, ref double PayoffHigh)
         {
             double incmnt;
 
@@ -49,7 +49,7 @@ namespace OptionsNet
         /// reading them after a rejected input or an unknown model sees -999 rather than a stale
         /// value. The completion event is raised on every path, including failed validation.
         /// </summary>
-        private void doneCalcIVol(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Divs, double Carry, double OptionVal, double Vol, double MaxVol, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
+        private void FR84Core(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Divs, double Carry, double OptionVal, double Vol, double MaxVol, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
         {
             DoneEventArgs e;
             double volhigh = x2fd6262477e10ed5; // max allowable volatility
@@ -65,7 +65,7 @@ namespace OptionsNet
 
             // Rate is adjusted here before any model sees it, so every branch below prices with
             // the same adjusted rate.
-            Rate = noDivs(Rate);
+            Rate = xd31cebabd627a008(Rate);
             if (x27c9cbdeff4fb450 == 0)
             {
                 ErrMess = "No error";
@@ -172,7 +172,7 @@ namespace OptionsNet
             // cannot turn a finished calculation into an error for the caller.
             try
             {
-                c(this, e);
+                Done(this, e);
             }
             catch { }
         }
@@ -181,7 +181,7 @@ namespace OptionsNet
         /// failure throws OptionsNETException with ErrMess prefixed. The local code is set only
         /// before the throw, so a normal return is always 0.
         /// </summary>
-        private int dataIn(string ErrMess, ref double[,] data, int days)
+        private int CheckHist(string ErrMess, ref double[,] data, int days)
         {
             int ret = 0;
             if (data.GetLength(0) < 3)
@@ -206,9 +206,9 @@ namespace OptionsNet
         /// arraytoHeap runs whether or not the launcher threw. A user interruption maps to code
         /// 9000; any other exception maps to 6016 with the skew error text.
         /// </summary>
-        private void doneCalcImpliedVolSkew()
+        private void FR84ImpliedVolatilitySkewThd()
         {
-            instantiateArrays();
+            xab73f87053762107();
             x27c9cbdeff4fb450 = 0;
             try
             {
@@ -216,14 +216,14 @@ namespace OptionsNet
             }
             catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
             catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
-            arraytoHeap();
+            x5fef72a8e39bbd07();
         }
         /// <summary>
         /// Outputs -999 when |Vol| is below 1e-12, so d1 and d2 are never requested at zero
         /// volatility. Otherwise the result is S·√T·φ(d1)·e^((carry−r)T), with carry and d1 taken
         /// from callImpVolNT.
         /// </summary>
-        private void doneCalcImpliedVolSkewNT(int PricingModel, double Stock, double Strike, double Rate, double Divs, double TTime, double Offset, double Vol, ref double retVal)
+        private void xde6fea7616fb8d64(int PricingModel, double Stock, double Strike, double Rate, double Divs, double TTime, double Offset, double Vol, ref double retVal)
         {
             double carry = 0;
             double d1 = 0;
@@ -236,14 +236,14 @@ namespace OptionsNet
             }
             else
             {
-                callImpVolNT(PricingModel, Stock, Strike, Rate, Divs, TTime, Offset, Vol, ref d1, ref d2, ref carry);
+                x749c05d406ff7c88(PricingModel, Stock, Strike, Rate, Divs, TTime, Offset, Vol, ref d1, ref d2, ref carry);
 
-                retVal = Stock * Math.Sqrt(TTime) * normalPDF(d1) * Math.Exp((carry - Rate) * TTime);
+                retVal = Stock * Math.Sqrt(TTime) * Z_PDF(d1) * Math.Exp((carry - Rate) * TTime);
             }
         }
-        private void doneCalcIVSNoTbillSkew()
+        private void xde57c4f0b0cbd5bd()
         {
-            instantiateArrays();
+            xab73f87053762107();
             x27c9cbdeff4fb450 = 0;
             try
             {
@@ -251,9 +251,9 @@ namespace OptionsNet
             }
             catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
             catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
-            arraytoHeap();
+            x5fef72a8e39bbd07();
         }
-        private void getDatafromFiles(ref double[,] data, long numberofopts, string filepath, int delimittertype)
+        private void Calc_American_Prices_Array(ref double[,] data, long numberofopts, string filepath, int delimittertype)
         {
             StreamReader iReadStream = null;
             // FileShare.Read lets other readers keep the file open while it is being loaded.
@@ -326,7 +326,7 @@ namespace OptionsNet
         /// Same flow as doneCalcIVol, but validation and pricing take Steps and Offset in place of
         /// dividends and carry.
         /// </summary>
-        private void doneCalcIVolNT(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double MaxVol, int Steps, double Offset, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
+        private void xe2b583593c9a2e9b(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double MaxVol, int Steps, double Offset, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
         {
             DoneEventArgs e;
             double volhigh = x2fd6262477e10ed5; // max allowable volatility
@@ -334,20 +334,20 @@ namespace OptionsNet
             returnValue1 = -999;
             returnValue2 = -999;
 
-            x27c9cbdeff4fb450 = tstInputsNT(ErrMess, Stock, Strike, Rate, TTime, Vol, MaxVol, Steps, Offset);
+            x27c9cbdeff4fb450 = x1b3259bcbeb93f52(ErrMess, Stock, Strike, Rate, TTime, Vol, MaxVol, Steps, Offset);
             if (x27c9cbdeff4fb450 != 0) ErrMess += " Invalid input parameter(s).";
 
-            Rate = noDivs(Rate);
+            Rate = xd31cebabd627a008(Rate);
             if (x27c9cbdeff4fb450 == 0)
             {
                 ErrMess = "No error";
                 switch (PricingModel)
                 {
                     case 0:
-                        returnValue1 = calcCallNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        returnValue1 = xb3d396d620d3c03a(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
                         break;
                     case 1:
-                        returnValue1 = calcPutNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        returnValue1 = xfbc7c0cc35644687(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
                         break;
                     case 2:
                         callIVol_AsianNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
@@ -369,7 +369,7 @@ namespace OptionsNet
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (Math.Abs(calcCallNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol)) > CallVal)
+                            if (Math.Abs(xb3d396d620d3c03a(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol)) > CallVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -395,7 +395,7 @@ namespace OptionsNet
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (calcPutNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol) > PutVal)
+                            if (xfbc7c0cc35644687(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol) > PutVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -428,7 +428,7 @@ namespace OptionsNet
             e = new DoneEventArgs(ErrMess, x27c9cbdeff4fb450);
             try
             {
-                c(this, e);
+                Done(this, e);
             }
             catch { }
         }
@@ -454,7 +454,7 @@ namespace OptionsNet
                 do
                 {
                     optionuser = (volhigh + vollow) / 2;
-                    if (calcCallNT(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > expiredates[row])
+                    if (xb3d396d620d3c03a(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > expiredates[row])
                     {
                         volhigh = (volhigh + vollow) / 2;
                     }
@@ -477,7 +477,7 @@ namespace OptionsNet
                     do
                     {
                         optionuser = (volhigh + vollow) / 2;
-                        if (calcPutNT(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > pxs[row])
+                        if (xfbc7c0cc35644687(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > pxs[row])
                         {
                             volhigh = (volhigh + vollow) / 2;
                         }
@@ -512,7 +512,7 @@ namespace OptionsNet
                 {
                     ix++;
                     optionuser = (volhigh + vollow) / 2;
-                    if (calcGBSCall(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > expiredates[row])
+                    if (xa4be07b238c15156(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > expiredates[row])
                     {
                         volhigh = (volhigh + vollow) / 2;
                     }
@@ -535,7 +535,7 @@ namespace OptionsNet
                     {
                         ix++;
                         optionuser = (volhigh + vollow) / 2;
-                        if (calcGBSPut(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > pxs[row])
+                        if (x93beb3719edc90c2(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > pxs[row])
                         {
                             volhigh = (volhigh + vollow) / 2;
                         }
@@ -556,35 +556,35 @@ namespace OptionsNet
         /// floored at 1e-12 so the bump is never zero-width. For example, at Rate 0.05 the bumps
         /// are 0.05005 and 0.04995, a step of 0.00005 each way.
         /// </summary>
-        private void calcRhoNT(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double Offset, ref double callRho, ref double putRho)
+        private void xdd18a1bb6f29c108(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double Offset, ref double callRho, ref double putRho)
             {
                 double locDelta = 1E-12;
                 if (Rate < locDelta)
                 {
                     Rate = locDelta;
                 }
-                double baseVal = calcCallValueNT(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                double baseVal = x83adca1a3776201d(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
                 double shifted = 1.001 * Rate;
-                double upSlope = (calcCallValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset) - baseVal) / (shifted - Rate);
+                double upSlope = (x83adca1a3776201d(Stock, Strike, shifted, TTime, Vol, Yield, Offset) - baseVal) / (shifted - Rate);
                 shifted = .999 * Rate;
-                double shiftedVal = calcCallValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                double shiftedVal = x83adca1a3776201d(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
                 double downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 callRho = (upSlope + downSlope) / 2;
 
-                baseVal = calcPutValueNT(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                baseVal = x14987b7120fe0a14(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
                 shifted = 1.001 * Rate;
-                shiftedVal = calcPutValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                shiftedVal = x14987b7120fe0a14(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
                 // (base − up)/(Rate − up) is the same slope as (up − base)/(up − Rate), so the put
                 // uses the same forward difference as the call.
                 upSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 shifted = .999 * Rate;
-                shiftedVal = calcPutValueNT(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                shiftedVal = x14987b7120fe0a14(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
                 downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 putRho = (upSlope + downSlope) / 2;
             }
-        private void doneCalcIVSNTR()
+        private void BSImpliedVolatilitySkewThd()
         {
-            instantiateArrays();
+            xab73f87053762107();
             x27c9cbdeff4fb450 = 0;
             try
             {
@@ -592,10 +592,14 @@ namespace OptionsNet
             }
             catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
             catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
-            arraytoHeap();
+            x5fef72a8e39bbd07();
         }
 
 
         #endregion
     }
+}
+
+namespace OptionsNet.Utilities
+{
 }

@@ -32,8 +32,8 @@ namespace OptionsNet {
             long rowCount = source.GetLength(0);
             long columnCount = source.GetLength(1);
 
-            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
-            x04eb11d0cdb831c2(errorPrefix, columnCount, "N");
+            CheckPositiveSize(errorPrefix, rowCount, "M");
+            CheckPositiveSize(errorPrefix, columnCount, "N");
 
             x8b704bfec96e32ff(errorPrefix, rowCount, columnCount);
 
@@ -73,7 +73,7 @@ namespace OptionsNet {
 
             long rowCount = source.GetLength(0);
 
-            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
+            CheckPositiveSize(errorPrefix, rowCount, "M");
             x57ad6f3e6720bc5a(errorPrefix, rowCount);
 
             xa5234e8d25efb80e = source;
@@ -105,8 +105,8 @@ namespace OptionsNet {
             long rowCount = source.GetLength(0);
             long columnCount = source.GetLength(1);
 
-            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
-            x04eb11d0cdb831c2(errorPrefix, columnCount, "N");
+            CheckPositiveSize(errorPrefix, rowCount, "M");
+            CheckPositiveSize(errorPrefix, columnCount, "N");
 
             x8b704bfec96e32ff(errorPrefix, rowCount, columnCount);
             x19e080dfdeace618 = source;
@@ -136,7 +136,7 @@ namespace OptionsNet {
 
             long rowCount = source.GetLength(0);
 
-            x04eb11d0cdb831c2(errorPrefix, rowCount, "M");
+            CheckPositiveSize(errorPrefix, rowCount, "M");
             x57ad6f3e6720bc5a(errorPrefix, rowCount);
 
             xa5234e8d25efb80e = source;
@@ -164,7 +164,7 @@ namespace OptionsNet {
         /// or at the iteration cap. For example, a starting upper bound of 5 needs 23 halvings,
         /// because 5 / 2^23 is about 5.96e-7.
         /// </summary>
-        private void SolveBinomialVolatility() {
+        private void xeeb9aadfd38d1168() {
 
             const double tolerance = 0.000001d;
 
@@ -271,7 +271,7 @@ namespace OptionsNet {
         /// Tree-based skew. The status code is reset to 0 first, so a failure from an earlier run
         /// does not carry over. A general failure here reports 6016, not 7001.
         /// </summary>
-        private void ComputeVolatilitySkewTree() {
+        private void xf1c30503e7775999() {
 
             const string userInterruptedMessage = "User interrupted method";
 
@@ -306,7 +306,7 @@ namespace OptionsNet {
         /// Closed-form skew. It uses the same status codes as the tree form, but the second
         /// argument is passed by ref and may be updated.
         /// </summary>
-        private void ComputeVolatilitySkew() {
+        private void MJDImpliedVolatilitySkewThd() {
 
             const string userInterruptedMessage = "User interrupted method";
 
@@ -364,14 +364,14 @@ namespace OptionsNet {
                 titleAttribute = ((System.Reflection.AssemblyTitleAttribute)(attributes[0]));
                 // This needs an assembly title attribute. Without one, attributes[0] throws an
                 // index exception.
-                return titleAttribute.Title.ToString() + " Ver. " + xd82cd904f37d14cc(System.Reflection.Assembly.GetExecutingAssembly());
+                return titleAttribute.Title.ToString() + " Ver. " + GetFileVersion(System.Reflection.Assembly.GetExecutingAssembly());
             }
         }
         /// <summary>
         /// Delimiter values up to 2 are accepted and return 0. Any larger value sets code 3072 and
         /// throws OptionsNETException naming the file.
         /// </summary>
-        private int ValidateDelimiter(string errorStr, string fileName, int delimiter) {
+        private int CheckFile1(string errorStr, string fileName, int delimiter) {
             const string invalidDelimiterMessage = "Invalid delimiter value used to read file: ";
 
             const int invalidDelimiterCode = 3072;
@@ -399,7 +399,7 @@ namespace OptionsNet {
         /// first model's absolute output against deltaTolerance, and method 8 bisects on the second
         /// model's signed output against priceTolerance. Any other value returns code 6010.
         /// </summary>
-        private void CalculateImpliedVolatility(int method,
+        private void BSCore(int method,
         string errorStr,
         double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double volatility, double yieldRate, double deltaTolerance,
         double priceTolerance,
@@ -527,7 +527,7 @@ namespace OptionsNet {
             try {
                 // Exceptions thrown by the subscriber are swallowed, so a faulty handler cannot
                 // turn a finished calculation into an error.
-                c.Invoke(this, doneArgs);
+                Done.Invoke(this, doneArgs);
             } catch (System.Exception) {
                 // DONT THROW ERRORS IN THIS SECTION OF CODE
             }
@@ -538,7 +538,7 @@ namespace OptionsNet {
         /// Returns -999 when |volatility| is below 1e-12, because the approximation is not
         /// evaluated at essentially zero volatility.
         /// </summary>
-        private double ComputeApproximation(double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double yieldRate, int k,
+        private double xfbc7c0cc35644687(double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double yieldRate, int k,
                 double carry, double volatility) {
             const double minimumVolatility = 1e-12;
 
@@ -552,7 +552,7 @@ namespace OptionsNet {
             // Approx
             approximation = x44ae6d62f0a9c901(k, interestRate, yieldRate, carry);
 
-            approximation = xb65e09653fdcec4f(strikePrice, underlyingPrice, interestRate - approximation,
+            approximation = mBSAmericanCallApprox(strikePrice, underlyingPrice, interestRate - approximation,
             timeToExpiry, yieldRate, volatility, -approximation);
 
             return approximation;
@@ -603,7 +603,7 @@ namespace OptionsNet {
         /// collection time t_collection scales and discounts the result. For example, 30 / 365
         /// gives 0.0822.
         /// </summary>
-        private void ComputeRhoSplitTimes(int optionType, double underlyingPrice, double strikePrice, double interestRate, double collectionDays, double collectionDayBase,
+        private void callIV_MC(int optionType, double underlyingPrice, double strikePrice, double interestRate, double collectionDays, double collectionDayBase,
         double outlayDays, double outlayDayBase, double yieldRate, double volatility, ref double callValue, ref double putValue) {
 
             double bb = 0;
@@ -649,7 +649,7 @@ namespace OptionsNet {
         /// Each column is sorted and ranked on its own. The shared buffers are reused column by
         /// column, so a column's ranks must be copied out before the next column is read.
         /// </summary>
-        private void RankData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
+        private void xfe79248684a224c5(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
 
             long rowCount = source.GetLength(0);
             long columnCount = source.GetLength(1);

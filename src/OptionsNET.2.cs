@@ -547,7 +547,7 @@ namespace OptionsNet {
          var text = "Error in BSCallPrice:";
          var num = 0.0;
          var num2 = 0.0;
-         xfa8b3da7d9f4e73f(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, 0.0, 0.0, 0, ref num2, ref num);
+         BSCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, 0.0, 0.0, 0, ref num2, ref num);
          return num2;
       }
       /// <summary>
@@ -558,7 +558,7 @@ namespace OptionsNet {
          var text = "Error in BSCallPrice:";
          var num = 0.0;
          var num2 = 0.0;
-         xfa8b3da7d9f4e73f(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, marketValue, 0.0, 100, ref num2, ref num);
+         BSCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, marketValue, 0.0, 100, ref num2, ref num);
          return num2;
       }
 
@@ -566,7 +566,7 @@ namespace OptionsNet {
          var text = "Error in BSDelta: ";
          // Call delta comes back in the first output and put delta in the second. The value and
          // iteration slots are unused at zero.
-         xfa8b3da7d9f4e73f(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, 0.0, 0.0, 0, ref CDelta, ref PDelta);
+         BSCore(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, 0.0, 0.0, 0, ref CDelta, ref PDelta);
       }
    }
 }

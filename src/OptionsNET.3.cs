@@ -274,11 +274,11 @@ namespace OptionsNet
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				BuildThd();
+				x6dc6b19fb548c129();
 				// The thread is created only after BuildThd, and ThdError is called with the
 				// message prefix for this routine.
 				x3ad142f8986f25b2 = new Thread(new ThreadStart(BSImpliedVolatilitySkewThd));
-				ThdError(p_Error);
+				x0e4b398da3fc8816(p_Error);
 
 				return;
 			}
@@ -613,9 +613,9 @@ namespace OptionsNet
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				BuildThd();
+				x6dc6b19fb548c129();
 				x3ad142f8986f25b2 = new Thread(new ThreadStart(FR84ImpliedVolatilitySkewThd));
-				ThdError(p_Error);
+				x0e4b398da3fc8816(p_Error);
 
 				return;
 			}
@@ -865,7 +865,7 @@ namespace OptionsNet
 			string p_Error = "Error in GKImpliedVolatilitySkew";
 			// Only this skew routine and the MJD one pass the rate through ValidRange before
 			// storing it, so the stored rate can differ from the value the caller passed in.
-			InterestRate = ValidRange(InterestRate);
+			InterestRate = xd31cebabd627a008(InterestRate);
 			//
 			// Initialize the returned arrays.
 			IVolatilityCall = new double[0];
@@ -895,9 +895,9 @@ namespace OptionsNet
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				BuildThd();
+				x6dc6b19fb548c129();
 				x3ad142f8986f25b2 = new Thread(new ThreadStart(GKImpliedVolatilitySkewThd));
-				ThdError(p_Error);
+				x0e4b398da3fc8816(p_Error);
 
 				return;
 			}
@@ -1035,9 +1035,9 @@ namespace OptionsNet
 				x22025a758ba39c42       = QHsvTemp;
 				if (m_ThreadMode)
 				{
-					BuildThd();
+					x6dc6b19fb548c129();
 					x3ad142f8986f25b2 = new Thread(new ThreadStart(Hvol0005Thd));
-					ThdError(p_Error);
+					x0e4b398da3fc8816(p_Error);
 					// The array is returned while the worker may still be writing to it, so it can
 					// hold -999.0 values when first read.
 					return QHsvTemp;
@@ -1088,9 +1088,9 @@ namespace OptionsNet
 			// thread mode the value returned may not come from this run.
 			if (m_ThreadMode)
 			{
-				BuildThd();
+				x6dc6b19fb548c129();
 				x3ad142f8986f25b2 = new Thread(new ThreadStart(HvolThd));
-				ThdError(p_Error);
+				x0e4b398da3fc8816(p_Error);
 			}
 			else
 				HvolThd();
@@ -1129,7 +1129,7 @@ namespace OptionsNet
 			{
 				// The first pass reads the size information. ExitThd is called here, unlike the
 				// second pass below, which uses ThdError.
-				BuildThd();
+				x6dc6b19fb548c129();
 				x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData1Thd));
 				ExitThd(ref p_Error);
 			}
@@ -1153,9 +1153,9 @@ namespace OptionsNet
 				if (m_ThreadMode)
 				{
 					// The second pass fills the array it was handed through the shared field.
-					BuildThd();
+					x6dc6b19fb548c129();
 					x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData1ThdY));
-					ThdError(p_Error);
+					x0e4b398da3fc8816(p_Error);
 				}
 				else
 					LoadData1ThdY();
@@ -1193,7 +1193,7 @@ namespace OptionsNet
 			// Start the processing when the dimensions are consistent.
 			if (m_ThreadMode)
 			{
-				BuildThd();
+				x6dc6b19fb548c129();
 				x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData3Thd));
 				// The sizing pass ends with ExitThd, and its results are read just below.
 				ExitThd(ref p_Error);
@@ -1206,7 +1206,7 @@ namespace OptionsNet
 			i             = x68ea388289705baa;
 			p_NbrRows = x8d3b65d028ff3f8d;
 			// The dimensions are checked before the array is allocated at that size.
-			CheckRows(p_Error,i,p_NbrRows);
+			x8b704bfec96e32ff(p_Error,i,p_NbrRows);
 			CheckRowY(p_Error, FileName, p_RowsVerified);
 			//
 			// Process the data when there is information.
@@ -1221,9 +1221,9 @@ namespace OptionsNet
 				if (m_ThreadMode)
 				{
 					// The second pass fills the shared two-dimensional array.
-					BuildThd();
+					x6dc6b19fb548c129();
 					x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData3ThdY));
-					ThdError(p_Error);
+					x0e4b398da3fc8816(p_Error);
 				}
 				else
 					LoadData3ThdY();
@@ -1388,7 +1388,7 @@ namespace OptionsNet
 			string p_Error = "Error in MJDImpliedVolatilitySkew";
 			// The rate is passed through ValidRange before it is stored, as in the GK skew
 			// routine.
-			InterestRate = ValidRange(InterestRate);
+			InterestRate = xd31cebabd627a008(InterestRate);
 			//
 			// Initialize the returned arrays.
 			IVolatilityCall = new double[0];
@@ -1419,9 +1419,9 @@ namespace OptionsNet
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				BuildThd();
+				x6dc6b19fb548c129();
 				x3ad142f8986f25b2 = new Thread(new ThreadStart(MJDImpliedVolatilitySkewThd));
-				ThdError(p_Error);
+				x0e4b398da3fc8816(p_Error);
 
 				return;
 			}

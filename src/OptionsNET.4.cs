@@ -53,7 +53,7 @@ namespace OptionsNet {
             this.x57ad6f3e6720bc5a(OutputDatFile, Rows);
             int delimiter = 3;
             this.x7c8a4e5d14cefab4(OutputDatFile, FileName);
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, delimiter);
+            this.xf2018d008e3ab3ea(OutputDatFile, FileName, delimiter, 3);
             this.xf8f703854555c387 = FileName;
             this.x526703d92e955153 = delimiter;
             this.xa5234e8d25efb80e = X;
@@ -62,7 +62,7 @@ namespace OptionsNet {
             if (this.m_ThreadMode) {
                 this.x6dc6b19fb548c129();
                 this.x3ad142f8986f25b2 = new Thread(this.x4e6c04c59d9fc1fe);
-                this.RaiseDone(OutputDatFile);
+                this.x0e4b398da3fc8816(OutputDatFile);
             } else {
                 this.x4e6c04c59d9fc1fe();
             }
@@ -76,14 +76,14 @@ namespace OptionsNet {
             this.CheckPositiveSize(OutputDatFile, ColCount, "N");
             this.x8b704bfec96e32ff(OutputDatFile, RowCount, ColCount);
             int delimiter = 0;
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, delimiter);
+            this.xf2018d008e3ab3ea(OutputDatFile, FileName, delimiter, 3);
             this.xf8f703854555c387 = FileName;
             this.x526703d92e955153 = delimiter;
             this.x19e080dfdeace618 = X;
             if (this.m_ThreadMode) {
                 this.x6dc6b19fb548c129();
                 this.x3ad142f8986f25b2 = new Thread(this.SaveMatrixWorker);
-                this.RaiseDone(OutputDatFile);
+                this.x0e4b398da3fc8816(OutputDatFile);
             } else {
                 this.SaveMatrixWorker();
             }
@@ -96,14 +96,14 @@ namespace OptionsNet {
             this.CheckPositiveSize(OutputDatFile, RowCount, "M");
             this.CheckPositiveSize(OutputDatFile, ColCount, "N");
             this.x8b704bfec96e32ff(OutputDatFile, RowCount, ColCount);
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, Delimiter);
+            this.xf2018d008e3ab3ea(OutputDatFile, FileName, Delimiter, 3);
             this.xf8f703854555c387 = FileName;
             this.x526703d92e955153 = Delimiter;
             this.x19e080dfdeace618 = X;
             if (this.m_ThreadMode) {
                 this.x6dc6b19fb548c129();
                 this.x3ad142f8986f25b2 = new Thread(this.SaveMatrixWorker);
-                this.RaiseDone(OutputDatFile);
+                this.x0e4b398da3fc8816(OutputDatFile);
             } else {
                 this.SaveMatrixWorker();
             }
@@ -115,21 +115,21 @@ namespace OptionsNet {
             this.CheckPositiveSize(OutputDatFile, Rows, "M");
             this.x57ad6f3e6720bc5a(OutputDatFile, Rows);
             this.x7c8a4e5d14cefab4(OutputDatFile, FileName);
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, Delimiter);
+            this.xf2018d008e3ab3ea(OutputDatFile, FileName, Delimiter, 3);
             this.xf8f703854555c387 = FileName;
             this.x526703d92e955153 = Delimiter;
             this.xa5234e8d25efb80e = X;
             if (this.m_ThreadMode) {
                 this.x6dc6b19fb548c129();
                 this.x3ad142f8986f25b2 = new Thread(this.x4e6c04c59d9fc1fe);
-                this.RaiseDone(OutputDatFile);
+                this.x0e4b398da3fc8816(OutputDatFile);
             } else {
                 this.x4e6c04c59d9fc1fe();
             }
         }
 
         // Methods
-        private void ComputeGamma(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double gamma) {
+        private void callBS_IVNT(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double gamma) {
             // Volatility within 1e-12 of zero yields the -999 sentinel instead of a gamma, since
             // the price curve in stock has no usable curvature there.
             double tolerance = 0.000000000001;
@@ -151,7 +151,7 @@ namespace OptionsNet {
             }
         }
 
-        private void ImpliedVolatilityWorker() {
+        private void x014e181cbc588866() {
             this.xab73f87053762107();
             int iterations = 0;
             double volatility = 0.00001;
@@ -214,7 +214,7 @@ namespace OptionsNet {
             this.x5fef72a8e39bbd07();
         }
 
-        private void BuildBinomialTree(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividend, int dividendType, double dividendTime, int steps, int exerciseStyle) {
+        private void BUILD_BINOMIAL_TREES(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividend, int dividendType, double dividendTime, int steps, int exerciseStyle) {
             int step = 0;
             int node = 0;
             double carry = this.x44ae6d62f0a9c901(dividendType, interestRate, dividend, dividendTime);
@@ -299,7 +299,7 @@ namespace OptionsNet {
             }
         }
 
-        private void CopyColumn(ref double[,] matrix, ref double[] column, long rowCount, long columnCount, long columnIndex) {
+        private void x03d23fb93d94ffee(ref double[,] matrix, ref double[] column, long rowCount, long columnCount, long columnIndex) {
             for (long row = 0; row < rowCount; row++) {
                 this.xc5d21e9d4b2b1e62();
                 column[row] = matrix[row, columnIndex];
@@ -324,7 +324,7 @@ namespace OptionsNet {
             throw new OptionsNETException(errorPrefix + " Input array must be square.");
         }
 
-        private void WriteVectorWorker() {
+        private void LoadData1ThdY() {
             this.xab73f87053762107();
             try {
                 this.x9c6d317d60b6885a(ref this.xa5234e8d25efb80e, this.x8d3b65d028ff3f8d, this.xf8f703854555c387);
@@ -374,7 +374,7 @@ namespace OptionsNet {
         /// <summary>
         /// -999 is the sentinel used across this class for outputs that could not be computed.
         /// </summary>
-        private void ResetOutputs(ref double value1, ref double value2, ref double value3, ref double value4, ref double value5, ref double value6, ref double value7, ref double value8, ref double value9, ref double value10, ref double value11) {
+        private void x0b6757e6191d1d72(ref double value1, ref double value2, ref double value3, ref double value4, ref double value5, ref double value6, ref double value7, ref double value8, ref double value9, ref double value10, ref double value11) {
             value1 = -999;
             value2 = -999;
             value3 = -999;
@@ -392,16 +392,16 @@ namespace OptionsNet {
         /// Exceptions thrown by event handlers are swallowed, so a handler failure never reaches
         /// the caller or the worker thread.
         /// </summary>
-        private void RaiseDone(string message) {
-            this.xa6c1a3a4a61ded6b(ref message);
+        private void x0e4b398da3fc8816(string message) {
+            this.ExitThd(ref message);
             DoneEventArgs e = new DoneEventArgs(message, this.x27c9cbdeff4fb450);
             try {
-                this.c(this, e);
+                this.Done(this, e);
             } catch (Exception) {
             }
         }
 
-        private void VolatilitySkewWorker() {
+        private void GKImpliedVolatilitySkewThd() {
             this.xab73f87053762107();
             this.x27c9cbdeff4fb450 = 0;
             try {
@@ -416,7 +416,7 @@ namespace OptionsNet {
             this.x5fef72a8e39bbd07();
         }
 
-        private void SolveImpliedVolatilities(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividend, double[] dividendAmounts, double[] dividendTimes, int dividendType, double dividendTime, int steps, int secondarySteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
+        private void x11d6de705436e60b(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividend, double[] dividendAmounts, double[] dividendTimes, int dividendType, double dividendTime, int steps, int secondarySteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
             int iterations = 0;
             double callPrice = 0;
             double putPrice = 0;
@@ -465,7 +465,7 @@ namespace OptionsNet {
             }
         }
 
-        private void ComputeTheta(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double callTheta, ref double putTheta) {
+        private void callIVol_FdNT(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double callTheta, ref double putTheta) {
             double price = this.xb3d396d620d3c03a(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
             // Theta is the negated average of a forward and a backward slope in time, each over a
             // 1% change in maturity. For T = 0.5 the steps are 0.505 and 0.495, both 0.005 wide.
@@ -488,7 +488,7 @@ namespace OptionsNet {
             putTheta = -((forwardSlope + backwardSlope) / 2);
         }
 
-        private double JumpDiffusionCallPrice(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity) {
+        private double x14987b7120fe0a14(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity) {
             // With no jumps the price reduces to the plain analytic call with the full volatility.
             if (jumpIntensity == 0) {
                 return this.x93beb3719edc90c2(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, volatility);
@@ -523,12 +523,12 @@ namespace OptionsNet {
             for (int jumps = 0; jumps <= 10; jumps++) {
                 double adjustedVolatility = Math.Sqrt(diffusionVariance + (jumpVariance * (jumps / timeToMaturity)));
                 double branchPrice = this.x93beb3719edc90c2(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, adjustedVolatility);
-                price += ((Math.Exp(-expectedJumps) * Math.Pow(expectedJumps, jumps)) / this.xc541b8dde4581d40(jumps)) * branchPrice;
+                price += ((Math.Exp(-expectedJumps) * Math.Pow(expectedJumps, jumps)) / this.Z_FACTORIAL(jumps)) * branchPrice;
             }
             return price;
         }
 
-        private double PresentValueOfDividends(int dividendType, double interestRate, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
+        private double x16a55b0378c4ddc0(int dividendType, double interestRate, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
             double presentValue = 0;
             // Only dividend type 1 discounts the listed cash dividends. Every other type returns
             // 0.
@@ -540,7 +540,7 @@ namespace OptionsNet {
             return presentValue;
         }
 
-        private void DiscreteDividendImpliedVolatilityWorker() {
+        private void x18c938b96795621f() {
             this.xab73f87053762107();
             int iterations = 0;
             double volatility = 0.00001;

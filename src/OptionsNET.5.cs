@@ -14,11 +14,11 @@ namespace OptionsNet {
 		/// chosen calculation inline or on a new thread when m_ThreadMode is set. The result fields
 		/// are copied back to the ref outputs only when validation passed.
 		/// </summary>
-		private void CalcSub(int functionId, string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, double[] inputArray1, double[] inputArray2, int modelType, double foreignRate, int steps, int latticeOption, double auxValue1, double auxValue2, int maxIter, ref double callPrice, ref double putPrice, ref double callDelta, ref double putDelta, ref double callTheta, ref double putTheta, ref double gamma, bool computeVega, ref double vega, bool computeRho, ref double callRho, ref double putRho, ref double usedVolatility) {
+		private void x1a23d561c9ac116c(int functionId, string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, double[] inputArray1, double[] inputArray2, int modelType, double foreignRate, int steps, int latticeOption, double auxValue1, double auxValue2, int maxIter, ref double callPrice, ref double putPrice, ref double callDelta, ref double putDelta, ref double callTheta, ref double putTheta, ref double gamma, bool computeVega, ref double vega, bool computeRho, ref double callRho, ref double putRho, ref double usedVolatility) {
 			// Clears the outputs first so a rejected call never returns values from an earlier
 			// run.
 			x0b6757e6191d1d72(ref callPrice, ref putPrice, ref callDelta, ref putDelta, ref callTheta, ref putTheta, ref gamma, ref vega, ref callRho, ref putRho, ref usedVolatility);
-			x27c9cbdeff4fb450 = ValidateInputs(errorText, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate);
+			x27c9cbdeff4fb450 = x1b3259bcbeb93f52(errorText, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate);
 			if (x27c9cbdeff4fb450 == 0) {
 				x27c9cbdeff4fb450 = xd8a0fad86501d83c(errorText, steps, latticeOption);
 			}
@@ -222,7 +222,7 @@ namespace OptionsNet {
 		/// Needs at least 3 prices, because the variance divides by count - 2. Trading days must be
 		/// 1 to 367.
 		/// </summary>
-		private int ValidateHistoricalData(string errorText, ref double[] prices, int tradingDays) {
+		private int CheckHist1(string errorText, ref double[] prices, int tradingDays) {
 			int errorCode = 0;
 			// The count is taken before the rank is checked, so the 1-D test runs only on arrays
 			// that passed the size test.
@@ -275,7 +275,7 @@ namespace OptionsNet {
 		/// Every failed check throws, so a normal return always yields 0. Dividend and foreign
 		/// rates must lie in [0, 1], model type in [0, 3], and the rest must be strictly positive.
 		/// </summary>
-		private int ValidateInputs(string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate) {
+		private int x1b3259bcbeb93f52(string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate) {
 			int errorCode = 0;
 			if (stockPrice <= 0) {
 				errorCode = 6010;
@@ -329,7 +329,7 @@ namespace OptionsNet {
 		/// dividing by n-2 gives the sample variance. If the thread is told to end early, the
 		/// result stays -999.
 		/// </summary>
-		private void ComputeHistoricalVolatility(ref double[] prices, ref double volatility, int tradingDays) {
+		private void CalcExtraData(ref double[] prices, ref double volatility, int tradingDays) {
 			double logReturn;
 			double tolerance = .000000001;
 			volatility = -999;
@@ -373,7 +373,7 @@ namespace OptionsNet {
 		/// Closed-form theta with cost of carry b: -S e^{(b-r)T} n(d1) sigma / (2 sqrt T), plus the
 		/// carry term and the rate term, signed one way for calls and the other for puts.
 		/// </summary>
-		private void ComputeAnalyticTheta(int modelType, double stockPrice, double exercisePrice, double interestRate, double foreignRate, double timeToMaturity, double dividendRate, double volatility, ref double callTheta, ref double putTheta) {
+		private void x1d061fe5848b7a4c(int modelType, double stockPrice, double exercisePrice, double interestRate, double foreignRate, double timeToMaturity, double dividendRate, double volatility, ref double callTheta, ref double putTheta) {
 			double costOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
@@ -398,7 +398,7 @@ namespace OptionsNet {
 			twoSqrtTime = 2 * Math.Sqrt(timeToMaturity);
 			carryMinusRate = costOfCarry - interestRate;
 			carryFactor = Math.Exp(carryMinusRate * timeToMaturity);
-			densityD1 = xd75afedc91f738df(d1);
+			densityD1 = Z_PDF(d1);
 			commonTerm = -stockPrice * carryFactor * densityD1 * volatility / twoSqrtTime;
 			callTerm1 = -carryMinusRate * stockPrice * Math.Exp(carryMinusRate * timeToMaturity) * nd1;
 			callTerm2 = -interestRate * exercisePrice * Math.Exp(-interestRate * timeToMaturity) * nd2;
@@ -464,8 +464,8 @@ namespace OptionsNet {
 			}
 		}
 
-		private void ComputeLatticePrices(double[,] callTree, double[,] putTree, double[,] workTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate, int stepCount, int steps, int latticeOption, ref double callPrice, ref double putPrice) {
-			x02bfb07c320151b5(callTree, putTree, workTree, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate, stepCount, latticeOption);
+		private void x227436f4598d0580(double[,] callTree, double[,] putTree, double[,] workTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate, int stepCount, int steps, int latticeOption, ref double callPrice, ref double putPrice) {
+			BUILD_BINOMIAL_TREES(callTree, putTree, workTree, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate, stepCount, latticeOption);
 			callPrice = callTree[0, 0];
 			putPrice = putTree[0, 0];
 		}
@@ -474,7 +474,7 @@ namespace OptionsNet {
 		/// Lanczos approximation of ln Gamma(x) for x &gt; 0, using six coefficients. The constant
 		/// is sqrt(2*pi).
 		/// </summary>
-		private double LogGamma(double value) {
+		private double x234747e7cbf634f6(double value) {
 			double temp;
 			double[] coefficients = new double[] {76.18009172947146, -86.50532032941678, 24.01409824083091, -1.231739572450155, .001208650973866179, -.000005395239384953};
 			temp = value + 5.5;
@@ -597,7 +597,7 @@ namespace OptionsNet {
 		/// Types 0-4 pick space, comma, tab, CR or LF, and any other value falls back to LF.
 		/// Adjacent delimiters produce empty items, and those are counted too.
 		/// </summary>
-		private int CountDelimitedItems(string fileName, int delimiterType) {
+		private int x26443b64b424887e(string fileName, int delimiterType) {
 			StreamReader reader = null;
 			int itemCount = 0;
 			char delimiter = ',';
@@ -642,7 +642,7 @@ namespace OptionsNet {
 		/// trial volatility was too high. Each search stops at the width limit, at maxIter, or when
 		/// the thread is told to end. Results below the width limit are reported as 0.
 		/// </summary>
-		private void ComputeImpliedVolatilities(double stockPrice, ref double[] exercisePrices, double interestRate, double timeToMaturity, double dividendRate, double foreignRate, double[] callPrices, double[] putPrices, int maxIter, double[] callVolatilities, double[] putVolatilities, long count) {
+		private void x28f2064e1d5bf5c8(double stockPrice, ref double[] exercisePrices, double interestRate, double timeToMaturity, double dividendRate, double foreignRate, double[] callPrices, double[] putPrices, int maxIter, double[] callVolatilities, double[] putVolatilities, long count) {
 			// trialVolatility is reassigned before each use, so this starting value is never read.
 			double trialVolatility = .00001;
 			int computePut = 1;

@@ -17,7 +17,7 @@ namespace OptionsNet
         /// <param name="timeToDividend">Time until the dividend is paid</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <returns>Value of the call option</returns>
-        private double RollGeskeWhaley(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility)
+        private double x2bb253ad510f4d95(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility)
         {
             // Doubling the trial price stops once it reaches this cap; past it the
             // dividend-adjusted European value is returned instead.
@@ -94,7 +94,7 @@ namespace OptionsNet
                     // The correlation -sqrt(t / T) links the two exercise dates. For example, t =
                     // 0.25 and T = 1 give -0.5. The terms combine the value of early exercise at
                     // the dividend date with the value of holding to expiry.
-                    return adjustedPrice * x97d15d34570907b7(d1ToDividend) + adjustedPrice * xa787d66a0bb2dd18(d1ToMaturity, -d1ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - exercisePrice * Math.Exp(-riskFreeRate * timeToMaturity) * xa787d66a0bb2dd18(d2ToMaturity, -d2ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - (exercisePrice - dividend) * Math.Exp(-riskFreeRate * timeToDividend) * x97d15d34570907b7(d2ToDividend);
+                    return adjustedPrice * x97d15d34570907b7(d1ToDividend) + adjustedPrice * mdilog(d1ToMaturity, -d1ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - exercisePrice * Math.Exp(-riskFreeRate * timeToMaturity) * mdilog(d2ToMaturity, -d2ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - (exercisePrice - dividend) * Math.Exp(-riskFreeRate * timeToDividend) * x97d15d34570907b7(d2ToDividend);
                 }
             }
         }
@@ -112,7 +112,7 @@ namespace OptionsNet
         /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
         /// <param name="theta">Computed theta of the option value</param>
         /// <param name="companionTheta">Computed time derivative of the companion measure</param>
-        private void NumericThetas(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double theta, ref double companionTheta)
+        private void x2cd4040db80c72f3(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double theta, ref double companionTheta)
         {
             // Theta is the negative of the time derivative. Each one-sided slope uses a 1%
             // relative step in the time to maturity.
@@ -149,7 +149,7 @@ namespace OptionsNet
         /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
         /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
         /// <param name="vega">Computed vega</param>
-        private void NumericVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double vega)
+        private void x34065bd38b1cf6f1(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double vega)
         {
             // Vega uses 1% relative steps in volatility on each side. A volatility of zero makes
             // both denominators zero.
@@ -194,7 +194,7 @@ namespace OptionsNet
         /// <summary>
         /// Runs the implied volatility skew computation on the current inputs and records any error.
         /// </summary>
-        private void ComputeImpliedVolatilitySkew()
+        private void x3b1863b2558a13e2()
         {
             // The error code is cleared before the run so that a successful run reports 0.
             xab73f87053762107();
@@ -220,7 +220,7 @@ namespace OptionsNet
         /// <summary>
         /// Runs the implied volatility skew surface computation on the current inputs and records any error.
         /// </summary>
-        private void ComputeVolatilitySurface()
+        private void x3dc7bd5949654647()
         {
             xab73f87053762107();
             x27c9cbdeff4fb450 = 0;
@@ -250,7 +250,7 @@ namespace OptionsNet
         /// <summary>
         /// Computes the annualized historical volatility of every column of the stored price matrix.
         /// </summary>
-        private void ComputeHistoricalVolatilities()
+        private void Hvol0005Thd()
         {
             // Any exception is swallowed here. No error code or message is recorded, and the error
             // code is not cleared first.
@@ -288,7 +288,7 @@ namespace OptionsNet
         /// <param name="StorageCostQ">Storage costs as a percentage of the spot price of the underlying (Mode 1)</param>
         /// <param name="ForeignRiskFreeRate">Risk free interest rate of the foreign currency (Mode 3)</param>
         /// <returns>Cost of carry of the underlying</returns>
-        private double CostOfCarry(int Mode, double RiskFreeRate, double StorageCostQ, double ForeignRiskFreeRate)
+        private double x44ae6d62f0a9c901(int Mode, double RiskFreeRate, double StorageCostQ, double ForeignRiskFreeRate)
         {
             // Any mode outside 0 to 3 falls through to the foreign exchange branch and gets a
             // carry of 0.
@@ -331,7 +331,7 @@ namespace OptionsNet
         /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="vega">Computed vega</param>
-        private void GeneralizedVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double vega)
+        private void x4684e0034e087d50(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double vega)
         {
             // Below this magnitude the value is treated as zero volatility, and -999 is returned
             // as a marker instead of a derivative.
@@ -378,7 +378,7 @@ namespace OptionsNet
         /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="gamma">Computed gamma</param>
-        private void GeneralizedGamma(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double gamma)
+        private void x488404a79aa55a02(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double gamma)
         {
             var minimumVolatility = 0.000000000001;
             if (Math.Abs(volatility) < minimumVolatility)
@@ -478,7 +478,7 @@ namespace OptionsNet
         /// <summary>
         /// Runs the data series computation on the stored array and records any error.
         /// </summary>
-        private void ProcessDataSeries()
+        private void x4e6c04c59d9fc1fe()
         {
             xab73f87053762107();
             try
@@ -504,7 +504,7 @@ namespace OptionsNet
         /// given target prices for every element of the input array.
         /// Results below 1e-06 are set to zero.
         /// </summary>
-        private void ImpliedVolatilitiesByBisection(double leadingInput, ref double[] variedInputs, double input3, double input4, double input5, double input6, double input7, double input8, double[] firstTargetPrices, double[] secondTargetPrices, int iterationLimit, double[] firstVolatilities, double[] secondVolatilities, long count)
+        private void callImpVolSurfaceBasic(double leadingInput, ref double[] variedInputs, double input3, double input4, double input5, double input6, double input7, double input8, double[] firstTargetPrices, double[] secondTargetPrices, int iterationLimit, double[] firstVolatilities, double[] secondVolatilities, long count)
         {
             // Each element runs its own bisection between 0 and the stored upper bound. The price
             // must rise with volatility for the halving rule to hold.
@@ -523,7 +523,7 @@ namespace OptionsNet
                     volatility = (upper + lower) / 2;
                     // A model price above the target means the volatility is too high, so the
                     // upper bound moves down.
-                    if (xba485d7708c9b291(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > firstTargetPrices[(Int32)index])
+                    if (calc_GBS_IV(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > firstTargetPrices[(Int32)index])
                     {
                         upper = (upper + lower) / 2;
                     }
@@ -555,7 +555,7 @@ namespace OptionsNet
                     do
                     {
                         volatility = (upper + lower) / 2;
-                        if (x642de7fe04951c5d(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > secondTargetPrices[(Int32)index])
+                        if (calc_B_IV(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > secondTargetPrices[(Int32)index])
                         {
                             upper = (upper + lower) / 2;
                         }
@@ -600,21 +600,21 @@ namespace OptionsNet
         /// <param name="timeToDividend">Time until the dividend is paid</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="theta">Computed theta</param>
-        private void RollGeskeWhaleyTheta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility, ref double theta)
+        private void x5269fcb55903122b(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility, ref double theta)
         {
             // Uses 1% relative steps in the time to maturity. Both shifted times keep the same
             // dividend date, so timeToDividend should stay below 0.99 * timeToMaturity.
-            var baseValue = RollGeskeWhaley(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividend, timeToDividend, volatility);
+            var baseValue = x2bb253ad510f4d95(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividend, timeToDividend, volatility);
             var shiftedTime = 1.01 * timeToMaturity;
-            var upSlope = (RollGeskeWhaley(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility) - baseValue) / (shiftedTime - timeToMaturity);
+            var upSlope = (x2bb253ad510f4d95(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility) - baseValue) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            var shiftedValue = RollGeskeWhaley(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility);
+            var shiftedValue = x2bb253ad510f4d95(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility);
             var downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
             // Negated central difference, so a value that decays with time gives positive theta.
             theta = -(upSlope + downSlope) / 2d;
         }
 
-        private void SetMatrixColumn(ref double[] column, ref double[,] matrix, long rowCount, long columnCount, long columnIndex)
+        private void x572e89e022426c75(ref double[] column, ref double[,] matrix, long rowCount, long columnCount, long columnIndex)
         {
             long row = 0;
             // Copies rowCount entries into column columnIndex. Both column and the matrix must
@@ -627,7 +627,7 @@ namespace OptionsNet
         }
 
 
-        private int ValidateRowCount(string message, long rowCount)
+        private int CheckRows(string message, long rowCount)
         {
             return 0;
         }
@@ -719,7 +719,7 @@ namespace OptionsNet
         /// <param name="delta">Computed delta of the option value</param>
         /// <param name="companionDelta">Computed price derivative of the companion measure</param>
 
-        private void NumericDeltas(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double delta, ref double companionDelta)
+        private void x5a4dcc773d909d5c(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double delta, ref double companionDelta)
         {
             // Delta uses 1% relative steps in the asset price on each side. An asset price of zero
             // makes the denominators zero.
@@ -747,7 +747,7 @@ namespace OptionsNet
         /// Solves the volatility of the stored inputs by bisection on the model's pricing error
         /// and stores the result; records any error.
         /// </summary>
-        private void SolveVolatilityByBisection()
+        private void x5ae12e7bfc968556()
         {
             xab73f87053762107();
             var iterationCount = 0;
@@ -839,7 +839,7 @@ namespace OptionsNet
         ///   <param name="_FileChoice">Input string of the exact name of the data file.</param>
         ///   <param name="_DelimFlag">0 = Space, 1 = Comma, 2 = Tab. </param>
         /// <returns>False when a data row holds a different number of values than the first one.</returns>
-        private bool ReadDataFileRetrieveRowColumn(ref int _MatRow, ref int _MatColumn, string _FileChoice, int _DelimFlag)
+        private bool x5ae8feb18700b02e(ref int _MatRow, ref int _MatColumn, string _FileChoice, int _DelimFlag)
         {
             System.IO.StreamReader infile = default(System.IO.StreamReader);
             int valuecount = 0;

@@ -56,7 +56,7 @@ namespace OptionsNet {
 			callDelta = Math.Exp((carry - rate) * time) * nd1;
 			putDelta = Math.Exp((carry - rate) * time) * (nd1 - 1);
 		}
-		private void x62de0bbccc2219e4(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility, ref double callDelta, ref double putDelta) {
+		private void callIVol_Asian(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility, ref double callDelta, ref double putDelta) {
 			double carry = 0;
 			double d1 = 0;
 			double d2 = 0;
@@ -67,7 +67,7 @@ namespace OptionsNet {
 			callDelta = carryDiscount * nd1;
 			putDelta = carryDiscount * (nd1 - 1);
 		}
-		private double x642de7fe04951c5d(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility) {
+		private double calc_B_IV(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility) {
 			double carry = 0;
 			double d1 = 0;
 			double d2 = 0;
@@ -85,7 +85,7 @@ namespace OptionsNet {
 		/// code is never zero at that point, the message prefix is always replaced by an empty
 		/// string.
 		/// </summary>
-		private int x64a3c7bbb6c38a8a(string message, string fileName, bool rowsConsistent) {
+		private int CheckRowY(string message, string fileName, bool rowsConsistent) {
 			int errorCode = 0;
 			if (rowsConsistent) {
 				return errorCode;
@@ -226,7 +226,7 @@ namespace OptionsNet {
 					break;
 					
 				case 1:
-					result = x94c70797fb959844(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility);
+					result = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility);
 					break;
 					
 				case 2:
@@ -278,7 +278,7 @@ namespace OptionsNet {
 					iterations = 0;
 					do {
 						volatility = (upper + lower) / 2.0;
-						if (x94c70797fb959844(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility) > targetPutPrice) {
+						if (CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility) > targetPutPrice) {
 							upper = (upper + lower) / 2.0;
 						}
 						else {
@@ -305,7 +305,7 @@ namespace OptionsNet {
 			// Exceptions thrown by subscriber handlers are swallowed, so a failing listener cannot
 			// stop the calculation path.
 			try {
-				c(this, args);
+				Done(this, args);
 			}
 			catch {
 			}
@@ -317,7 +317,7 @@ namespace OptionsNet {
 			x21a6f28c247b3949 = false;
 			x92e17860dbaa55e3 = new Mutex(false);
 		}
-		private void x6ebef2b202d495b9(int method, string message, double spot, double strike, double rate, double time, double volatility, double gammaJ, double jumpIntensity, double targetCallPrice, double targetPutPrice, int maxIterations, ref double result, ref double secondResult) {
+		private void MJDCore(int method, string message, double spot, double strike, double rate, double time, double volatility, double gammaJ, double jumpIntensity, double targetCallPrice, double targetPutPrice, int maxIterations, ref double result, ref double secondResult) {
 			DoneEventArgs args;
 			double upper = x2fd6262477e10ed5;
 			double lower = 0.0;
@@ -415,7 +415,7 @@ namespace OptionsNet {
 			}
 			args = new DoneEventArgs(message, x27c9cbdeff4fb450);
 			try {
-				c(this, args);
+				Done(this, args);
 			}
 			catch {
 			}
@@ -494,7 +494,7 @@ namespace OptionsNet {
 				xc46427b0cb860a20(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps, dividendTimes, dividendAmounts, dividendCount);
 			}
 			else {
-				x02bfb07c320151b5(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps);
+				BUILD_BINOMIAL_TREES(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps);
 			}
 		}
 		/// <summary>
@@ -529,7 +529,7 @@ namespace OptionsNet {
 					iterations = 0;
 					do {
 						volatility = (upper + lower) / 2.0;
-						if (x94c70797fb959844(spot, strikes[index], rate, time, dividendYield, modelType, foreignRate, volatility) > putPrices[index]) {
+						if (CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(spot, strikes[index], rate, time, dividendYield, modelType, foreignRate, volatility) > putPrices[index]) {
 							upper = (upper + lower) / 2.0;
 						}
 						else {
@@ -544,7 +544,7 @@ namespace OptionsNet {
 				}
 			}
 		}
-		private void x7be3f20251ebea62() {
+		private void LoadData3Thd() {
 			xab73f87053762107();
 			try {
 				x5d0d3b150ff646ce = x5ae8feb18700b02e(ref x68ea388289705baa, ref x8d3b65d028ff3f8d, xf8f703854555c387, x526703d92e955153);

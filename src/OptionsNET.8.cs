@@ -8,7 +8,7 @@ namespace OptionsNet
 {
     public sealed partial class OptionsNET : Component
     {
-        private int Check_File(string xstrZError, string ZInfile)
+        private int CheckFile(string xstrZError, string ZInfile)
         {
             int Check;
             Check = 0;
@@ -27,9 +27,20 @@ namespace OptionsNet
             }
         }
 
-        private void Calc_Pay_Off()
+        private int x7c8a4e5d14cefab4(string xstrZError, string ZOutFile)
         {
-            SET_THREAD_OFF();
+            string ZFolder = Path.GetDirectoryName(Path.GetFullPath(ZOutFile));
+            if (Directory.Exists(ZFolder))
+            {
+                return 0;
+            }
+            x27c9cbdeff4fb450 = 3070;
+            throw new OptionsNETException(xstrZError + " " + ZFolder + " does not exist.");
+        }
+
+        private void LoadData3ThdY()
+        {
+            xab73f87053762107();
             try
             {
                 Calc_American_Prices_Array(ref x19e080dfdeace618, x8d3b65d028ff3f8d, xf8f703854555c387, x526703d92e955153);
@@ -44,10 +55,10 @@ namespace OptionsNet
                 x27c9cbdeff4fb450 = 7001;
                 x44309cddc50f860a = x2262cb510bff0c14;
             }
-            SET_THREAD_ON();
+            x5fef72a8e39bbd07();
         }
 
-        private void COST_OF_CARRY_DELTA_GAMMA_VEGA(int ZPutCallFlag_local, double dblStockPrice,
+        private void callBS_IV(int ZPutCallFlag_local, double dblStockPrice,
                                                     double dblExercisePrice, double dblRiskFree,
                                                     double dblCarryCost, double dblTimeToMaturity,
                                                     double dblVolatility, double dblVegaSigma,
@@ -59,7 +70,7 @@ namespace OptionsNet
             double d2 = 0;
             double n1 = dblCarryCost/dblTimeToMaturity;
             double n2 = dblVolatility/dblVegaSigma;
-            COST_OF_CARRY_D1_D2(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            xc264305f80578a17(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
                                 dblTimeToMaturity, dblVolatility, dblVegaSigma, dblDividendRate, dblDividendTime,
                                 ref d1, ref d2, ref ZDelta1);
             double mul = Math.Exp((ZDelta1 - dblRiskFree)*n1);
@@ -99,7 +110,7 @@ namespace OptionsNet
         }
 
 
-        private int Input_Variable_Check(string ZSubWord, double mStockPrice, double mExercisePrice, double mRiskFree,
+        private int tstInputs(string ZSubWord, double mStockPrice, double mExercisePrice, double mRiskFree,
                                          double mCalDaysToMaturity, double mCalDaysPerYear,
                                          double mTradingDaysToMaturity, double mTradingDaysPerYear,
                                          double mVolatility, double mCarryCost)
@@ -152,7 +163,7 @@ namespace OptionsNet
             return ZError;
         }
 
-        private double MACAULAY_M_CDB(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
+        private double x83adca1a3776201d(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                       double dblTimeToMaturity, double dblVolatility, double mCarryCost,
                                       double rho)
         {
@@ -160,7 +171,7 @@ namespace OptionsNet
             // input volatility gives the same value. It also avoids dividing by rho below.
             if (rho == 0d)
             {
-                return BSM_M_CDB(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
+                return xa4be07b238c15156(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
                                  dblVolatility);
             }
             else
@@ -213,7 +224,7 @@ namespace OptionsNet
                     // double. A zero time gives infinity for every i >= 1.
                     double dblN = Math.Sqrt(dblK + dblI*(i/dblTimeToMaturity));
 
-                    dblZ = BSM_M_CDB(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
+                    dblZ = xa4be07b238c15156(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
                                      dblN);
 
                     dblSum = dblSum + Math.Exp(-dblTwo)*Math.Pow(dblTwo, i)/Z_FACTORIAL(i)*dblZ;
@@ -266,17 +277,17 @@ namespace OptionsNet
             return (dblArrayMax);
         }
 
-        private int Finite_Memory_Zenrilin_Vars(string ZSubWord, long mOptions1, long mOptions2)
+        private int x8b704bfec96e32ff(string ZSubWord, long mOptions1, long mOptions2)
         {
             return 0;
         }
 
-        private void CALC_American_DELTA_VEGA_GAMMA(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
+        private void x8d73298ca0b364df(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                                     double dblTimeToMaturity, double dblDividendRate,
                                                     int ZPutCallFlag_local, double dblCarryCost, double dblVolatility,
                                                     ref double AmericanDeltaVal, ref double AmericanVegaVal)
         {
-            double mTemp = CALC_EXERCISE_CRITICAL_PRICE(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double mTemp = x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                         dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
                                                         dblCarryCost, dblVolatility);
 
@@ -285,13 +296,13 @@ namespace OptionsNet
             // 0.005 wide. The -1 sign turns a derivative in maturity into one in elapsed time.
             double dblTimeUp = 1.01*dblTimeToMaturity;
 
-            double mTemp3 = (CALC_EXERCISE_CRITICAL_PRICE(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
+            double mTemp3 = (x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
                                                           dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                           dblVolatility) - mTemp)/(dblTimeUp - dblTimeToMaturity);
 
             dblTimeUp = 0.99*dblTimeToMaturity;
 
-            double mTemp4 = CALC_EXERCISE_CRITICAL_PRICE(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
+            double mTemp4 = x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
                                                          dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                          dblVolatility);
 
@@ -328,7 +339,7 @@ namespace OptionsNet
         }
 
 
-        private void CALC_BAW_DELTA_VEGA_GAMMA(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
+        private void callIV_MCNT(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                                double dblTimeToMaturity, double dblDividendRate,
                                                int ZPutCallFlag_local, double dblCarryCost, double dblVolatility,
                                                ref double outputDelta, ref double outputVega)
@@ -342,13 +353,13 @@ namespace OptionsNet
                 dblRiskFree = tinySpot;
             }
 
-            double mTemp = CALC_AMERICAN_EARLY_EXERCISE_PREMIUM(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double mTemp = xb3d396d620d3c03a(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                                 dblTimeToMaturity, dblDividendRate,
                                                                 ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
             double mXup = 1.001*dblRiskFree;
 
-            double mTemp2 = CALC_AMERICAN_EARLY_EXERCISE_PREMIUM(dblStockPrice, dblExercisePrice, mXup,
+            double mTemp2 = xb3d396d620d3c03a(dblStockPrice, dblExercisePrice, mXup,
                                                                  dblTimeToMaturity, dblDividendRate,
                                                                  ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
@@ -356,7 +367,7 @@ namespace OptionsNet
 
             mXup = 0.999*dblRiskFree;
 
-            double mTemp4 = CALC_AMERICAN_EARLY_EXERCISE_PREMIUM(dblStockPrice, dblExercisePrice, mXup,
+            double mTemp4 = xb3d396d620d3c03a(dblStockPrice, dblExercisePrice, mXup,
                                                                  dblTimeToMaturity, dblDividendRate,
                                                                  ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
@@ -367,13 +378,13 @@ namespace OptionsNet
             // steps of 0.1% of the rate. For r = 0.05 the shifted rates are 0.05005 and 0.04995.
             outputDelta = (mTemp3 + mTemp5)/2;
 
-            mTemp = CALC_AMERICAN_EARLY_EXERCISE_PREMIUM2(dblStockPrice, dblExercisePrice, dblRiskFree,
+            mTemp = xfbc7c0cc35644687(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                           dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
                                                           dblCarryCost, dblVolatility);
 
             mXup = 1.001*dblRiskFree;
 
-            mTemp4 = CALC_AMERICAN_EARLY_EXERCISE_PREMIUM2(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
+            mTemp4 = xfbc7c0cc35644687(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
                                                            dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                            dblVolatility);
 
@@ -383,7 +394,7 @@ namespace OptionsNet
 
             mXup = 0.999*dblRiskFree;
 
-            mTemp4 = CALC_AMERICAN_EARLY_EXERCISE_PREMIUM2(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
+            mTemp4 = xfbc7c0cc35644687(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
                                                            dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                            dblVolatility);
 
@@ -392,7 +403,7 @@ namespace OptionsNet
             outputVega = (mTemp3 + mTemp5)/2;
         }
 
-        private double CALC_BAW_AMERICAN_TO_EUROPEAN_PHI2(int ZPutCallFlag_local, double dblStockPrice,
+        private double x93beb3719edc90c2(int ZPutCallFlag_local, double dblStockPrice,
                                                           double dblExercisePrice, double dblRiskFree,
                                                           double dblCarryCost, double dblTimeToMaturity,
                                                           double dblDividendRate, double dblVolatility)
@@ -403,17 +414,17 @@ namespace OptionsNet
             double dblTempVal1 = 0;
             double dblTempVal2 = 0;
 
-            CALC_D1_D2(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            x749c05d406ff7c88(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
                        dblTimeToMaturity, dblDividendRate, dblVolatility, ref d1, ref d2, ref dblCostOfCarry);
 
-            dblTempVal1 = Z_CUM_NORM_VAL(-d1);
-            dblTempVal2 = Z_CUM_NORM_VAL(-d2);
+            dblTempVal1 = x97d15d34570907b7(-d1);
+            dblTempVal2 = x97d15d34570907b7(-d2);
 
             return dblExercisePrice*Math.Exp(-dblRiskFree*dblTimeToMaturity)*dblTempVal2 -
                    dblStockPrice*Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)*dblTempVal1;
         }
 
-        private void CALC_BAW_AMERICAN_TO_EUROPEAN(double dblStockPrice, double dblExercisePrice,
+        private void x9479b4651e5c6fbb(double dblStockPrice, double dblExercisePrice,
                                                    double dblRiskFree, double dblTimeToMaturity,
                                                    double dblDividendRate, int ZPutCallFlag_local,
                                                    double dblCarryCost, double dblVolatility,
@@ -430,7 +441,7 @@ namespace OptionsNet
             }
 
             double tempVal1, tempVal2;
-            double dblSStar1 = CALC_EXERCISE_CRITICAL_PRICE(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double dblSStar1 = x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                             dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
                                                             dblCarryCost, dblVolatility);
 
@@ -438,14 +449,14 @@ namespace OptionsNet
             // that means 101 and 99, so each one-sided denominator is -1 and +1 and the average is
             // a central difference.
             double Up = 1.01*dblStockPrice;
-            double mTemp = CALC_EXERCISE_CRITICAL_PRICE(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            double mTemp = x66ca4efe543d6c86(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                         dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                         dblVolatility);
 
             tempVal1 = (dblSStar1 - mTemp)/(dblStockPrice - Up);
 
             Up = 0.99*dblStockPrice;
-            mTemp = CALC_EXERCISE_CRITICAL_PRICE(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            mTemp = x66ca4efe543d6c86(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                  dblDividendRate, ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
             tempVal2 = (dblSStar1 - mTemp)/(dblStockPrice - Up);
@@ -486,7 +497,7 @@ namespace OptionsNet
                 return -999;
             }
 
-            double dblTempVal1 = COST_OF_CARRY(ZPutCallFlag_local, dblRiskFree, dblDividendRate, dblCarryCost);
+            double dblTempVal1 = x44ae6d62f0a9c901(ZPutCallFlag_local, dblRiskFree, dblDividendRate, dblCarryCost);
             double temp = dblVolatility*dblVolatility;
             double temp2 = CALC_CRITICAL_PUT_PRICE(dblExercisePrice, dblTimeToMaturity, dblRiskFree, dblDividendRate,
                                                    ZPutCallFlag_local, dblCarryCost, dblVolatility, dblTempVal1);
@@ -507,12 +518,12 @@ namespace OptionsNet
             // (S/S*)^exponent decay as S rises above the critical price.
             double sqrtPlusMinus = 0.5*(-1*singlet - Math.Sqrt(singletpow2 + 4*doublet));
 
-            double resultTo2 = -1*(temp2/sqrtPlusMinus)*(1.0 - Math.Exp((dblTempVal1 - dblRiskFree)*dblTimeToMaturity)*Z_CUM_NORM_VAL(-tripletloop));
+            double resultTo2 = -1*(temp2/sqrtPlusMinus)*(1.0 - Math.Exp((dblTempVal1 - dblRiskFree)*dblTimeToMaturity)*x97d15d34570907b7(-tripletloop));
 
             // If stockprice is greater than the critical price compute using Barone-Adesi and Whaley approximation.
             if (dblStockPrice > temp2)
             {
-                double mZCritTemp = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI2(ZPutCallFlag_local, dblStockPrice,
+                double mZCritTemp = x93beb3719edc90c2(ZPutCallFlag_local, dblStockPrice,
                                                                        dblExercisePrice, dblRiskFree, dblCarryCost,
                                                                        dblTimeToMaturity, dblDividendRate,
                                                                        dblVolatility);
@@ -524,13 +535,13 @@ namespace OptionsNet
             return dblExercisePrice - dblStockPrice;
         }
 
-        private double Z_CUM_NORM_VAL(double dblY)
+        private double x97d15d34570907b7(double dblY)
         {
             // The polynomial below holds only for dblY >= 0. Negative inputs use the symmetry
             // N(-y) = 1 - N(y), so the recursion always goes exactly one level deep.
             if (dblY < 0)
             {
-                return (1 - Z_CUM_NORM_VAL(-1*dblY));
+                return (1 - x97d15d34570907b7(-1*dblY));
             }
 
             double ZP = 0.2316419;
@@ -553,7 +564,7 @@ namespace OptionsNet
                 (1 - Z_PDF(dblY)*(ZB1*ZT + ZB2*ZTPOW2 + ZB3*ZTPOW3 + ZB4*ZTPOW4 + ZB5*ZTPOW5));
         }
 
-        private void READ_ASCII_FILES(ref double[] dblArray, long ZTrees, string ZInFile)
+        private void x9c6d317d60b6885a(ref double[] dblArray, long ZTrees, string ZInFile)
         {
             StreamReader InStream = null;
             string InSt;
@@ -578,7 +589,7 @@ namespace OptionsNet
             InStream.Close();
         }
 
-        private void WRITE_ASCII_FILES(ref double[,] zList, string ZOutFile, int ZTab)
+        private void x9a5485e33e22f772(ref double[,] zList, string ZOutFile, int ZTab)
         {
             StreamWriter OutStream = null;
             char ZTabLocChar = ' ';
@@ -619,7 +630,7 @@ namespace OptionsNet
             OutStream.Close();
         }
 
-        private void WRITE_ASCII_FILES(ref double[] zModelResults, string ZOutFile, int ZTab)
+        private void x9a5485e33e22f772(ref double[] zModelResults, string ZOutFile, int ZTab)
         {
             StreamWriter OutStream = null;
             char ZTabLocChar = ' ';
@@ -656,7 +667,7 @@ namespace OptionsNet
             OutStream.Close();
         }
 
-        private void CALC_IMPLIED_VOLATILITY(double dblStockPrice, ref double[] dblExercisePrices, double dblRiskFree,
+        private void x9c18d79c62d87073(double dblStockPrice, ref double[] dblExercisePrices, double dblRiskFree,
                                              double dblTimeToMaturity, double dblDividendRate,
                                              double[] dblCallPrices, double[] dblPutPrices, int iMaxIterations,
                                              double[] dblCallVols, double[] dblPutVols, long ZCount)
@@ -674,7 +685,7 @@ namespace OptionsNet
                 do
                 {
                     dblSigma = (dblHigh + dblLow)/2;
-                    if (BSM_M_CDB(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0, dblTimeToMaturity,
+                    if (xa4be07b238c15156(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0, dblTimeToMaturity,
                                   dblDividendRate, dblSigma) > dblCallPrices[i])
                     {
                         dblHigh = (dblHigh + dblLow)/2;
@@ -706,7 +717,7 @@ namespace OptionsNet
                     dblSigma = (dblHigh + dblLow)/2;
                     // Puts are bisected against the PHI2 value rather than the BSM_M_CDB value
                     // used for calls, with flag 2 and a zero carry cost in both loops.
-                    if (CALC_BAW_AMERICAN_TO_EUROPEAN_PHI2(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0,
+                    if (x93beb3719edc90c2(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0,
                                                            dblTimeToMaturity, dblDividendRate, dblSigma) >
                         dblPutPrices[i])
                     {
@@ -727,9 +738,9 @@ namespace OptionsNet
             }
         }
 
-        private void Calc_Tree_Greeks()
+        private void x9ca35598fb310606()
         {
-            SET_THREAD_OFF();
+            xab73f87053762107();
             // The time step is maturity divided by the step count, and the tree has steps + 1
             // nodes per side. For T = 1 with 100 steps, dt = 0.01.
             double dblDeltaT = x01261acf61c1af30/x98cbbc511a56790f;
@@ -760,7 +771,7 @@ namespace OptionsNet
                 }
                 else
                 {
-                    CALC_TREE_DELTA(x4f3c8855c1af11c8, 0, x71b62cd0179d9059, dblUp, dblDown, dblUp2, dblDown2,
+                    xd91e82afb266dde3(x4f3c8855c1af11c8, 0, x71b62cd0179d9059, dblUp, dblDown, dblUp2, dblDown2,
                                     zCallTree, zPutTree, ref x7f022e295702f372, ref x8659dd0b61784100);
                 }
 
@@ -854,10 +865,10 @@ namespace OptionsNet
                 x27c9cbdeff4fb450 = 7001;
                 x44309cddc50f860a = x2262cb510bff0c14;
             }
-            SET_THREAD_ON();
+            x5fef72a8e39bbd07();
         }
 
-        private void CALC_GAMMA(int ZPutCallFlag_local, double dblStockPrice, double dblExercisePrice,
+        private void x9e5e7559ca19e501(int ZPutCallFlag_local, double dblStockPrice, double dblExercisePrice,
                                 double dblRiskFree, double dblCarryCost, double dblTimeToMaturity,
                                 double dblDividendRate, double dblVolatility, ref double GammaVal)
         {
@@ -873,7 +884,7 @@ namespace OptionsNet
                 return;
             }
 
-            CALC_D1_D2(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            x749c05d406ff7c88(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
                        dblTimeToMaturity, dblDividendRate, dblVolatility, ref d1, ref d2, ref dblCostOfCarry);
             GammaVal = Z_PDF(d1)*Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)/
                        (dblStockPrice*dblVolatility*Math.Sqrt(dblTimeToMaturity));

@@ -10,7 +10,7 @@ namespace OptionsNet
 		/// Second difference with steps of 1% of the spot, divided by the product of the two steps.
 		/// For SPrice 100 the points are 101, 100 and 99, so DeltaS is 1 * 1 = 1.
 		/// </summary>
-		private void mExtrapolatePrice(double SPrice, double T, double X, double r, double b, double v, double Q, ref double Delta)
+		private void x9f1dd9eb5cebc10d(double SPrice, double T, double X, double r, double b, double v, double Q, ref double Delta)
 		{
 			double FirstValue = x83adca1a3776201d(SPrice, T, X, r, b, v, Q);
 			double UpPrice = (1.0 + 0.01) * SPrice;
@@ -22,7 +22,7 @@ namespace OptionsNet
 				/ DeltaS;
 		}
 
-		private double mGBlackScholes(int CallPutFlag, double SPrice, double X, double r, double Q,
+		private double xa4be07b238c15156(int CallPutFlag, double SPrice, double X, double r, double Q,
 			double T, double Yield, double v)
 		{
 			double CarryRate = 0;
@@ -42,7 +42,7 @@ namespace OptionsNet
 		/// Each failed check throws, so the method only ever returns 0. A zero interest rate and a
 		/// zero volatility pass these checks.
 		/// </summary>
-		private int mCheckInputs(string File1, double SPrice, double X, double r,
+		private int xa4eb5ef84195d170(string File1, double SPrice, double X, double r,
 			double T, double v, double Dividend)
 		{
 			int ErrorCode = 0;
@@ -108,7 +108,7 @@ namespace OptionsNet
 		/// Starts the worker, then either runs the field-selected method on this thread or waits
 		/// for the worker to finish.
 		/// </summary>
-		private void mErrorCode(ref string File1)
+		private void ExitThd(ref string File1)
 		{
 			this.x3ad142f8986f25b2.Start();
 			if (this.x57bb5653c9edfb14)
@@ -190,7 +190,7 @@ namespace OptionsNet
 		/// the answers go into CallPrice and PutPrice, indexed by strike. The upper bound starts
 		/// from a field and the lower bound from zero.
 		/// </summary>
-		private void mImpliedVolatility(double[,] B, double[,] C, double[,] D, double SPrice, double[] X,
+		private void xa8f3d9084561d1d7(double[,] B, double[,] C, double[,] D, double SPrice, double[] X,
 			double r, double T, double b, int iCallPut, double Tolerance, int Successful, int Kount,
 			int iPrint, double[] Err1, double[] Err2, int MaxIter, double[] CallPrice, double[] PutPrice,
 			int iDoPut, long NumPerms)
@@ -256,7 +256,7 @@ namespace OptionsNet
 		/// In thread mode, waits on the handle before resetting the run flags and clearing the
 		/// error code to 0.
 		/// </summary>
-		private void mBeginThread()
+		private void xab73f87053762107()
 		{
 			if (this.m_ThreadMode)
 			{
@@ -273,7 +273,7 @@ namespace OptionsNet
 		/// sides differ by less than the threshold, relative to X. There is no iteration cap, so
 		/// the loop runs until that test passes.
 		/// </summary>
-		private double mCriticalPut(double X, double T, double r, double Yield, int CallPutFlag,
+		private double CALC_CRITICAL_PUT_PRICE(double X, double T, double r, double Yield, int CallPutFlag,
 			double Q, double v, double b)
 		{
 			double vSquare = v * v;
@@ -292,7 +292,7 @@ namespace OptionsNet
 			double RHS = x93beb3719edc90c2(CallPutFlag, Si, X, r, Q, T, Yield, v)
 				- (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(-d1)) * Si / Q1;
 			double bi = -Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) * (1 - 1 / Q1)
-				- (1 + Math.Exp((b - r) * T) * xd75afedc91f738df(-d1) / (v * Math.Sqrt(T))) / Q1;
+				- (1 + Math.Exp((b - r) * T) * Z_PDF(-d1) / (v * Math.Sqrt(T))) / Q1;
 			double E = x8ad2147f700fd751;
 			while (Math.Abs(LHS - RHS) / X > E)
 			{
@@ -311,7 +311,7 @@ namespace OptionsNet
 		/// Call counterpart of mCriticalPut. It uses the positive root q2u in place of q1u and the
 		/// mirrored update for Si.
 		/// </summary>
-		private double mCriticalCall(double X, double T, double r, double Yield, int CallPutFlag,
+		private double xad50573e393af4d5(double X, double T, double r, double Yield, int CallPutFlag,
 			double Q, double v, double b)
 		{
 			double vSquare = v * v;
@@ -327,7 +327,7 @@ namespace OptionsNet
 			double d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 			double Q2 = 0.5 * (-NMinusOne + Math.Sqrt(NMinusOneSquare + 4 * K));
 			double LHS = Si - X;
-			double RHS = mGBlackScholes(CallPutFlag, Si, X, r, Q, T, Yield, v)
+			double RHS = xa4be07b238c15156(CallPutFlag, Si, X, r, Q, T, Yield, v)
 				+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1)) * Si / Q2;
 			double bi = Math.Exp((b - r) * T) * x97d15d34570907b7(d1) * (1 - 1 / Q2)
 				+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1) / (v * Math.Sqrt(T))) / Q2;
@@ -337,10 +337,10 @@ namespace OptionsNet
 				Si = (X + RHS - bi * Si) / (1 - bi);
 				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 				LHS = Si - X;
-				RHS = mGBlackScholes(CallPutFlag, Si, X, r, Q, T, Yield, v)
+				RHS = xa4be07b238c15156(CallPutFlag, Si, X, r, Q, T, Yield, v)
 					+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1)) * Si / Q2;
 				bi = Math.Exp((b - r) * T) * x97d15d34570907b7(d1) * (1 - 1 / Q2)
-					+ (1 - Math.Exp((b - r) * T) * xd75afedc91f738df(d1) / (v * Math.Sqrt(T))) / Q2;
+					+ (1 - Math.Exp((b - r) * T) * Z_PDF(d1) / (v * Math.Sqrt(T))) / Q2;
 			}
 			return Si;
 		}
@@ -348,7 +348,7 @@ namespace OptionsNet
 		/// <summary>
 		/// A Value equal to MaxValue passes. Only a larger value sets error 3072 and throws.
 		/// </summary>
-		private int mCheckDelimiter(string File1, string Delimiter, int Value, int MaxValue)
+		private int xf2018d008e3ab3ea(string File1, string Delimiter, int Value, int MaxValue)
 		{
 			int ErrorCode = 0;
 			if (!(Value > MaxValue))
@@ -377,11 +377,11 @@ namespace OptionsNet
 			int CallPutFlag, double Q, double v, double b)
 		{
 			if (b >= r)
-				return mGBlackScholes(CallPutFlag, SPrice, X, r, Q, T, Yield, v);
+				return xa4be07b238c15156(CallPutFlag, SPrice, X, r, Q, T, Yield, v);
 			return mBSAmericanCallApprox(SPrice, X, r, T, Yield, v, b);
 		}
 
-		private double mAmericanCallPrice(double SPrice, double X, double r, double T, double Yield,
+		private double xb3d396d620d3c03a(double SPrice, double X, double r, double T, double Yield,
 			int CallPutFlag, double Q, double v)
 		{
 			double b = x44ae6d62f0a9c901(CallPutFlag, r, Yield, Q);
@@ -394,7 +394,7 @@ namespace OptionsNet
 		/// </summary>
 		private void mSelect()
 		{
-			mBeginThread();
+			xab73f87053762107();
 			try
 			{
 				this.x8d3b65d028ff3f8d = x26443b64b424887e(this.xf8f703854555c387, this.x526703d92e955153);
@@ -454,7 +454,7 @@ namespace OptionsNet
 		/// Rho comes from shifting the rate by plus and minus 1% and averaging the two one-sided
 		/// slopes. For r = 0.05 the shifted rates are 0.0505 and 0.0495.
 		/// </summary>
-		private void mRho(double SPrice, double X, double r, double T, double Yield, int CallPutFlag,
+		private void xb70c7da1b463b400(double SPrice, double X, double r, double T, double Yield, int CallPutFlag,
 			double Q, double v, ref double CallRho, ref double PutRho)
 		{
 			double MinRate = 1e-12;
@@ -469,12 +469,12 @@ namespace OptionsNet
 			NewValue = x66ca4efe543d6c86(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
 			double DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			CallRho = (UpSlope + DownSlope) / 2;
-			BaseValue = x94c70797fb959844(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
+			BaseValue = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
 			NewRate = 1.01 * r;
-			NewValue = x94c70797fb959844(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
 			UpSlope = (BaseValue - NewValue) / (r - NewRate);
 			NewRate = 0.99 * r;
-			NewValue = x94c70797fb959844(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
 			DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			PutRho = (UpSlope + DownSlope) / 2;
 		}

@@ -8,14 +8,14 @@ namespace OptionsNet
         // member variables for constants
         const int MethodThetaDiv = 23;
         const int MethodGammaDiv = 24;
-        const string UnknownErrorText = "Unknown error in computing this method";
+        const string x2262cb510bff0c14 = "Unknown error in computing this method";
         const string ErrorCaption = "Error";
         const int MethodRhoDiv = 26;
         const int MethodPriceDiv = 20;
         const int MethodVega = 5;
         const string NoErrorText = "No error";
         const int MethodCode30 = 30;
-        const string UserInterruptedText = "User interrupted method";
+        const string x57232dfe9e110a18 = "User interrupted method";
         const int MethodPrice = 0;
         const int MethodCode9 = 9;
         const int MethodPutPriceDiv = 21;
@@ -25,7 +25,7 @@ namespace OptionsNet
         /// <summary>
         /// This is a fixed precision of one millionth.
         /// </summary>
-        const double Precision = 1E-06;
+        const double x8ad2147f700fd751 = 1E-06;
         const string NoErrorMessage = "No error";
         const int MethodImpliedVolatility = 7;
         const int MethodCode29 = 29;
@@ -35,7 +35,7 @@ namespace OptionsNet
         const int MethodPutPrice = 1;
         const int Mode0 = 0;
         const int MethodDelta = 2;
-        const string SkewErrorText = "Error in computing Implied Volatility Skew";
+        const string xd1d4e70a8ed1c6a0 = "Error in computing Implied Volatility Skew";
         const string SingularMatrixText = "Matrix is singular.";
         const int MethodCode10 = 10;
         const int MethodDeltaDiv = 22;
@@ -47,12 +47,12 @@ namespace OptionsNet
 
         // member variables
         private double[,] _matrix1;
-        private double _skewTimeToMaturity;
+        private double x01261acf61c1af30;
         private double[,] _matrix2;
         private double _value1;
         private double[,] _matrix3;
-        private double[] _skewExercisePrice;
-        private double[] _skewPutValue;
+        private double[] x13aa2bfe28a87444;
+        private double[] x1408243e3f65a6d9;
         private double _value2;
         private bool _flag1;
         private int _count1;
@@ -63,62 +63,62 @@ namespace OptionsNet
         private double[] _vector1;
         private bool _flag2;
         private double[] _vector2;
-        private int _errorNumber;
+        private int x27c9cbdeff4fb450;
         private double[,] _matrix6;
         private double _value4;
         private bool _flag3;
         private int _count3;
         private double _value5;
         private ManualResetEvent _doneEvent;
-        private Thread _workerThread;
+        private Thread x3ad142f8986f25b2;
         private double _value6;
-        private double[] _skewIVolatilityPut;
+        private double[] x3e3c2aca56f7d1fe;
         private int _count4;
         private int _count5;
         private double[] _vector3;
         private bool _flag4;
-        private double _skewInterestRate;
+        private double x4bbcd5fd30779fc1;
         private int _count6;
         private int _count7;
         private double _value7;
         private int _count8;
-        private int _skewFlagEurAm;
+        private int x572b66695f736cba;
         private int _count9;
         private double[] _vector4;
         private bool _flag5;
         private double _value8;
         private double[,] _matrix7;
         private int _count10;
-        private double _skewForeignRate;
+        private double x69e8a92a28d764ba;
         private double _value9;
         private double _value10;
         private int _count11;
-        private double _skewStockPrice;
+        private double x71b62cd0179d9059;
         private int _count12;
         private int _count13;
         private double[,] _matrix8;
-        private double[] _skewCallValue;
+        private double[] x7433f5300f39691f;
         private double[] _vector5;
         private double _value11;
         private double[] _vector6;
         private double _value12;
         private double _value13;
-        private int _skewCount;
+        private int x8d3b65d028ff3f8d;
         private double _value14;
         private double _value15;
-        private Mutex _mutex;
-        private int _skewBinSteps;
+        private Mutex x92e17860dbaa55e3;
+        private int x98cbbc511a56790f;
         private double[] _vector7;
         private double[] _vector8;
-        private double _skewDividendRate;
+        private double xa3793e72634f162b;
         private int _count14;
         private double[] _vector9;
         private double _value16;
         private double[] _vector10;
         private double[,] _matrix9;
         private long _longValue1;
-        private Container components;
-        private double _skewForeignInterestRate;
+        private Container xb7dfc13308b54974;
+        private double xbb86f2bfab73d171;
         private bool _flag6;
         private double _value17;
         private double[] _vector11;
@@ -133,14 +133,59 @@ namespace OptionsNet
         private long _longValue2;
         private double _value24;
         private double _value25;
-        private double[] _skewIVolatilityCall;
+        private double[] xe8fdf5b81b12d103;
         private double[,] _matrix11;
         private short _shortValue;
         private double _value26;
         private long _longValue3;
-        private int _skewModelType;
+        private int xf71dad5677518ff5;
         private string _text1;
         private double[,] _matrix12;
+        private double x2fd6262477e10ed5 = 5.0;
+        private int x3659c9a3b67226a6 = 20;
+        private bool x4a7a2cc7bc4fc675;
+        private bool x57bb5653c9edfb14;
+        private bool x21a6f28c247b3949;
+        private bool xbbe89b7ee4c5e73b;
+        private int x4f3c8855c1af11c8;
+        private double x282eefcbf8f6401b;
+        private double x16d819009f0cd9a1;
+        private double[] xaa40c31183a3e930 = new double[0];
+        private double[] xbee15acf00def45c = new double[0];
+        private bool x30144c178ca6f380;
+        private bool x1970ffb30e871060;
+        private double xa8126ffc17e71156;
+        private double x8e8e529d4cc808b1;
+        private double xd7e0c3acba74463b;
+        private double x1d4b74a09a2f916d;
+        private double x7f022e295702f372;
+        private double x8659dd0b61784100;
+        private double x380c2d9d24836ec4;
+        private double x612767729053d29a;
+        private double x3cf998dd43d82bc0;
+        private double x86c0381f3849e6f1;
+        private double xf395465b9f4e3494;
+        private double xe22a81c4a446317e;
+        private double xd84d5de2e7ded47d;
+        private double xe492792abbd4df9b;
+        private double x02c242311eb2a9fe;
+        private double x6a6c596ac13dfe58;
+        private double xd0f75071d9a6d666;
+        private double[,] x003743b0ae799b7d;
+        private double[] x22025a758ba39c42;
+        private int x3fe07aa28d0c5e5c;
+        private double[] x842db8d512b6fe41;
+        private string xf8f703854555c387;
+        private int x526703d92e955153;
+        private double[] xa5234e8d25efb80e;
+        private double[,] x19e080dfdeace618;
+        private int x68ea388289705baa;
+        private bool x5d0d3b150ff646ce;
+        private int x596d730c6e1ae85b;
+        private double[,] xe92741ebeb0dfe66;
+        private double[,] xfcdddc6632c3dba6;
+        private double[] xc2be7aef9e7ebe78;
+        private double[] x5b9c0e99410e506f;
 
         public event DoneHandler Done;
 
@@ -154,16 +199,16 @@ namespace OptionsNet
 
         private double _maxIterations = 100.0;
 
-        private int _skewMode = 1;
+        private int x32a7d1a33cda7fac = 1;
 
         // last error
-        private string _lastErrorMessage = "No error";
+        private string x44309cddc50f860a = "No error";
 
         private bool _fixedPrecision = true;
 
         private int _volatilityNodes = 128;
 
-        private int _skewMaxIter = 300;
+        private int xe2fb6aad4d9bafcb = 300;
 
         private double _tolerance = 1E-30;
 
@@ -181,12 +226,12 @@ namespace OptionsNet
             // thread that handles Done or pumps the form can hold that thread until the worker
             // sees EndThread. The IsAlive test makes a second call, or a call when no skew was
             // started, do nothing.
-            if (_workerThread != null && _workerThread.IsAlive)
+            if (x3ad142f8986f25b2 != null && x3ad142f8986f25b2.IsAlive)
             {
                 // EndThread must be set before Join; joining first would wait for the whole skew
                 // run to finish instead of stopping it.
                 EndThread = true;
-                _workerThread.Join();
+                x3ad142f8986f25b2.Join();
             }
         }
 
@@ -267,29 +312,29 @@ namespace OptionsNet
             // from an earlier request.
             IVolatilityCall = new double[] {};
             IVolatilityPut = new double[] {};
-            _errorNumber = 0;
-            _skewStockPrice = StockPrice;
-            _skewTimeToMaturity = TimeToMaturity;
-            _skewDividendRate = DividendRate;
-            _skewModelType = ModelType;
-            _skewForeignRate = ForeignRate;
-            _skewInterestRate = InterestRate;
+            x27c9cbdeff4fb450 = 0;
+            x71b62cd0179d9059 = StockPrice;
+            x01261acf61c1af30 = TimeToMaturity;
+            xa3793e72634f162b = DividendRate;
+            xf71dad5677518ff5 = ModelType;
+            x69e8a92a28d764ba = ForeignRate;
+            x4bbcd5fd30779fc1 = InterestRate;
             // The caller's MaxIter replaces the default iteration limit of 300 for this request.
-            _skewMaxIter = MaxIter;
-            _skewCount = ExercisePrice.GetLength(0);
+            xe2fb6aad4d9bafcb = MaxIter;
+            x8d3b65d028ff3f8d = ExercisePrice.GetLength(0);
             // The input arrays are kept by reference, not copied. Changing them while a background
             // run is active changes what the worker reads.
-            _skewExercisePrice = ExercisePrice;
-            _skewCallValue = CallValue;
-            _skewPutValue = PutValue;
+            x13aa2bfe28a87444 = ExercisePrice;
+            x7433f5300f39691f = CallValue;
+            x1408243e3f65a6d9 = PutValue;
             // The result arrays are sized from the number of exercise prices. A null ExercisePrice
             // throws here, and an empty one yields two zero-length results.
-            IVolatilityCall = new double[_skewCount];
-            IVolatilityPut = new double[_skewCount];
+            IVolatilityCall = new double[x8d3b65d028ff3f8d];
+            IVolatilityPut = new double[x8d3b65d028ff3f8d];
             // The fields keep the same array objects that go back to the caller, so the worker
             // writes into the caller's arrays and needs no copy step afterwards.
-            _skewIVolatilityCall = IVolatilityCall;
-            _skewIVolatilityPut = IVolatilityPut;
+            xe8fdf5b81b12d103 = IVolatilityCall;
+            x3e3c2aca56f7d1fe = IVolatilityPut;
 
             // In thread mode the result arrays are only complete after the worker finishes.
             // Callers must not read them, or pass the same arrays to another skew call, before
@@ -299,7 +344,7 @@ namespace OptionsNet
                 x6dc6b19fb548c129();
                 // Every field the worker reads is filled in above before the thread object is
                 // built, so the thread sees a complete request.
-                _workerThread = new Thread(x3b1863b2558a13e2);
+                x3ad142f8986f25b2 = new Thread(x3b1863b2558a13e2);
                 x0e4b398da3fc8816(_LastErrorMessage);
             }
             else
@@ -713,13 +758,13 @@ namespace OptionsNet
             string _LastErrorMessage = "Error in BinImpliedVolatilitySkew";
             // The error number is cleared before the rate conversion, so the check below only
             // reflects this call.
-            _errorNumber = 0;
+            x27c9cbdeff4fb450 = 0;
             InterestRate = xd31cebabd627a008(InterestRate);
             IVolatilityCall = new double[] {};
             IVolatilityPut = new double[] {};
             // The checks run in order. The step and exercise-style check runs only if the rate
             // conversion gave no error.
-            if (_errorNumber != 0)
+            if (x27c9cbdeff4fb450 != 0)
             {
                 //  Invalid input parameter(s)
                 _LastErrorMessage += " Invalid input parameter(s).";
@@ -728,8 +773,8 @@ namespace OptionsNet
             {
                 // BinSteps and FlagEurAm are checked before any state is stored, so a rejected
                 // request leaves the previous skew fields as they were.
-                _errorNumber = xd8a0fad86501d83c(_LastErrorMessage, BinSteps, FlagEurAm);
-                if (_errorNumber != 0)
+                x27c9cbdeff4fb450 = xd8a0fad86501d83c(_LastErrorMessage, BinSteps, FlagEurAm);
+                if (x27c9cbdeff4fb450 != 0)
                 {
                     // Invalid input parameter(s)
                     _LastErrorMessage += " Invalid input parameter(s).";
@@ -737,35 +782,35 @@ namespace OptionsNet
             }
 
             // On any input error the method returns with empty result arrays and starts no worker.
-            if (_errorNumber == 0)
+            if (x27c9cbdeff4fb450 == 0)
             {
                 _LastErrorMessage = "No Error";
-                _errorNumber = 0;
-                _skewStockPrice = StockPrice;
-                _skewTimeToMaturity = TimeToMaturity;
-                _skewDividendRate = DividendRate;
-                _skewInterestRate = InterestRate;
-                _skewMaxIter = MaxIter;
-                _skewBinSteps = BinSteps;
-                _skewFlagEurAm = FlagEurAm;
-                _skewModelType = ModelType;
-                _skewForeignInterestRate = ForeignInterestRate;
+                x27c9cbdeff4fb450 = 0;
+                x71b62cd0179d9059 = StockPrice;
+                x01261acf61c1af30 = TimeToMaturity;
+                xa3793e72634f162b = DividendRate;
+                x4bbcd5fd30779fc1 = InterestRate;
+                xe2fb6aad4d9bafcb = MaxIter;
+                x98cbbc511a56790f = BinSteps;
+                x572b66695f736cba = FlagEurAm;
+                xf71dad5677518ff5 = ModelType;
+                xbb86f2bfab73d171 = ForeignInterestRate;
                 // The binomial skew always sets the skew mode to Mode1 before its worker starts.
-                _skewMode = Mode1;
-                _skewCount = ExercisePrice.GetLength(0);
-                _skewExercisePrice = ExercisePrice;
-                _skewCallValue = CallValue;
-                _skewPutValue = PutValue;
-                IVolatilityCall = new double[_skewCount];
-                IVolatilityPut = new double[_skewCount];
-                _skewIVolatilityCall = IVolatilityCall;
-                _skewIVolatilityPut = IVolatilityPut;
+                x32a7d1a33cda7fac = Mode1;
+                x8d3b65d028ff3f8d = ExercisePrice.GetLength(0);
+                x13aa2bfe28a87444 = ExercisePrice;
+                x7433f5300f39691f = CallValue;
+                x1408243e3f65a6d9 = PutValue;
+                IVolatilityCall = new double[x8d3b65d028ff3f8d];
+                IVolatilityPut = new double[x8d3b65d028ff3f8d];
+                xe8fdf5b81b12d103 = IVolatilityCall;
+                x3e3c2aca56f7d1fe = IVolatilityPut;
                 if (m_ThreadMode)
                 {
                     x6dc6b19fb548c129();
                     // The binomial skew uses a different worker method than the approximation
                     // skew, but both read the same skew fields.
-                    _workerThread = new Thread(xf1c30503e7775999);
+                    x3ad142f8986f25b2 = new Thread(xf1c30503e7775999);
                     // The worker is started and monitored by the shared helper, which also
                     // receives the message text for this request.
                     x0e4b398da3fc8816(_LastErrorMessage);
