@@ -412,7 +412,7 @@ namespace OptionsNet
                 do
                 {
                     vol = (volHigh + volLow) / 2;
-                    if (xa4be07b238c15156(3, s, strikes[i], r, 0, t, q, vol) > callPrices[i])
+                    if (xa4be07b238c15156(3, s, strikes[i], r, q, t, 0, vol) > callPrices[i])
                         volHigh = (volHigh + volLow) / 2;
                     else
                         volLow = (volHigh + volLow) / 2;
@@ -431,7 +431,7 @@ namespace OptionsNet
                     do
                     {
                         vol = (volHigh + volLow) / 2;
-                        if (x93beb3719edc90c2(3, s, strikes[i], r, 0, t, q, vol) > putPrices[i])
+                        if (x93beb3719edc90c2(3, s, strikes[i], r, q, t, 0, vol) > putPrices[i])
                             volHigh = (volHigh + volLow) / 2;
                         else
                             volLow = (volHigh + volLow) / 2;

@@ -464,10 +464,10 @@ namespace OptionsNet
 						x1d061fe5848b7a4c(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
 						break;
 					case 4:
-						xde6fea7616fb8d64(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						x9e5e7559ca19e501(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
 						break;
 					case 5:
-						x9e5e7559ca19e501(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						xde6fea7616fb8d64(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
 						break;
 					case 6:
 						ComputeRho(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);

@@ -39,7 +39,7 @@ namespace OptionsNet
             }
             else
             {
-                incmnt = Sigma_High * (Span_High - Span_Low);
+                incmnt = (Sigma_High - Sigma_Low) * (Span_High - Span_Low);
                 PayoffLow = (trials[2, 2] - trials[0, 2]) / incmnt;
                 PayoffHigh = (payoff[2, 2] - payoff[0, 2]) / incmnt;
             }

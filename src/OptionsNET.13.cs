@@ -21,7 +21,7 @@ namespace OptionsNet {
         /// in fields before any work starts, because the worker takes no arguments and reads only
         /// those fields.
         /// </summary>
-        private void SortData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks) {
+        public void SortData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks) {
 
             int sortOrder = 0;
 
@@ -65,7 +65,7 @@ namespace OptionsNet {
         /// Vector form of the default-order sort. It runs SortVectorWorker directly instead of the
         /// matrix worker.
         /// </summary>
-        private void SortData(ref double[] source, ref double[] sortedValues, ref double[] sortedRanks) {
+        public void SortData(ref double[] source, ref double[] sortedValues, ref double[] sortedRanks) {
 
             int sortOrder = 0;
 
@@ -98,7 +98,7 @@ namespace OptionsNet {
         /// <summary>
         /// Same as the matrix overload above, except that the caller chooses the sort order.
         /// </summary>
-        private void SortData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
+        public void SortData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
 
             string errorPrefix = "Error in Sort:";
 
@@ -130,7 +130,7 @@ namespace OptionsNet {
         /// <summary>
         /// Same as the vector overload above, except that the caller chooses the sort order.
         /// </summary>
-        private void SortData(ref double[] source, ref double[] sortedValues, ref double[] sortedRanks, int sortOrder) {
+        public void SortData(ref double[] source, ref double[] sortedValues, ref double[] sortedRanks, int sortOrder) {
 
             string errorPrefix = "Error in Sort:";
 
@@ -559,8 +559,8 @@ namespace OptionsNet {
         }
         /// <summary>
         /// Rate sensitivity. The rate is floored at 1e-12 before use, so a zero or negative rate is
-        /// priced as 1e-12. When dummy_d is 0, the results use both d terms. Otherwise only the bb
-        /// term is used.
+        /// priced as 1e-12. For Black-76 (optionType 2) the results use both d terms. Otherwise
+        /// only the bb term is used.
         /// </summary>
         private void ComputeRho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double carry, double timeToExpiry,
         double yieldRate, double volatility, ref double callValue, ref double putValue) {
@@ -582,7 +582,7 @@ namespace OptionsNet {
             nd1 = x97d15d34570907b7(bb);
             nd2 = x97d15d34570907b7(-bb);
 
-            if (dummy_d == 0) {
+            if (optionType == 2) {
                 dd = x97d15d34570907b7(d);
                 d2 = x97d15d34570907b7(-d);
 
@@ -627,7 +627,7 @@ namespace OptionsNet {
             nd1 = x97d15d34570907b7(bb);
             nd2 = x97d15d34570907b7(-bb);
 
-            if (dummy_d == 0) {
+            if (optionType == 2) {
                 dd = x97d15d34570907b7(d);
                 double d2 = x97d15d34570907b7(-d);
 

@@ -133,7 +133,7 @@ namespace OptionsNet
 				// call leg and the put leg is derived from it.
 				CystallisedCall = BidPrice;
 				if (put != 0) 
-				{CystallisedPut = BidPrice - put;}
+				{CystallisedPut = BidPrice + call - put;}
 				else
 				{CystallisedPut = BidPrice + call;}		
 			}
@@ -164,10 +164,10 @@ namespace OptionsNet
 			// Any nonzero IsCE counts as true here.
 			if (Convert.ToBoolean(IsCE))
 			{
-				// With an offer of 4.0 and a model put of 1.5, the call leg becomes 5.5.
+				// With an offer of 4.0, a model put of 1.5 and a model call of 2.5, the put leg becomes 3.0.
 				CentralPut = OfferPrice;
 				if (put != 0)
-					{CentralCall = OfferPrice + put;}
+					{CentralCall = OfferPrice + put - call;}
 				else
 					{CentralCall = OfferPrice - call;}
 			}
@@ -198,14 +198,14 @@ namespace OptionsNet
 			double TimeToMaturity, double Volatility, double DividendRate, 
 			double LTP, int MaxIter, int IsCE)
 		{
-			// Nonzero IsCE goes to the buy path and zero goes to the sell path. Both calls pass 1
-			// as their own IsCE argument.
+			// Nonzero IsCE goes to the buy path and zero goes to the sell path. Both calls pass IsCE
+			// on as their own IsCE argument.
 			if (Convert.ToBoolean(IsCE))
 			{return BuyImpliedVolatility(StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 
 				Volatility, DividendRate, LTP, MaxIter, 1);}
 			else
 			{return SellImpliedVolatility(StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 
-				 Volatility, DividendRate, LTP, MaxIter, 1);} 
+				 Volatility, DividendRate, LTP, MaxIter, IsCE);} 
 			
 		}
 
@@ -1160,6 +1160,55 @@ namespace OptionsNet
 				else
 					LoadData1ThdY();
 			}
+		}
+
+		/// <summary>
+		/// Loads a vector written on one line with a delimiter between values.
+		/// </summary>
+		/// <param name="X">The range to be loaded.</param>
+		/// <param name="FileName">The full path name of the file.</param>
+		/// <param name="Delimiter">0 space, 1 comma, 2 tab.</param>
+		/// <exception cref="ApplicationException">Error trapping is included in all methods.</exception>
+		public void LoadData(ref double[] X, string FileName, int Delimiter)
+		{
+			Int64 p_NbrRows   = 1;
+
+			string p_Error = "Error in LoadData:";
+
+			CheckFile(p_Error, FileName);
+			CheckFile1(p_Error, FileName, Delimiter);
+			xf8f703854555c387 = FileName;
+			x526703d92e955153 = Delimiter;
+			//
+			// Initialize the return range.
+			X      = new Double[p_NbrRows];
+			xa5234e8d25efb80e = X;
+			//
+			// The first pass counts the items.
+			if (m_ThreadMode)
+			{
+				x6dc6b19fb548c129();
+				x3ad142f8986f25b2 = new Thread(new ThreadStart(mSelect));
+				ExitThd(ref p_Error);
+			}
+			else
+				mSelect();
+			p_NbrRows = x8d3b65d028ff3f8d;
+			CheckRows(p_Error,p_NbrRows);
+			//
+			// Initialize the return range.
+			X      = new Double[p_NbrRows];
+			xa5234e8d25efb80e = X;
+			//
+			// The second pass reads the items.
+			if (m_ThreadMode)
+			{
+				x6dc6b19fb548c129();
+				x3ad142f8986f25b2 = new Thread(new ThreadStart(x73ece21b449c86f4));
+				x0e4b398da3fc8816(p_Error);
+			}
+			else
+				x73ece21b449c86f4();
 		}
 
 		/// <summary>

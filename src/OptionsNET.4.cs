@@ -196,6 +196,7 @@ namespace OptionsNet {
                 if (volatility < 0.000001) {
                     volatility = 0;
                 }
+                this.x282eefcbf8f6401b = volatility;
             } catch (ZenrilinUserException) {
                 this.x27c9cbdeff4fb450 = 0x2328;
                 this.x44309cddc50f860a = "User interrupted method";
@@ -428,7 +429,7 @@ namespace OptionsNet {
                 iterations = 0;
                 do {
                     volatility = (upper + lower) / 2;
-                    this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                    this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount); callPrice = callValues[0, 0];
                     // The bracket for each strike restarts at 0 to the shared upper bound, and the
                     // call and put solves are independent. The put solve runs only when solvePuts
                     // is 1.
@@ -450,7 +451,7 @@ namespace OptionsNet {
                     do {
                         iterations++;
                         volatility = (upper + lower) / 2;
-                        this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                        this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount); putPrice = putValues[0, 0];
                         if (Math.Abs(putPrice) > putTargets[index]) {
                             upper = (upper + lower) / 2;
                         } else {
@@ -517,10 +518,9 @@ namespace OptionsNet {
             double diffusionVolatility = Math.Sqrt(radicand);
             double diffusionVariance = diffusionVolatility * diffusionVolatility;
             double price = 0;
-            // The Poisson sum is cut off at 10 jumps. Each term weights the price using variance
-            // diffusion + n*jumpVariance/T by e^-lambdaT (lambdaT)^n / n!. The tail is lost when
-            // lambda*T is large.
-            for (int jumps = 0; jumps <= 10; jumps++) {
+            // The Poisson sum is cut off at 50 jumps. Each term weights the price using variance
+            // diffusion + n*jumpVariance/T by e^-lambdaT (lambdaT)^n / n!.
+            for (int jumps = 0; jumps <= 50; jumps++) {
                 double adjustedVolatility = Math.Sqrt(diffusionVariance + (jumpVariance * (jumps / timeToMaturity)));
                 double branchPrice = this.x93beb3719edc90c2(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, adjustedVolatility);
                 price += ((Math.Exp(-expectedJumps) * Math.Pow(expectedJumps, jumps)) / this.Z_FACTORIAL(jumps)) * branchPrice;
@@ -570,6 +570,7 @@ namespace OptionsNet {
                 if (volatility < 0.000001) {
                     volatility = 0;
                 }
+                this.x282eefcbf8f6401b = volatility;
             } catch (ZenrilinUserException) {
                 this.x27c9cbdeff4fb450 = 0x2328;
                 this.x44309cddc50f860a = "User interrupted method";

@@ -214,11 +214,10 @@ namespace OptionsNet
                 double dblK = dblJ*dblJ;
                 double dblSum = 0;
 
-                // Eleven terms, i = 0..10, of a series weighted by exp(-rho*T)*(rho*T)^i/i!. For
+                // Fifty-one terms, i = 0..50, of a series weighted by exp(-rho*T)*(rho*T)^i/i!. For
                 // rho*T = 1 the weights are 0.368, 0.368, 0.184 and so on, and the tenth is about
-                // 1e-7. Larger rho*T leaves more of the weight beyond i = 10, so the truncated sum
-                // falls short.
-                for (int i = 0; i <= 10; i++)
+                // 1e-7.
+                for (int i = 0; i <= 50; i++)
                 {
                     // i/dblTimeToMaturity is a double division only because dblTimeToMaturity is a
                     // double. A zero time gives infinity for every i >= 1.
@@ -620,10 +619,10 @@ namespace OptionsNet
             {
                 for (long j = 0; j < J; j++)
                 {
-                    // Every value, including the last in a row, is followed by the separator, so
-                    // rows end with a trailing separator and then '\n'. ZTab values 0 and 1 and 2
-                    // select space, comma and tab, and anything else falls back to space.
-                    OutStream.Write(zList[i, j] + Convert.ToString(ZTabLocChar));
+                    // The separator goes only between values, and each row ends with '\n'. ZTab
+                    // values 0 and 1 and 2 select space, comma and tab, and anything else falls
+                    // back to space.
+                    OutStream.Write(zList[i, j] + (j < J - 1 ? Convert.ToString(ZTabLocChar) : ""));
                 }
                 OutStream.Write('\n');
             }
@@ -662,7 +661,7 @@ namespace OptionsNet
 
             for (long i = 0; i < I; i++)
             {
-                OutStream.Write(zModelResults[i] + Convert.ToString(ZTabLocChar));
+                OutStream.Write(zModelResults[i] + (i < I - 1 ? Convert.ToString(ZTabLocChar) : ""));
             }
             OutStream.Close();
         }

@@ -237,6 +237,7 @@ namespace OptionsNet
 
         public void About()
         {
+            System.Windows.Forms.MessageBox.Show(ProductVersion);
         }
 
         // Returns the Barone-Adesi and Whaley American call price.
