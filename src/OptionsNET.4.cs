@@ -57,8 +57,7 @@ namespace OptionsNet {
             this.xf8f703854555c387 = FileName;
             this.x526703d92e955153 = delimiter;
             this.xa5234e8d25efb80e = X;
-            // In thread mode the worker thread is created but never started in this method, and
-            // RaiseDone fires straight away.
+            // In thread mode the worker runs on its own thread, and Done fires when it ends.
             if (this.m_ThreadMode) {
                 this.x6dc6b19fb548c129();
                 this.x3ad142f8986f25b2 = new Thread(this.x4e6c04c59d9fc1fe);

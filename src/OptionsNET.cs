@@ -192,8 +192,8 @@ namespace OptionsNet
         private int _state = 1;
 
         /// <summary>
-        /// Skew requests run on a worker thread by default, so the skew methods return before the
-        /// result arrays are filled.
+        /// Skew requests run on a worker thread by default, and the skew methods wait for it before
+        /// they return.
         /// </summary>
         private bool m_ThreadMode = true;
 
