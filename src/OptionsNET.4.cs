@@ -428,7 +428,8 @@ namespace OptionsNet {
                 iterations = 0;
                 do {
                     volatility = (upper + lower) / 2;
-                    this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount); callPrice = callValues[0, 0];
+                    this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                    callPrice = callValues[0, 0];
                     // The bracket for each strike restarts at 0 to the shared upper bound, and the
                     // call and put solves are independent. The put solve runs only when solvePuts
                     // is 1.
@@ -450,7 +451,8 @@ namespace OptionsNet {
                     do {
                         iterations++;
                         volatility = (upper + lower) / 2;
-                        this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount); putPrice = putValues[0, 0];
+                        this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                        putPrice = putValues[0, 0];
                         if (Math.Abs(putPrice) > putTargets[index]) {
                             upper = (upper + lower) / 2;
                         } else {
