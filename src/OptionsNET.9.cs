@@ -302,7 +302,7 @@ namespace OptionsNet
 				RHS = x93beb3719edc90c2(CallPutFlag, Si, X, r, Q, T, Yield, v)
 					- (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(-d1)) * Si / Q1;
 				bi = -Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) * (1 - 1 / Q1)
-					- (1 + Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) / (v * Math.Sqrt(T))) / Q1;
+					- (1 + Math.Exp((b - r) * T) * Z_PDF(-d1) / (v * Math.Sqrt(T))) / Q1;
 			}
 			return Si;
 		}
@@ -330,7 +330,7 @@ namespace OptionsNet
 			double RHS = xa4be07b238c15156(CallPutFlag, Si, X, r, Q, T, Yield, v)
 				+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1)) * Si / Q2;
 			double bi = Math.Exp((b - r) * T) * x97d15d34570907b7(d1) * (1 - 1 / Q2)
-				+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1) / (v * Math.Sqrt(T))) / Q2;
+				+ (1 - Math.Exp((b - r) * T) * Z_PDF(d1) / (v * Math.Sqrt(T))) / Q2;
 			double E = x8ad2147f700fd751;
 			while (Math.Abs(LHS - RHS) / X > E)
 			{
