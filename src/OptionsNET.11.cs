@@ -404,16 +404,18 @@ namespace OptionsNet
 					delimChar = '\n';
 					break;
 			}
-			string strStreamData = parseFile.ReadToEnd().Trim();
-			if ((strStreamData != null) && strStreamData.CompareTo("") != 0) {
-				string[] strMultiStrings = strStreamData.Split(delimChar);
+			try {
+				string strStreamData = parseFile.ReadToEnd().Trim();
+				if ((strStreamData != null) && strStreamData.CompareTo("") != 0) {
+					string[] strMultiStrings = strStreamData.Split(new[] { delimChar }, delimChar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
 
-				for (long i = 0; i < cnt; i++) {
-					w[i] = Convert.ToDouble(strMultiStrings[i].Trim());
+					for (long i = 0; i < cnt; i++) {
+						w[i] = Convert.ToDouble(strMultiStrings[i].Trim());
+					}
 				}
+			} finally {
+				parseFile.Close();
 			}
-
-			parseFile.Close();
 		}
 
 		private void setArrays(ref double[] p, ref double[] ret, int t)
@@ -626,15 +628,15 @@ namespace OptionsNet
 		{
 			int retErr = 0;
 
-			// A valid count returns 0. Otherwise an exception is thrown, so the 3078 code is never
-			// returned.
-			if (nDataPoints <= MaxLags)
+			// A valid count returns 0. Otherwise code 3078 is stored and an exception is thrown.
+			if (nDataPoints >= MaxLags)
 			{
 				return retErr;
 			}
 			else
 			{
 				retErr = 3078;
+				x27c9cbdeff4fb450 = retErr;
 				if (x27c9cbdeff4fb450 == 0) {
 					Subfunc = "No Error ";
 				} else {
