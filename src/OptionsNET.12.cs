@@ -280,20 +280,26 @@ namespace OptionsNet
             }
 
             long row = 0;
-            while ((aLine = iReadStream.ReadLine()) != null)
+            try
             {
-                string t1 = aLine.Trim();
-                if (t1 != null && t1.CompareTo("") != 0 && t1.Substring(0, 1).CompareTo("%") != 0)
+                while ((aLine = iReadStream.ReadLine()) != null)
                 {
-                    string[] vals = t1.Split(d1);
-                    for (long col = 0; col < numberofopts; ++col)
+                    string t1 = aLine.Trim();
+                    if (t1 != null && t1.CompareTo("") != 0 && t1.Substring(0, 1).CompareTo("%") != 0)
                     {
-                        data[row, col] = Convert.ToDouble(vals[col].Trim());
+                        string[] vals = t1.Split(new[] { d1 }, d1 == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
+                        for (long col = 0; col < numberofopts; ++col)
+                        {
+                            data[row, col] = Convert.ToDouble(vals[col].Trim());
+                        }
+                        row++;
                     }
-                    row++;
                 }
             }
-            iReadStream.Close();
+            finally
+            {
+                iReadStream.Close();
+            }
         }
 
         /// <summary>

@@ -595,7 +595,7 @@ namespace OptionsNet {
 		/// <summary>
 		/// Counts the items after trimming, split on the chosen delimiter. An empty file gives 0.
 		/// Types 0-4 pick space, comma, tab, CR or LF, and any other value falls back to LF.
-		/// Adjacent delimiters produce empty items, and those are counted too.
+		/// Adjacent delimiters produce empty items, and those are counted too, except for spaces.
 		/// </summary>
 		private int x26443b64b424887e(string fileName, int delimiterType) {
 			StreamReader reader = null;
@@ -629,7 +629,7 @@ namespace OptionsNet {
 			if (content != null) {
 				string trimmed = content.Trim();
 				if (trimmed != null && trimmed.CompareTo("") != 0) {
-					string[] items = trimmed.Split(delimiter);
+					string[] items = trimmed.Split(new[] { delimiter }, delimiter == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
 					itemCount = items.GetLength(0);
 				}
 			}

@@ -884,9 +884,9 @@ namespace OptionsNet
                     // read.
                     if (linetrim != null && linetrim.CompareTo("") != 0 && linetrim.Substring(0, 1).CompareTo("%") != 0)
                     {
-                        // Splitting on a single character keeps empty fields. With a space
-                        // delimiter, two spaces in a row count as an extra column.
-                        valuecount = linetrim.Split(delchar).GetLength(0);
+                        // Empty fields are kept, except with a space delimiter, where a run of
+                        // spaces separates two columns.
+                        valuecount = linetrim.Split(new[] { delchar }, delchar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None).GetLength(0);
                         linecount = linecount + 1;
                         endfileflag = true;
                     }
@@ -903,7 +903,7 @@ namespace OptionsNet
                 linetrim = line.Trim();
                 if (linetrim != null && linetrim.CompareTo("") != 0 && linetrim.Substring(0, 1).CompareTo("%") != 0)
                 {
-                    valuecount0 = linetrim.Split(delchar).GetLength(0);
+                    valuecount0 = linetrim.Split(new[] { delchar }, delchar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None).GetLength(0);
                     if (!(valuecount == valuecount0))
                         checkflag = false;
                     linecount = linecount + 1;

@@ -572,20 +572,25 @@ namespace OptionsNet
             InStream = new StreamReader(InFile);
 
             long iRow = 0;
-            while ((InSt = InStream.ReadLine()) != null)
+            try
             {
-                string L = InSt.Trim();
-                // Blank lines and lines starting with '%' are skipped, so they do not use up array
-                // slots. The array must hold at least as many numeric lines as the file has, or
-                // the index goes out of range.
-                if (L != null && L.CompareTo("") != 0 && L.Substring(0, 1).CompareTo("%") != 0)
+                while ((InSt = InStream.ReadLine()) != null)
                 {
-                    dblArray[iRow] = Convert.ToDouble(L.Trim());
-                    iRow = iRow + 1;
+                    string L = InSt.Trim();
+                    // Blank lines and lines starting with '%' are skipped, so they do not use up array
+                    // slots. The array must hold at least as many numeric lines as the file has, or
+                    // the index goes out of range.
+                    if (L != null && L.CompareTo("") != 0 && L.Substring(0, 1).CompareTo("%") != 0)
+                    {
+                        dblArray[iRow] = Convert.ToDouble(L.Trim());
+                        iRow = iRow + 1;
+                    }
                 }
             }
-
-            InStream.Close();
+            finally
+            {
+                InStream.Close();
+            }
         }
 
         private void x9a5485e33e22f772(ref double[,] zList, string ZOutFile, int ZTab)

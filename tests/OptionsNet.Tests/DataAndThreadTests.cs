@@ -138,6 +138,20 @@ namespace OptionsNet.Tests
         }
 
         [Fact]
+        public void LoadData_SpaceDelimiterTakesARunOfSpacesAsOneSeparator()
+        {
+            var o = new OptionsNET();
+            File.WriteAllText(F("m.txt"), "1  2   3\n4 5  6\n");
+            File.WriteAllText(F("v.txt"), "1  2   3\n");
+            double[,] m = null;
+            double[] v = null;
+            o.LoadData(ref m, F("m.txt"), 0);
+            o.LoadData(ref v, F("v.txt"), 0);
+            SameMatrix(new double[,] { { 1, 2, 3 }, { 4, 5, 6 } }, m);
+            Assert.Equal(new double[] { 1, 2, 3 }, v);
+        }
+
+        [Fact]
         public void SortData_Vector_DefaultIsAscendingWithOriginalPositions()
         {
             double[] src = { 3, 1, 2, 5, 4 }, s = null, r = null;
