@@ -273,7 +273,7 @@ namespace OptionsNet
             double d1 = 0;
             double d2 = 0;
             // The discount time uses interest days, while volatility uses its own day count inside
-            // ComputeD1D2. For example, 30 of 365 gives a rate time of about 0.0822.
+            // xc264305f80578a17. For example, 30 of 365 gives a rate time of about 0.0822.
             double rateTime = rateDays / rateDaysPerYear;
             xc264305f80578a17(modelType, s, x, r, rateDays, rateDaysPerYear, volDays, volDaysPerYear, q, v,
                 ref d1, ref d2, ref carry);
@@ -311,7 +311,7 @@ namespace OptionsNet
             double dividend, double dividendTime, double v, ref double vega)
         {
             double value = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v);
-            // When v is zero both differences divide by zero, unlike ComputeDeltas, which returns
+            // When v is zero both differences divide by zero, unlike callIVol_AsianNT, which returns
             // -999 in that case.
             double bumped = 1.01 * v;
             double bumpedValue = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, bumped);
@@ -366,7 +366,7 @@ namespace OptionsNet
             double logMoneyness;
             double tolerance = 0.00001;
             // Model types above 3 leave carry at the value passed in by reference, and
-            // GeneralizedBlackScholes passes 0.
+            // calc_GBS_IV passes 0.
             if (modelType == 0)
                 carry = r;
             else if (modelType == 1)

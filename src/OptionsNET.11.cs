@@ -169,7 +169,7 @@ namespace OptionsNet
 
 
 
-			// A FlagEurAm of 0 selects American exercise. Any other value, which ValidateBinoParam
+			// A FlagEurAm of 0 selects American exercise. Any other value, which xd8a0fad86501d83c
 			// limits to 1, prices a European option.
 			if (FlagEurAm == 0)
             {

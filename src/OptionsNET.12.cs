@@ -329,7 +329,7 @@ namespace OptionsNet
         }
 
         /// <summary>
-        /// Same flow as doneCalcIVol, but validation and pricing take Steps and Offset in place of
+        /// Same flow as FR84Core, but validation and pricing take Steps and Offset in place of
         /// dividends and carry.
         /// </summary>
         private void xe2b583593c9a2e9b(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double MaxVol, int Steps, double Offset, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)

@@ -503,7 +503,7 @@ namespace OptionsNet
 
             double triplet = 2*dblTempVal1/temp;
             // A zero rate gives 0/0 here. Callers that may pass a zero rate floor it first, as
-            // CALC_BAW_DELTA_VEGA_GAMMA does.
+            // callIV_MCNT does.
             double doublet = 2*dblRiskFree/(temp*(1 - Math.Exp(-1*dblRiskFree*dblTimeToMaturity)));
 
             double tripletloop = (Math.Log(temp2/dblExercisePrice) + (dblTempVal1 + temp/2)*dblTimeToMaturity)/

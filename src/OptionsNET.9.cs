@@ -308,8 +308,8 @@ namespace OptionsNet
 		}
 
 		/// <summary>
-		/// Call counterpart of mCriticalPut. It uses the positive root q2u in place of q1u and the
-		/// mirrored update for Si.
+		/// Call counterpart of CALC_CRITICAL_PUT_PRICE. It uses the positive root q2u in place of
+		/// q1u and the mirrored update for Si.
 		/// </summary>
 		private double xad50573e393af4d5(double X, double T, double r, double Yield, int CallPutFlag,
 			double Q, double v, double b)
@@ -370,7 +370,7 @@ namespace OptionsNet
 		}
 
 		/// <summary>
-		/// When the carry rate b is at least r, the American call is priced with mGBlackScholes.
+		/// When the carry rate b is at least r, the American call is priced with xa4be07b238c15156.
 		/// Otherwise the closed-form approximation is used.
 		/// </summary>
 		private double mAmericanCall(double SPrice, double X, double r, double T, double Yield,
