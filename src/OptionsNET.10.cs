@@ -30,25 +30,25 @@ namespace OptionsNet
         /// <param name="iterationLimit">The maximum number of bisection steps.</param>
         /// <param name="result">The computed value, or -999 on error.</param>
         /// <param name="secondResult">The second computed value, or -999 on error.</param>
-        private void xb8282fab8a57123e(int optionType, string message, double s, double x,
+        private void BLCore(int optionType, string message, double s, double x,
             double r, double t, double v, double q, double callMarketPrice, double putMarketPrice,
             int iterationLimit, ref double result, ref double secondResult)
         {
             DoneEventArgs args;
-            double volHigh = x2fd6262477e10ed5;
+            double volHigh = _maxVolatility;
             double volLow = 0;
             result = -999;
             secondResult = -999;
-            x27c9cbdeff4fb450 = xa4eb5ef84195d170(message, s, x, r, t, v, q);
-            if (x27c9cbdeff4fb450 != 0)
+            _errorNumber = CheckInputs(message, s, x, r, t, v, q);
+            if (_errorNumber != 0)
                 message += " Invalid input parameter(s).";
             // The rate is transformed only after validation has run on the raw value, so the
             // validation code sees the rate exactly as the caller passed it.
-            r = xd31cebabd627a008(r);
+            r = EnsureNonZero(r);
 
             // On a validation failure no computation runs, result and secondResult stay -999, and
             // the Done event still fires, carrying the error code.
-            if (x27c9cbdeff4fb450 == 0)
+            if (_errorNumber == 0)
             {
                 // A valid input replaces the caller's message entirely, and the text appended
                 // above is dropped.
@@ -57,22 +57,22 @@ namespace OptionsNet
                 switch (optionType)
                 {
                     case 0:
-                        result = xa4be07b238c15156(2, s, x, r, 0, t, q, v);
+                        result = CalcGBSCall(2, s, x, r, 0, t, q, v);
                         break;
                     case 1:
-                        result = x93beb3719edc90c2(2, s, x, r, 0, t, q, v);
+                        result = CalcGBSPut(2, s, x, r, 0, t, q, v);
                         break;
                     case 2:
-                        x60c96ad198181e47(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
+                        CalcGBSDelta(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
                         break;
                     case 3:
-                        x1d061fe5848b7a4c(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
+                        CalcGBSTheta(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
                         break;
                     case 4:
-                        x9e5e7559ca19e501(2, s, x, r, 0, t, q, v, ref result);
+                        CalcGBSGamma(2, s, x, r, 0, t, q, v, ref result);
                         break;
                     case 5:
-                        xde6fea7616fb8d64(2, s, x, r, 0, t, q, v, ref result);
+                        CalcGBSVega(2, s, x, r, 0, t, q, v, ref result);
                         break;
                     case 6:
                         ComputeRho(2, s, x, r, 0, t, q, v, ref result, ref secondResult);
@@ -89,13 +89,13 @@ namespace OptionsNet
                             // Bisection assumes the model value rises with volatility: a value
                             // above the market price means the true volatility lies in the lower
                             // half, so the upper bound moves down.
-                            if (System.Math.Abs(xa4be07b238c15156(2, s, x, r, 0, t, q, v)) > callMarketPrice)
+                            if (System.Math.Abs(CalcGBSCall(2, s, x, r, 0, t, q, v)) > callMarketPrice)
                                 volHigh = (volHigh + volLow) / 2;
                             else
                                 volLow = (volHigh + volLow) / 2;
                             count++;
 
-                        } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread)
+                        } while (((volHigh - volLow) > Precision) && (!EndThread)
                             && (count < iterationLimit));
                         // The answer is the midpoint of the final bracket. If the market price is
                         // above the model value even at the upper bound, the search only raises
@@ -104,7 +104,7 @@ namespace OptionsNet
                         v = (volHigh + volLow) / 2;
                         // A midpoint below the tolerance cannot be told apart from zero, so it is
                         // reported as exactly zero.
-                        if (v < x8ad2147f700fd751)
+                        if (v < Precision)
                             v = 0;
                         result = v; break;
                     case 8:
@@ -113,28 +113,28 @@ namespace OptionsNet
                         {
                             v = (volHigh + volLow) / 2;
                             // Unlike the call search, the put value is compared without Math.Abs.
-                            if (x93beb3719edc90c2(2, s, x, r, 0, t, q, v) > putMarketPrice)
+                            if (CalcGBSPut(2, s, x, r, 0, t, q, v) > putMarketPrice)
                                 volHigh = (volHigh + volLow) / 2;
                             else
                                 volLow = (volHigh + volLow) / 2;
                             count++;
 
-                        } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (count < iterationLimit));
+                        } while (((volHigh - volLow) > Precision) && (!EndThread) && (count < iterationLimit));
                         v = (volHigh + volLow) / 2;
-                        if (v < x8ad2147f700fd751)
+                        if (v < Precision)
                             v = 0;
                         result = v; break;
                     // Types outside 0 through 8 take code 6010 and keep -999 in both outputs, so
                     // callers can tell an unknown type from a computed value.
                     default:
-                        x27c9cbdeff4fb450 = 6010;
+                        _errorNumber = 6010;
                         message += " Invalid input parameter(s).";
                         result = -999;
                         secondResult = -999;
                         break;
                 }
             }
-            args = new DoneEventArgs(message, x27c9cbdeff4fb450);
+            args = new DoneEventArgs(message, _errorNumber);
             // Any exception thrown by a Done handler is swallowed, so a failing subscriber cannot
             // disturb the caller.
             try
@@ -149,7 +149,7 @@ namespace OptionsNet
         /// <summary>
         /// Fills the index array with 0..count-1 and sorts the values together with it.
         /// </summary>
-        private void xb90458d18c790486(ref double[] values, ref long[] index, long count, int sortOrder)
+        private void SortWithIndex(ref double[] values, ref long[] index, long count, int sortOrder)
         {
             // The index starts as the identity permutation. After the paired sort, index[k] gives
             // the original position of values[k].
@@ -160,7 +160,7 @@ namespace OptionsNet
             if (sortOrder != 0)
                 SortDescending(0, count - 1, ref values, ref index);
             else
-                SortWithIndex(0, count - 1, ref values, ref index);
+                SortAscending(0, count - 1, ref values, ref index);
         }
 
         /// <summary>
@@ -178,81 +178,81 @@ namespace OptionsNet
         /// <param name="marketPrice">The traded option market price, used by option type 7.</param>
         /// <param name="iterationLimit">The maximum number of bisection steps.</param>
         /// <param name="result">The computed value, or -999 on error.</param>
-        private void xb97cc3b796abf677(int optionType, string message, double s, double x,
+        private void RGWCore(int optionType, string message, double s, double x,
             double r, double t, double v, double dividend, double dividendTime, double marketPrice,
             int iterationLimit, ref double result)
         {
             DoneEventArgs args;
-            double volHigh = x2fd6262477e10ed5;
+            double volHigh = _maxVolatility;
             double volLow = 0;
             result = -999;
             // The dividend model has no continuous yield, so validation is passed zero for it.
-            x27c9cbdeff4fb450 = xa4eb5ef84195d170(message, s, x, r, t, v, 0);
+            _errorNumber = CheckInputs(message, s, x, r, t, v, 0);
             // Unlike other invalid input, a negative dividend or dividend time throws before any
             // Done event fires. The error code is still set first, so it can be read after the
             // catch.
             if (dividend < 0)
             {
-                x27c9cbdeff4fb450 = 6014;
+                _errorNumber = 6014;
                 throw new OptionsNETException(message + " Dividend cannot be less than 0.");
             }
             if (dividendTime < 0)
             {
-                x27c9cbdeff4fb450 = 6015;
+                _errorNumber = 6015;
                 throw new OptionsNETException(message + " DividendTime cannot be less than 0.");
             }
-            if (x27c9cbdeff4fb450 != 0)
+            if (_errorNumber != 0)
                 message += " Invalid input parameter(s).";
-            r = xd31cebabd627a008(r);
+            r = EnsureNonZero(r);
 
-            if (x27c9cbdeff4fb450 == 0)
+            if (_errorNumber == 0)
             {
                 message = "No error";
                 // Type 1 has no case here and falls to the default error 6010.
                 switch (optionType)
                 {
                     case 0:
-                        result = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v);
+                        result = CalcRGWCall(s, x, r, t, dividend, dividendTime, v);
                         break;
                     case 2:
                         DiscreteDividendDelta(s, x, r, t, dividend, dividendTime, v, ref result);
                         break;
                     case 3:
-                        x5269fcb55903122b(s, x, r, t, dividend, dividendTime, v, ref result);
+                        CalcRGWTheta(s, x, r, t, dividend, dividendTime, v, ref result);
                         break;
                     case 4:
-                        xc6280bd0b2bc8427(s, x, r, t, dividend, dividendTime, v, ref result);
+                        CalcRGWGamma(s, x, r, t, dividend, dividendTime, v, ref result);
                         break;
                     case 5:
                         DiscreteDividendVega(s, x, r, t, dividend, dividendTime, v, ref result);
                         break;
                     case 6:
-                        xc9b1179ef78989ac(s, x, r, t, dividend, dividendTime, v, ref result);
+                        CalcRGWRho(s, x, r, t, dividend, dividendTime, v, ref result);
                         break;
                     case 7:
                         int count = 0;
                         do
                         {
                             v = (volHigh + volLow) / 2;
-                            if (System.Math.Abs(x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v)) > marketPrice)
+                            if (System.Math.Abs(CalcRGWCall(s, x, r, t, dividend, dividendTime, v)) > marketPrice)
                                 volHigh = (volHigh + volLow) / 2;
                             else
                                 volLow = (volHigh + volLow) / 2;
                             count++;
 
-                        } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (count < iterationLimit));
+                        } while (((volHigh - volLow) > Precision) && (!EndThread) && (count < iterationLimit));
                         v = (volHigh + volLow) / 2;
-                        if (v < x8ad2147f700fd751)
+                        if (v < Precision)
                             v = 0;
                         result = v; break;
                     default:
-                        x27c9cbdeff4fb450 = 6010;
+                        _errorNumber = 6010;
                         message += " Invalid input parameter(s).";
                         result = -999;
                         break;
                 }
             }
-            args = new DoneEventArgs(message, x27c9cbdeff4fb450);
+            args = new DoneEventArgs(message, _errorNumber);
             try
             {
                 Done(this, args);
@@ -265,7 +265,7 @@ namespace OptionsNet
         /// <summary>
         /// Generalized Black-Scholes value with separate interest and volatility time fractions.
         /// </summary>
-        private double calc_GBS_IV(int modelType, double s, double x, double r,
+        private double CalcFR84Call(int modelType, double s, double x, double r,
             double rateDays, double rateDaysPerYear, double volDays, double volDaysPerYear,
             double q, double v)
         {
@@ -273,12 +273,12 @@ namespace OptionsNet
             double d1 = 0;
             double d2 = 0;
             // The discount time uses interest days, while volatility uses its own day count inside
-            // xc264305f80578a17. For example, 30 of 365 gives a rate time of about 0.0822.
+            // ComputeD1D2SplitTimes. For example, 30 of 365 gives a rate time of about 0.0822.
             double rateTime = rateDays / rateDaysPerYear;
-            xc264305f80578a17(modelType, s, x, r, rateDays, rateDaysPerYear, volDays, volDaysPerYear, q, v,
+            ComputeD1D2SplitTimes(modelType, s, x, r, rateDays, rateDaysPerYear, volDays, volDaysPerYear, q, v,
                 ref d1, ref d2, ref carry);
-            double nd1 = x97d15d34570907b7(d1);
-            double nd2 = x97d15d34570907b7(d2);
+            double nd1 = CumNorm(d1);
+            double nd2 = CumNorm(d2);
             // The carry minus r term discounts the underlying. With carry equal to r the factor is
             // 1, and with carry equal to zero it is e^(-r*T), so one formula covers several model
             // types.
@@ -291,15 +291,15 @@ namespace OptionsNet
         private void DiscreteDividendDelta(double s, double x, double r, double t,
             double dividend, double dividendTime, double v, ref double delta)
         {
-            double value = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v);
+            double value = CalcRGWCall(s, x, r, t, dividend, dividendTime, v);
             // When s is zero both differences divide by zero.
             double bumped = 1.01 * s;
-            double bumpedValue = x2bb253ad510f4d95(bumped, x, r, t, dividend, dividendTime, v);
+            double bumpedValue = CalcRGWCall(bumped, x, r, t, dividend, dividendTime, v);
             // Both bumps divide by (s - bumped), which is -0.01*s and +0.01*s. With s = 100, for
             // example, the moves are to 101 and 99, and averaging them gives a central difference.
             double upDelta = (value - bumpedValue) / (s - bumped);
             bumped = 0.99 * s;
-            bumpedValue = x2bb253ad510f4d95(bumped, x, r, t, dividend, dividendTime, v);
+            bumpedValue = CalcRGWCall(bumped, x, r, t, dividend, dividendTime, v);
             double downDelta = (value - bumpedValue) / (s - bumped);
             delta = (upDelta + downDelta) / 2;
         }
@@ -310,14 +310,14 @@ namespace OptionsNet
         private void DiscreteDividendVega(double s, double x, double r, double t,
             double dividend, double dividendTime, double v, ref double vega)
         {
-            double value = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, v);
-            // When v is zero both differences divide by zero, unlike callIVol_AsianNT, which returns
+            double value = CalcRGWCall(s, x, r, t, dividend, dividendTime, v);
+            // When v is zero both differences divide by zero, unlike CalcBJEDelta, which returns
             // -999 in that case.
             double bumped = 1.01 * v;
-            double bumpedValue = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, bumped);
+            double bumpedValue = CalcRGWCall(s, x, r, t, dividend, dividendTime, bumped);
             double upVega = (value - bumpedValue) / (v - bumped);
             bumped = 0.99 * v;
-            bumpedValue = x2bb253ad510f4d95(s, x, r, t, dividend, dividendTime, bumped);
+            bumpedValue = CalcRGWCall(s, x, r, t, dividend, dividendTime, bumped);
             double downVega = (value - bumpedValue) / (v - bumped);
             vega = (upVega + downVega) / 2;
         }
@@ -330,43 +330,43 @@ namespace OptionsNet
             // The coefficient is found as exp(f(n) - f(k) - f(n-k)) and then rounded by adding 0.5
             // and taking the floor, which removes the floating error from exp. For example, a raw
             // 9.9999999 becomes 10.
-            return System.Math.Floor(0.5 + System.Math.Exp(x75d246e50fcae7f8(n) - x75d246e50fcae7f8(k) - x75d246e50fcae7f8(n - k)));
+            return System.Math.Floor(0.5 + System.Math.Exp(LogFactorial(n) - LogFactorial(k) - LogFactorial(n - k)));
         }
 
-        private void LoadData1Thd()
+        private void CountVectorWorker()
         {
-            xab73f87053762107();
+            BeginWorker();
             try
             {
                 // A ZenrilinUserException maps to code 9000 and any other failure to 7001. Each sets
                 // its own message before the final step, which runs on both the success and the
                 // failure paths.
-                x8d3b65d028ff3f8d = x674d62df19bd26cf(xf8f703854555c387);
+                _itemCount = CountDataLines(_fileName);
             }
             catch (ZenrilinUserException)
             {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = x57232dfe9e110a18;
+                _errorNumber = 9000;
+                _lastErrorMessage = UserInterruptedText;
             }
             catch
             {
-                x27c9cbdeff4fb450 = 7001;
-                x44309cddc50f860a = x2262cb510bff0c14;
+                _errorNumber = 7001;
+                _lastErrorMessage = UnknownErrorText;
             }
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
         /// <summary>
         /// Computes d1, d2 and the cost of carry for the given model type.
         /// </summary>
-        private void xc264305f80578a17(int modelType, double s, double x, double r,
+        private void ComputeD1D2SplitTimes(int modelType, double s, double x, double r,
             double rateDays, double rateDaysPerYear, double volDays, double volDaysPerYear,
             double q, double v, ref double d1, ref double d2, ref double carry)
         {
             double logMoneyness;
             double tolerance = 0.00001;
             // Model types above 3 leave carry at the value passed in by reference, and
-            // calc_GBS_IV passes 0.
+            // CalcFR84Call passes 0.
             if (modelType == 0)
                 carry = r;
             else if (modelType == 1)
@@ -394,7 +394,7 @@ namespace OptionsNet
         /// <summary>
         /// Solves by bisection for the implied volatilities of calls and puts at each strike.
         /// </summary>
-        private void xc2bf0d039ea7707e(double s, ref double[] strikes, double r, double t, double q,
+        private void SolveGKVolatilitySkew(double s, ref double[] strikes, double r, double t, double q,
             double[] callPrices, double[] putPrices, int iterationLimit,
             double[] callVols, double[] putVols, long count)
         {
@@ -406,39 +406,39 @@ namespace OptionsNet
             {
                 // Each strike restarts the bracket and step count, so one strike hitting
                 // iterationLimit does not affect the next.
-                double volHigh = x2fd6262477e10ed5;
+                double volHigh = _maxVolatility;
                 double volLow = 0;
                 int steps = 0;
                 do
                 {
                     vol = (volHigh + volLow) / 2;
-                    if (xa4be07b238c15156(3, s, strikes[i], r, q, t, 0, vol) > callPrices[i])
+                    if (CalcGBSCall(3, s, strikes[i], r, q, t, 0, vol) > callPrices[i])
                         volHigh = (volHigh + volLow) / 2;
                     else
                         volLow = (volHigh + volLow) / 2;
                     steps++;
-                } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (steps < iterationLimit));
+                } while (((volHigh - volLow) > Precision) && (!EndThread) && (steps < iterationLimit));
                 // The results go into the caller's callVols and putVols arrays. Both must hold at
                 // least count entries, as must strikes and the price arrays.
                 callVols[i] = (volHigh + volLow) / 2;
-                if (callVols[i] < x8ad2147f700fd751)
+                if (callVols[i] < Precision)
                     callVols[i] = 0;
                 if (computePuts)
                 {
-                    volHigh = x2fd6262477e10ed5;
+                    volHigh = _maxVolatility;
                     volLow = 0;
                     steps = 0;
                     do
                     {
                         vol = (volHigh + volLow) / 2;
-                        if (x93beb3719edc90c2(3, s, strikes[i], r, q, t, 0, vol) > putPrices[i])
+                        if (CalcGBSPut(3, s, strikes[i], r, q, t, 0, vol) > putPrices[i])
                             volHigh = (volHigh + volLow) / 2;
                         else
                             volLow = (volHigh + volLow) / 2;
                         steps++;
-                    } while (((volHigh - volLow) > x8ad2147f700fd751) && (!EndThread) && (steps < iterationLimit));
+                    } while (((volHigh - volLow) > Precision) && (!EndThread) && (steps < iterationLimit));
                     putVols[i] = (volHigh + volLow) / 2;
-                    if (putVols[i] < x8ad2147f700fd751)
+                    if (putVols[i] < Precision)
                         putVols[i] = 0;
                 }
             }
@@ -448,7 +448,7 @@ namespace OptionsNet
         /// Deltas of both tree values, averaged over a 1% move up and down in the underlying.
         /// Both are -999 when the volatility is zero.
         /// </summary>
-        private void callIVol_AsianNT(double s, double x, double r, double t, double q,
+        private void CalcBJEDelta(double s, double x, double r, double t, double q,
             int steps, double extra, double v, ref double firstDelta, ref double secondDelta)
         {
             double tolerance = 1e-12;
@@ -461,28 +461,28 @@ namespace OptionsNet
             }
             else
             {
-                double value = xb3d396d620d3c03a(s, x, r, t, q, steps, extra, v);
+                double value = CalcBJECall(s, x, r, t, q, steps, extra, v);
                 double bumped = 1.01 * s;
-                double bumpedValue = xb3d396d620d3c03a(bumped, x, r, t, q, steps, extra, v);
+                double bumpedValue = CalcBJECall(bumped, x, r, t, q, steps, extra, v);
                 double upDelta = (value - bumpedValue) / (s - bumped);
                 bumped = 0.99 * s;
-                bumpedValue = xb3d396d620d3c03a(bumped, x, r, t, q, steps, extra, v);
+                bumpedValue = CalcBJECall(bumped, x, r, t, q, steps, extra, v);
                 double downDelta = (value - bumpedValue) / (s - bumped);
                 firstDelta = (upDelta + downDelta) / 2;
                 // The second delta repeats the same 1% central difference on the second tree
                 // routine, using identical steps and extra arguments.
-                value = xfbc7c0cc35644687(s, x, r, t, q, steps, extra, v);
+                value = CalcBJEPut(s, x, r, t, q, steps, extra, v);
                 bumped = 1.01 * s;
-                bumpedValue = xfbc7c0cc35644687(bumped, x, r, t, q, steps, extra, v);
+                bumpedValue = CalcBJEPut(bumped, x, r, t, q, steps, extra, v);
                 upDelta = (value - bumpedValue) / (s - bumped);
                 bumped = 0.99 * s;
-                bumpedValue = xfbc7c0cc35644687(bumped, x, r, t, q, steps, extra, v);
+                bumpedValue = CalcBJEPut(bumped, x, r, t, q, steps, extra, v);
                 downDelta = (value - bumpedValue) / (s - bumped);
                 secondDelta = (upDelta + downDelta) / 2;
             }
         }
 
-        private int x57ad6f3e6720bc5a(string message, long size)
+        private int CheckVectorSize(string message, long size)
         {
             // Always returns 0, so every size passes.
             return 0;

@@ -11,7 +11,7 @@ namespace OptionsNet
 
 	public sealed partial class OptionsNET : Component
 	{
-		private void xc46427b0cb860a20(double[,] Vcall, double[,] pMat, double[,] Vstock, double Price, double Strike, double IntRate, double TimeToMat, double Volatility, double Div, int DivType, double DivAsPercent, int BinSteps, int FlagEurAm, double[] DivAmt, double[] DivDate, long nDividends)
+		private void BuildDividendTree(double[,] Vcall, double[,] pMat, double[,] Vstock, double Price, double Strike, double IntRate, double TimeToMat, double Volatility, double Div, int DivType, double DivAsPercent, int BinSteps, int FlagEurAm, double[] DivAmt, double[] DivDate, long nDividends)
 		{
 			long I = 0;
 			long Y = 0;
@@ -31,7 +31,7 @@ namespace OptionsNet
 			double Temp = 0;
 			double SumDiv = 0;
 
-			Drift = x44ae6d62f0a9c901(DivType, IntRate, Div, DivAsPercent);
+			Drift = CostOfCarry(DivType, IntRate, Div, DivAsPercent);
 
 			dK = TimeToMat / BinSteps;
 
@@ -169,7 +169,7 @@ namespace OptionsNet
 
 
 
-			// A FlagEurAm of 0 selects American exercise. Any other value, which xd8a0fad86501d83c
+			// A FlagEurAm of 0 selects American exercise. Any other value, which ValidateBinoParam
 			// limits to 1, prices a European option.
 			if (FlagEurAm == 0)
             {
@@ -249,40 +249,40 @@ namespace OptionsNet
 			}
 		}
 
-		private void xc5d21e9d4b2b1e62()
+		private void CheckInterrupt()
 		{
-			if (x4a7a2cc7bc4fc675)
+			if (_endThread)
 			{
-				x4a7a2cc7bc4fc675 = false;
+				_endThread = false;
 				throw new ZenrilinUserException();
 			}
 		}
 
-		private void xc6280bd0b2bc8427(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double gamma)
+		private void CalcRGWGamma(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double gamma)
 		{
-			double BasePrice = x2bb253ad510f4d95(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double BasePrice = CalcRGWCall(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 			double PriceUp = 1.01 * Price;
-			double Up = x2bb253ad510f4d95(PriceUp, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double Up = CalcRGWCall(PriceUp, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 			double PriceDown = 0.99 * Price;
-			double Down = x2bb253ad510f4d95(PriceDown, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double Down = CalcRGWCall(PriceDown, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 			// A central second difference with a 1% bump each way. dS2 equals (0.01*Price)^2,
 			// which is zero when Price is 0.
 			double dS2 = (PriceUp - Price) * (Price - PriceDown);
 			gamma = (Up - 2 * BasePrice + Down) / dS2;
 		}
 
-		private void callIVol_Fd(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
+		private void CalcFR84Theta(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
 		{
 			double CostOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double T = DaysToMat / DaysPerYear;
 			double TVol = TradingDaysToMat / TradingDaysPerYear;
-			xc264305f80578a17(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
-			double Nd1 = x97d15d34570907b7(d1);
-			double Nd2 = x97d15d34570907b7(d2);
-			double NMinusD1 = x97d15d34570907b7(-d1);
-			double NMinusD2 = x97d15d34570907b7(-d2);
+			ComputeD1D2SplitTimes(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			double Nd1 = CumNorm(d1);
+			double Nd2 = CumNorm(d2);
+			double NMinusD1 = CumNorm(-d1);
+			double NMinusD2 = CumNorm(-d2);
 			// Time decay uses the trading-day year fraction, while discounting uses the calendar
 			// fraction T.
 			double TwoSqrtT = 2 * Math.Sqrt(TVol);
@@ -298,7 +298,7 @@ namespace OptionsNet
 			PutTheta = TimeDecay + PutCarry + PutRate;
 		}
 
-		private void xc9b1179ef78989ac(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double rho)
+		private void CalcRGWRho(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double rho)
 		{
 			double Tol = 0;
 			Tol = 0.000000000001;
@@ -307,32 +307,32 @@ namespace OptionsNet
 			{
 				IntRate = Tol;
 			}
-			double BasePrice = x2bb253ad510f4d95(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double BasePrice = CalcRGWCall(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
 
 			double NewRate = 1.01 * IntRate;
-			double tempPrice = x2bb253ad510f4d95(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
+			double tempPrice = CalcRGWCall(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
 			// Forward and backward slopes are averaged, which gives a central estimate of the
 			// derivative.
 			double RhoUp = (BasePrice - tempPrice) / (IntRate - NewRate);
 
 			NewRate = 0.99 * IntRate;
-			tempPrice = x2bb253ad510f4d95(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
+			tempPrice = CalcRGWCall(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
 			double RhoDown = (BasePrice - tempPrice) / (IntRate - NewRate);
 
 			rho = (RhoUp + RhoDown) / 2;
 		}
 
-		private void HvolThd()
+		private void HistoricalVolatility1Worker()
 		{
-			xab73f87053762107();
+			BeginWorker();
 			try {
-				CalcExtraData(ref x842db8d512b6fe41, ref x282eefcbf8f6401b, x3fe07aa28d0c5e5c);
+				ComputeHistoricalVolatility(ref _priceVector, ref _volatility, _tradingDays);
 			}
 			catch {
 			}
 		}
 
-		private void callPAW_IVNT(double Price, double Strike, double IntRate, double TimeToMat, double div, int DivType, double DivAsPercent, double Volatility, ref double vega)
+		private void CalcBJEVega(double Price, double Strike, double IntRate, double TimeToMat, double div, int DivType, double DivAsPercent, double Volatility, ref double vega)
 		{
 			double Tol = 0;
 			Tol = 0.000000000001;
@@ -344,21 +344,21 @@ namespace OptionsNet
 			}
 			else
 			{
-				double obj_ReferenceOptionPrice = xb3d396d620d3c03a(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, Volatility);
+				double obj_ReferenceOptionPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, Volatility);
 
 				double NewVol = 1.01 * Volatility;
-				double tempPrice = xb3d396d620d3c03a(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
+				double tempPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
 				double I = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
 
 				NewVol = 0.99 * Volatility;
-				tempPrice = xb3d396d620d3c03a(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
+				tempPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
 				double J = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
 
 				vega = ((I + J) / 2);
 			}
 		}
 
-		private double xce3f110709a7d652(double num)
+		private double Sign(double num)
 		{
 			if (num > 0)
 			{
@@ -372,7 +372,7 @@ namespace OptionsNet
 				return 0;
 		}
 
-		private void xce665beb8d5f463c(ref double[] w, long cnt, string fName, int DelimiterSelection)
+		private void ReadDelimitedFile(ref double[] w, long cnt, string fName, int DelimiterSelection)
 		{
 			StreamReader parseFile = null;
 			char delimChar = ' ';
@@ -433,7 +433,7 @@ namespace OptionsNet
 			DoneEventArgs objMessage = null;
             // The bisection bracket starts at [0, Hi]. If the target price lies above the model
             // price at Hi, the result converges to Hi.
-            double Hi = x2fd6262477e10ed5;
+            double Hi = _maxVolatility;
             double Lo = 0;
 			double volatility_local = 0;
 			int i = 0;
@@ -442,34 +442,34 @@ namespace OptionsNet
 			ContraGreek = -999;
 			// ErrorCheck throws on bad input instead of returning a code, so this path runs only
 			// with valid parameters.
-			x27c9cbdeff4fb450 = ErrorCheck(Subfunc, StockPrice, StrikePrice, InterestRate, TimeToMaturity, Volatility, ForeignInterestRate);
-			if (x27c9cbdeff4fb450 != 0) {
+			_errorNumber = ErrorCheck(Subfunc, StockPrice, StrikePrice, InterestRate, TimeToMaturity, Volatility, ForeignInterestRate);
+			if (_errorNumber != 0) {
 				Subfunc = Subfunc + " Invalid input parameter(s).";
 			}
 			// Keeps the rate away from 0 at ±1e-8 before it is used in the pricing calls.
-			InterestRate = xd31cebabd627a008(InterestRate);
-			if (x27c9cbdeff4fb450 == 0) {
+			InterestRate = EnsureNonZero(InterestRate);
+			if (_errorNumber == 0) {
 				Subfunc = "No error";
 
 				switch (OptPricingType)
 				{
 					case 0:
-						Greek = xa4be07b238c15156(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						Greek = CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
 						break;
 					case 1:
-						Greek = x93beb3719edc90c2(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						Greek = CalcGBSPut(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
 						break;
 					case 2:
-						x60c96ad198181e47(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						CalcGBSDelta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
 						break;
 					case 3:
-						x1d061fe5848b7a4c(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						CalcGBSTheta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
 						break;
 					case 4:
-						x9e5e7559ca19e501(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						CalcGBSGamma(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
 						break;
 					case 5:
-						xde6fea7616fb8d64(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						CalcGBSVega(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
 						break;
 					case 6:
 						ComputeRho(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
@@ -480,7 +480,7 @@ namespace OptionsNet
 							volatility_local = (Hi + Lo) / 2;
 							// Bisection assumes that the price rises with volatility: if the model
 							// is too high, the upper bound moves down.
-							if (System.Math.Abs(xa4be07b238c15156(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local)) > CallPrice)
+							if (System.Math.Abs(CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local)) > CallPrice)
 							{
 								Hi = (Hi + Lo) / 2;
 							}
@@ -490,10 +490,10 @@ namespace OptionsNet
 							}
 
 							i += 1;
-						} while (!(!(Hi - Lo > x8ad2147f700fd751) | EndThread | i >= MaxIterations));
+						} while (!(!(Hi - Lo > Precision) | EndThread | i >= MaxIterations));
 						volatility_local = (Hi + Lo) / 2;
 						// Results below the tolerance are reported as 0.
-						if (volatility_local < x8ad2147f700fd751)
+						if (volatility_local < Precision)
 						{
 							volatility_local = 0;
 						}
@@ -504,7 +504,7 @@ namespace OptionsNet
 						do
 						{
 							volatility_local = (Hi + Lo) / 2;
-							if (x93beb3719edc90c2(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local) > PutPrice)
+							if (CalcGBSPut(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local) > PutPrice)
 							{
 								Hi = (Hi + Lo) / 2;
 							}
@@ -514,16 +514,16 @@ namespace OptionsNet
 							}
 
 							i += 1;
-						} while (!(!(Hi - Lo > x8ad2147f700fd751) | EndThread | i >= MaxIterations));
+						} while (!(!(Hi - Lo > Precision) | EndThread | i >= MaxIterations));
 						volatility_local = (Hi + Lo) / 2;
-						if (volatility_local < x8ad2147f700fd751)
+						if (volatility_local < Precision)
 						{
 							volatility_local = 0;
 						}
 						Greek = volatility_local;
 						break;
 						default:
-						x27c9cbdeff4fb450 = 6010;
+						_errorNumber = 6010;
 						Subfunc = Subfunc + " Invalid input parameter(s).";
 						Greek = -999;
 						ContraGreek = -999;
@@ -531,7 +531,7 @@ namespace OptionsNet
 				}
 
 			}
-			objMessage = new DoneEventArgs(Subfunc, x27c9cbdeff4fb450);
+			objMessage = new DoneEventArgs(Subfunc, _errorNumber);
 			try {
 				// The completion event is raised on this worker thread. Exceptions from handlers
 				// are swallowed so that they cannot end the thread.
@@ -541,7 +541,7 @@ namespace OptionsNet
 			}
 		}
 
-		private void xd22d269cae4d593f(ref double x, ref double y, ref long xi, ref long yi)
+		private void Swap(ref double x, ref double y, ref long xi, ref long yi)
 		{
 			double temp = x;
 			x = y;
@@ -552,7 +552,7 @@ namespace OptionsNet
 			yi = ti;
 		}
 
-		private double xd31cebabd627a008(double x)
+		private double EnsureNonZero(double x)
 		{
 			const double eps = 0.00000001;
 
@@ -612,14 +612,14 @@ namespace OptionsNet
 			return retErr;
 		}
 
-		private void callPAW_IV(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double vega)
+		private void CalcFR84Vega(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double vega)
 		{
 			double CostOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double T = DaysToMat / DaysPerYear;
 			double TVol = TradingDaysToMat / TradingDaysPerYear;
-			xc264305f80578a17(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			ComputeD1D2SplitTimes(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
 			double CarryFactor = Math.Exp((CostOfCarry - IntRate) * T);
 			vega = Price * Math.Sqrt(TVol) * Z_PDF(d1) * CarryFactor;
 		}
@@ -636,8 +636,8 @@ namespace OptionsNet
 			else
 			{
 				retErr = 3078;
-				x27c9cbdeff4fb450 = retErr;
-				if (x27c9cbdeff4fb450 == 0) {
+				_errorNumber = retErr;
+				if (_errorNumber == 0) {
 					Subfunc = "No Error ";
 				} else {
 					Subfunc = "";
@@ -647,15 +647,15 @@ namespace OptionsNet
 			}
 		}
 
-		private void xd634a8632678302f()
+		private void WaitWithMessagePump()
 		{
-			if (x3ad142f8986f25b2 != null)
+			if (_workerThread != null)
 			{
-				if (x3ad142f8986f25b2.IsAlive)
+				if (_workerThread.IsAlive)
 				{
 					// Waits in 5 ms slices and pumps the message loop between them, so the UI
 					// thread stays responsive while the worker runs.
-					while (x3ad142f8986f25b2.IsAlive)
+					while (_workerThread.IsAlive)
 					{
 						ManualResetEvent[] tmpResetEvent = { _doneEvent };
 						if (WaitHandle.WaitAll(tmpResetEvent, 5, true))
@@ -683,7 +683,7 @@ namespace OptionsNet
 			return (FileVersionInfo.Major.ToString() + "." + FileVersionInfo.Minor.ToString());
 		}
 
-		private int xd8a0fad86501d83c(string Subfunc, int BinSteps, int FlagEurAm)
+		private int ValidateBinoParam(string Subfunc, int BinSteps, int FlagEurAm)
 		{
 			int retErr = 0;
 			if (!(BinSteps > 0))

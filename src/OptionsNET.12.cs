@@ -14,11 +14,6 @@ namespace OptionsNet
 
     public sealed partial class OptionsNET : System.ComponentModel.Component
     {
-        #region Constants
-        static string UserInt = "User interrupted method";
-        static double SmallNum = .000001;
-        static string Err17 = "Error in computing Implied Volatility Skew";
-        #endregion
 
         #region Overhead Functions
 
@@ -27,7 +22,7 @@ namespace OptionsNet
         /// column 1 between rows 0 and 1, anything else takes column 2 between rows 0 and 2. Both
         /// results share the same divisor so they stay on one scale.
         /// </summary>
-        private void xd91e82afb266dde3(int errcode, double Sigma_Low, double Sigma_High, double Step_High, double Step_Low, double Span_High, double Span_Low, double[,] trials, double[,] payoff, ref double PayoffLow, ref double PayoffHigh)
+        private void ComputeTreeDelta(int errcode, double Sigma_Low, double Sigma_High, double Step_High, double Step_Low, double Span_High, double Span_Low, double[,] trials, double[,] payoff, ref double PayoffLow, ref double PayoffHigh)
         {
             double incmnt;
 
@@ -52,7 +47,7 @@ namespace OptionsNet
         private void FR84Core(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Divs, double Carry, double OptionVal, double Vol, double MaxVol, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
         {
             DoneEventArgs e;
-            double volhigh = x2fd6262477e10ed5; // max allowable volatility
+            double volhigh = _maxVolatility; // max allowable volatility
             double vollow = 0; // minimum allowable volatility
             returnValue1 = -999;
             returnValue2 = -999;
@@ -60,13 +55,13 @@ namespace OptionsNet
 
             // A nonzero validation code skips the whole model switch, leaves the outputs at -999
             // and is passed unchanged to the event.
-            x27c9cbdeff4fb450 = tstInputs(ErrMess, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, Vol, MaxVol);
-            if (x27c9cbdeff4fb450 != 0) ErrMess += " Invalid input parameter(s).";
+            _errorNumber = tstInputs(ErrMess, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, Vol, MaxVol);
+            if (_errorNumber != 0) ErrMess += " Invalid input parameter(s).";
 
             // Rate is adjusted here before any model sees it, so every branch below prices with
             // the same adjusted rate.
-            Rate = xd31cebabd627a008(Rate);
-            if (x27c9cbdeff4fb450 == 0)
+            Rate = EnsureNonZero(Rate);
+            if (_errorNumber == 0)
             {
                 ErrMess = "No error";
                 switch (PricingModel)
@@ -74,39 +69,39 @@ namespace OptionsNet
                     // Models 0 to 6 hand off to model-specific routines. Models 7 and 8 run the
                     // bisection inline against the caller's target call or put value.
                     case 0:
-                        returnValue1 = calc_GBS_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
+                        returnValue1 = CalcFR84Call(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
                         break;
                     case 1:
-                        returnValue1 = calc_B_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
+                        returnValue1 = CalcFR84Put(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
                         break;
                     case 2:
-                        callIVol_Asian(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        CalcFR84Delta(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 3:
-                        callIVol_Fd(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        CalcFR84Theta(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 4:
-                        callBS_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
+                        CalcFR84Gamma(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
                         break;
                     case 5:
-                        callPAW_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
+                        CalcFR84Vega(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
                         break;
                     case 6:
-                        callIV_MC(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        CalcFR84Rho(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 7:
                         // Bisection on [0, volhigh]. A model value above the target means the
                         // trial volatility is too high, so the upper bound drops; otherwise the
                         // lower bound rises. This relies on the value increasing with volatility.
                         // The interval halves on each pass. For example, with an upper bound of 5,
-                        // 23 passes bring the width to about 6e-7, below SmallNum. The loop also
+                        // 23 passes bring the width to about 6e-7, below Precision. The loop also
                         // stops early when EndThread is set or after MaxIter passes, so a
                         // cancelled run returns the midpoint reached so far.
                         int ix_1 = 0;
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (Math.Abs(calc_GBS_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol)) > CallVal)
+                            if (Math.Abs(CalcFR84Call(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol)) > CallVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -116,14 +111,14 @@ namespace OptionsNet
                             }
                             ix_1++;
                         }
-                        while ((volhigh - vollow > SmallNum & !EndThread && ix_1 < MaxIter) == true);
+                        while ((volhigh - vollow > Precision & !EndThread && ix_1 < MaxIter) == true);
 
                         Vol = (vollow + volhigh) / 2;
 
-                        // A midpoint within SmallNum of the lower bound is reported as exactly
+                        // A midpoint within Precision of the lower bound is reported as exactly
                         // zero, so a target at or below the zero-volatility value gives 0 rather
                         // than a tiny residue.
-                        if (Vol < SmallNum)
+                        if (Vol < Precision)
                         {
                             Vol = 0;
                         }
@@ -135,7 +130,7 @@ namespace OptionsNet
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (calc_B_IV(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol) > PutVal)
+                            if (CalcFR84Put(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol) > PutVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -145,11 +140,11 @@ namespace OptionsNet
                             }
                             ix_2++;
                         }
-                        while ((volhigh - vollow > SmallNum & !EndThread && ix_2 < MaxIter) == true);
+                        while ((volhigh - vollow > Precision & !EndThread && ix_2 < MaxIter) == true);
 
                         Vol = (vollow + volhigh) / 2;
 
-                        if (Vol < SmallNum)
+                        if (Vol < Precision)
                         {
                             Vol = 0;
                         }
@@ -159,7 +154,7 @@ namespace OptionsNet
                     // An unknown model number gets code 6010, and both outputs are set back to
                     // -999.
                     default:
-                        x27c9cbdeff4fb450 = 6010;
+                        _errorNumber = 6010;
                         ErrMess = ErrMess + " Invalid input parameter(s).";
                         returnValue1 = -999;
                         returnValue2 = -999;
@@ -167,7 +162,7 @@ namespace OptionsNet
                 }
             }
 
-            e = new DoneEventArgs(ErrMess, x27c9cbdeff4fb450);
+            e = new DoneEventArgs(ErrMess, _errorNumber);
             // Exceptions thrown by the completion handler are swallowed, so a failing subscriber
             // cannot turn a finished calculation into an error for the caller.
             try
@@ -202,28 +197,28 @@ namespace OptionsNet
             return ret;
         }
         /// <summary>
-        /// Skew runs share one pattern: instantiateArrays before the run and arraytoHeap after it.
-        /// arraytoHeap runs whether or not the launcher threw. A user interruption maps to code
+        /// Skew runs share one pattern: BeginWorker before the run and EndWorker after it.
+        /// EndWorker runs whether or not the launcher threw. A user interruption maps to code
         /// 9000; any other exception maps to 6016 with the skew error text.
         /// </summary>
         private void FR84ImpliedVolatilitySkewThd()
         {
-            xab73f87053762107();
-            x27c9cbdeff4fb450 = 0;
+            BeginWorker();
+            _errorNumber = 0;
             try
             {
-                callImpVolSurfaceBasic(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, xd84d5de2e7ded47d, xe492792abbd4df9b, x02c242311eb2a9fe, x6a6c596ac13dfe58, xa3793e72634f162b, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+                SolveFR84VolatilitySkew(_stockPrice, ref _exercisePrices, _interestRate, _calDaysToMaturity, _calDaysPerYear, _tradingDaysToMaturity, _tradingDaysPerYear, _dividendRate, _callValues, _putValues, _maxIter, _callVolatilities, _putVolatilities, _itemCount);
             }
-            catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
-            catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
-            x5fef72a8e39bbd07();
+            catch (ZenrilinUserException) { _errorNumber = 9000; _lastErrorMessage = UserInterruptedText; }
+            catch { _errorNumber = 6016; _lastErrorMessage = SkewErrorText; }
+            EndWorker();
         }
         /// <summary>
         /// Outputs -999 when |Vol| is below 1e-12, so d1 and d2 are never requested at zero
         /// volatility. Otherwise the result is S·√T·φ(d1)·e^((carry−r)T), with carry and d1 taken
-        /// from callImpVolNT.
+        /// from ComputeD1D2.
         /// </summary>
-        private void xde6fea7616fb8d64(int PricingModel, double Stock, double Strike, double Rate, double Divs, double TTime, double Offset, double Vol, ref double retVal)
+        private void CalcGBSVega(int PricingModel, double Stock, double Strike, double Rate, double Divs, double TTime, double Offset, double Vol, ref double retVal)
         {
             double carry = 0;
             double d1 = 0;
@@ -236,24 +231,24 @@ namespace OptionsNet
             }
             else
             {
-                x749c05d406ff7c88(PricingModel, Stock, Strike, Rate, Divs, TTime, Offset, Vol, ref d1, ref d2, ref carry);
+                ComputeD1D2(PricingModel, Stock, Strike, Rate, Divs, TTime, Offset, Vol, ref d1, ref d2, ref carry);
 
                 retVal = Stock * Math.Sqrt(TTime) * Z_PDF(d1) * Math.Exp((carry - Rate) * TTime);
             }
         }
-        private void xde57c4f0b0cbd5bd()
+        private void BJEImpliedVolatilitySkewThd()
         {
-            xab73f87053762107();
-            x27c9cbdeff4fb450 = 0;
+            BeginWorker();
+            _errorNumber = 0;
             try
             {
-                runLauncher(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, xf71dad5677518ff5, x69e8a92a28d764ba, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+                SolveBJEVolatilitySkew(_stockPrice, ref _exercisePrices, _interestRate, _timeToMaturity, _dividendRate, _modelType, _foreignRate, _callValues, _putValues, _maxIter, _callVolatilities, _putVolatilities, _itemCount);
             }
-            catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
-            catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
-            x5fef72a8e39bbd07();
+            catch (ZenrilinUserException) { _errorNumber = 9000; _lastErrorMessage = UserInterruptedText; }
+            catch { _errorNumber = 6016; _lastErrorMessage = SkewErrorText; }
+            EndWorker();
         }
-        private void Calc_American_Prices_Array(ref double[,] data, long numberofopts, string filepath, int delimittertype)
+        private void ReadMatrixFile(ref double[,] data, long numberofopts, string filepath, int delimittertype)
         {
             StreamReader iReadStream = null;
             // FileShare.Read lets other readers keep the file open while it is being loaded.
@@ -312,7 +307,7 @@ namespace OptionsNet
             if (order <= 0)
             {
                 ret = 3034;
-                x27c9cbdeff4fb450 = ret;
+                _errorNumber = ret;
                 throw new OptionsNETException(ErrString + " Order must be greater than zero.");
             }
             return ret;
@@ -332,50 +327,50 @@ namespace OptionsNet
         /// Same flow as FR84Core, but validation and pricing take Steps and Offset in place of
         /// dividends and carry.
         /// </summary>
-        private void xe2b583593c9a2e9b(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double MaxVol, int Steps, double Offset, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
+        private void BJECore(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double MaxVol, int Steps, double Offset, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
         {
             DoneEventArgs e;
-            double volhigh = x2fd6262477e10ed5; // max allowable volatility
+            double volhigh = _maxVolatility; // max allowable volatility
             double vollow = 0; // minimum allowable volatility
             returnValue1 = -999;
             returnValue2 = -999;
 
-            x27c9cbdeff4fb450 = x1b3259bcbeb93f52(ErrMess, Stock, Strike, Rate, TTime, Vol, MaxVol, Steps, Offset);
-            if (x27c9cbdeff4fb450 != 0) ErrMess += " Invalid input parameter(s).";
+            _errorNumber = CheckModelInputs(ErrMess, Stock, Strike, Rate, TTime, Vol, MaxVol, Steps, Offset);
+            if (_errorNumber != 0) ErrMess += " Invalid input parameter(s).";
 
-            Rate = xd31cebabd627a008(Rate);
-            if (x27c9cbdeff4fb450 == 0)
+            Rate = EnsureNonZero(Rate);
+            if (_errorNumber == 0)
             {
                 ErrMess = "No error";
                 switch (PricingModel)
                 {
                     case 0:
-                        returnValue1 = xb3d396d620d3c03a(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        returnValue1 = CalcBJECall(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
                         break;
                     case 1:
-                        returnValue1 = xfbc7c0cc35644687(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        returnValue1 = CalcBJEPut(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
                         break;
                     case 2:
-                        callIVol_AsianNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        CalcBJEDelta(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 3:
-                        callIVol_FdNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        CalcBJETheta(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 4:
-                        callBS_IVNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
+                        CalcBJEGamma(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
                         break;
                     case 5:
-                        callPAW_IVNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
+                        CalcBJEVega(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
                         break;
                     case 6:
-                        callIV_MCNT(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        CalcBJERho(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 7:
                         int ix_1 = 0;
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (Math.Abs(xb3d396d620d3c03a(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol)) > CallVal)
+                            if (Math.Abs(CalcBJECall(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol)) > CallVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -385,11 +380,11 @@ namespace OptionsNet
                             }
                             ix_1++;
                         }
-                        while ((volhigh - vollow > SmallNum & !EndThread && ix_1 < MaxIter) == true);
+                        while ((volhigh - vollow > Precision & !EndThread && ix_1 < MaxIter) == true);
 
                         Vol = (vollow + volhigh) / 2;
 
-                        if (Vol < SmallNum)
+                        if (Vol < Precision)
                         {
                             Vol = 0;
                         }
@@ -401,7 +396,7 @@ namespace OptionsNet
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (xfbc7c0cc35644687(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol) > PutVal)
+                            if (CalcBJEPut(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol) > PutVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -411,11 +406,11 @@ namespace OptionsNet
                             }
                             ix_2++;
                         }
-                        while ((volhigh - vollow > SmallNum & !EndThread && ix_2 < MaxIter) == true);
+                        while ((volhigh - vollow > Precision & !EndThread && ix_2 < MaxIter) == true);
 
                         Vol = (vollow + volhigh) / 2;
 
-                        if (Vol < SmallNum)
+                        if (Vol < Precision)
                         {
                             Vol = 0;
                         }
@@ -423,7 +418,7 @@ namespace OptionsNet
                         returnValue1 = Vol;
                         break;
                     default:
-                        x27c9cbdeff4fb450 = 6010;
+                        _errorNumber = 6010;
                         ErrMess = ErrMess + " Invalid input parameter(s).";
                         returnValue1 = -999;
                         returnValue2 = -999;
@@ -431,7 +426,7 @@ namespace OptionsNet
                 }
             }
 
-            e = new DoneEventArgs(ErrMess, x27c9cbdeff4fb450);
+            e = new DoneEventArgs(ErrMess, _errorNumber);
             try
             {
                 Done(this, e);
@@ -442,10 +437,10 @@ namespace OptionsNet
         /// <summary>
         /// Builds the skew row by row. Each strike exTCs[row] gets its own bisection with fresh
         /// bounds: the call is solved against expiredates[row] and the put against pxs[row].
-        /// Results below SmallNum become 0. The iteration cap comes from the shared field, not from
+        /// Results below Precision become 0. The iteration cap comes from the shared field, not from
         /// the maxiter argument.
         /// </summary>
-        private void runLauncher(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, int problemClass, double offset, double[] expiredates, double[] pxs, int maxiter, double[] syn_calls, double[] syn_puts, long numRows)
+        private void SolveBJEVolatilitySkew(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, int problemClass, double offset, double[] expiredates, double[] pxs, int maxiter, double[] syn_calls, double[] syn_puts, long numRows)
         {
             double optionuser = 1E-5;
             int putflag = 1;
@@ -453,14 +448,14 @@ namespace OptionsNet
             // still receive a value.
             for (long row = 0; row < numRows; row++)
             {
-                double volhigh = x2fd6262477e10ed5; // max allowable volatility
+                double volhigh = _maxVolatility; // max allowable volatility
                 double vollow = 0; // minimum allowable volatility
 
                 int ix = 0;
                 do
                 {
                     optionuser = (volhigh + vollow) / 2;
-                    if (xb3d396d620d3c03a(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > expiredates[row])
+                    if (CalcBJECall(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > expiredates[row])
                     {
                         volhigh = (volhigh + vollow) / 2;
                     }
@@ -470,20 +465,20 @@ namespace OptionsNet
                     }
                     ix++;
                 }
-                while ((volhigh - vollow > SmallNum & !EndThread && ix < xe2fb6aad4d9bafcb) == true);
+                while ((volhigh - vollow > Precision & !EndThread && ix < _maxIter) == true);
 
                 syn_calls[row] = (volhigh + vollow) / 2;
-                if (syn_calls[row] < SmallNum) syn_calls[row] = 0;
+                if (syn_calls[row] < Precision) syn_calls[row] = 0;
 
                 if (putflag == 1)
                 {
-                    volhigh = x2fd6262477e10ed5; // max allowable volatility
+                    volhigh = _maxVolatility; // max allowable volatility
                     vollow = 0; // minimum allowable volatility
                     ix = 0;
                     do
                     {
                         optionuser = (volhigh + vollow) / 2;
-                        if (xfbc7c0cc35644687(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > pxs[row])
+                        if (CalcBJEPut(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > pxs[row])
                         {
                             volhigh = (volhigh + vollow) / 2;
                         }
@@ -493,32 +488,32 @@ namespace OptionsNet
                         }
                         ix++;
                     }
-                    while ((volhigh - vollow > SmallNum & !EndThread && ix < xe2fb6aad4d9bafcb) == true);
+                    while ((volhigh - vollow > Precision & !EndThread && ix < _maxIter) == true);
                     syn_puts[row] = (volhigh + vollow) / 2;
-                    if (syn_puts[row] < SmallNum) syn_puts[row] = 0;
+                    if (syn_puts[row] < Precision) syn_puts[row] = 0;
                 }
             }
         }
         /// <summary>
-        /// Same skew procedure priced with calcGBSCall and calcGBSPut, with the second rate-like
+        /// Same skew procedure priced with CalcGBSCall and CalcGBSPut, with the second rate-like
         /// argument fixed at 0. Here the counter rises before each evaluation, and the cap is the
         /// maxiter argument.
         /// </summary>
-        private void runLauncherGBS(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, ref double[] expiredates, ref double[] pxs, int maxiter, ref double[] syn_calls, ref double[] syn_puts, long numRows)
+        private void SolveBSVolatilitySkew(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, ref double[] expiredates, ref double[] pxs, int maxiter, ref double[] syn_calls, ref double[] syn_puts, long numRows)
         {
             long ix = 0;
             double optionuser = 1E-5;
             int putflag = 1;
             for (long row = 0; row < numRows; row++)
             {
-                double volhigh = x2fd6262477e10ed5; // max allowable volatility
+                double volhigh = _maxVolatility; // max allowable volatility
                 double vollow = 0; // minimum allowable volatility
                 ix = 0;
                 do
                 {
                     ix++;
                     optionuser = (volhigh + vollow) / 2;
-                    if (xa4be07b238c15156(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > expiredates[row])
+                    if (CalcGBSCall(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > expiredates[row])
                     {
                         volhigh = (volhigh + vollow) / 2;
                     }
@@ -527,21 +522,21 @@ namespace OptionsNet
                         vollow = (volhigh + vollow) / 2;
                     }
                 }
-                while ((volhigh - vollow > SmallNum & !EndThread && ix < maxiter) == true);
+                while ((volhigh - vollow > Precision & !EndThread && ix < maxiter) == true);
 
                 syn_calls[row] = (volhigh + vollow) / 2;
-                if (syn_calls[row] < SmallNum) syn_calls[row] = 0;
+                if (syn_calls[row] < Precision) syn_calls[row] = 0;
 
                 if (putflag == 1)
                 {
-                    volhigh = x2fd6262477e10ed5; // max allowable volatility
+                    volhigh = _maxVolatility; // max allowable volatility
                     vollow = 0; // minimum allowable volatility
                     ix = 0;
                     do
                     {
                         ix++;
                         optionuser = (volhigh + vollow) / 2;
-                        if (x93beb3719edc90c2(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > pxs[row])
+                        if (CalcGBSPut(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > pxs[row])
                         {
                             volhigh = (volhigh + vollow) / 2;
                         }
@@ -550,9 +545,9 @@ namespace OptionsNet
                             vollow = (volhigh + vollow) / 2;
                         }
                     }
-                    while ((volhigh - vollow > SmallNum & !EndThread && ix < maxiter) == true);
+                    while ((volhigh - vollow > Precision & !EndThread && ix < maxiter) == true);
                     syn_puts[row] = (volhigh + vollow) / 2;
-                    if (syn_puts[row] < SmallNum) syn_puts[row] = 0;
+                    if (syn_puts[row] < Precision) syn_puts[row] = 0;
                 }
             }
         }
@@ -562,43 +557,43 @@ namespace OptionsNet
         /// floored at 1e-12 so the bump is never zero-width. For example, at Rate 0.05 the bumps
         /// are 0.05005 and 0.04995, a step of 0.00005 each way.
         /// </summary>
-        private void xdd18a1bb6f29c108(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double Offset, ref double callRho, ref double putRho)
+        private void CalcMJDRho(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double Offset, ref double callRho, ref double putRho)
             {
                 double locDelta = 1E-12;
                 if (Rate < locDelta)
                 {
                     Rate = locDelta;
                 }
-                double baseVal = x83adca1a3776201d(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                double baseVal = CalcMJDCall(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
                 double shifted = 1.001 * Rate;
-                double upSlope = (x83adca1a3776201d(Stock, Strike, shifted, TTime, Vol, Yield, Offset) - baseVal) / (shifted - Rate);
+                double upSlope = (CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, Offset) - baseVal) / (shifted - Rate);
                 shifted = .999 * Rate;
-                double shiftedVal = x83adca1a3776201d(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                double shiftedVal = CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
                 double downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 callRho = (upSlope + downSlope) / 2;
 
-                baseVal = x14987b7120fe0a14(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                baseVal = CalcMJDPut(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
                 shifted = 1.001 * Rate;
-                shiftedVal = x14987b7120fe0a14(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
                 // (base − up)/(Rate − up) is the same slope as (up − base)/(up − Rate), so the put
                 // uses the same forward difference as the call.
                 upSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 shifted = .999 * Rate;
-                shiftedVal = x14987b7120fe0a14(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
                 downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 putRho = (upSlope + downSlope) / 2;
             }
         private void BSImpliedVolatilitySkewThd()
         {
-            xab73f87053762107();
-            x27c9cbdeff4fb450 = 0;
+            BeginWorker();
+            _errorNumber = 0;
             try
             {
-                runLauncherGBS(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, ref x7433f5300f39691f, ref x1408243e3f65a6d9, xe2fb6aad4d9bafcb, ref xe8fdf5b81b12d103, ref x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+                SolveBSVolatilitySkew(_stockPrice, ref _exercisePrices, _interestRate, _timeToMaturity, _dividendRate, ref _callValues, ref _putValues, _maxIter, ref _callVolatilities, ref _putVolatilities, _itemCount);
             }
-            catch (ZenrilinUserException) { x27c9cbdeff4fb450 = 9000; x44309cddc50f860a = UserInt; }
-            catch { x27c9cbdeff4fb450 = 6016; x44309cddc50f860a = Err17; }
-            x5fef72a8e39bbd07();
+            catch (ZenrilinUserException) { _errorNumber = 9000; _lastErrorMessage = UserInterruptedText; }
+            catch { _errorNumber = 6016; _lastErrorMessage = SkewErrorText; }
+            EndWorker();
         }
 
 

@@ -9,10 +9,10 @@ namespace OptionsNet {
 
         public int BinMethod {
             get {
-                return x4f3c8855c1af11c8;
+                return _binMethod;
             }
             set {
-                x4f3c8855c1af11c8 = value;
+                _binMethod = value;
             }
         }
 
@@ -35,10 +35,10 @@ namespace OptionsNet {
             CheckPositiveSize(errorPrefix, rowCount, "M");
             CheckPositiveSize(errorPrefix, columnCount, "N");
 
-            x8b704bfec96e32ff(errorPrefix, rowCount, columnCount);
+            CheckMatrixSize(errorPrefix, rowCount, columnCount);
 
-            x19e080dfdeace618 = source;
-            x596d730c6e1ae85b = sortOrder;
+            _dataMatrix = source;
+            _sortOrder = sortOrder;
 
 
             // The output arrays are created here with the same shape as the source and handed back
@@ -47,18 +47,18 @@ namespace OptionsNet {
             sortedValues = new double[rowCount, columnCount];
             sortedRanks = new double[rowCount, columnCount];
 
-            xe92741ebeb0dfe66 = sortedValues;
-            xfcdddc6632c3dba6 = sortedRanks;
+            _sortedMatrix = sortedValues;
+            _rankMatrix = sortedRanks;
 
             // In thread mode the sort runs on a new thread created here, and the result comes back
             // through the completion callback. Otherwise it runs inline on the calling thread
             // before this method returns.
             if (m_ThreadMode == true) {
-                x6dc6b19fb548c129();
-                x3ad142f8986f25b2 = new System.Threading.Thread(x5db502188cd4f039);
-                x0e4b398da3fc8816(errorPrefix);
+                InitWorker();
+                _workerThread = new System.Threading.Thread(SortMatrixWorker);
+                RunWorker(errorPrefix);
             } else {
-                x5db502188cd4f039();
+                SortMatrixWorker();
             }
         }
         /// <summary>
@@ -74,22 +74,22 @@ namespace OptionsNet {
             long rowCount = source.GetLength(0);
 
             CheckPositiveSize(errorPrefix, rowCount, "M");
-            x57ad6f3e6720bc5a(errorPrefix, rowCount);
+            CheckVectorSize(errorPrefix, rowCount);
 
-            xa5234e8d25efb80e = source;
-            x596d730c6e1ae85b = sortOrder;
+            _dataVector = source;
+            _sortOrder = sortOrder;
 
 
             sortedValues = new double[rowCount];
             sortedRanks = new double[rowCount];
 
-            xc2be7aef9e7ebe78 = sortedValues;
-            x5b9c0e99410e506f = sortedRanks;
+            _sortedVector = sortedValues;
+            _rankVector = sortedRanks;
 
             if (m_ThreadMode == true) {
-                x6dc6b19fb548c129();
-                x3ad142f8986f25b2 = new System.Threading.Thread(SortVectorWorker);
-                x0e4b398da3fc8816(errorPrefix);
+                InitWorker();
+                _workerThread = new System.Threading.Thread(SortVectorWorker);
+                RunWorker(errorPrefix);
             } else {
                 SortVectorWorker();
             }
@@ -108,22 +108,22 @@ namespace OptionsNet {
             CheckPositiveSize(errorPrefix, rowCount, "M");
             CheckPositiveSize(errorPrefix, columnCount, "N");
 
-            x8b704bfec96e32ff(errorPrefix, rowCount, columnCount);
-            x19e080dfdeace618 = source;
-            x596d730c6e1ae85b = sortOrder;
+            CheckMatrixSize(errorPrefix, rowCount, columnCount);
+            _dataMatrix = source;
+            _sortOrder = sortOrder;
 
             sortedValues = new double[rowCount, columnCount];
             sortedRanks = new double[rowCount, columnCount];
 
-            xe92741ebeb0dfe66 = sortedValues;
-            xfcdddc6632c3dba6 = sortedRanks;
+            _sortedMatrix = sortedValues;
+            _rankMatrix = sortedRanks;
 
             if (m_ThreadMode == true) {
-                x6dc6b19fb548c129();
-                x3ad142f8986f25b2 = new System.Threading.Thread(x5db502188cd4f039);
-                x0e4b398da3fc8816(errorPrefix);
+                InitWorker();
+                _workerThread = new System.Threading.Thread(SortMatrixWorker);
+                RunWorker(errorPrefix);
             } else {
-                x5db502188cd4f039();
+                SortMatrixWorker();
             }
         }
 
@@ -137,22 +137,22 @@ namespace OptionsNet {
             long rowCount = source.GetLength(0);
 
             CheckPositiveSize(errorPrefix, rowCount, "M");
-            x57ad6f3e6720bc5a(errorPrefix, rowCount);
+            CheckVectorSize(errorPrefix, rowCount);
 
-            xa5234e8d25efb80e = source;
-            x596d730c6e1ae85b = sortOrder;
+            _dataVector = source;
+            _sortOrder = sortOrder;
 
 
             sortedValues = new double[rowCount];
             sortedRanks = new double[rowCount];
 
-            xc2be7aef9e7ebe78 = sortedValues;
-            x5b9c0e99410e506f = sortedRanks;
+            _sortedVector = sortedValues;
+            _rankVector = sortedRanks;
 
             if (m_ThreadMode == true) {
-                x6dc6b19fb548c129();
-                x3ad142f8986f25b2 = new System.Threading.Thread(SortVectorWorker);
-                x0e4b398da3fc8816(errorPrefix);
+                InitWorker();
+                _workerThread = new System.Threading.Thread(SortVectorWorker);
+                RunWorker(errorPrefix);
             } else {
                 SortVectorWorker();
             }
@@ -164,21 +164,21 @@ namespace OptionsNet {
         /// or at the iteration cap. For example, a starting upper bound of 5 needs 23 halvings,
         /// because 5 / 2^23 is about 5.96e-7.
         /// </summary>
-        private void xeeb9aadfd38d1168() {
+        private void SolveBinCallVolatilityDiv() {
 
             const double tolerance = 0.000001d;
 
             const string unknownErrorMessage = "Unknown error in computing this method";
             const string userInterruptedMessage = "User interrupted method";
 
-            xab73f87053762107();
+            BeginWorker();
 
             int iterationCount = 0;
-            int scheduleLength = xaa40c31183a3e930.GetLength(0);
+            int scheduleLength = _dividends.GetLength(0);
 
             // A tree with N steps has N + 1 nodes on its last level, so each work grid is (N+1) x
             // (N+1).
-            int treeDimension = x98cbbc511a56790f + 1;
+            int treeDimension = _binSteps + 1;
 
             double[,] z, z_channel, z_logonly;
             z = new double[treeDimension, treeDimension];
@@ -188,24 +188,24 @@ namespace OptionsNet {
             try {
 
                 double interval;
-                double upper = x2fd6262477e10ed5;
+                double upper = _maxVolatility;
                 // The lower end of the bracket is always zero, so this search never returns a
                 // negative volatility.
                 double lower = 0.0D / 1.0d;
 
                 // Bin American with Greek delta as termination criteria
                 do {
-                    x282eefcbf8f6401b = (((upper + lower)) / (2.0d));
+                    _volatility = (((upper + lower)) / (2.0d));
 
-                    x783950fa555602d0(
+                    BuildTree(
 
-                    z, z_channel, z_logonly, x71b62cd0179d9059, x16d819009f0cd9a1, x4bbcd5fd30779fc1, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b, xf71dad5677518ff5,
+                    z, z_channel, z_logonly, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType,
 
-                    xbb86f2bfab73d171, x98cbbc511a56790f, x572b66695f736cba, xaa40c31183a3e930, xbee15acf00def45c, scheduleLength);
+                    _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, scheduleLength);
 
                     double treeValue = z[0, 0];
 
-                    if (System.Math.Abs(treeValue) > xa8126ffc17e71156) {
+                    if (System.Math.Abs(treeValue) > _callMarketValue) {
                         upper = (((upper + lower)) / (2.0d));
                     } else {
                         lower = (((upper + lower)) / (2.0d));
@@ -215,24 +215,24 @@ namespace OptionsNet {
 
                     iterationCount = iterationCount + 1;
 
-                } while (!(interval <= tolerance || EndThread == true || iterationCount >= xe2fb6aad4d9bafcb));
+                } while (!(interval <= tolerance || EndThread == true || iterationCount >= _maxIter));
 
                 // The answer is the midpoint of the final bracket, not either end of it.
-                x282eefcbf8f6401b = ((upper + lower) ) / (2.0d);
+                _volatility = ((upper + lower) ) / (2.0d);
 
                 // A midpoint below the tolerance cannot be told apart from zero, so it is reported
                 // as exactly 0.
-                if (x282eefcbf8f6401b < tolerance) {
+                if (_volatility < tolerance) {
                     // IV is likely between -0.000001 and 0.000001
-                    x282eefcbf8f6401b = 0.0D / 1.0d;
+                    _volatility = 0.0D / 1.0d;
                 }
 
             } catch (ZenrilinUserException) {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = userInterruptedMessage;
+                _errorNumber = 9000;
+                _lastErrorMessage = userInterruptedMessage;
             } catch (System.Exception) {
-                x27c9cbdeff4fb450 = 7001;
-                x44309cddc50f860a = unknownErrorMessage;
+                _errorNumber = 7001;
+                _lastErrorMessage = unknownErrorMessage;
             }
 
             // The three grids grow with the square of the step count, so they are dropped here
@@ -244,7 +244,7 @@ namespace OptionsNet {
             z_channel = null;
             z_logonly = null;
 
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
         /// <summary>
@@ -255,52 +255,52 @@ namespace OptionsNet {
             const string unknownErrorMessage = "Unknown error in computing this method";
             const string userInterruptedMessage = "User interrupted method";
 
-            xab73f87053762107();
+            BeginWorker();
             try {
-                RankData(ref xa5234e8d25efb80e, ref xc2be7aef9e7ebe78, ref x5b9c0e99410e506f, x596d730c6e1ae85b);
+                RankData(ref _dataVector, ref _sortedVector, ref _rankVector, _sortOrder);
             } catch (ZenrilinUserException) {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = userInterruptedMessage;
+                _errorNumber = 9000;
+                _lastErrorMessage = userInterruptedMessage;
             } catch (System.Exception) {
-                x27c9cbdeff4fb450 = 7001;
-                x44309cddc50f860a = unknownErrorMessage;
+                _errorNumber = 7001;
+                _lastErrorMessage = unknownErrorMessage;
             }
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
         /// <summary>
         /// Tree-based skew. The status code is reset to 0 first, so a failure from an earlier run
         /// does not carry over. A general failure here reports 6016, not 7001.
         /// </summary>
-        private void xf1c30503e7775999() {
+        private void BinImpliedVolatilitySkewThd() {
 
             const string userInterruptedMessage = "User interrupted method";
 
-            xab73f87053762107();
+            BeginWorker();
 
-            x27c9cbdeff4fb450 = 0;
-            int treeDimension = x98cbbc511a56790f + 1;
+            _errorNumber = 0;
+            int treeDimension = _binSteps + 1;
 
             double[,] firstTree = new double[treeDimension, treeDimension];
             double[,] secondTree = new double[treeDimension, treeDimension];
             double[,] thirdTree = new double[treeDimension, treeDimension];
 
             try {
-                xa8f3d9084561d1d7(
+                SolveBinVolatilitySkew(
 
-                firstTree, secondTree, thirdTree, x71b62cd0179d9059, x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b,
+                firstTree, secondTree, thirdTree, _stockPrice, _exercisePrices, _interestRate, _timeToMaturity, _dividendRate,
 
-                xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x98cbbc511a56790f, x572b66695f736cba, x7433f5300f39691f, x1408243e3f65a6d9,
+                _modelType, _foreignInterestRate, _binSteps, _binSteps, _flagEurAm, _callValues, _putValues,
 
-                xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x32a7d1a33cda7fac, x8d3b65d028ff3f8d);
+                _maxIter, _callVolatilities, _putVolatilities, _skewMode, _itemCount);
             } catch (ZenrilinUserException) {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = userInterruptedMessage;
+                _errorNumber = 9000;
+                _lastErrorMessage = userInterruptedMessage;
             } catch (System.Exception) {
-                x27c9cbdeff4fb450 = 6016;
-                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+                _errorNumber = 6016;
+                _lastErrorMessage = SkewErrorText;
             }
 
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
         /// <summary>
         /// Closed-form skew. It uses the same status codes as the tree form, but the second
@@ -310,39 +310,39 @@ namespace OptionsNet {
 
             const string userInterruptedMessage = "User interrupted method";
 
-            xab73f87053762107();
+            BeginWorker();
 
-            x27c9cbdeff4fb450 = 0;
+            _errorNumber = 0;
 
             try {
-                x28f2064e1d5bf5c8(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, x3cf998dd43d82bc0, xd0f75071d9a6d666, x7433f5300f39691f,
-                x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+                SolveMJDVolatilitySkew(_stockPrice, ref _exercisePrices, _interestRate, _timeToMaturity, _gamma, _jumpIntensity, _callValues,
+                _putValues, _maxIter, _callVolatilities, _putVolatilities, _itemCount);
             } catch (ZenrilinUserException) {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = userInterruptedMessage;
+                _errorNumber = 9000;
+                _lastErrorMessage = userInterruptedMessage;
             } catch (System.Exception) {
-                x27c9cbdeff4fb450 = 6016;
-                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+                _errorNumber = 6016;
+                _lastErrorMessage = SkewErrorText;
             }
             
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
         public bool BlockingMode {
             get {
-                return x57bb5653c9edfb14;
+                return _blockingMode;
             }
             set {
-                x57bb5653c9edfb14 = value;
+                _blockingMode = value;
             }
         }
 
         private bool EndThread {
             get {
-                return x4a7a2cc7bc4fc675;
+                return _endThread;
             }
             set {
-                x4a7a2cc7bc4fc675 = value;
+                _endThread = value;
             }
         }
 
@@ -371,7 +371,7 @@ namespace OptionsNet {
         /// Delimiter values up to 2 are accepted and return 0. Any larger value sets code 3072 and
         /// throws OptionsNETException naming the file.
         /// </summary>
-        private int CheckFile1(string errorStr, string fileName, int delimiter) {
+        private int CheckLoadDelimiter(string errorStr, string fileName, int delimiter) {
             const string invalidDelimiterMessage = "Invalid delimiter value used to read file: ";
 
             const int invalidDelimiterCode = 3072;
@@ -380,9 +380,9 @@ namespace OptionsNet {
             // check whether delimiter is invalid
             if (delimiter > 2) {
                 // code for invalid delimiter
-                x27c9cbdeff4fb450 = invalidDelimiterCode;
+                _errorNumber = invalidDelimiterCode;
 
-                if (x27c9cbdeff4fb450 == 0) {
+                if (_errorNumber == 0) {
                     errorStr = "No Error ";
                 } else {
                     errorStr = "";
@@ -411,7 +411,7 @@ namespace OptionsNet {
             DoneEventArgs doneArgs;
 
 
-            double upper = x2fd6262477e10ed5;
+            double upper = _maxVolatility;
             double lower = 0.0D / 1.0d;
 
             // -999 is the sentinel for "no result", and callers see it whenever validation or the
@@ -421,44 +421,44 @@ namespace OptionsNet {
 
             // A nonzero code from the input check skips the whole switch, but the callback still
             // fires with that code.
-            x27c9cbdeff4fb450 = xa4eb5ef84195d170(errorStr, underlyingPrice, strikePrice, interestRate, timeToExpiry, volatility, yieldRate);
+            _errorNumber = CheckInputs(errorStr, underlyingPrice, strikePrice, interestRate, timeToExpiry, volatility, yieldRate);
 
-            if (x27c9cbdeff4fb450 != 0) {
+            if (_errorNumber != 0) {
                 errorStr = errorStr + " Invalid input parameter(s).";
             }
 
-            if (x27c9cbdeff4fb450 == 0) {
+            if (_errorNumber == 0) {
                 errorStr = "No error";
 
                 switch (method) {
                     case 0:
-                        result = xa4be07b238c15156(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate,
+                        result = CalcGBSCall(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate,
                         volatility);
                         break;
                     case 1:
 
-                        result = x93beb3719edc90c2(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate,
+                        result = CalcGBSPut(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate,
                         volatility);
 
                         break;
                     case 2:
 
-                        x60c96ad198181e47(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
+                        CalcGBSDelta(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
                         ref result, ref delta);
 
                         break;
                     case 3:
 
-                        x1d061fe5848b7a4c(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
+                        CalcGBSTheta(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
                         ref result, ref delta);
                         break;
                     case 4:
 
-                        x9e5e7559ca19e501(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility, ref result);
+                        CalcGBSGamma(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility, ref result);
                         break;
                     case 5:
 
-                        xde6fea7616fb8d64(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
+                        CalcGBSVega(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
                         ref result);
 
                         break;
@@ -475,18 +475,18 @@ namespace OptionsNet {
                         // of 1e-6, that takes 21 halvings.
                         do {
                             volatility = ((upper + lower)) / (2.0D);
-                            if (System.Math.Abs(xa4be07b238c15156(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility)) > deltaTolerance) {
+                            if (System.Math.Abs(CalcGBSCall(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility)) > deltaTolerance) {
                                 upper = ((upper + lower)) / (2.0D);
                             } else {
                                 lower = ((upper + lower)) / (2.0D);
                             }
 
-                        } while ((upper - lower) > x8ad2147f700fd751);
+                        } while ((upper - lower) > Precision);
                         volatility = ((upper + lower)) / (2.0D);
 
                         // As in the tree search, a result smaller than the tolerance is reported
                         // as 0.
-                        if (volatility < x8ad2147f700fd751) {
+                        if (volatility < Precision) {
                             volatility = 0.0D / 1.0d;
                         }
                         result = volatility;
@@ -497,23 +497,23 @@ namespace OptionsNet {
                         do {
 
                             volatility = ((upper + lower)) / (2.0D);
-                            if (x93beb3719edc90c2(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility) > priceTolerance) {
+                            if (CalcGBSPut(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility) > priceTolerance) {
                                 upper = ((upper + lower)) / (2.0D);
                             } else {
                                 lower = ((upper + lower)) / (2.0D);
                             }
 
-                        } while ((upper - lower) > x8ad2147f700fd751);
+                        } while ((upper - lower) > Precision);
                         volatility = ((upper + lower)) / (2.0D);
 
-                        if (volatility < x8ad2147f700fd751) {
+                        if (volatility < Precision) {
                             volatility = 0.0D / 1.0d;
                         }
                         result = volatility;
                         break;
                     default:
 
-                        x27c9cbdeff4fb450 = 6010;
+                        _errorNumber = 6010;
                         errorStr = errorStr + " Invalid input parameter(s).";
                         result = -999.0D;
                         delta = -999.0D;
@@ -523,7 +523,7 @@ namespace OptionsNet {
             }
             // Every path through this method, including validation failure, ends in exactly one
             // callback carrying the message and code.
-            doneArgs = new DoneEventArgs(errorStr, x27c9cbdeff4fb450);
+            doneArgs = new DoneEventArgs(errorStr, _errorNumber);
             try {
                 // Exceptions thrown by the subscriber are swallowed, so a faulty handler cannot
                 // turn a finished calculation into an error.
@@ -538,7 +538,7 @@ namespace OptionsNet {
         /// Returns -999 when |volatility| is below 1e-12, because the approximation is not
         /// evaluated at essentially zero volatility.
         /// </summary>
-        private double xfbc7c0cc35644687(double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double yieldRate, int k,
+        private double CalcBJEPut(double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double yieldRate, int k,
                 double carry, double volatility) {
             const double minimumVolatility = 1e-12;
 
@@ -550,7 +550,7 @@ namespace OptionsNet {
             }
 
             // Approx
-            approximation = x44ae6d62f0a9c901(k, interestRate, yieldRate, carry);
+            approximation = CostOfCarry(k, interestRate, yieldRate, carry);
 
             approximation = mBSAmericanCallApprox(strikePrice, underlyingPrice, interestRate - approximation,
             timeToExpiry, yieldRate, volatility, -approximation);
@@ -578,13 +578,13 @@ namespace OptionsNet {
             if (interestRate < eps)
                 interestRate = eps;
 
-            x749c05d406ff7c88(optionType, underlyingPrice, strikePrice, interestRate, carry, timeToExpiry, yieldRate, volatility, ref d, ref bb, ref dummy_d);
-            nd1 = x97d15d34570907b7(bb);
-            nd2 = x97d15d34570907b7(-bb);
+            ComputeD1D2(optionType, underlyingPrice, strikePrice, interestRate, carry, timeToExpiry, yieldRate, volatility, ref d, ref bb, ref dummy_d);
+            nd1 = CumNorm(bb);
+            nd2 = CumNorm(-bb);
 
             if (optionType == 2) {
-                dd = x97d15d34570907b7(d);
-                d2 = x97d15d34570907b7(-d);
+                dd = CumNorm(d);
+                d2 = CumNorm(-d);
 
                 // Every term here discounts by the same factor, exp(-r*T). With r = 0.05 and T =
                 // 0.5, that factor is about 0.9753.
@@ -603,7 +603,7 @@ namespace OptionsNet {
         /// collection time t_collection scales and discounts the result. For example, 30 / 365
         /// gives 0.0822.
         /// </summary>
-        private void callIV_MC(int optionType, double underlyingPrice, double strikePrice, double interestRate, double collectionDays, double collectionDayBase,
+        private void CalcFR84Rho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double collectionDays, double collectionDayBase,
         double outlayDays, double outlayDayBase, double yieldRate, double volatility, ref double callValue, ref double putValue) {
 
             double bb = 0;
@@ -623,13 +623,13 @@ namespace OptionsNet {
             // t_outlay is calculated but not used in the formulas below. The outlay day count
             // affects the result only through the call that computes d and bb.
             double t_outlay = outlayDays / outlayDayBase;
-            xc264305f80578a17(optionType, underlyingPrice, strikePrice, interestRate, collectionDays, collectionDayBase, outlayDays, outlayDayBase, yieldRate, volatility, ref d, ref bb, ref dummy_d);
-            nd1 = x97d15d34570907b7(bb);
-            nd2 = x97d15d34570907b7(-bb);
+            ComputeD1D2SplitTimes(optionType, underlyingPrice, strikePrice, interestRate, collectionDays, collectionDayBase, outlayDays, outlayDayBase, yieldRate, volatility, ref d, ref bb, ref dummy_d);
+            nd1 = CumNorm(bb);
+            nd2 = CumNorm(-bb);
 
             if (optionType == 2) {
-                dd = x97d15d34570907b7(d);
-                double d2 = x97d15d34570907b7(-d);
+                dd = CumNorm(d);
+                double d2 = CumNorm(-d);
 
                 Nnd1 = underlyingPrice * System.Math.Exp(-interestRate * t_collection) * dd - strikePrice * System.Math.Exp(-interestRate * t_collection) * nd1;
                 Nnd2 = strikePrice * System.Math.Exp(
@@ -649,7 +649,7 @@ namespace OptionsNet {
         /// Each column is sorted and ranked on its own. The shared buffers are reused column by
         /// column, so a column's ranks must be copied out before the next column is read.
         /// </summary>
-        private void xfe79248684a224c5(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
+        private void RankData(ref double[,] source, ref double[,] sortedValues, ref double[,] sortedRanks, int sortOrder) {
 
             long rowCount = source.GetLength(0);
             long columnCount = source.GetLength(1);
@@ -660,10 +660,10 @@ namespace OptionsNet {
             for (long column = 0L; column <= columnCount - 1; column++) {
                 // This call runs once per column and once per element in the vector form, so it is
                 // the point where a long sort can be stopped.
-                xc5d21e9d4b2b1e62();
-                x03d23fb93d94ffee(ref source, ref columnValues, rowCount, columnCount, column);
-                xb90458d18c790486(ref columnValues, ref columnRanks, rowCount, sortOrder);
-                x572e89e022426c75(ref columnValues, ref sortedValues, rowCount, columnCount, column);
+                CheckInterrupt();
+                CopyColumn(ref source, ref columnValues, rowCount, columnCount, column);
+                SortWithIndex(ref columnValues, ref columnRanks, rowCount, sortOrder);
+                SetMatrixColumn(ref columnValues, ref sortedValues, rowCount, columnCount, column);
                 long row = 0L;
                 while (row < rowCount) {
                     // Ranks are stored as doubles in the output even though they are computed as
@@ -686,15 +686,15 @@ namespace OptionsNet {
             long rowCount = source.GetLength(0);
             long[] ranks = new long[rowCount];
 
-            xb90458d18c790486(ref source, ref ranks, rowCount, sortOrder);
+            SortWithIndex(ref source, ref ranks, rowCount, sortOrder);
 
             for (index = 0L; index <= rowCount - 1; index++) {
-                xc5d21e9d4b2b1e62();
+                CheckInterrupt();
                 sortedValues[(int)index] = source[(int)index];
             }
 
             for (index = 0L; index <= rowCount - 1; index++) {
-                xc5d21e9d4b2b1e62();
+                CheckInterrupt();
                 sortedRanks[(int)index] = ranks[index];
             }
 
@@ -713,12 +713,12 @@ namespace OptionsNet {
             // was determined in the calling procedure
             for (long column = 0L; column <= columnCount - 1; column++) {
                 // collect the corresponding values in each column
-                xc5d21e9d4b2b1e62();
-                x03d23fb93d94ffee(ref source, ref columnValues, rowCount, columnCount, column);
+                CheckInterrupt();
+                CopyColumn(ref source, ref columnValues, rowCount, columnCount, column);
                 // now find the incremented ranking values in each row for the current column
-                xb90458d18c790486(ref columnValues, ref columnRanks, rowCount, sortOrder);
+                SortWithIndex(ref columnValues, ref columnRanks, rowCount, sortOrder);
                 // store values into a temp variable
-                x572e89e022426c75(ref columnValues, ref sortedValues, rowCount, columnCount, column);
+                SetMatrixColumn(ref columnValues, ref sortedValues, rowCount, columnCount, column);
                 long row = 0L;
 
                 // make the ranking value the result

@@ -9,8 +9,8 @@ namespace OptionsNet {
       /// </summary>
       public void BinImpliedVolatilitySkewDiv(double StockPrice, ref double[] ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes,  int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double[] CallValue, ref double[] PutValue, int MaxIter, ref double[] IVolatilityCall, ref double[] IVolatilityPut) {
          var text = "Error in BinImpliedVolatilitySkewDiv";
-         x27c9cbdeff4fb450 = 0;
-         InterestRate=xd31cebabd627a008(InterestRate);
+         _errorNumber = 0;
+         InterestRate=EnsureNonZero(InterestRate);
          // Both outputs are reset to empty arrays before any checks. If validation fails, the
          // caller gets zero-length arrays, not the arrays it passed in. Callers should test the
          // length before indexing.
@@ -21,57 +21,57 @@ namespace OptionsNet {
          var num = 0.1;
          // Only the first strike is validated, so an empty strike array throws here before any
          // error text is set. Strikes after the first reach the solver without this check.
-         x27c9cbdeff4fb450=x1b3259bcbeb93f52(text, StockPrice, ExercisePrice[0], InterestRate, TimeToMaturity, num, DividendRate, ModelType, ForeignInterestRate);
-         if (x27c9cbdeff4fb450 != 0)
+         _errorNumber=CheckModelInputs(text, StockPrice, ExercisePrice[0], InterestRate, TimeToMaturity, num, DividendRate, ModelType, ForeignInterestRate);
+         if (_errorNumber != 0)
             text+=" Invalid input parameter(s).";
          else {
             // Step count and the European/American flag are checked only when the market inputs
             // passed. The first failing check decides the appended message.
-            x27c9cbdeff4fb450=xd8a0fad86501d83c(text, BinSteps, FlagEurAm);
-            if (x27c9cbdeff4fb450 != 0)
+            _errorNumber=ValidateBinoParam(text, BinSteps, FlagEurAm);
+            if (_errorNumber != 0)
                text+=" Invalid input parameter(s).";
          }
 
-         if (x27c9cbdeff4fb450 == 0) {
+         if (_errorNumber == 0) {
             // The text is replaced before the run starts, so the threaded path is handed a success
             // text and not the error prefix.
             text="No Error";
-            x27c9cbdeff4fb450=0;
-            x71b62cd0179d9059=StockPrice;
-            x01261acf61c1af30=TimeToMaturity;
-            xa3793e72634f162b=DividendRate;
-            x4bbcd5fd30779fc1=InterestRate;
-            xe2fb6aad4d9bafcb=MaxIter;
-            x98cbbc511a56790f=BinSteps;
-            x572b66695f736cba=FlagEurAm;
-            xf71dad5677518ff5=ModelType;
-            xbb86f2bfab73d171=ForeignInterestRate;
-            x32a7d1a33cda7fac=1;
+            _errorNumber=0;
+            _stockPrice=StockPrice;
+            _timeToMaturity=TimeToMaturity;
+            _dividendRate=DividendRate;
+            _interestRate=InterestRate;
+            _maxIter=MaxIter;
+            _binSteps=BinSteps;
+            _flagEurAm=FlagEurAm;
+            _modelType=ModelType;
+            _foreignInterestRate=ForeignInterestRate;
+            _skewMode=1;
             // The output arrays below are sized from the strike count alone. The call and put
             // value arrays are stored as given and are assumed to be at least this long.
-            x8d3b65d028ff3f8d=ExercisePrice.GetLength(0);
-            x13aa2bfe28a87444=ExercisePrice;
-            x7433f5300f39691f=CallValue;
-            x1408243e3f65a6d9=PutValue;
-            xaa40c31183a3e930=Dividends;
-            xbee15acf00def45c=DividendTimes;
+            _itemCount=ExercisePrice.GetLength(0);
+            _exercisePrices=ExercisePrice;
+            _callValues=CallValue;
+            _putValues=PutValue;
+            _dividends=Dividends;
+            _dividendTimes=DividendTimes;
             // New output arrays are created and stored in fields. The worker fills these same
             // instances, so the caller's ref arrays and the fields always point to the same
             // storage.
-            IVolatilityCall = new double[x8d3b65d028ff3f8d];
-            IVolatilityPut = new double[x8d3b65d028ff3f8d];
-            xe8fdf5b81b12d103=IVolatilityCall;
-            x3e3c2aca56f7d1fe=IVolatilityPut;
+            IVolatilityCall = new double[_itemCount];
+            IVolatilityPut = new double[_itemCount];
+            _callVolatilities=IVolatilityCall;
+            _putVolatilities=IVolatilityPut;
             // In thread mode the ladder runs on the method handed to the thread constructor, and
             // the output arrays fill in after this method returns. Otherwise that method runs
             // inline and the arrays are complete on return.
             if (m_ThreadMode) {
-               x6dc6b19fb548c129();
-               x3ad142f8986f25b2=new System.Threading.Thread(x3dc7bd5949654647);
-               x0e4b398da3fc8816(text);
+               InitWorker();
+               _workerThread=new System.Threading.Thread(BinImpliedVolatilitySkewDivThd);
+               RunWorker(text);
             }
             else
-               x3dc7bd5949654647();
+               BinImpliedVolatilitySkewDivThd();
          }
       }
       /// <summary>
@@ -99,7 +99,7 @@ namespace OptionsNet {
          // BinPriceDiv, 1 in BinPutPrice and 21 in BinPutPriceDiv. Keep that pairing if codes are
          // added. The three zero arguments are the call value, the put value and the iteration
          // limit, which only the implied-volatility codes read.
-         x1a23d561c9ac116c(9, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(9, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       public void BinPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice) {
          var text = "Error in BinPriceDiv";
@@ -114,7 +114,7 @@ namespace OptionsNet {
          var flag2 = false;
          var num8 = 0.0;
          var num9 = 0.0;
-         x1a23d561c9ac116c(29, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(29, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       /// <summary>
       /// Returns price, delta, theta and gamma in one tree run. Vega and rho are computed only when
@@ -128,12 +128,12 @@ namespace OptionsNet {
          // The ref order is fixed: call and put price, call and put delta, call and put theta,
          // gamma, vega flag and vega, rho flag, then call and put rho, then the implied-volatility
          // result.
-         x1a23d561c9ac116c(10, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
+         BinCore(10, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
       }
       public void BinPriceGreeksDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice, ref double CDelta, ref double PDelta, ref double CTheta, ref double PTheta, ref double Gamma, bool DoVega, ref double Vega, bool DoRho, ref double CRho, ref double PRho) {
          var text = "Error in BinPriceGreeksDiv";
          var num = 0.0;
-         x1a23d561c9ac116c(30, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
+         BinCore(30, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
       }
       public void BinPutDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDelta";
@@ -153,7 +153,7 @@ namespace OptionsNet {
          var array2 = new double[0];
          // PDelta goes in the fourth ref slot, after a dummy call delta. Moving it one slot to the
          // left would return the call delta.
-         x1a23d561c9ac116c(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num10, ref PDelta, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num10, ref PDelta, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       public void BinPutDeltaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDeltaDiv";
@@ -169,7 +169,7 @@ namespace OptionsNet {
          var num8 = 0.0;
          var num9 = 0.0;
          var num10 = 0.0;
-         x1a23d561c9ac116c(22, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num10, ref PDelta, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(22, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num10, ref PDelta, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       /// <summary>
       /// Solves for the put volatility that reproduces PutValue on the tree, with at most MaxIter
@@ -197,7 +197,7 @@ namespace OptionsNet {
          var array2 = new double[0];
          // Code 8 here is matched by 28 in the dividend variant. The solver's answer is read from
          // the final argument and not from the price slots.
-         x1a23d561c9ac116c(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, num12, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref num10, ref num11, ref num);
+         BinCore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, num12, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref num10, ref num11, ref num);
          return num;
       }
       public double BinPutImpliedVolatilityDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double PutValue, int MaxIter) {
@@ -216,7 +216,7 @@ namespace OptionsNet {
          var num10 = 0.0;
          var num11 = 0.0;
          var num12 = 0.1;
-         x1a23d561c9ac116c(28, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, num12, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref num10, ref num11, ref num);
+         BinCore(28, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, num12, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref num10, ref num11, ref num);
          return num;
       }
       public void BinPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate,  int BinSteps, int FlagEurAm, ref double PPrice) {
@@ -236,7 +236,7 @@ namespace OptionsNet {
          var array = new double[0];
          var array2 = new double[0];
          // The put price is the second price slot, so the first slot takes a dummy call price.
-         x1a23d561c9ac116c(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num10, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num10, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       public void BinPutPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PPrice) {
          var text = "Error in BinPutPriceDiv";
@@ -252,7 +252,7 @@ namespace OptionsNet {
          var num8 = 0.0;
          var num9 = 0.0;
          var num10 = 0.0;
-         x1a23d561c9ac116c(21, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num10, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(21, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num10, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       public void BinRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRho";
@@ -271,7 +271,7 @@ namespace OptionsNet {
          var array = new double[0];
          var array2 = new double[0];
          // Rho comes back in the two slots after the rho flag. Every earlier slot is a dummy.
-         x1a23d561c9ac116c(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref CRho, ref PRho, ref num);
+         BinCore(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref CRho, ref PRho, ref num);
       }
       public void BinRhoDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRhoDiv";
@@ -286,7 +286,7 @@ namespace OptionsNet {
          var flag = false;
          var num9 = 0.0;
          var flag2 = true;
-         x1a23d561c9ac116c(26, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref CRho, ref PRho, ref num);
+         BinCore(26, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref CRho, ref PRho, ref num);
       }
       public void BinTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinTheta";
@@ -304,7 +304,7 @@ namespace OptionsNet {
          var array = new double[0];
          var array2 = new double[0];
          // Theta takes the fifth and sixth ref slots, after the price and delta dummies.
-         x1a23d561c9ac116c(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref CTheta, ref PTheta, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref CTheta, ref PTheta, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       public void BinThetaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes,  int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinThetaDiv";
@@ -319,7 +319,7 @@ namespace OptionsNet {
          var flag2 = false;
          var num8 = 0.0;
          var num9 = 0.0;
-         x1a23d561c9ac116c(23, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref CTheta, ref PTheta, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(23, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref CTheta, ref PTheta, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
       }
       public void BinVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVega";
@@ -339,7 +339,7 @@ namespace OptionsNet {
          var num10 = 0.0;
          var array = new double[0];
          var array2 = new double[0];
-         x1a23d561c9ac116c(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref Vega, flag2, ref num9, ref num10, ref num);
+         BinCore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref Vega, flag2, ref num9, ref num10, ref num);
       }
       public void BinVegaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVegaDiv";
@@ -355,7 +355,7 @@ namespace OptionsNet {
          var flag2 = false;
          var num9 = 0.0;
          var num10 = 0.0;
-         x1a23d561c9ac116c(25, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref Vega, flag2, ref num9, ref num10, ref num);
+         BinCore(25, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref Vega, flag2, ref num9, ref num10, ref num);
       }
       /// <summary>
       /// Closed-form pricing with continuous dividend rate and foreign rate, for European exercise
@@ -365,19 +365,19 @@ namespace OptionsNet {
          var text = "Error in BJECallPrice:";
          var num = 0.0;
          var num2 = 0.0;
-         xe2b583593c9a2e9b(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref num2, ref num);
+         BJECore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref num2, ref num);
          return num2;
       }
       public void BJEDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CDelta, ref double PDelta) {
          var text = "Error in BJEDelta: ";
          // Codes 0 to 8 follow the same order in all three closed-form engines: call, put, delta,
          // theta, gamma, vega, rho, call implied volatility and put implied volatility.
-         xe2b583593c9a2e9b(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref CDelta, ref PDelta);
+         BJECore(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref CDelta, ref PDelta);
       }
       public void BJEGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double Gamma) {
          var text = "Error in BJEGamma: ";
          var num = 0.0;
-         xe2b583593c9a2e9b(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Gamma, ref num);
+         BJECore(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Gamma, ref num);
       }
       public double BJEImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignRate, double CallValue, int MaxIter) {
          var text = "Error in BJEImpliedVolatility: ";
@@ -385,7 +385,7 @@ namespace OptionsNet {
          var num2 = 0.0;
          // Volatility 0.1 is the solver's start. The call value goes in the first value slot, and
          // the put slot stays zero.
-         xe2b583593c9a2e9b(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, CallValue, 0.0, MaxIter, ref num2, ref num);
+         BJECore(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, CallValue, 0.0, MaxIter, ref num2, ref num);
          return num2;
       }
       public double BJEImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignRate, double PutValue, int MaxIter) {
@@ -394,7 +394,7 @@ namespace OptionsNet {
          var num2 = 0.0;
          // For the put solve the value slots swap: the call slot stays zero and PutValue goes
          // second.
-         xe2b583593c9a2e9b(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, 0.0, PutValue, MaxIter, ref num2, ref num);
+         BJECore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, 0.0, PutValue, MaxIter, ref num2, ref num);
          return num2;
       }
       /// <summary>
@@ -405,57 +405,57 @@ namespace OptionsNet {
          var text = "Error in BJEImpliedVolatilitySkew";
          // The rate goes through the same conversion as in the other ladders before it is stored.
          // The worker reads only the stored value, never the parameter.
-         InterestRate=xd31cebabd627a008(InterestRate);
+         InterestRate=EnsureNonZero(InterestRate);
          IVolatilityCall = new double[0];
          IVolatilityPut = new double[0];
-         x27c9cbdeff4fb450 = 0;
-         x71b62cd0179d9059 = StockPrice;
-         x01261acf61c1af30 = TimeToMaturity;
-         xa3793e72634f162b = DividendRate;
-         xf71dad5677518ff5 = ModelType;
+         _errorNumber = 0;
+         _stockPrice = StockPrice;
+         _timeToMaturity = TimeToMaturity;
+         _dividendRate = DividendRate;
+         _modelType = ModelType;
          // The foreign rate here goes into a different field from the one the binomial ladder
          // uses. The two ladders do not share that input.
-         x69e8a92a28d764ba = ForeignRate;
-         x4bbcd5fd30779fc1 = InterestRate;
-         xe2fb6aad4d9bafcb = MaxIter;
+         _foreignRate = ForeignRate;
+         _interestRate = InterestRate;
+         _maxIter = MaxIter;
          // An empty strike array gives empty outputs and no error at this point.
-         x8d3b65d028ff3f8d = ExercisePrice.GetLength(0);
-         x13aa2bfe28a87444 = ExercisePrice;
-         x7433f5300f39691f = CallValue;
-         x1408243e3f65a6d9 = PutValue;
-         IVolatilityCall = new double[x8d3b65d028ff3f8d];
-         IVolatilityPut = new double[x8d3b65d028ff3f8d];
-         xe8fdf5b81b12d103 = IVolatilityCall;
-         x3e3c2aca56f7d1fe = IVolatilityPut;
+         _itemCount = ExercisePrice.GetLength(0);
+         _exercisePrices = ExercisePrice;
+         _callValues = CallValue;
+         _putValues = PutValue;
+         IVolatilityCall = new double[_itemCount];
+         IVolatilityPut = new double[_itemCount];
+         _callVolatilities = IVolatilityCall;
+         _putVolatilities = IVolatilityPut;
          // The threading split is the same as in the binomial ladder: results appear in the arrays
          // later in thread mode and on return otherwise.
          if (m_ThreadMode) {
-            x6dc6b19fb548c129();
-            x3ad142f8986f25b2 = new System.Threading.Thread(xde57c4f0b0cbd5bd);
-            x0e4b398da3fc8816(text);
+            InitWorker();
+            _workerThread = new System.Threading.Thread(BJEImpliedVolatilitySkewThd);
+            RunWorker(text);
          }
          else
-            xde57c4f0b0cbd5bd();
+            BJEImpliedVolatilitySkewThd();
       }
       public double BJEPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate) {
          var text = "Error in BJEPutPrice: ";
          var num = 0.0;
          var num2 = 0.0;
-         xe2b583593c9a2e9b(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref num2, ref num);
+         BJECore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref num2, ref num);
          return num2;
       }
       public void BJERho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CRho, ref double PRho) {
          var text = "Error in BJERho: ";
-         xe2b583593c9a2e9b(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref CRho, ref PRho);
+         BJECore(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref CRho, ref PRho);
       }
       public void BJETheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CTheta, ref double PTheta) {
          var text = "Error in BJETheta: ";
-         xe2b583593c9a2e9b(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref CTheta, ref PTheta);
+         BJECore(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref CTheta, ref PTheta);
       }
       public void BJEVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double Vega) {
          var text = "Error in BJEVega: ";
          var num = 0.0;
-         xe2b583593c9a2e9b(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Vega, ref num);
+         BJECore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Vega, ref num);
       }
       /// <summary>
       /// This model takes no dividend input, so zero goes in the dividend-rate slot for every BL
@@ -465,17 +465,17 @@ namespace OptionsNet {
          var text = "Error in BLCallPrice:";
          var num = 0.0;
          var num2 = 0.0;
-         xb8282fab8a57123e(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref num2, ref num);
+         BLCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref num2, ref num);
          return num2;
       }
       public void BLDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double CDelta, ref double PDelta) {
          var text = "Error in BLDelta: ";
-         xb8282fab8a57123e(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref CDelta, ref PDelta);
+         BLCore(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref CDelta, ref PDelta);
       }
       public void BLGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double Gamma) {
          var text = "Error in BLGamma: ";
          var num = 0.0;
-         xb8282fab8a57123e(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Gamma, ref num);
+         BLCore(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Gamma, ref num);
       }
       public double BLImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double CallValue, int MaxIter) {
          var text = "Error in BLImpliedVolatility: ";
@@ -483,14 +483,14 @@ namespace OptionsNet {
          var num2 = 0.0;
          // The starting volatility 0.1 and MaxIter go to the solver. A MaxIter of zero is passed
          // through unchanged.
-         xb8282fab8a57123e(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, CallValue, 0.0, MaxIter, ref num2, ref num);
+         BLCore(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, CallValue, 0.0, MaxIter, ref num2, ref num);
          return num2;
       }
       public double BLImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double PutValue, int MaxIter) {
          var text = "Error in BLImpliedVolatilityPut: ";
          var num = 0.0;
          var num2 = 0.0;
-         xb8282fab8a57123e(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, 0.0, PutValue, MaxIter, ref num2, ref num);
+         BLCore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, 0.0, PutValue, MaxIter, ref num2, ref num);
          return num2;
       }
       /// <summary>
@@ -499,49 +499,49 @@ namespace OptionsNet {
       /// </summary>
       public void BLImpliedVolatilitySkew(double StockPrice, ref double[] ExercisePrice, double InterestRate, double TimeToMaturity, ref double[] CallValue, ref double[] PutValue, int MaxIter, ref double[] IVolatilityCall, ref double[] IVolatilityPut) {
          var text = "Error in BLImpliedVolatilitySkew";
-         InterestRate=xd31cebabd627a008(InterestRate);
+         InterestRate=EnsureNonZero(InterestRate);
          IVolatilityCall = new double[0];
          IVolatilityPut = new double[0];
-         x27c9cbdeff4fb450 = 0;
-         x71b62cd0179d9059 = StockPrice;
-         x01261acf61c1af30 = TimeToMaturity;
-         x4bbcd5fd30779fc1 = InterestRate;
-         xe2fb6aad4d9bafcb = MaxIter;
-         x8d3b65d028ff3f8d = ExercisePrice.GetLength(0);
-         x13aa2bfe28a87444 = ExercisePrice;
-         x7433f5300f39691f = CallValue;
-         x1408243e3f65a6d9 = PutValue;
-         IVolatilityCall = new double[x8d3b65d028ff3f8d];
-         IVolatilityPut = new double[x8d3b65d028ff3f8d];
-         xe8fdf5b81b12d103 = IVolatilityCall;
-         x3e3c2aca56f7d1fe = IVolatilityPut;
+         _errorNumber = 0;
+         _stockPrice = StockPrice;
+         _timeToMaturity = TimeToMaturity;
+         _interestRate = InterestRate;
+         _maxIter = MaxIter;
+         _itemCount = ExercisePrice.GetLength(0);
+         _exercisePrices = ExercisePrice;
+         _callValues = CallValue;
+         _putValues = PutValue;
+         IVolatilityCall = new double[_itemCount];
+         IVolatilityPut = new double[_itemCount];
+         _callVolatilities = IVolatilityCall;
+         _putVolatilities = IVolatilityPut;
          if (m_ThreadMode) {
-            x6dc6b19fb548c129();
-            x3ad142f8986f25b2 = new System.Threading.Thread(x66bfef5c241fbc8b);
-            x0e4b398da3fc8816(text);
+            InitWorker();
+            _workerThread = new System.Threading.Thread(BLImpliedVolatilitySkewThd);
+            RunWorker(text);
          }
          else
-            x66bfef5c241fbc8b();
+            BLImpliedVolatilitySkewThd();
       }
       public double BLPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility) {
          var text = "Error in BLPutPrice: ";
          var num = 0.0;
          var num2 = 0.0;
-         xb8282fab8a57123e(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref num2, ref num);
+         BLCore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref num2, ref num);
          return num2;
       }
       public void BLRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double CRho, ref double PRho) {
          var text = "Error in BLRho: ";
-         xb8282fab8a57123e(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref CRho, ref PRho);
+         BLCore(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref CRho, ref PRho);
       }
       public void BLTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double CTheta, ref double PTheta) {
          var text = "Error in BLTheta: ";
-         xb8282fab8a57123e(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref CTheta, ref PTheta);
+         BLCore(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref CTheta, ref PTheta);
       }
       public void BLVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double Vega) {
          var text = "Error in BLVega: ";
          var num = 0.0;
-         xb8282fab8a57123e(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Vega, ref num);
+         BLCore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Vega, ref num);
       }
       public double BSCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate) {
          var text = "Error in BSCallPrice:";

@@ -248,37 +248,37 @@ namespace OptionsNet
 			IVolatilityPut  = new double[0];
 			// Clears the shared status value before a new run, so the outcome of an earlier call
 			// cannot leak into this one.
-			x27c9cbdeff4fb450 = 0;
+			_errorNumber = 0;
 			//
 			// Assign the client variables to the global work variables.
-			x71b62cd0179d9059 = StockPrice;
-			x01261acf61c1af30 = TimeToMaturity;
-			xa3793e72634f162b = DividendRate;
-			x4bbcd5fd30779fc1 = InterestRate;
-			xe2fb6aad4d9bafcb = MaxIter;
+			_stockPrice = StockPrice;
+			_timeToMaturity = TimeToMaturity;
+			_dividendRate = DividendRate;
+			_interestRate = InterestRate;
+			_maxIter = MaxIter;
 			// The row count comes from ExercisePrice alone. CallValue and PutValue are expected to
 			// hold at least as many entries, one call and one put quote per strike.
-			x8d3b65d028ff3f8d        = ExercisePrice.GetLength(0);
+			_itemCount        = ExercisePrice.GetLength(0);
 			// The caller's arrays are stored by reference, not copied, so changing them while a
 			// threaded run is in progress changes what the worker reads.
-			x13aa2bfe28a87444   = ExercisePrice;
-			x7433f5300f39691f     = CallValue;
-			x1408243e3f65a6d9      = PutValue;
+			_exercisePrices   = ExercisePrice;
+			_callValues     = CallValue;
+			_putValues      = PutValue;
 			//
 			// Initialize the return variables.
-			IVolatilityCall = new double[x8d3b65d028ff3f8d];
-			IVolatilityPut  = new double[x8d3b65d028ff3f8d];
-			xe8fdf5b81b12d103         = IVolatilityCall;
-			x3e3c2aca56f7d1fe          = IVolatilityPut;
+			IVolatilityCall = new double[_itemCount];
+			IVolatilityPut  = new double[_itemCount];
+			_callVolatilities         = IVolatilityCall;
+			_putVolatilities          = IVolatilityPut;
 			//
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				// The thread is created only after BuildThd, and ThdError is called with the
+				InitWorker();
+				// The thread is created only after InitWorker, and RunWorker is called with the
 				// message prefix for this routine.
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(BSImpliedVolatilitySkewThd));
-				x0e4b398da3fc8816(p_Error);
+				_workerThread = new Thread(new ThreadStart(BSImpliedVolatilitySkewThd));
+				RunWorker(p_Error);
 
 				return;
 			}
@@ -402,9 +402,9 @@ namespace OptionsNet
 			if( disposing )
 			{
 				// The field may never have been created, so it is disposed only when it is set.
-				if(xb7dfc13308b54974 != null)
+				if(components != null)
 				{
-					xb7dfc13308b54974.Dispose();
+					components.Dispose();
 				}
 			}
 			// Base disposal runs last, after this component's own members have been released.
@@ -586,36 +586,36 @@ namespace OptionsNet
 			IVolatilityCall = new double[0];
 			IVolatilityPut  = new double[0];
 			// Resets the shared status before the run starts.
-			x27c9cbdeff4fb450 = 0;
+			_errorNumber = 0;
 			//
 			// Assign the client variables to the global work variables.
-			x71b62cd0179d9059       = StockPrice;
-			xd84d5de2e7ded47d     = CalDaysToMaturity;
-			xe492792abbd4df9b    = CalDaysPerYear;
-			x02c242311eb2a9fe  = TradingDaysToMaturity; 
-			x6a6c596ac13dfe58 = TradingDaysPerYear; 
-			xa3793e72634f162b        = DividendRate;
-			x4bbcd5fd30779fc1         = InterestRate;
-			xe2fb6aad4d9bafcb        = MaxIter;
+			_stockPrice       = StockPrice;
+			_calDaysToMaturity     = CalDaysToMaturity;
+			_calDaysPerYear    = CalDaysPerYear;
+			_tradingDaysToMaturity  = TradingDaysToMaturity; 
+			_tradingDaysPerYear = TradingDaysPerYear; 
+			_dividendRate        = DividendRate;
+			_interestRate         = InterestRate;
+			_maxIter        = MaxIter;
 			// The strike count sets the size of both result arrays. The value arrays are expected
 			// to be at least this long.
-			x8d3b65d028ff3f8d              = ExercisePrice.GetLength(0);
-			x13aa2bfe28a87444        = ExercisePrice;
-			x7433f5300f39691f          = CallValue;
-			x1408243e3f65a6d9           = PutValue;
+			_itemCount              = ExercisePrice.GetLength(0);
+			_exercisePrices        = ExercisePrice;
+			_callValues          = CallValue;
+			_putValues           = PutValue;
 			//
 			// Initialize the return variables.
-			IVolatilityCall = new double[x8d3b65d028ff3f8d];
-			IVolatilityPut  = new double[x8d3b65d028ff3f8d];
-			xe8fdf5b81b12d103         = IVolatilityCall;
-			x3e3c2aca56f7d1fe          = IVolatilityPut;
+			IVolatilityCall = new double[_itemCount];
+			IVolatilityPut  = new double[_itemCount];
+			_callVolatilities         = IVolatilityCall;
+			_putVolatilities          = IVolatilityPut;
 			//
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(FR84ImpliedVolatilitySkewThd));
-				x0e4b398da3fc8816(p_Error);
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(FR84ImpliedVolatilitySkewThd));
+				RunWorker(p_Error);
 
 				return;
 			}
@@ -863,41 +863,41 @@ namespace OptionsNet
 			ref double[] IVolatilityCall, ref double[] IVolatilityPut)
 		{
 			string p_Error = "Error in GKImpliedVolatilitySkew";
-			// Only this skew routine and the MJD one pass the rate through ValidRange before
+			// Only this skew routine and the MJD one pass the rate through EnsureNonZero before
 			// storing it, so the stored rate can differ from the value the caller passed in.
-			InterestRate = xd31cebabd627a008(InterestRate);
+			InterestRate = EnsureNonZero(InterestRate);
 			//
 			// Initialize the returned arrays.
 			IVolatilityCall = new double[0];
 			IVolatilityPut  = new double[0];
 			// Clears the shared status before the run.
-			x27c9cbdeff4fb450 = 0;
+			_errorNumber = 0;
 			//
 			// Assign the client variables to the global work variables.
-			x71b62cd0179d9059 = StockPrice;
-			x01261acf61c1af30 = TimeToMaturity;
+			_stockPrice = StockPrice;
+			_timeToMaturity = TimeToMaturity;
 			// GK stores the foreign rate where the other routines store a dividend rate.
-			x69e8a92a28d764ba = ForeignRate;
-			x4bbcd5fd30779fc1 = InterestRate;
-			xe2fb6aad4d9bafcb = MaxIter;
+			_foreignRate = ForeignRate;
+			_interestRate = InterestRate;
+			_maxIter = MaxIter;
 			// Both result arrays take their length from ExercisePrice.
-			x8d3b65d028ff3f8d = ExercisePrice.GetLength(0);
-			x13aa2bfe28a87444 = ExercisePrice;
-			x7433f5300f39691f = CallValue;
-			x1408243e3f65a6d9 = PutValue;
+			_itemCount = ExercisePrice.GetLength(0);
+			_exercisePrices = ExercisePrice;
+			_callValues = CallValue;
+			_putValues = PutValue;
 			//
 			// Initialize the return variables.
-			IVolatilityCall = new double[x8d3b65d028ff3f8d];
-			IVolatilityPut  = new double[x8d3b65d028ff3f8d];
-			xe8fdf5b81b12d103 = IVolatilityCall;
-			x3e3c2aca56f7d1fe = IVolatilityPut;
+			IVolatilityCall = new double[_itemCount];
+			IVolatilityPut  = new double[_itemCount];
+			_callVolatilities = IVolatilityCall;
+			_putVolatilities = IVolatilityPut;
 			//
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(GKImpliedVolatilitySkewThd));
-				x0e4b398da3fc8816(p_Error);
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(GKImpliedVolatilitySkewThd));
+				RunWorker(p_Error);
 
 				return;
 			}
@@ -1020,30 +1020,30 @@ namespace OptionsNet
 
 			// A nonzero status from CheckHist skips the whole calculation and leaves the -999.0
 			// placeholders in place.
-			x27c9cbdeff4fb450 = CheckHist(p_Error, ref Prices, TradingDays);
-			if (x27c9cbdeff4fb450 != 0)
+			_errorNumber = CheckHist(p_Error, ref Prices, TradingDays);
+			if (_errorNumber != 0)
 				p_Error += " Invalid input parameter(s).";
 			//
 			// Start the threads when the dimensions are consistent.
-			if (x27c9cbdeff4fb450 == 0)
+			if (_errorNumber == 0)
 			{
 				p_Error       = "No error";
 				// The worker reads the prices and the window length from shared fields, and writes
 				// into the same array that is returned below.
-				x003743b0ae799b7d       = Prices;
-				x3fe07aa28d0c5e5c = TradingDays;
-				x22025a758ba39c42       = QHsvTemp;
+				_priceMatrix       = Prices;
+				_tradingDays = TradingDays;
+				_volatilities       = QHsvTemp;
 				if (m_ThreadMode)
 				{
-					x6dc6b19fb548c129();
-					x3ad142f8986f25b2 = new Thread(new ThreadStart(Hvol0005Thd));
-					x0e4b398da3fc8816(p_Error);
+					InitWorker();
+					_workerThread = new Thread(new ThreadStart(HistoricalVolatilityWorker));
+					RunWorker(p_Error);
 					// The array is returned while the worker may still be writing to it, so it can
 					// hold -999.0 values when first read.
 					return QHsvTemp;
 				}
 				else
-					Hvol0005Thd();
+					HistoricalVolatilityWorker();
 			}
 			// Without thread mode the array is fully computed at this point.
 			return QHsvTemp;
@@ -1072,31 +1072,31 @@ namespace OptionsNet
 			double RetVal  = -999.0;
 
 			// CheckHist1 validates the one-dimensional series against the TradingDays window.
-			x27c9cbdeff4fb450 = CheckHist1(p_Error, ref Prices, TradingDays);
-			if (x27c9cbdeff4fb450 != 0)
+			_errorNumber = CheckHist1(p_Error, ref Prices, TradingDays);
+			if (_errorNumber != 0)
 				p_Error += " Invalid input parameter(s).";
 			//Return if there is invalid data.
-			if (x27c9cbdeff4fb450 != 0)
+			if (_errorNumber != 0)
 				return RetVal;
 			//
 			// Start the threads when the dimensions are consistent.
 			p_Error       = "No error";
 			// The worker reads the series and the window from shared fields.
-			x842db8d512b6fe41       = Prices;
-			x3fe07aa28d0c5e5c = TradingDays;
+			_priceVector       = Prices;
+			_tradingDays = TradingDays;
 			// The result is read from a shared field right after the worker is started, so in
 			// thread mode the value returned may not come from this run.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(HvolThd));
-				x0e4b398da3fc8816(p_Error);
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(HistoricalVolatility1Worker));
+				RunWorker(p_Error);
 			}
 			else
-				HvolThd();
+				HistoricalVolatility1Worker();
 			//
 			// Return the calculated value.
-			return x282eefcbf8f6401b;
+			return _volatility;
 
 		}
 
@@ -1118,27 +1118,27 @@ namespace OptionsNet
 
 			// The file is checked before any state is changed.
 			CheckFile(p_Error, FileName);
-			xf8f703854555c387 = FileName;
+			_fileName = FileName;
 			//
 			// Initialize the return range.
 			X      = new Double[p_NbrRows];
-			xa5234e8d25efb80e = X;
+			_dataVector = X;
 			//
 			// Start the processing when the dimensions are consistent.
 			if (m_ThreadMode)
 			{
-				// The first pass reads the size information. ExitThd is called here, unlike the
-				// second pass below, which uses ThdError.
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData1Thd));
-				ExitThd(ref p_Error);
+				// The first pass reads the size information. StartAndWait is called here, unlike the
+				// second pass below, which uses RunWorker.
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(CountVectorWorker));
+				StartAndWait(ref p_Error);
 			}
 			else
-				LoadData1Thd();
+				CountVectorWorker();
 			bool p_RowsVerified = true;
 			// The first pass left the row count in the shared count field, and the final array is
 			// sized from it.
-			p_NbrRows = x8d3b65d028ff3f8d;
+			p_NbrRows = _itemCount;
 			CheckRows(p_Error,p_NbrRows);
 			//
 			// Process the data when there is information.
@@ -1147,18 +1147,18 @@ namespace OptionsNet
 				//
 				// Initialize the return range.
 				X      = new Double[p_NbrRows];
-				xa5234e8d25efb80e = X;
+				_dataVector = X;
 				//
 				// Start the processing.
 				if (m_ThreadMode)
 				{
 					// The second pass fills the array it was handed through the shared field.
-					x6dc6b19fb548c129();
-					x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData1ThdY));
-					x0e4b398da3fc8816(p_Error);
+					InitWorker();
+					_workerThread = new Thread(new ThreadStart(ReadVectorWorker));
+					RunWorker(p_Error);
 				}
 				else
-					LoadData1ThdY();
+					ReadVectorWorker();
 			}
 		}
 
@@ -1176,39 +1176,39 @@ namespace OptionsNet
 			string p_Error = "Error in LoadData:";
 
 			CheckFile(p_Error, FileName);
-			CheckFile1(p_Error, FileName, Delimiter);
-			xf8f703854555c387 = FileName;
-			x526703d92e955153 = Delimiter;
+			CheckLoadDelimiter(p_Error, FileName, Delimiter);
+			_fileName = FileName;
+			_delimiter = Delimiter;
 			//
 			// Initialize the return range.
 			X      = new Double[p_NbrRows];
-			xa5234e8d25efb80e = X;
+			_dataVector = X;
 			//
 			// The first pass counts the items.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(mSelect));
-				ExitThd(ref p_Error);
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(CountDelimitedVectorWorker));
+				StartAndWait(ref p_Error);
 			}
 			else
-				mSelect();
-			p_NbrRows = x8d3b65d028ff3f8d;
+				CountDelimitedVectorWorker();
+			p_NbrRows = _itemCount;
 			CheckRows(p_Error,p_NbrRows);
 			//
 			// Initialize the return range.
 			X      = new Double[p_NbrRows];
-			xa5234e8d25efb80e = X;
+			_dataVector = X;
 			//
 			// The second pass reads the items.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(x73ece21b449c86f4));
-				x0e4b398da3fc8816(p_Error);
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(ReadDelimitedVectorWorker));
+				RunWorker(p_Error);
 			}
 			else
-				x73ece21b449c86f4();
+				ReadDelimitedVectorWorker();
 		}
 
 		/// <summary>
@@ -1231,32 +1231,32 @@ namespace OptionsNet
 
 			CheckFile(p_Error, FileName);
 			// The delimiter is validated against the file before loading.
-			CheckFile1(p_Error, FileName, Delimiter);
-			xf8f703854555c387    = FileName;
-			x526703d92e955153 = Delimiter;
+			CheckLoadDelimiter(p_Error, FileName, Delimiter);
+			_fileName    = FileName;
+			_delimiter = Delimiter;
 			//
 			// Initialize the return range.
 			X = new Double[i,p_NbrRows];
-			x19e080dfdeace618 = X;
+			_dataMatrix = X;
 			//
 			// Start the processing when the dimensions are consistent.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData3Thd));
-				// The sizing pass ends with ExitThd, and its results are read just below.
-				ExitThd(ref p_Error);
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(CountMatrixWorker));
+				// The sizing pass ends with StartAndWait, and its results are read just below.
+				StartAndWait(ref p_Error);
 			}
 			else
-				LoadData3Thd();
+				CountMatrixWorker();
 			// The sizing pass sets the verified flag and both dimensions. These three reads depend
 			// on that pass having finished.
-			bool p_RowsVerified = x5d0d3b150ff646ce;
-			i             = x68ea388289705baa;
-			p_NbrRows = x8d3b65d028ff3f8d;
+			bool p_RowsVerified = _rowsConsistent;
+			i             = _rowCount;
+			p_NbrRows = _itemCount;
 			// The dimensions are checked before the array is allocated at that size.
-			x8b704bfec96e32ff(p_Error,i,p_NbrRows);
-			CheckRowY(p_Error, FileName, p_RowsVerified);
+			CheckMatrixSize(p_Error,i,p_NbrRows);
+			CheckRowsConsistent(p_Error, FileName, p_RowsVerified);
 			//
 			// Process the data when there is information.
 			if (p_RowsVerified)
@@ -1264,18 +1264,18 @@ namespace OptionsNet
 				//
 				// Initialize the return range.
 				X = new Double[i,p_NbrRows];
-				x19e080dfdeace618 = X;
+				_dataMatrix = X;
 				//
 				// Start the processing.
 				if (m_ThreadMode)
 				{
 					// The second pass fills the shared two-dimensional array.
-					x6dc6b19fb548c129();
-					x3ad142f8986f25b2 = new Thread(new ThreadStart(LoadData3ThdY));
-					x0e4b398da3fc8816(p_Error);
+					InitWorker();
+					_workerThread = new Thread(new ThreadStart(ReadMatrixWorker));
+					RunWorker(p_Error);
 				}
 				else
-					LoadData3ThdY();
+					ReadMatrixWorker();
 			}
 		}
 
@@ -1435,42 +1435,42 @@ namespace OptionsNet
 			ref double[] IVolatilityCall, ref double[] IVolatilityPut)
 		{
 			string p_Error = "Error in MJDImpliedVolatilitySkew";
-			// The rate is passed through ValidRange before it is stored, as in the GK skew
+			// The rate is passed through EnsureNonZero before it is stored, as in the GK skew
 			// routine.
-			InterestRate = xd31cebabd627a008(InterestRate);
+			InterestRate = EnsureNonZero(InterestRate);
 			//
 			// Initialize the returned arrays.
 			IVolatilityCall = new double[0];
 			IVolatilityPut  = new double[0];
 			// Clears the shared status before the run.
-			x27c9cbdeff4fb450 = 0;
+			_errorNumber = 0;
 			//
 			// Assign the client variables to the global work variables.
-			x71b62cd0179d9059 = StockPrice;
-			x01261acf61c1af30 = TimeToMaturity;
+			_stockPrice = StockPrice;
+			_timeToMaturity = TimeToMaturity;
 			// The jump inputs go into shared fields that the worker reads.
-			x3cf998dd43d82bc0 = Gamma;
-			xd0f75071d9a6d666 = Lambda;
-			x4bbcd5fd30779fc1 = InterestRate;
-			xe2fb6aad4d9bafcb = MaxIter;
+			_gamma = Gamma;
+			_jumpIntensity = Lambda;
+			_interestRate = InterestRate;
+			_maxIter = MaxIter;
 			// The strike count sets the size of both result arrays.
-			x8d3b65d028ff3f8d        = ExercisePrice.GetLength(0);
-			x13aa2bfe28a87444   = ExercisePrice;
-			x7433f5300f39691f     = CallValue;
-			x1408243e3f65a6d9      = PutValue;
+			_itemCount        = ExercisePrice.GetLength(0);
+			_exercisePrices   = ExercisePrice;
+			_callValues     = CallValue;
+			_putValues      = PutValue;
 			//
 			// Initialize the return variables.
-			IVolatilityCall = new double[x8d3b65d028ff3f8d];
-			IVolatilityPut  = new double[x8d3b65d028ff3f8d];
-			xe8fdf5b81b12d103         = IVolatilityCall;
-			x3e3c2aca56f7d1fe          = IVolatilityPut;
+			IVolatilityCall = new double[_itemCount];
+			IVolatilityPut  = new double[_itemCount];
+			_callVolatilities         = IVolatilityCall;
+			_putVolatilities          = IVolatilityPut;
 			//
 			// Check for a thread mode.
 			if (m_ThreadMode)
 			{
-				x6dc6b19fb548c129();
-				x3ad142f8986f25b2 = new Thread(new ThreadStart(MJDImpliedVolatilitySkewThd));
-				x0e4b398da3fc8816(p_Error);
+				InitWorker();
+				_workerThread = new Thread(new ThreadStart(MJDImpliedVolatilitySkewThd));
+				RunWorker(p_Error);
 
 				return;
 			}

@@ -8,40 +8,40 @@ namespace OptionsNet {
         public double RGWCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double Dividend, double DividendTime) {
             string errorPrefix = "Error in RGWCallPrice:";
             double CallValue = 0;
-            this.xb97cc3b796abf677(0, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CallValue);
+            this.RGWCore(0, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CallValue);
             return CallValue;
         }
 
         public void RGWDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double Dividend, double DividendTime, ref double CDelta) {
             string errorPrefix = "Error in RGWDelta: ";
-            this.xb97cc3b796abf677(2, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CDelta);
+            this.RGWCore(2, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CDelta);
         }
 
         public void RGWGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double Dividend, double DividendTime, ref double Gamma) {
             string errorPrefix = "Error in RGWGamma: ";
-            this.xb97cc3b796abf677(4, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref Gamma);
+            this.RGWCore(4, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref Gamma);
         }
 
         public double RGWImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Dividend, double DividendTime, double CallValue, int MaxIter) {
             string errorPrefix = "Error in RGWImpliedVolatility: ";
             double volatility = 0;
-            this.xb97cc3b796abf677(7, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, Dividend, DividendTime, CallValue, MaxIter, ref volatility);
+            this.RGWCore(7, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, Dividend, DividendTime, CallValue, MaxIter, ref volatility);
             return volatility;
         }
 
         public void RGWRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double Dividend, double DividendTime, ref double CRho) {
             string errorPrefix = "Error in RGWRho: ";
-            this.xb97cc3b796abf677(6, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CRho);
+            this.RGWCore(6, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CRho);
         }
 
         public void RGWTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double Dividend, double DividendTime, ref double CTheta) {
             string errorPrefix = "Error in RGWTheta: ";
-            this.xb97cc3b796abf677(3, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CTheta);
+            this.RGWCore(3, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref CTheta);
         }
 
         public void RGWVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double Dividend, double DividendTime, ref double Vega) {
             string errorPrefix = "Error in RGWVega: ";
-            this.xb97cc3b796abf677(5, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref Vega);
+            this.RGWCore(5, errorPrefix, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, Dividend, DividendTime, 0, 0, ref Vega);
         }
 
         public void SaveData(ref double[] X, string FileName) {
@@ -50,20 +50,20 @@ namespace OptionsNet {
             // Sizes are checked before any state is stored, so a rejected call leaves the last
             // saved file name, delimiter and data untouched.
             this.CheckPositiveSize(OutputDatFile, Rows, "M");
-            this.x57ad6f3e6720bc5a(OutputDatFile, Rows);
+            this.CheckVectorSize(OutputDatFile, Rows);
             int delimiter = 3;
-            this.x7c8a4e5d14cefab4(OutputDatFile, FileName);
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, delimiter, 3);
-            this.xf8f703854555c387 = FileName;
-            this.x526703d92e955153 = delimiter;
-            this.xa5234e8d25efb80e = X;
+            this.CheckFolder(OutputDatFile, FileName);
+            this.CheckSaveDelimiter(OutputDatFile, FileName, delimiter, 3);
+            this._fileName = FileName;
+            this._delimiter = delimiter;
+            this._dataVector = X;
             // In thread mode the worker runs on its own thread, and Done fires when it ends.
             if (this.m_ThreadMode) {
-                this.x6dc6b19fb548c129();
-                this.x3ad142f8986f25b2 = new Thread(this.x4e6c04c59d9fc1fe);
-                this.x0e4b398da3fc8816(OutputDatFile);
+                this.InitWorker();
+                this._workerThread = new Thread(this.SaveVectorWorker);
+                this.RunWorker(OutputDatFile);
             } else {
-                this.x4e6c04c59d9fc1fe();
+                this.SaveVectorWorker();
             }
         }
 
@@ -73,16 +73,16 @@ namespace OptionsNet {
             long ColCount = X.GetLength(1);
             this.CheckPositiveSize(OutputDatFile, RowCount, "M");
             this.CheckPositiveSize(OutputDatFile, ColCount, "N");
-            this.x8b704bfec96e32ff(OutputDatFile, RowCount, ColCount);
+            this.CheckMatrixSize(OutputDatFile, RowCount, ColCount);
             int delimiter = 0;
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, delimiter, 3);
-            this.xf8f703854555c387 = FileName;
-            this.x526703d92e955153 = delimiter;
-            this.x19e080dfdeace618 = X;
+            this.CheckSaveDelimiter(OutputDatFile, FileName, delimiter, 3);
+            this._fileName = FileName;
+            this._delimiter = delimiter;
+            this._dataMatrix = X;
             if (this.m_ThreadMode) {
-                this.x6dc6b19fb548c129();
-                this.x3ad142f8986f25b2 = new Thread(this.SaveMatrixWorker);
-                this.x0e4b398da3fc8816(OutputDatFile);
+                this.InitWorker();
+                this._workerThread = new Thread(this.SaveMatrixWorker);
+                this.RunWorker(OutputDatFile);
             } else {
                 this.SaveMatrixWorker();
             }
@@ -94,15 +94,15 @@ namespace OptionsNet {
             long ColCount = X.GetLength(1);
             this.CheckPositiveSize(OutputDatFile, RowCount, "M");
             this.CheckPositiveSize(OutputDatFile, ColCount, "N");
-            this.x8b704bfec96e32ff(OutputDatFile, RowCount, ColCount);
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, Delimiter, 3);
-            this.xf8f703854555c387 = FileName;
-            this.x526703d92e955153 = Delimiter;
-            this.x19e080dfdeace618 = X;
+            this.CheckMatrixSize(OutputDatFile, RowCount, ColCount);
+            this.CheckSaveDelimiter(OutputDatFile, FileName, Delimiter, 3);
+            this._fileName = FileName;
+            this._delimiter = Delimiter;
+            this._dataMatrix = X;
             if (this.m_ThreadMode) {
-                this.x6dc6b19fb548c129();
-                this.x3ad142f8986f25b2 = new Thread(this.SaveMatrixWorker);
-                this.x0e4b398da3fc8816(OutputDatFile);
+                this.InitWorker();
+                this._workerThread = new Thread(this.SaveMatrixWorker);
+                this.RunWorker(OutputDatFile);
             } else {
                 this.SaveMatrixWorker();
             }
@@ -112,37 +112,37 @@ namespace OptionsNet {
             string OutputDatFile = "Error in SaveData:";
             long Rows = X.GetLength(0);
             this.CheckPositiveSize(OutputDatFile, Rows, "M");
-            this.x57ad6f3e6720bc5a(OutputDatFile, Rows);
-            this.x7c8a4e5d14cefab4(OutputDatFile, FileName);
-            this.xf2018d008e3ab3ea(OutputDatFile, FileName, Delimiter, 3);
-            this.xf8f703854555c387 = FileName;
-            this.x526703d92e955153 = Delimiter;
-            this.xa5234e8d25efb80e = X;
+            this.CheckVectorSize(OutputDatFile, Rows);
+            this.CheckFolder(OutputDatFile, FileName);
+            this.CheckSaveDelimiter(OutputDatFile, FileName, Delimiter, 3);
+            this._fileName = FileName;
+            this._delimiter = Delimiter;
+            this._dataVector = X;
             if (this.m_ThreadMode) {
-                this.x6dc6b19fb548c129();
-                this.x3ad142f8986f25b2 = new Thread(this.x4e6c04c59d9fc1fe);
-                this.x0e4b398da3fc8816(OutputDatFile);
+                this.InitWorker();
+                this._workerThread = new Thread(this.SaveVectorWorker);
+                this.RunWorker(OutputDatFile);
             } else {
-                this.x4e6c04c59d9fc1fe();
+                this.SaveVectorWorker();
             }
         }
 
         // Methods
-        private void callBS_IVNT(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double gamma) {
+        private void CalcBJEGamma(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double gamma) {
             // Volatility within 1e-12 of zero yields the -999 sentinel instead of a gamma, since
             // the price curve in stock has no usable curvature there.
             double tolerance = 0.000000000001;
             if (Math.Abs(volatility) < tolerance) {
                 gamma = -999;
             } else {
-                double price = this.xb3d396d620d3c03a(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+                double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
                 // Central second difference with symmetric 1% shifts. For stockPrice 100: up 101,
                 // down 99, denominator (101-100)*(100-99) = 1, so gamma = upPrice - 2*price +
                 // downPrice.
                 double upStock = 1.01 * stockPrice;
-                double upPrice = this.xb3d396d620d3c03a(upStock, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+                double upPrice = this.CalcBJECall(upStock, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
                 double downStock = 0.99 * stockPrice;
-                double downPrice = this.xb3d396d620d3c03a(downStock, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+                double downPrice = this.CalcBJECall(downStock, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
                 // The product of the two shift widths equals h squared only because the shifts are
                 // symmetric; changing one factor without the other skews the estimate.
                 double denominator = (upStock - stockPrice) * (stockPrice - downStock);
@@ -150,58 +150,58 @@ namespace OptionsNet {
             }
         }
 
-        private void x014e181cbc588866() {
-            this.xab73f87053762107();
+        private void SolveBinPutVolatility() {
+            this.BeginWorker();
             int iterations = 0;
             double volatility = 0.00001;
             double firstResult = 0;
             double secondResult = 0;
-            int size = this.x98cbbc511a56790f + 1;
+            int size = this._binSteps + 1;
             double[,] callValues = new double[size, size];
             double[,] putValues = new double[size, size];
             double[,] stockTree = new double[size, size];
             try {
                 double width;
                 int steps;
-                double upper = this.x2fd6262477e10ed5;
+                double upper = this._maxVolatility;
                 double lower = 0;
                 // Above 50 steps the bisection starts on a coarse 20-step tree and switches to the
                 // full step count once the bracket narrows below 0.05, so early halvings stay
                 // cheap.
-                if (this.x98cbbc511a56790f > 50) {
+                if (this._binSteps > 50) {
                     steps = 20;
                 } else {
-                    steps = this.x98cbbc511a56790f;
+                    steps = this._binSteps;
                 }
                 do {
-                    this.x282eefcbf8f6401b = (upper + lower) / 2;
-                    this.x227436f4598d0580(callValues, putValues, stockTree, this.x71b62cd0179d9059, this.x16d819009f0cd9a1, this.x4bbcd5fd30779fc1, this.x01261acf61c1af30, this.x282eefcbf8f6401b, this.xa3793e72634f162b, this.xf71dad5677518ff5, this.xbb86f2bfab73d171, steps, steps, this.x572b66695f736cba, ref firstResult, ref secondResult);
+                    this._volatility = (upper + lower) / 2;
+                    this.ComputeLatticePrices(callValues, putValues, stockTree, this._stockPrice, this._exercisePrice, this._interestRate, this._timeToMaturity, this._volatility, this._dividendRate, this._modelType, this._foreignInterestRate, steps, steps, this._flagEurAm, ref firstResult, ref secondResult);
                     // Bisection on volatility needs the model value to rise with volatility: a
                     // value above the target means the midpoint is too high, so the upper bound
                     // drops to it.
-                    if (Math.Abs(secondResult) > this.x8e8e529d4cc808b1) {
+                    if (Math.Abs(secondResult) > this._putMarketValue) {
                         upper = (upper + lower) / 2;
                     } else {
                         lower = (upper + lower) / 2;
                     }
                     width = upper - lower;
-                    if (this.x98cbbc511a56790f > 50 && width < 0.05) {
-                        steps = this.x98cbbc511a56790f;
+                    if (this._binSteps > 50 && width < 0.05) {
+                        steps = this._binSteps;
                     }
                     iterations++;
-                } while (((width > 0.000001) && !this.EndThread) && (iterations < this.xe2fb6aad4d9bafcb));
+                } while (((width > 0.000001) && !this.EndThread) && (iterations < this._maxIter));
                 volatility = (upper + lower) / 2;
                 // Results below the bracket tolerance are reported as zero.
                 if (volatility < 0.000001) {
                     volatility = 0;
                 }
-                this.x282eefcbf8f6401b = volatility;
+                this._volatility = volatility;
             } catch (ZenrilinUserException) {
-                this.x27c9cbdeff4fb450 = 0x2328;
-                this.x44309cddc50f860a = "User interrupted method";
+                this._errorNumber = 0x2328;
+                this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this.x27c9cbdeff4fb450 = 0x1b59;
-                this.x44309cddc50f860a = "Unknown error in computing this method";
+                this._errorNumber = 0x1b59;
+                this._lastErrorMessage = "Unknown error in computing this method";
             }
             // The tree buffers are dropped before completion so the large arrays are not held
             // while the completion event runs.
@@ -211,13 +211,13 @@ namespace OptionsNet {
             callValues = null;
             putValues = null;
             stockTree = null;
-            this.x5fef72a8e39bbd07();
+            this.EndWorker();
         }
 
-        private void BUILD_BINOMIAL_TREES(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividend, int dividendType, double dividendTime, int steps, int exerciseStyle) {
+        private void BuildBinomialTree(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividend, int dividendType, double dividendTime, int steps, int exerciseStyle) {
             int step = 0;
             int node = 0;
-            double carry = this.x44ae6d62f0a9c901(dividendType, interestRate, dividend, dividendTime);
+            double carry = this.CostOfCarry(dividendType, interestRate, dividend, dividendTime);
             // Cox-Ross-Rubinstein tree: up = exp(vol*sqrt(dt)), down = 1/up, and the risk-neutral
             // probability uses the carry rate. For vol 0.2 and dt 0.01, up is about 1.0202.
             double dt = timeToMaturity / steps;
@@ -294,14 +294,14 @@ namespace OptionsNet {
         private void CopyColumn(ref double[,] matrix, ref double[] column, long columnIndex) {
             long rowCount = matrix.GetLength(0);
             for (long row = 0; row < rowCount; row++) {
-                this.xc5d21e9d4b2b1e62();
+                this.CheckInterrupt();
                 column[row] = matrix[row, columnIndex];
             }
         }
 
-        private void x03d23fb93d94ffee(ref double[,] matrix, ref double[] column, long rowCount, long columnCount, long columnIndex) {
+        private void CopyColumn(ref double[,] matrix, ref double[] column, long rowCount, long columnCount, long columnIndex) {
             for (long row = 0; row < rowCount; row++) {
-                this.xc5d21e9d4b2b1e62();
+                this.CheckInterrupt();
                 column[row] = matrix[row, columnIndex];
             }
         }
@@ -315,8 +315,8 @@ namespace OptionsNet {
                 return errorCode;
             }
             errorCode = 3033;
-            this.x27c9cbdeff4fb450 = errorCode;
-            if (this.x27c9cbdeff4fb450 == 0) {
+            this._errorNumber = errorCode;
+            if (this._errorNumber == 0) {
                 errorPrefix = "No Error ";
             } else {
                 errorPrefix = "";
@@ -324,18 +324,18 @@ namespace OptionsNet {
             throw new OptionsNETException(errorPrefix + " Input array must be square.");
         }
 
-        private void LoadData1ThdY() {
-            this.xab73f87053762107();
+        private void ReadVectorWorker() {
+            this.BeginWorker();
             try {
-                this.x9c6d317d60b6885a(ref this.xa5234e8d25efb80e, this.x8d3b65d028ff3f8d, this.xf8f703854555c387);
+                this.ReadVectorFile(ref this._dataVector, this._itemCount, this._fileName);
             } catch (ZenrilinUserException) {
-                this.x27c9cbdeff4fb450 = 0x2328;
-                this.x44309cddc50f860a = "User interrupted method";
+                this._errorNumber = 0x2328;
+                this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this.x27c9cbdeff4fb450 = 0x1b59;
-                this.x44309cddc50f860a = "Unknown error in computing this method";
+                this._errorNumber = 0x1b59;
+                this._lastErrorMessage = "Unknown error in computing this method";
             }
-            this.x5fef72a8e39bbd07();
+            this.EndWorker();
         }
 
         /// <summary>
@@ -348,8 +348,8 @@ namespace OptionsNet {
                 return errorCode;
             }
             errorCode = 3030;
-            this.x27c9cbdeff4fb450 = errorCode;
-            if (this.x27c9cbdeff4fb450 == 0) {
+            this._errorNumber = errorCode;
+            if (this._errorNumber == 0) {
                 errorPrefix = "No Error ";
             } else {
                 errorPrefix = "";
@@ -358,23 +358,23 @@ namespace OptionsNet {
         }
 
         private void SaveMatrixWorker() {
-            this.xab73f87053762107();
+            this.BeginWorker();
             try {
-                this.x9a5485e33e22f772(ref this.x19e080dfdeace618, this.xf8f703854555c387, this.x526703d92e955153);
+                this.WriteDataFile(ref this._dataMatrix, this._fileName, this._delimiter);
             } catch (ZenrilinUserException) {
-                this.x27c9cbdeff4fb450 = 0x2328;
-                this.x44309cddc50f860a = "User interrupted method";
+                this._errorNumber = 0x2328;
+                this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this.x27c9cbdeff4fb450 = 0x1b59;
-                this.x44309cddc50f860a = "Unknown error in computing this method";
+                this._errorNumber = 0x1b59;
+                this._lastErrorMessage = "Unknown error in computing this method";
             }
-            this.x5fef72a8e39bbd07();
+            this.EndWorker();
         }
 
         /// <summary>
         /// -999 is the sentinel used across this class for outputs that could not be computed.
         /// </summary>
-        private void x0b6757e6191d1d72(ref double value1, ref double value2, ref double value3, ref double value4, ref double value5, ref double value6, ref double value7, ref double value8, ref double value9, ref double value10, ref double value11) {
+        private void ResetOutputs(ref double value1, ref double value2, ref double value3, ref double value4, ref double value5, ref double value6, ref double value7, ref double value8, ref double value9, ref double value10, ref double value11) {
             value1 = -999;
             value2 = -999;
             value3 = -999;
@@ -392,9 +392,9 @@ namespace OptionsNet {
         /// Exceptions thrown by event handlers are swallowed, so a handler failure never reaches
         /// the caller or the worker thread.
         /// </summary>
-        private void x0e4b398da3fc8816(string message) {
-            this.ExitThd(ref message);
-            DoneEventArgs e = new DoneEventArgs(message, this.x27c9cbdeff4fb450);
+        private void RunWorker(string message) {
+            this.StartAndWait(ref message);
+            DoneEventArgs e = new DoneEventArgs(message, this._errorNumber);
             try {
                 this.Done(this, e);
             } catch (Exception) {
@@ -402,33 +402,33 @@ namespace OptionsNet {
         }
 
         private void GKImpliedVolatilitySkewThd() {
-            this.xab73f87053762107();
-            this.x27c9cbdeff4fb450 = 0;
+            this.BeginWorker();
+            this._errorNumber = 0;
             try {
-                this.xc2bf0d039ea7707e(this.x71b62cd0179d9059, ref this.x13aa2bfe28a87444, this.x4bbcd5fd30779fc1, this.x01261acf61c1af30, this.x69e8a92a28d764ba, this.x7433f5300f39691f, this.x1408243e3f65a6d9, this.xe2fb6aad4d9bafcb, this.xe8fdf5b81b12d103, this.x3e3c2aca56f7d1fe, this.x8d3b65d028ff3f8d);
+                this.SolveGKVolatilitySkew(this._stockPrice, ref this._exercisePrices, this._interestRate, this._timeToMaturity, this._foreignRate, this._callValues, this._putValues, this._maxIter, this._callVolatilities, this._putVolatilities, this._itemCount);
             } catch (ZenrilinUserException) {
-                this.x27c9cbdeff4fb450 = 0x2328;
-                this.x44309cddc50f860a = "User interrupted method";
+                this._errorNumber = 0x2328;
+                this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this.x27c9cbdeff4fb450 = 6016;
-                this.x44309cddc50f860a = "Error in computing Implied Volatility Skew";
+                this._errorNumber = 6016;
+                this._lastErrorMessage = "Error in computing Implied Volatility Skew";
             }
-            this.x5fef72a8e39bbd07();
+            this.EndWorker();
         }
 
-        private void x11d6de705436e60b(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividend, double[] dividendAmounts, double[] dividendTimes, int dividendType, double dividendTime, int steps, int secondarySteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
+        private void SolveBinVolatilitySkewDiv(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividend, double[] dividendAmounts, double[] dividendTimes, int dividendType, double dividendTime, int steps, int secondarySteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
             int iterations = 0;
             double callPrice = 0;
             double putPrice = 0;
             double volatility = 0.00001;
             int dividendCount = dividendAmounts.GetLength(0);
             for (int index = 0; index < strikeCount; index++) {
-                double upper = this.x2fd6262477e10ed5;
+                double upper = this._maxVolatility;
                 double lower = 0;
                 iterations = 0;
                 do {
                     volatility = (upper + lower) / 2;
-                    this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                    this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
                     callPrice = callValues[0, 0];
                     // The bracket for each strike restarts at 0 to the shared upper bound, and the
                     // call and put solves are independent. The put solve runs only when solvePuts
@@ -445,13 +445,13 @@ namespace OptionsNet {
                     callVolatilities[index] = 0;
                 }
                 if (solvePuts == 1) {
-                    upper = this.x2fd6262477e10ed5;
+                    upper = this._maxVolatility;
                     lower = 0;
                     iterations = 0;
                     do {
                         iterations++;
                         volatility = (upper + lower) / 2;
-                        this.x783950fa555602d0(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                        this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
                         putPrice = putValues[0, 0];
                         if (Math.Abs(putPrice) > putTargets[index]) {
                             upper = (upper + lower) / 2;
@@ -467,33 +467,33 @@ namespace OptionsNet {
             }
         }
 
-        private void callIVol_FdNT(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double callTheta, ref double putTheta) {
-            double price = this.xb3d396d620d3c03a(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+        private void CalcBJETheta(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double callTheta, ref double putTheta) {
+            double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
             // Theta is the negated average of a forward and a backward slope in time, each over a
             // 1% change in maturity. For T = 0.5 the steps are 0.505 and 0.495, both 0.005 wide.
             double shiftedTime = 1.01 * timeToMaturity;
-            double forwardSlope = (this.xb3d396d620d3c03a(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility) - price) / (shiftedTime - timeToMaturity);
+            double forwardSlope = (this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility) - price) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            double shiftedPrice = this.xb3d396d620d3c03a(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility);
+            double shiftedPrice = this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility);
             double backwardSlope = (price - shiftedPrice) / (timeToMaturity - shiftedTime);
             // The sign flips because the slope is taken in time to maturity, while theta measures
             // value lost as calendar time passes.
             callTheta = -((forwardSlope + backwardSlope) / 2);
             // The put theta repeats the call steps with the other pricer, reusing price and
             // shiftedTime, so each must be reassigned before use.
-            price = this.xfbc7c0cc35644687(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+            price = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
             shiftedTime = 1.01 * timeToMaturity;
-            forwardSlope = (this.xfbc7c0cc35644687(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility) - price) / (shiftedTime - timeToMaturity);
+            forwardSlope = (this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility) - price) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            shiftedPrice = this.xfbc7c0cc35644687(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility);
+            shiftedPrice = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility);
             backwardSlope = (price - shiftedPrice) / (timeToMaturity - shiftedTime);
             putTheta = -((forwardSlope + backwardSlope) / 2);
         }
 
-        private double x14987b7120fe0a14(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity) {
+        private double CalcMJDPut(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity) {
             // With no jumps the price reduces to the plain analytic call with the full volatility.
             if (jumpIntensity == 0) {
-                return this.x93beb3719edc90c2(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, volatility);
+                return this.CalcGBSPut(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, volatility);
             }
             double variance = volatility * volatility;
             double expectedJumps = jumpIntensity * timeToMaturity;
@@ -523,13 +523,13 @@ namespace OptionsNet {
             // diffusion + n*jumpVariance/T by e^-lambdaT (lambdaT)^n / n!.
             for (int jumps = 0; jumps <= 50; jumps++) {
                 double adjustedVolatility = Math.Sqrt(diffusionVariance + (jumpVariance * (jumps / timeToMaturity)));
-                double branchPrice = this.x93beb3719edc90c2(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, adjustedVolatility);
+                double branchPrice = this.CalcGBSPut(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, adjustedVolatility);
                 price += ((Math.Exp(-expectedJumps) * Math.Pow(expectedJumps, jumps)) / this.Z_FACTORIAL(jumps)) * branchPrice;
             }
             return price;
         }
 
-        private double x16a55b0378c4ddc0(int dividendType, double interestRate, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
+        private double PresentValueOfDividends(int dividendType, double interestRate, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
             double presentValue = 0;
             // Only dividend type 1 discounts the listed cash dividends. Every other type returns
             // 0.
@@ -541,43 +541,43 @@ namespace OptionsNet {
             return presentValue;
         }
 
-        private void x18c938b96795621f() {
-            this.xab73f87053762107();
+        private void SolveBinPutVolatilityDiv() {
+            this.BeginWorker();
             int iterations = 0;
             double volatility = 0.00001;
-            int dividendCount = this.xaa40c31183a3e930.GetLength(0);
-            int size = this.x98cbbc511a56790f + 1;
+            int dividendCount = this._dividends.GetLength(0);
+            int size = this._binSteps + 1;
             double[,] callValues = new double[size, size];
             double[,] putValues = new double[size, size];
             double[,] stockTree = new double[size, size];
             try {
                 double width;
-                double upper = this.x2fd6262477e10ed5;
+                double upper = this._maxVolatility;
                 double lower = 0;
                 do {
-                    this.x282eefcbf8f6401b = (upper + lower) / 2;
-                    this.x783950fa555602d0(callValues, putValues, stockTree, this.x71b62cd0179d9059, this.x16d819009f0cd9a1, this.x4bbcd5fd30779fc1, this.x01261acf61c1af30, this.x282eefcbf8f6401b, this.xa3793e72634f162b, this.xf71dad5677518ff5, this.xbb86f2bfab73d171, this.x98cbbc511a56790f, this.x572b66695f736cba, this.xaa40c31183a3e930, this.xbee15acf00def45c, dividendCount);
+                    this._volatility = (upper + lower) / 2;
+                    this.BuildTree(callValues, putValues, stockTree, this._stockPrice, this._exercisePrice, this._interestRate, this._timeToMaturity, this._volatility, this._dividendRate, this._modelType, this._foreignInterestRate, this._binSteps, this._flagEurAm, this._dividends, this._dividendTimes, dividendCount);
                     // This bisection compares the put value at the tree root with the target.
                     double putValue = putValues[0, 0];
-                    if (Math.Abs(putValue) > this.x8e8e529d4cc808b1) {
+                    if (Math.Abs(putValue) > this._putMarketValue) {
                         upper = (upper + lower) / 2;
                     } else {
                         lower = (upper + lower) / 2;
                     }
                     width = upper - lower;
                     iterations++;
-                } while (((width > 0.000001) && !this.EndThread) && (iterations < this.xe2fb6aad4d9bafcb));
+                } while (((width > 0.000001) && !this.EndThread) && (iterations < this._maxIter));
                 volatility = (upper + lower) / 2;
                 if (volatility < 0.000001) {
                     volatility = 0;
                 }
-                this.x282eefcbf8f6401b = volatility;
+                this._volatility = volatility;
             } catch (ZenrilinUserException) {
-                this.x27c9cbdeff4fb450 = 0x2328;
-                this.x44309cddc50f860a = "User interrupted method";
+                this._errorNumber = 0x2328;
+                this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this.x27c9cbdeff4fb450 = 0x1b59;
-                this.x44309cddc50f860a = "Unknown error in computing this method";
+                this._errorNumber = 0x1b59;
+                this._lastErrorMessage = "Unknown error in computing this method";
             }
             callValues = new double[0, 0];
             putValues = new double[0, 0];
@@ -585,7 +585,7 @@ namespace OptionsNet {
             callValues = null;
             putValues = null;
             stockTree = null;
-            this.x5fef72a8e39bbd07();
+            this.EndWorker();
         }
     }
 }

@@ -14,26 +14,26 @@ namespace OptionsNet {
 		/// chosen calculation inline or on a new thread when m_ThreadMode is set. The result fields
 		/// are copied back to the ref outputs only when validation passed.
 		/// </summary>
-		private void x1a23d561c9ac116c(int functionId, string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, double[] inputArray1, double[] inputArray2, int modelType, double foreignRate, int steps, int latticeOption, double auxValue1, double auxValue2, int maxIter, ref double callPrice, ref double putPrice, ref double callDelta, ref double putDelta, ref double callTheta, ref double putTheta, ref double gamma, bool computeVega, ref double vega, bool computeRho, ref double callRho, ref double putRho, ref double usedVolatility) {
+		private void BinCore(int functionId, string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, double[] inputArray1, double[] inputArray2, int modelType, double foreignRate, int steps, int latticeOption, double auxValue1, double auxValue2, int maxIter, ref double callPrice, ref double putPrice, ref double callDelta, ref double putDelta, ref double callTheta, ref double putTheta, ref double gamma, bool computeVega, ref double vega, bool computeRho, ref double callRho, ref double putRho, ref double usedVolatility) {
 			// Clears the outputs first so a rejected call never returns values from an earlier
 			// run.
-			x0b6757e6191d1d72(ref callPrice, ref putPrice, ref callDelta, ref putDelta, ref callTheta, ref putTheta, ref gamma, ref vega, ref callRho, ref putRho, ref usedVolatility);
-			x27c9cbdeff4fb450 = x1b3259bcbeb93f52(errorText, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate);
-			if (x27c9cbdeff4fb450 == 0) {
-				x27c9cbdeff4fb450 = xd8a0fad86501d83c(errorText, steps, latticeOption);
+			ResetOutputs(ref callPrice, ref putPrice, ref callDelta, ref putDelta, ref callTheta, ref putTheta, ref gamma, ref vega, ref callRho, ref putRho, ref usedVolatility);
+			_errorNumber = CheckModelInputs(errorText, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate);
+			if (_errorNumber == 0) {
+				_errorNumber = ValidateBinoParam(errorText, steps, latticeOption);
 			}
-			if (x27c9cbdeff4fb450 == 0 && inputArray1.Rank > 1) {
-				x27c9cbdeff4fb450 = 4003;
+			if (_errorNumber == 0 && inputArray1.Rank > 1) {
+				_errorNumber = 4003;
 				throw new OptionsNETException(errorText + " Input array must be 1-D.");
 			}
-			if (x27c9cbdeff4fb450 == 0 && inputArray2.Rank > 1) {
-				x27c9cbdeff4fb450 = 4003;
+			if (_errorNumber == 0 && inputArray2.Rank > 1) {
+				_errorNumber = 4003;
 				throw new OptionsNETException(errorText + " Input array must be 1-D.");
 			}
-			if (x27c9cbdeff4fb450 != 0) {
+			if (_errorNumber != 0) {
 				errorText += " Invalid input parameter(s).";
 			}
-			if (x27c9cbdeff4fb450 == 0) {
+			if (_errorNumber == 0) {
 				switch (functionId) {
 				// Only these function ids take MaxIter, so the check is limited to them.
 				case (7):
@@ -41,7 +41,7 @@ namespace OptionsNet {
 				case (27):
 				case (28):
 					if (maxIter < 1) {
-						x27c9cbdeff4fb450 = 5066;
+						_errorNumber = 5066;
 						throw new OptionsNETException(errorText + " MaxIter must be greater than 0.");
 					}
 					break;
@@ -49,27 +49,27 @@ namespace OptionsNet {
 			}
 			// The rate is transformed after validation, so the positivity check applies to the
 			// value as the caller passed it.
-			interestRate = xd31cebabd627a008(interestRate);
-			if (x27c9cbdeff4fb450 == 0) {
+			interestRate = EnsureNonZero(interestRate);
+			if (_errorNumber == 0) {
 				errorText = "No error";
-				x27c9cbdeff4fb450 = 0;
-				x71b62cd0179d9059 = stockPrice;
-				x01261acf61c1af30 = timeToMaturity;
-				xa3793e72634f162b = dividendRate;
-				x4bbcd5fd30779fc1 = interestRate;
-				xe2fb6aad4d9bafcb = maxIter;
-				xaa40c31183a3e930 = inputArray1;
-				xbee15acf00def45c = inputArray2;
-				x30144c178ca6f380 = computeVega;
-				x1970ffb30e871060 = computeRho;
-				x16d819009f0cd9a1 = exercisePrice;
-				x282eefcbf8f6401b = volatility;
-				xbb86f2bfab73d171 = foreignRate;
-				x98cbbc511a56790f = steps;
-				x572b66695f736cba = latticeOption;
-				xf71dad5677518ff5 = modelType;
-				xa8126ffc17e71156 = auxValue1;
-				x8e8e529d4cc808b1 = auxValue2;
+				_errorNumber = 0;
+				_stockPrice = stockPrice;
+				_timeToMaturity = timeToMaturity;
+				_dividendRate = dividendRate;
+				_interestRate = interestRate;
+				_maxIter = maxIter;
+				_dividends = inputArray1;
+				_dividendTimes = inputArray2;
+				_doVega = computeVega;
+				_doRho = computeRho;
+				_exercisePrice = exercisePrice;
+				_volatility = volatility;
+				_foreignInterestRate = foreignRate;
+				_binSteps = steps;
+				_flagEurAm = latticeOption;
+				_modelType = modelType;
+				_callMarketValue = auxValue1;
+				_putMarketValue = auxValue2;
 				switch (functionId) {
 				case 0:
 				case 1:
@@ -78,60 +78,60 @@ namespace OptionsNet {
 				case 4:
 				case 9:
 					if (!m_ThreadMode) {
-						x9ca35598fb310606();
+						ComputeTreeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(x9ca35598fb310606));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeTreeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				case 5:
 					// Function 5 forces vega on whatever the caller requested. Function 6 below
 					// does the same for rho, and 25 and 26 repeat this for the lattice path.
-					x30144c178ca6f380 = true;
+					_doVega = true;
 					if (!m_ThreadMode) {
-						x9ca35598fb310606();
+						ComputeTreeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(x9ca35598fb310606));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeTreeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				case 6:
-					x1970ffb30e871060 = true;
+					_doRho = true;
 					if (!m_ThreadMode) {
-						x9ca35598fb310606();
+						ComputeTreeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(x9ca35598fb310606));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeTreeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				case 7:
 					if (!m_ThreadMode) {
-						x5ae12e7bfc968556();
+						SolveBinCallVolatility();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(x5ae12e7bfc968556));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(SolveBinCallVolatility));
+						RunWorker(errorText);
 					}
 					break;
 				case 8:
 					if (!m_ThreadMode) {
-						x014e181cbc588866();
+						SolveBinPutVolatility();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(x014e181cbc588866));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(SolveBinPutVolatility));
+						RunWorker(errorText);
 					}
 					break;
 				case 10:
 					if (!m_ThreadMode) {
-						x9ca35598fb310606();
+						ComputeTreeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(x9ca35598fb310606));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeTreeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				case 20:
@@ -143,78 +143,78 @@ namespace OptionsNet {
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				case 25:
-					x30144c178ca6f380 = true;
+					_doVega = true;
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				case 26:
-					x1970ffb30e871060 = true;
+					_doRho = true;
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				case 27:
 					if (!m_ThreadMode) {
-						xeeb9aadfd38d1168();
+						SolveBinCallVolatilityDiv();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(xeeb9aadfd38d1168));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(SolveBinCallVolatilityDiv));
+						RunWorker(errorText);
 					}
 					break;
 				case 28:
 					if (!m_ThreadMode) {
-						x18c938b96795621f();
+						SolveBinPutVolatilityDiv();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(x18c938b96795621f));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(SolveBinPutVolatilityDiv));
+						RunWorker(errorText);
 					}
 					break;
 				case 30:
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
 					} else {
-						x6dc6b19fb548c129();
-						x3ad142f8986f25b2 = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
-						x0e4b398da3fc8816(errorText);
+						InitWorker();
+						_workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(ComputeLatticeGreeks));
+						RunWorker(errorText);
 					}
 					break;
 				// An unknown function id sets 6010 without throwing, but the result copy below
 				// still runs.
 				default:
-					x27c9cbdeff4fb450 = 6010;
+					_errorNumber = 6010;
 					errorText += " Invalid input parameter(s).";
 					break;
 				}
 				// In thread mode these fields may still hold values from before the worker
 				// finishes.
-				callPrice = xd7e0c3acba74463b;
-				putPrice = x1d4b74a09a2f916d;
-				callDelta = x7f022e295702f372;
-				putDelta = x8659dd0b61784100;
-				callTheta = x380c2d9d24836ec4;
-				putTheta = x612767729053d29a;
-				gamma = x3cf998dd43d82bc0;
-				vega = x86c0381f3849e6f1;
-				callRho = xf395465b9f4e3494;
-				putRho = xe22a81c4a446317e;
-				usedVolatility = x282eefcbf8f6401b;
+				callPrice = _callPrice;
+				putPrice = _putPrice;
+				callDelta = _callDelta;
+				putDelta = _putDelta;
+				callTheta = _callTheta;
+				putTheta = _putTheta;
+				gamma = _gamma;
+				vega = _vega;
+				callRho = _callRho;
+				putRho = _putRho;
+				usedVolatility = _volatility;
 			}
 		}
 
@@ -249,8 +249,8 @@ namespace OptionsNet {
 			int errorCode = 0;
 			if (!(rows1 == rows2)) {
 				errorCode = 3031;
-				x27c9cbdeff4fb450 = errorCode;
-				if (x27c9cbdeff4fb450 == 0) {
+				_errorNumber = errorCode;
+				if (_errorNumber == 0) {
 					errorText = "No Error ";
 				} else {
 					errorText = "";
@@ -261,8 +261,8 @@ namespace OptionsNet {
 				return errorCode;
 			} else {
 				errorCode = 3031;
-				x27c9cbdeff4fb450 = errorCode;
-				if (x27c9cbdeff4fb450 == 0) {
+				_errorNumber = errorCode;
+				if (_errorNumber == 0) {
 					errorText = "No Error ";
 				} else {
 					errorText = "";
@@ -275,7 +275,7 @@ namespace OptionsNet {
 		/// Every failed check throws, so a normal return always yields 0. Dividend and foreign
 		/// rates must lie in [0, 1], model type in [0, 3], and the rest must be strictly positive.
 		/// </summary>
-		private int x1b3259bcbeb93f52(string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate) {
+		private int CheckModelInputs(string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate) {
 			int errorCode = 0;
 			if (stockPrice <= 0) {
 				errorCode = 6010;
@@ -329,7 +329,7 @@ namespace OptionsNet {
 		/// dividing by n-2 gives the sample variance. If the thread is told to end early, the
 		/// result stays -999.
 		/// </summary>
-		private void CalcExtraData(ref double[] prices, ref double volatility, int tradingDays) {
+		private void ComputeHistoricalVolatility(ref double[] prices, ref double volatility, int tradingDays) {
 			double logReturn;
 			double tolerance = .000000001;
 			volatility = -999;
@@ -373,7 +373,7 @@ namespace OptionsNet {
 		/// Closed-form theta with cost of carry b: -S e^{(b-r)T} n(d1) sigma / (2 sqrt T), plus the
 		/// carry term and the rate term, signed one way for calls and the other for puts.
 		/// </summary>
-		private void x1d061fe5848b7a4c(int modelType, double stockPrice, double exercisePrice, double interestRate, double foreignRate, double timeToMaturity, double dividendRate, double volatility, ref double callTheta, ref double putTheta) {
+		private void CalcGBSTheta(int modelType, double stockPrice, double exercisePrice, double interestRate, double foreignRate, double timeToMaturity, double dividendRate, double volatility, ref double callTheta, ref double putTheta) {
 			double costOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
@@ -390,11 +390,11 @@ namespace OptionsNet {
 			double carryFactor = 0;
 			double twoSqrtTime = 0;
 			double carryMinusRate = 0;
-			x749c05d406ff7c88(modelType, stockPrice, exercisePrice, interestRate, foreignRate, timeToMaturity, dividendRate, volatility, ref d1, ref d2, ref costOfCarry);
-			nd1 = x97d15d34570907b7(d1);
-			nd2 = x97d15d34570907b7(d2);
-			nMinusD1 = x97d15d34570907b7(-d1);
-			nMinusD2 = x97d15d34570907b7(-d2);
+			ComputeD1D2(modelType, stockPrice, exercisePrice, interestRate, foreignRate, timeToMaturity, dividendRate, volatility, ref d1, ref d2, ref costOfCarry);
+			nd1 = CumNorm(d1);
+			nd2 = CumNorm(d2);
+			nMinusD1 = CumNorm(-d1);
+			nMinusD2 = CumNorm(-d2);
 			twoSqrtTime = 2 * Math.Sqrt(timeToMaturity);
 			carryMinusRate = costOfCarry - interestRate;
 			carryFactor = Math.Exp(carryMinusRate * timeToMaturity);
@@ -418,8 +418,8 @@ namespace OptionsNet {
 				return errorCode;
 			} else {
 				errorCode = 3032;
-				x27c9cbdeff4fb450 = errorCode;
-				if (x27c9cbdeff4fb450 == 0) {
+				_errorNumber = errorCode;
+				if (_errorNumber == 0) {
 					errorText = "No Error ";
 				} else {
 					errorText = "";
@@ -432,12 +432,12 @@ namespace OptionsNet {
 		/// In-place quicksort on values[low..high] that applies every swap to indices too, so each
 		/// index still marks its value's original position.
 		/// </summary>
-		private void SortWithIndex(long low, long high, ref double[] values, ref long[] indices) {
+		private void SortAscending(long low, long high, ref double[] values, ref long[] indices) {
 			long left = low;
 			long right = high;
 			double pivot = values[(int) ((low + high) / 2)];
 			while (true) {
-				xc5d21e9d4b2b1e62();
+				CheckInterrupt();
 				while (values[(int) left] < pivot && left < high) {
 					left = left + 1;
 				}
@@ -447,7 +447,7 @@ namespace OptionsNet {
 				// Equal pointers are advanced without a swap, which guarantees the loop ends.
 				if (!(left > right)) {
 					if (left < right) {
-						xd22d269cae4d593f(ref values[(int) left], ref values[(int) right], ref indices[(int) left], ref indices[(int) right]);
+						Swap(ref values[(int) left], ref values[(int) right], ref indices[(int) left], ref indices[(int) right]);
 					}
 					left = left + 1;
 					right = right - 1;
@@ -457,15 +457,15 @@ namespace OptionsNet {
 				}
 			}
 			if (low < right) {
-				SortWithIndex(low, right, ref values, ref indices);
+				SortAscending(low, right, ref values, ref indices);
 			}
 			if (left < high) {
-				SortWithIndex(left, high, ref values, ref indices);
+				SortAscending(left, high, ref values, ref indices);
 			}
 		}
 
-		private void x227436f4598d0580(double[,] callTree, double[,] putTree, double[,] workTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate, int stepCount, int steps, int latticeOption, ref double callPrice, ref double putPrice) {
-			BUILD_BINOMIAL_TREES(callTree, putTree, workTree, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate, stepCount, latticeOption);
+		private void ComputeLatticePrices(double[,] callTree, double[,] putTree, double[,] workTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate, int stepCount, int steps, int latticeOption, ref double callPrice, ref double putPrice) {
+			BuildBinomialTree(callTree, putTree, workTree, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate, stepCount, latticeOption);
 			callPrice = callTree[0, 0];
 			putPrice = putTree[0, 0];
 		}
@@ -474,7 +474,7 @@ namespace OptionsNet {
 		/// Lanczos approximation of ln Gamma(x) for x &gt; 0, using six coefficients. The constant
 		/// is sqrt(2*pi).
 		/// </summary>
-		private double x234747e7cbf634f6(double value) {
+		private double LogGamma(double value) {
 			double temp;
 			double[] coefficients = new double[] {76.18009172947146, -86.50532032941678, 24.01409824083091, -1.231739572450155, .001208650973866179, -.000005395239384953};
 			temp = value + 5.5;
@@ -494,28 +494,28 @@ namespace OptionsNet {
 		/// inputs. A zero volatility yields -999 sentinels instead of dividing by zero.
 		/// </summary>
 		private void ComputeLatticeGreeks() {
-			xab73f87053762107();
-			double timeStep = x01261acf61c1af30 / x98cbbc511a56790f;
-			double up = Math.Exp(x282eefcbf8f6401b * Math.Sqrt(timeStep));
+			BeginWorker();
+			double timeStep = _timeToMaturity / _binSteps;
+			double up = Math.Exp(_volatility * Math.Sqrt(timeStep));
 			double down = 1 / up;
 			double downSquared = down * down;
 			double upSquared = up * up;
-			int arraySize = xaa40c31183a3e930.GetLength(0);
-			int treeSize = x98cbbc511a56790f + 1;
+			int arraySize = _dividends.GetLength(0);
+			int treeSize = _binSteps + 1;
 			double[,] callTree = new double[treeSize, treeSize];
 			double[,] putTree = new double[treeSize, treeSize];
 			double[,] workTree = new double[treeSize, treeSize];
 			try {
-				x783950fa555602d0(callTree, putTree, workTree, x71b62cd0179d9059, x16d819009f0cd9a1, x4bbcd5fd30779fc1, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b, xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x572b66695f736cba, xaa40c31183a3e930, xbee15acf00def45c, arraySize);
-				xd7e0c3acba74463b = callTree[0, 0];
-				x1d4b74a09a2f916d = putTree[0, 0];
-				double dividendValue = x16a55b0378c4ddc0(xf71dad5677518ff5, x4bbcd5fd30779fc1, xaa40c31183a3e930, xbee15acf00def45c, arraySize);
+				BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, arraySize);
+				_callPrice = callTree[0, 0];
+				_putPrice = putTree[0, 0];
+				double dividendValue = PresentValueOfDividends(_modelType, _interestRate, _dividends, _dividendTimes, arraySize);
 				double tolerance = .000000000001;
-				if (Math.Abs(x282eefcbf8f6401b) < tolerance) {
-					x7f022e295702f372 = -999;
-					x8659dd0b61784100 = -999;
+				if (Math.Abs(_volatility) < tolerance) {
+					_callDelta = -999;
+					_putDelta = -999;
 				} else {
-					xd91e82afb266dde3(x4f3c8855c1af11c8, dividendValue, x71b62cd0179d9059, up, down, upSquared, downSquared, callTree, putTree, ref x7f022e295702f372, ref x8659dd0b61784100);
+					ComputeTreeDelta(_binMethod, dividendValue, _stockPrice, up, down, upSquared, downSquared, callTree, putTree, ref _callDelta, ref _putDelta);
 				}
 				// Node [1,2] sits two time steps ahead at the starting price (one up, one down),
 				// so its change over 2*timeStep approximates theta. Example: 10 steps over 1 year
@@ -523,63 +523,63 @@ namespace OptionsNet {
 				double callChange = callTree[1, 2] - (callTree[0, 0]);
 				double putChange = putTree[1, 2] - putTree[0, 0];
 				double twoSteps = 2 * timeStep;
-				x380c2d9d24836ec4 = callChange / twoSteps;
-				x612767729053d29a = putChange / twoSteps;
-				if (Math.Abs(x282eefcbf8f6401b) < tolerance) {
-					x3cf998dd43d82bc0 = -999;
+				_callTheta = callChange / twoSteps;
+				_putTheta = putChange / twoSteps;
+				if (Math.Abs(_volatility) < tolerance) {
+					_gamma = -999;
 				} else {
 					// Gamma is the change in delta between the upper and lower node pairs of row
 					// 2, divided by half the price range S*(u^2 - d^2), with the stock price net
 					// of dividendValue.
-					double priceSpread = (x71b62cd0179d9059 - dividendValue) * (upSquared - downSquared);
+					double priceSpread = (_stockPrice - dividendValue) * (upSquared - downSquared);
 					double halfSpread = .5 * priceSpread;
 					double upperChange = callTree[2, 2] - callTree[1, 2];
-					double upperSpread = (x71b62cd0179d9059 - dividendValue) * (upSquared - 1);
+					double upperSpread = (_stockPrice - dividendValue) * (upSquared - 1);
 					double lowerChange = callTree[1, 2] - callTree[0, 2];
-					double lowerSpread = (x71b62cd0179d9059 - dividendValue) * (1 - downSquared);
-					x3cf998dd43d82bc0 = ((upperChange / upperSpread) - (lowerChange / lowerSpread)) / halfSpread;
+					double lowerSpread = (_stockPrice - dividendValue) * (1 - downSquared);
+					_gamma = ((upperChange / upperSpread) - (lowerChange / lowerSpread)) / halfSpread;
 				}
-				if (x30144c178ca6f380) {
-					if (Math.Abs(x282eefcbf8f6401b) < tolerance) {
-						x86c0381f3849e6f1 = -999;
+				if (_doVega) {
+					if (Math.Abs(_volatility) < tolerance) {
+						_vega = -999;
 					} else {
 						// Vega uses a forward 1% bump, so the difference is negative. Example:
 						// volatility 0.20 is bumped to 0.202, and the difference is -0.002.
-						double bumpedVolatility = x282eefcbf8f6401b * 1.01;
-						double volatilityDifference = x282eefcbf8f6401b - bumpedVolatility;
+						double bumpedVolatility = _volatility * 1.01;
+						double volatilityDifference = _volatility - bumpedVolatility;
 						// The lattice re-run overwrites callTree, so the base call price must
 						// already be saved in the field set above before this call.
-						x783950fa555602d0(callTree, putTree, workTree, x71b62cd0179d9059, x16d819009f0cd9a1, x4bbcd5fd30779fc1, x01261acf61c1af30, bumpedVolatility, xa3793e72634f162b, xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x572b66695f736cba, xaa40c31183a3e930, xbee15acf00def45c, arraySize);
-						x86c0381f3849e6f1 = (xd7e0c3acba74463b - callTree[0, 0]) / volatilityDifference;
+						BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, bumpedVolatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, arraySize);
+						_vega = (_callPrice - callTree[0, 0]) / volatilityDifference;
 					}
 				} else {
-					x86c0381f3849e6f1 = 0;
+					_vega = 0;
 				}
-				if (x1970ffb30e871060) {
+				if (_doRho) {
 					// A rate below the tolerance is raised to it so the 5% bump below never gives
 					// a zero difference.
-					if (x4bbcd5fd30779fc1 < tolerance) {
-						x4bbcd5fd30779fc1 = tolerance;
+					if (_interestRate < tolerance) {
+						_interestRate = tolerance;
 					}
-					double bumpedRate = x4bbcd5fd30779fc1 * 1.05;
-					double rateDifference = x4bbcd5fd30779fc1 - bumpedRate;
+					double bumpedRate = _interestRate * 1.05;
+					double rateDifference = _interestRate - bumpedRate;
 					// Rho divides by a negative difference (rate - 1.05*rate). Example: rate 0.04
 					// gives a difference of -0.002.
-					x783950fa555602d0(callTree, putTree, workTree, x71b62cd0179d9059, x16d819009f0cd9a1, bumpedRate, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b, xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x572b66695f736cba, xaa40c31183a3e930, xbee15acf00def45c, arraySize);
-					double callRho = (xd7e0c3acba74463b - callTree[0, 0]) / rateDifference;
-					double putRho = (x1d4b74a09a2f916d - putTree[0, 0]) / rateDifference;
-					xf395465b9f4e3494 = callRho;
-					xe22a81c4a446317e = putRho;
+					BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, bumpedRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, arraySize);
+					double callRho = (_callPrice - callTree[0, 0]) / rateDifference;
+					double putRho = (_putPrice - putTree[0, 0]) / rateDifference;
+					_callRho = callRho;
+					_putRho = putRho;
 				} else {
-					xf395465b9f4e3494 = 0;
-					xe22a81c4a446317e = 0;
+					_callRho = 0;
+					_putRho = 0;
 				}
 			} catch (ZenrilinUserException) {
-				x27c9cbdeff4fb450 = 9000;
-				x44309cddc50f860a = x57232dfe9e110a18;
+				_errorNumber = 9000;
+				_lastErrorMessage = UserInterruptedText;
 			} catch {
-				x27c9cbdeff4fb450 = 7001;
-				x44309cddc50f860a = x2262cb510bff0c14;
+				_errorNumber = 7001;
+				_lastErrorMessage = UnknownErrorText;
 			}
 			// The trees are dropped before the closing call, whether the lattice finished or an
 			// exception was caught.
@@ -589,7 +589,7 @@ namespace OptionsNet {
 			callTree = null;
 			putTree = null;
 			workTree = null;
-			x5fef72a8e39bbd07();
+			EndWorker();
 		}
 
 		/// <summary>
@@ -597,7 +597,7 @@ namespace OptionsNet {
 		/// Types 0-4 pick space, comma, tab, CR or LF, and any other value falls back to LF.
 		/// Adjacent delimiters produce empty items, and those are counted too, except for spaces.
 		/// </summary>
-		private int x26443b64b424887e(string fileName, int delimiterType) {
+		private int CountDelimitedItems(string fileName, int delimiterType) {
 			StreamReader reader = null;
 			int itemCount = 0;
 			char delimiter = ',';
@@ -642,42 +642,42 @@ namespace OptionsNet {
 		/// trial volatility was too high. Each search stops at the width limit, at maxIter, or when
 		/// the thread is told to end. Results below the width limit are reported as 0.
 		/// </summary>
-		private void x28f2064e1d5bf5c8(double stockPrice, ref double[] exercisePrices, double interestRate, double timeToMaturity, double dividendRate, double foreignRate, double[] callPrices, double[] putPrices, int maxIter, double[] callVolatilities, double[] putVolatilities, long count) {
+		private void SolveMJDVolatilitySkew(double stockPrice, ref double[] exercisePrices, double interestRate, double timeToMaturity, double dividendRate, double foreignRate, double[] callPrices, double[] putPrices, int maxIter, double[] callVolatilities, double[] putVolatilities, long count) {
 			// trialVolatility is reassigned before each use, so this starting value is never read.
 			double trialVolatility = .00001;
 			int computePut = 1;
 			for (long i = 0; i < count; i++) {
-				double upper = x2fd6262477e10ed5;
+				double upper = _maxVolatility;
 				double lower = 0;
 				int iterations = 0;
 				do {
 					trialVolatility = (upper + lower) / 2;
-					if (x83adca1a3776201d(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, dividendRate, foreignRate) > callPrices[i]) {
+					if (CalcMJDCall(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, dividendRate, foreignRate) > callPrices[i]) {
 						upper = (upper + lower) / 2;
 					} else {
 						lower = (upper + lower) / 2;
 					}
 					iterations = iterations + 1;
-				} while (upper - lower > x8ad2147f700fd751 && !EndThread && iterations < maxIter);
+				} while (upper - lower > Precision && !EndThread && iterations < maxIter);
 				callVolatilities[i] = (upper + lower) / 2;
-				if (callVolatilities[i] < x8ad2147f700fd751) {
+				if (callVolatilities[i] < Precision) {
 					callVolatilities[i] = 0;
 				}
 				if (computePut == 1) {
-					upper = x2fd6262477e10ed5;
+					upper = _maxVolatility;
 					lower = 0;
 					iterations = 0;
 					do {
 						trialVolatility = (upper + lower) / 2;
-						if (x14987b7120fe0a14(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, dividendRate, foreignRate) > putPrices[i]) {
+						if (CalcMJDPut(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, dividendRate, foreignRate) > putPrices[i]) {
 							upper = (upper + lower) / 2;
 						} else {
 							lower = (upper + lower) / 2;
 						}
 						iterations = iterations + 1;
-					} while (upper - lower > x8ad2147f700fd751 && !EndThread && iterations < maxIter);
+					} while (upper - lower > Precision && !EndThread && iterations < maxIter);
 					putVolatilities[i] = (upper + lower) / 2;
-					if (putVolatilities[i] < x8ad2147f700fd751) {
+					if (putVolatilities[i] < Precision) {
 						putVolatilities[i] = 0;
 					}
 				}

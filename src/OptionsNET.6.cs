@@ -17,7 +17,7 @@ namespace OptionsNet
         /// <param name="timeToDividend">Time until the dividend is paid</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <returns>Value of the call option</returns>
-        private double x2bb253ad510f4d95(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility)
+        private double CalcRGWCall(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility)
         {
             // Doubling the trial price stops once it reaches this cap; past it the
             // dividend-adjusted European value is returned instead.
@@ -39,27 +39,27 @@ namespace OptionsNet
             // valued as European on the adjusted price over the full term.
             if (dividend <= exercisePrice * (1d - Math.Exp(-riskFreeRate * remainingTime)))
             {
-                return xa4be07b238c15156(1, adjustedPrice, exercisePrice, riskFreeRate, 0d, timeToMaturity, 0d, volatility);
+                return CalcGBSCall(1, adjustedPrice, exercisePrice, riskFreeRate, 0d, timeToMaturity, 0d, volatility);
             }
             else
             {
                 // The call left after the dividend date is valued over the remaining time.
                 // Exercise pays when the asset price is high enough that this value falls below S
                 // - X + D.
-                var callValue = xa4be07b238c15156(1, assetPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                var callValue = CalcGBSCall(1, assetPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
                 var upperPrice = assetPrice;
                 // While c(S) - S - D + X is positive, exercise does not yet pay at S. Doubling S
                 // brackets the critical price from above.
                 while (callValue - upperPrice - dividend + exercisePrice > 0d && upperPrice < upperLimit)
                 {
                     upperPrice *= 2d;
-                    callValue = xa4be07b238c15156(1, upperPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                    callValue = CalcGBSCall(1, upperPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
                 }
                 // If no crossing was found below the cap, the European value on the adjusted price
                 // is used.
                 if (upperPrice > upperLimit)
                 {
-                    return xa4be07b238c15156(1, adjustedPrice, exercisePrice, riskFreeRate, 0d, timeToMaturity, 0d, volatility);
+                    return CalcGBSCall(1, adjustedPrice, exercisePrice, riskFreeRate, 0d, timeToMaturity, 0d, volatility);
                 }
                 else
                 {
@@ -67,7 +67,7 @@ namespace OptionsNet
                     // or this is the first trial at assetPrice.
                     var lowerPrice = 0d;
                     var criticalPrice = 0.5 * upperPrice;
-                    callValue = xa4be07b238c15156(1, criticalPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                    callValue = CalcGBSCall(1, criticalPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
                     // Each step halves the bracket. The loop ends on a small residual or a narrow
                     // bracket, whichever comes first.
                     while (Math.Abs(callValue - criticalPrice - dividend + exercisePrice) > tolerance && upperPrice - lowerPrice > tolerance)
@@ -83,7 +83,7 @@ namespace OptionsNet
                             lowerPrice = criticalPrice;
                         }
                         criticalPrice = 0.5 * (upperPrice + lowerPrice);
-                        callValue = xa4be07b238c15156(1, criticalPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
+                        callValue = CalcGBSCall(1, criticalPrice, exercisePrice, riskFreeRate, 0d, remainingTime, 0d, volatility);
                     }
                     // These d1 and d2 use the adjusted price to expiry; the dividend-date pair
                     // below uses the critical price.
@@ -94,7 +94,7 @@ namespace OptionsNet
                     // The correlation -sqrt(t / T) links the two exercise dates. For example, t =
                     // 0.25 and T = 1 give -0.5. The terms combine the value of early exercise at
                     // the dividend date with the value of holding to expiry.
-                    return adjustedPrice * x97d15d34570907b7(d1ToDividend) + adjustedPrice * mdilog(d1ToMaturity, -d1ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - exercisePrice * Math.Exp(-riskFreeRate * timeToMaturity) * mdilog(d2ToMaturity, -d2ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - (exercisePrice - dividend) * Math.Exp(-riskFreeRate * timeToDividend) * x97d15d34570907b7(d2ToDividend);
+                    return adjustedPrice * CumNorm(d1ToDividend) + adjustedPrice * CumBivariateNormal(d1ToMaturity, -d1ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - exercisePrice * Math.Exp(-riskFreeRate * timeToMaturity) * CumBivariateNormal(d2ToMaturity, -d2ToDividend, -Math.Sqrt(timeToDividend / timeToMaturity)) - (exercisePrice - dividend) * Math.Exp(-riskFreeRate * timeToDividend) * CumNorm(d2ToDividend);
                 }
             }
         }
@@ -112,28 +112,28 @@ namespace OptionsNet
         /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
         /// <param name="theta">Computed theta of the option value</param>
         /// <param name="companionTheta">Computed time derivative of the companion measure</param>
-        private void x2cd4040db80c72f3(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double theta, ref double companionTheta)
+        private void CalcMJDTheta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double theta, ref double companionTheta)
         {
             // Theta is the negative of the time derivative. Each one-sided slope uses a 1%
             // relative step in the time to maturity.
-            var baseValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             // The step scales with the time to maturity. For example, T = 0.5 gives steps of 0.005
             // either way. T must be nonzero, or both steps are zero and the quotients are NaN.
             var shiftedTime = 1.01 * timeToMaturity;
-            var upSlope = (x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
+            var upSlope = (CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            var shiftedValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
+            var shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
             var downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
             // Averaging the forward and backward slopes gives the central difference. Its sign is
             // flipped so that theta measures value lost as time passes.
             theta = -(upSlope + downSlope) / 2d;
             // The same 1% central difference is taken on the second measure, reusing the local
             // variables.
-            baseValue = x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            baseValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             shiftedTime = 1.01 * timeToMaturity;
-            upSlope = (x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
+            upSlope = (CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            shiftedValue = x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
             downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
             companionTheta = -(upSlope + downSlope) / 2d;
         }
@@ -149,17 +149,17 @@ namespace OptionsNet
         /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
         /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
         /// <param name="vega">Computed vega</param>
-        private void x34065bd38b1cf6f1(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double vega)
+        private void CalcMJDVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double vega)
         {
             // Vega uses 1% relative steps in volatility on each side. A volatility of zero makes
             // both denominators zero.
-            var baseValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             var shiftedVolatility = 1.01 * volatility;
-            var shiftedValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
+            var shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
             // The numerator and denominator are both negated, so this is still the forward slope.
             var upSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
             shiftedVolatility = 0.99 * volatility;
-            shiftedValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
             var downSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
             // This is the mean of the forward and backward slopes. No sign flip is applied, unlike
             // theta.
@@ -172,8 +172,8 @@ namespace OptionsNet
         /// </summary>
         private void WaitForLock()
         {
-            x92e17860dbaa55e3.WaitOne();
-            x92e17860dbaa55e3.ReleaseMutex();
+            _mutex.WaitOne();
+            _mutex.ReleaseMutex();
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace OptionsNet
             for (int index = 0; index < length; index++)
             {
                 // Called once per element, before each write.
-                xc5d21e9d4b2b1e62();
+                CheckInterrupt();
                 result[index] = factor * source[index];
             }
         }
@@ -194,70 +194,70 @@ namespace OptionsNet
         /// <summary>
         /// Runs the implied volatility skew computation on the current inputs and records any error.
         /// </summary>
-        private void x3b1863b2558a13e2()
+        private void BAWImpliedVolatilitySkewThd()
         {
             // The error code is cleared before the run so that a successful run reports 0.
-            xab73f87053762107();
-            x27c9cbdeff4fb450 = 0;
+            BeginWorker();
+            _errorNumber = 0;
             try
             {
-                x79d3d44b032d0f27(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, xf71dad5677518ff5, x69e8a92a28d764ba, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+                SolveBAWVolatilitySkew(_stockPrice, ref _exercisePrices, _interestRate, _timeToMaturity, _dividendRate, _modelType, _foreignRate, _callValues, _putValues, _maxIter, _callVolatilities, _putVolatilities, _itemCount);
             }
             catch (ZenrilinUserException)
             {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = x57232dfe9e110a18;
+                _errorNumber = 9000;
+                _lastErrorMessage = UserInterruptedText;
             }
             catch
             {
-                x27c9cbdeff4fb450 = 6016;
-                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+                _errorNumber = 6016;
+                _lastErrorMessage = SkewErrorText;
             }
             // Runs on both the success and the error paths.
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
         /// <summary>
         /// Runs the implied volatility skew surface computation on the current inputs and records any error.
         /// </summary>
-        private void x3dc7bd5949654647()
+        private void BinImpliedVolatilitySkewDivThd()
         {
-            xab73f87053762107();
-            x27c9cbdeff4fb450 = 0;
+            BeginWorker();
+            _errorNumber = 0;
             // The grids have one more row and column than the step count, one for each node
             // including both ends.
-            int size = x98cbbc511a56790f + 1;
+            int size = _binSteps + 1;
             var firstGrid = new double[size, size];
             var secondGrid = new double[size, size];
             var thirdGrid = new double[size, size];
             try
             {
-                x11d6de705436e60b(firstGrid, secondGrid, thirdGrid, x71b62cd0179d9059, x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, xa3793e72634f162b, xaa40c31183a3e930, xbee15acf00def45c, xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x98cbbc511a56790f, x572b66695f736cba, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x32a7d1a33cda7fac, x8d3b65d028ff3f8d);
+                SolveBinVolatilitySkewDiv(firstGrid, secondGrid, thirdGrid, _stockPrice, _exercisePrices, _interestRate, _timeToMaturity, _dividendRate, _dividends, _dividendTimes, _modelType, _foreignInterestRate, _binSteps, _binSteps, _flagEurAm, _callValues, _putValues, _maxIter, _callVolatilities, _putVolatilities, _skewMode, _itemCount);
             }
             catch (ZenrilinUserException)
             {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = x57232dfe9e110a18;
+                _errorNumber = 9000;
+                _lastErrorMessage = UserInterruptedText;
             }
             catch
             {
-                x27c9cbdeff4fb450 = 6016;
-                x44309cddc50f860a = xd1d4e70a8ed1c6a0;
+                _errorNumber = 6016;
+                _lastErrorMessage = SkewErrorText;
             }
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
         /// <summary>
         /// Computes the annualized historical volatility of every column of the stored price matrix.
         /// </summary>
-        private void Hvol0005Thd()
+        private void HistoricalVolatilityWorker()
         {
             // Any exception is swallowed here. No error code or message is recorded, and the error
             // code is not cleared first.
-            xab73f87053762107();
+            BeginWorker();
             try
             {
-                HistoricalVolatility(ref x003743b0ae799b7d, ref x22025a758ba39c42, x3fe07aa28d0c5e5c);
+                HistoricalVolatility(ref _priceMatrix, ref _volatilities, _tradingDays);
             }
             catch
             {
@@ -274,7 +274,7 @@ namespace OptionsNet
             if (columnCount > 2L && rowCount > 1L)
             {
                 errorCode = 3035;
-                x27c9cbdeff4fb450 = errorCode;
+                _errorNumber = errorCode;
                 throw new OptionsNETException(message + " No more than 2 vectors (columns) of data can be input.");
             }
             return errorCode;
@@ -288,7 +288,7 @@ namespace OptionsNet
         /// <param name="StorageCostQ">Storage costs as a percentage of the spot price of the underlying (Mode 1)</param>
         /// <param name="ForeignRiskFreeRate">Risk free interest rate of the foreign currency (Mode 3)</param>
         /// <returns>Cost of carry of the underlying</returns>
-        private double x44ae6d62f0a9c901(int Mode, double RiskFreeRate, double StorageCostQ, double ForeignRiskFreeRate)
+        private double CostOfCarry(int Mode, double RiskFreeRate, double StorageCostQ, double ForeignRiskFreeRate)
         {
             // Any mode outside 0 to 3 falls through to the foreign exchange branch and gets a
             // carry of 0.
@@ -331,7 +331,7 @@ namespace OptionsNet
         /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="vega">Computed vega</param>
-        private void x4684e0034e087d50(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double vega)
+        private void CalcBAWVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double vega)
         {
             // Below this magnitude the value is treated as zero volatility, and -999 is returned
             // as a marker instead of a derivative.
@@ -342,14 +342,14 @@ namespace OptionsNet
             }
             else
             {
-                var baseValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var baseValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
                 var shiftedVolatility = 1.01 * volatility;
-                var shiftedValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
+                var shiftedValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
                 // The numerator and denominator are both negated, so this is the forward slope
                 // over a 1% step.
                 var upSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
                 shiftedVolatility = 0.99 * volatility;
-                shiftedValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
+                shiftedValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
                 var downSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
                 vega = (upSlope + downSlope) / 2d;
             }
@@ -378,7 +378,7 @@ namespace OptionsNet
         /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="gamma">Computed gamma</param>
-        private void x488404a79aa55a02(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double gamma)
+        private void CalcBAWGamma(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double gamma)
         {
             var minimumVolatility = 0.000000000001;
             if (Math.Abs(volatility) < minimumVolatility)
@@ -387,13 +387,13 @@ namespace OptionsNet
             }
             else
             {
-                var baseValue = x66ca4efe543d6c86(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var baseValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
                 // Price steps are 1% of the asset price each side. An asset price of zero makes
                 // stepProduct zero.
                 var upperPrice = 1.01 * assetPrice;
-                var upperValue = x66ca4efe543d6c86(upperPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var upperValue = CalcBAWCall(upperPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
                 var lowerPrice = 0.99 * assetPrice;
-                var lowerValue = x66ca4efe543d6c86(lowerPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var lowerValue = CalcBAWCall(lowerPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
                 // With equal steps h = 0.01 * S this is h^2. For example, S = 100 gives h = 1 and
                 // a divisor of 1.
                 var stepProduct = (upperPrice - assetPrice) * (assetPrice - lowerPrice);
@@ -414,7 +414,7 @@ namespace OptionsNet
             double pivot = values[(Int32)(first + last) / 2];
             do
             {
-                xc5d21e9d4b2b1e62();
+                CheckInterrupt();
                 // Scans stop on values equal to the pivot from either side. Equal keys are then
                 // swapped, which keeps the partition balanced when there are many duplicates.
                 while (values[(Int32)left] > pivot && left < last)
@@ -431,7 +431,7 @@ namespace OptionsNet
                 {
                     if (left < right)
                     {
-                        xd22d269cae4d593f(ref values[(Int32)left], ref values[(Int32)right], ref indices[(Int32)left], ref indices[(Int32)right]);
+                        Swap(ref values[(Int32)left], ref values[(Int32)right], ref indices[(Int32)left], ref indices[(Int32)right]);
                     }
                     left++;
                     right--;
@@ -462,8 +462,8 @@ namespace OptionsNet
             else
             {
                 errorCode = 3031;
-                x27c9cbdeff4fb450 = errorCode;
-                if (x27c9cbdeff4fb450 == 0)
+                _errorNumber = errorCode;
+                if (_errorNumber == 0)
                 {
                     message = "No Error ";
                 }
@@ -478,25 +478,25 @@ namespace OptionsNet
         /// <summary>
         /// Runs the data series computation on the stored array and records any error.
         /// </summary>
-        private void x4e6c04c59d9fc1fe()
+        private void SaveVectorWorker()
         {
-            xab73f87053762107();
+            BeginWorker();
             try
             {
                 // Exceptions of this type record code 9000. Any other exception records 7001.
-                x9a5485e33e22f772(ref xa5234e8d25efb80e, xf8f703854555c387, x526703d92e955153);
+                WriteDataFile(ref _dataVector, _fileName, _delimiter);
             }
             catch (ZenrilinUserException)
             {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = x57232dfe9e110a18;
+                _errorNumber = 9000;
+                _lastErrorMessage = UserInterruptedText;
             }
             catch
             {
-                x27c9cbdeff4fb450 = 7001;
-                x44309cddc50f860a = x2262cb510bff0c14;
+                _errorNumber = 7001;
+                _lastErrorMessage = UnknownErrorText;
             }
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
         /// <summary>
@@ -504,7 +504,7 @@ namespace OptionsNet
         /// given target prices for every element of the input array.
         /// Results below 1e-06 are set to zero.
         /// </summary>
-        private void callImpVolSurfaceBasic(double leadingInput, ref double[] variedInputs, double input3, double input4, double input5, double input6, double input7, double input8, double[] firstTargetPrices, double[] secondTargetPrices, int iterationLimit, double[] firstVolatilities, double[] secondVolatilities, long count)
+        private void SolveFR84VolatilitySkew(double leadingInput, ref double[] variedInputs, double input3, double input4, double input5, double input6, double input7, double input8, double[] firstTargetPrices, double[] secondTargetPrices, int iterationLimit, double[] firstVolatilities, double[] secondVolatilities, long count)
         {
             // Each element runs its own bisection between 0 and the stored upper bound. The price
             // must rise with volatility for the halving rule to hold.
@@ -512,7 +512,7 @@ namespace OptionsNet
             var computeSecond = 1;
             for (var index = 0L; index < count; index++)
             {
-                var upper = x2fd6262477e10ed5;
+                var upper = _maxVolatility;
                 var lower = 0d;
                 var iterations = 0;
                 bool continueFirst;
@@ -523,7 +523,7 @@ namespace OptionsNet
                     volatility = (upper + lower) / 2;
                     // A model price above the target means the volatility is too high, so the
                     // upper bound moves down.
-                    if (calc_GBS_IV(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > firstTargetPrices[(Int32)index])
+                    if (CalcFR84Call(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > firstTargetPrices[(Int32)index])
                     {
                         upper = (upper + lower) / 2;
                     }
@@ -548,14 +548,14 @@ namespace OptionsNet
                 // function and its own targets.
                 if ((computeSecond == 1))
                 {
-                    upper = x2fd6262477e10ed5;
+                    upper = _maxVolatility;
                     lower = 0d;
                     iterations = 0;
                     bool continueSecond;
                     do
                     {
                         volatility = (upper + lower) / 2;
-                        if (calc_B_IV(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > secondTargetPrices[(Int32)index])
+                        if (CalcFR84Put(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > secondTargetPrices[(Int32)index])
                         {
                             upper = (upper + lower) / 2;
                         }
@@ -600,21 +600,21 @@ namespace OptionsNet
         /// <param name="timeToDividend">Time until the dividend is paid</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="theta">Computed theta</param>
-        private void x5269fcb55903122b(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility, ref double theta)
+        private void CalcRGWTheta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividend, double timeToDividend, double volatility, ref double theta)
         {
             // Uses 1% relative steps in the time to maturity. Both shifted times keep the same
             // dividend date, so timeToDividend should stay below 0.99 * timeToMaturity.
-            var baseValue = x2bb253ad510f4d95(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividend, timeToDividend, volatility);
+            var baseValue = CalcRGWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividend, timeToDividend, volatility);
             var shiftedTime = 1.01 * timeToMaturity;
-            var upSlope = (x2bb253ad510f4d95(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility) - baseValue) / (shiftedTime - timeToMaturity);
+            var upSlope = (CalcRGWCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility) - baseValue) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            var shiftedValue = x2bb253ad510f4d95(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility);
+            var shiftedValue = CalcRGWCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, dividend, timeToDividend, volatility);
             var downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
             // Negated central difference, so a value that decays with time gives positive theta.
             theta = -(upSlope + downSlope) / 2d;
         }
 
-        private void x572e89e022426c75(ref double[] column, ref double[,] matrix, long rowCount, long columnCount, long columnIndex)
+        private void SetMatrixColumn(ref double[] column, ref double[,] matrix, long rowCount, long columnCount, long columnIndex)
         {
             long row = 0;
             // Copies rowCount entries into column columnIndex. Both column and the matrix must
@@ -719,26 +719,26 @@ namespace OptionsNet
         /// <param name="delta">Computed delta of the option value</param>
         /// <param name="companionDelta">Computed price derivative of the companion measure</param>
 
-        private void x5a4dcc773d909d5c(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double delta, ref double companionDelta)
+        private void CalcMJDDelta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double delta, ref double companionDelta)
         {
             // Delta uses 1% relative steps in the asset price on each side. An asset price of zero
             // makes the denominators zero.
-            var baseValue = x83adca1a3776201d(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             var shiftedPrice = 1.01 * assetPrice;
-            var shiftedValue = x83adca1a3776201d(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var shiftedValue = CalcMJDCall(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             // The numerator and denominator are both negated, so this is the forward slope.
             var upSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
             shiftedPrice = 0.99 * assetPrice;
-            shiftedValue = x83adca1a3776201d(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDCall(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             var downSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
             delta = (upSlope + downSlope) / 2d;
             // The same central difference in price is taken on the second measure.
-            baseValue = x14987b7120fe0a14(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            baseValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             shiftedPrice = 1.01 * assetPrice;
-            shiftedValue = x14987b7120fe0a14(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDPut(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             upSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
             shiftedPrice = 0.99 * assetPrice;
-            shiftedValue = x14987b7120fe0a14(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDPut(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
             downSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
             companionDelta = (upSlope + downSlope) / 2d;
         }
@@ -747,14 +747,14 @@ namespace OptionsNet
         /// Solves the volatility of the stored inputs by bisection on the model's pricing error
         /// and stores the result; records any error.
         /// </summary>
-        private void x5ae12e7bfc968556()
+        private void SolveBinCallVolatility()
         {
-            xab73f87053762107();
+            BeginWorker();
             var iterationCount = 0;
             var pricingError = 0d;
             var secondOutput = 0d;
             // The grids hold one node more than the step count in each dimension.
-            int size = x98cbbc511a56790f + 1;
+            int size = _binSteps + 1;
             var firstGrid = new double[size, size];
             var secondGrid = new double[size, size];
             var thirdGrid = new double[size, size];
@@ -763,29 +763,29 @@ namespace OptionsNet
                 //Solve for volatility with the bisection method.
                 double gap;
                 int steps;
-                double upper = x2fd6262477e10ed5;
+                double upper = _maxVolatility;
                 double lower = 0d;
                 // Above 50 steps, the search begins on a coarser grid and switches to the full
                 // count once the bracket narrows below 0.05.
-                if ((x98cbbc511a56790f > 50))
+                if ((_binSteps > 50))
                 {
-                    steps = x3659c9a3b67226a6;
+                    steps = _coarseSteps;
                 }
                 else
                 {
-                    steps = x98cbbc511a56790f;
+                    steps = _binSteps;
                 }
                 bool continueSearch;
                 do
                 {
                     // The trial volatility is written to the field before each model call, so the
                     // model reads it.
-                    x282eefcbf8f6401b = (upper + lower) / 2;
-                    x227436f4598d0580(firstGrid, secondGrid, thirdGrid, x71b62cd0179d9059, x16d819009f0cd9a1, x4bbcd5fd30779fc1, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b, xf71dad5677518ff5, xbb86f2bfab73d171, steps, steps, x572b66695f736cba, ref pricingError, ref secondOutput);
+                    _volatility = (upper + lower) / 2;
+                    ComputeLatticePrices(firstGrid, secondGrid, thirdGrid, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, steps, steps, _flagEurAm, ref pricingError, ref secondOutput);
                     // A pricing error beyond the tolerance moves the upper bound down; otherwise
                     // the lower bound moves up. This assumes such errors appear only above the
                     // solution.
-                    if (Math.Abs(pricingError) > xa8126ffc17e71156)
+                    if (Math.Abs(pricingError) > _callMarketValue)
                     {
                         upper = (upper + lower) / 2;
                     }
@@ -794,31 +794,31 @@ namespace OptionsNet
                         lower = (upper + lower) / 2;
                     }
                     gap = upper - lower;
-                    if (x98cbbc511a56790f > 50 && gap < 0.05)
+                    if (_binSteps > 50 && gap < 0.05)
                     {
-                        steps = x98cbbc511a56790f;
+                        steps = _binSteps;
                     }
                     iterationCount = iterationCount + 1;
                     // Stops on a narrow bracket, on the iteration limit, or when EndThread is set.
-                    continueSearch = gap > x8ad2147f700fd751 && !(EndThread || iterationCount >= xe2fb6aad4d9bafcb);
+                    continueSearch = gap > Precision && !(EndThread || iterationCount >= _maxIter);
                 }
                 while (continueSearch);
-                x282eefcbf8f6401b = (upper + lower) / 2;
+                _volatility = (upper + lower) / 2;
                 // A result below the bracket tolerance is reported as zero.
-                if ((x282eefcbf8f6401b < x8ad2147f700fd751))
+                if ((_volatility < Precision))
                 {
-                    x282eefcbf8f6401b = 0d;
+                    _volatility = 0d;
                 }
             }
             catch (ZenrilinUserException)
             {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = x57232dfe9e110a18;
+                _errorNumber = 9000;
+                _lastErrorMessage = UserInterruptedText;
             }
             catch
             {
-                x27c9cbdeff4fb450 = 7001;
-                x44309cddc50f860a = x2262cb510bff0c14;
+                _errorNumber = 7001;
+                _lastErrorMessage = UnknownErrorText;
             }
             // Runs after both the success and the error paths.
             firstGrid = new double[0, 0];
@@ -827,7 +827,7 @@ namespace OptionsNet
             firstGrid = null;
             secondGrid = null;
             thirdGrid = null;
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
         /// <summary>
@@ -839,7 +839,7 @@ namespace OptionsNet
         ///   <param name="_FileChoice">Input string of the exact name of the data file.</param>
         ///   <param name="_DelimFlag">0 = Space, 1 = Comma, 2 = Tab. </param>
         /// <returns>False when a data row holds a different number of values than the first one.</returns>
-        private bool x5ae8feb18700b02e(ref int _MatRow, ref int _MatColumn, string _FileChoice, int _DelimFlag)
+        private bool CountMatrixRowsColumns(ref int _MatRow, ref int _MatColumn, string _FileChoice, int _DelimFlag)
         {
             System.IO.StreamReader infile = default(System.IO.StreamReader);
             int valuecount = 0;

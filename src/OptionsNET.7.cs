@@ -9,36 +9,36 @@ namespace OptionsNet {
 		/// Worker entry. A ZenrilinUserException maps to 9000 and any other failure to 7001.
 		/// Whatever the outcome, the mutex is released afterwards.
 		/// </summary>
-		private void x5db502188cd4f039() {
-			xab73f87053762107();
+		private void SortMatrixWorker() {
+			BeginWorker();
 			try {
-				xfe79248684a224c5(ref x19e080dfdeace618, ref xe92741ebeb0dfe66, ref xfcdddc6632c3dba6, x596d730c6e1ae85b);
+				RankData(ref _dataMatrix, ref _sortedMatrix, ref _rankMatrix, _sortOrder);
 			}
 			catch (ZenrilinUserException) {
-				x27c9cbdeff4fb450 = 9000;
-				x44309cddc50f860a = OptionsNET.x57232dfe9e110a18;
+				_errorNumber = 9000;
+				_lastErrorMessage = OptionsNET.UserInterruptedText;
 			}
 			catch {
-				x27c9cbdeff4fb450 = 7001;
-				x44309cddc50f860a = OptionsNET.x2262cb510bff0c14;
+				_errorNumber = 7001;
+				_lastErrorMessage = OptionsNET.UnknownErrorText;
 			}
-			x5fef72a8e39bbd07();
+			EndWorker();
 		}
 		/// <summary>
 		/// Only in thread mode: the busy flag is cleared before the mutex is released, so a waiter
 		/// that acquires the mutex sees the finished state.
 		/// </summary>
-		private void x5fef72a8e39bbd07() {
+		private void EndWorker() {
 			if (m_ThreadMode) {
-				xbbe89b7ee4c5e73b = false;
-				x92e17860dbaa55e3.ReleaseMutex();
+				_threadBusy = false;
+				_mutex.ReleaseMutex();
 			}
 		}
 		/// <summary>
 		/// A volatility within 1e-12 of zero would make d1 divide by zero. Both deltas are set to
 		/// the -999 sentinel instead.
 		/// </summary>
-		private void x60c96ad198181e47(int modelType, double spot, double strike, double rate, double foreignRate, double time, double dividendYield, double volatility, ref double callDelta, ref double putDelta) {
+		private void CalcGBSDelta(int modelType, double spot, double strike, double rate, double foreignRate, double time, double dividendYield, double volatility, ref double callDelta, ref double putDelta) {
 			double carry = 0;
 			double d1 = 0;
 			double d2 = 0;
@@ -49,35 +49,35 @@ namespace OptionsNet {
 				putDelta = -999.0;
 				return;
 			}
-			x749c05d406ff7c88(modelType, spot, strike, rate, foreignRate, time, dividendYield, volatility, ref d1, ref d2, ref carry);
-			nd1 = x97d15d34570907b7(d1);
+			ComputeD1D2(modelType, spot, strike, rate, foreignRate, time, dividendYield, volatility, ref d1, ref d2, ref carry);
+			nd1 = CumNorm(d1);
 			// Delta is e^((b−r)T)·N(d1) for the call. The put delta is the same factor times
 			// (N(d1)−1), so the two differ by exactly that discount factor.
 			callDelta = Math.Exp((carry - rate) * time) * nd1;
 			putDelta = Math.Exp((carry - rate) * time) * (nd1 - 1);
 		}
-		private void callIVol_Asian(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility, ref double callDelta, ref double putDelta) {
+		private void CalcFR84Delta(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility, ref double callDelta, ref double putDelta) {
 			double carry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double time = days / daysPerYear;
-			xc264305f80578a17(modelType, spot, strike, rate, days, daysPerYear, secondDays, secondDaysPerYear, dividendYield, volatility, ref d1, ref d2, ref carry);
-			double nd1 = x97d15d34570907b7(d1);
+			ComputeD1D2SplitTimes(modelType, spot, strike, rate, days, daysPerYear, secondDays, secondDaysPerYear, dividendYield, volatility, ref d1, ref d2, ref carry);
+			double nd1 = CumNorm(d1);
 			double carryDiscount = Math.Exp((carry - rate) * time);
 			callDelta = carryDiscount * nd1;
 			putDelta = carryDiscount * (nd1 - 1);
 		}
-		private double calc_B_IV(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility) {
+		private double CalcFR84Put(int modelType, double spot, double strike, double rate, double days, double daysPerYear, double secondDays, double secondDaysPerYear, double dividendYield, double volatility) {
 			double carry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double time = days / daysPerYear;
-			xc264305f80578a17(modelType, spot, strike, rate, days, daysPerYear, secondDays, secondDaysPerYear, dividendYield, volatility, ref d1, ref d2, ref carry);
+			ComputeD1D2SplitTimes(modelType, spot, strike, rate, days, daysPerYear, secondDays, secondDaysPerYear, dividendYield, volatility, ref d1, ref d2, ref carry);
 			// Put value in the generalised Black-Scholes form: K·e^(-r·T)·N(-d2) −
 			// S·e^((b−r)·T)·N(-d1), where b is the carry. T comes from the first day count only;
 			// the second day count reaches only the d1/d2 helper.
-			double nMinusD1 = x97d15d34570907b7(-d1);
-			double nMinusD2 = x97d15d34570907b7(-d2);
+			double nMinusD1 = CumNorm(-d1);
+			double nMinusD2 = CumNorm(-d2);
 			return strike * Math.Exp(-rate * time) * nMinusD2 - spot * Math.Exp((carry - rate) * time) * nMinusD1;
 		}
 		/// <summary>
@@ -85,14 +85,14 @@ namespace OptionsNet {
 		/// code is never zero at that point, the message prefix is always replaced by an empty
 		/// string.
 		/// </summary>
-		private int CheckRowY(string message, string fileName, bool rowsConsistent) {
+		private int CheckRowsConsistent(string message, string fileName, bool rowsConsistent) {
 			int errorCode = 0;
 			if (rowsConsistent) {
 				return errorCode;
 			}
 			errorCode = 3071;
-			x27c9cbdeff4fb450 = errorCode;
-			if (x27c9cbdeff4fb450 == 0) {
+			_errorNumber = errorCode;
+			if (_errorNumber == 0) {
 				message = "No Error ";
 			}
 			else {
@@ -100,35 +100,35 @@ namespace OptionsNet {
 			}
 			throw new OptionsNETException(message + " Rows are not all the same size in file: " + fileName + ".");
 		}
-		private void x66bfef5c241fbc8b() {
-			xab73f87053762107();
+		private void BLImpliedVolatilitySkewThd() {
+			BeginWorker();
 			// The error code is cleared before the run, so a stale code is not reported. Any other
 			// failure here maps to 6016.
-			x27c9cbdeff4fb450 = 0;
+			_errorNumber = 0;
 			try {
-				x9c18d79c62d87073(x71b62cd0179d9059, ref x13aa2bfe28a87444, x4bbcd5fd30779fc1, x01261acf61c1af30, 0.0, x7433f5300f39691f, x1408243e3f65a6d9, xe2fb6aad4d9bafcb, xe8fdf5b81b12d103, x3e3c2aca56f7d1fe, x8d3b65d028ff3f8d);
+				SolveBLVolatilitySkew(_stockPrice, ref _exercisePrices, _interestRate, _timeToMaturity, 0.0, _callValues, _putValues, _maxIter, _callVolatilities, _putVolatilities, _itemCount);
 			}
 			catch (ZenrilinUserException) {
-				x27c9cbdeff4fb450 = 9000;
-				x44309cddc50f860a = OptionsNET.x57232dfe9e110a18;
+				_errorNumber = 9000;
+				_lastErrorMessage = OptionsNET.UserInterruptedText;
 			}
 			catch {
-				x27c9cbdeff4fb450 = 6016;
-				x44309cddc50f860a = OptionsNET.xd1d4e70a8ed1c6a0;
+				_errorNumber = 6016;
+				_lastErrorMessage = OptionsNET.SkewErrorText;
 			}
-			x5fef72a8e39bbd07();
+			EndWorker();
 		}
 		/// <summary>
 		/// Early-exercise call approximation. When carry is at least the rate, early exercise never
 		/// pays, so the European value is returned unchanged.
 		/// </summary>
-		private double x66ca4efe543d6c86(double spot, double strike, double rate, double time, double dividendYield, int modelType, double foreignRate, double volatility) {
-			double carry = x44ae6d62f0a9c901(modelType, rate, dividendYield, foreignRate);
+		private double CalcBAWCall(double spot, double strike, double rate, double time, double dividendYield, int modelType, double foreignRate, double volatility) {
+			double carry = CostOfCarry(modelType, rate, dividendYield, foreignRate);
 			var variance = volatility * volatility;
 			if (carry >= rate) {
-				return xa4be07b238c15156(modelType, spot, strike, rate, foreignRate, time, dividendYield, volatility);
+				return CalcGBSCall(modelType, spot, strike, rate, foreignRate, time, dividendYield, volatility);
 			}
-			double criticalPrice = xad50573e393af4d5(strike, time, rate, dividendYield, modelType, foreignRate, volatility, carry);
+			double criticalPrice = CalcBAWCriticalCall(strike, time, rate, dividendYield, modelType, foreignRate, volatility, carry);
 			// Every term below divides by the variance, so a zero volatility here gives infinities
 			// or NaN rather than an error code.
 			double carryRatio = 2.0 * carry / variance;
@@ -139,11 +139,11 @@ namespace OptionsNet {
 			// q2 is the positive root of q² + (N−1)q − K = 0, with N = 2b/σ² and K =
 			// 2r/(σ²(1−e^(−rT))).
 			double q2 = 0.5 * (-nMinusOne + Math.Sqrt(nMinusOneSquared + 4.0 * kFactor));
-			double a2 = criticalPrice / q2 * (1.0 - Math.Exp((carry - rate) * time) * x97d15d34570907b7(d1));
+			double a2 = criticalPrice / q2 * (1.0 - Math.Exp((carry - rate) * time) * CumNorm(d1));
 			// Below the critical price the option is the European value plus the early-exercise
 			// premium a2·(S/S*)^q2. At or above it, the value is intrinsic, S − K.
 			if (spot < criticalPrice) {
-				return xa4be07b238c15156(modelType, spot, strike, rate, foreignRate, time, dividendYield, volatility) + a2 * Math.Pow(spot / criticalPrice, q2);
+				return CalcGBSCall(modelType, spot, strike, rate, foreignRate, time, dividendYield, volatility) + a2 * Math.Pow(spot / criticalPrice, q2);
 			}
 			return spot - strike;
 		}
@@ -152,7 +152,7 @@ namespace OptionsNet {
 		/// The first loop skips any leading comment or blank lines up to the first data row. The
 		/// file is opened for read with shared read access.
 		/// </summary>
-		private int x674d62df19bd26cf(string path) {
+		private int CountDataLines(string path) {
 			StreamReader reader = null;
 			string line;
 			string trimmed;
@@ -188,7 +188,7 @@ namespace OptionsNet {
 			reader.Close();
 			return count;
 		}
-		private void x6995d33e0646b2e3(ref double[,] matrix, long rows, long columns) {
+		private void ZeroMatrix(ref double[,] matrix, long rows, long columns) {
 			var column = 0L;
 			long row;
 			for (row = 0; row < rows; row++) {
@@ -204,49 +204,49 @@ namespace OptionsNet {
 		/// including for invalid input. Every output starts as the -999 sentinel, so a failed or
 		/// unknown method leaves -999.
 		/// </summary>
-		private void x6a79f38aa1e5f307(int method, string message, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, double targetCallPrice, double targetPutPrice, int maxIterations, ref double result, ref double secondResult) {
+		private void BAWCore(int method, string message, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, double targetCallPrice, double targetPutPrice, int maxIterations, ref double result, ref double secondResult) {
 			DoneEventArgs args;
-			double upper = x2fd6262477e10ed5;
+			double upper = _maxVolatility;
 			double lower = 0.0;
 			result = -999.0;
 			secondResult = -999.0;
-			x27c9cbdeff4fb450 = x1b3259bcbeb93f52(message, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate);
-			if (x27c9cbdeff4fb450 != 0) {
+			_errorNumber = CheckModelInputs(message, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate);
+			if (_errorNumber != 0) {
 				message += " Invalid input parameter(s).";
 			}
 			// The rate is converted only after validation, so the checks see the value exactly as
 			// the caller supplied it.
-			rate = xd31cebabd627a008(rate);
-			if (x27c9cbdeff4fb450 == 0) {
+			rate = EnsureNonZero(rate);
+			if (_errorNumber == 0) {
 				message = "No error";
 				int iterations;
 				switch (method) {
 				case 0:
-					result = x66ca4efe543d6c86(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility);
+					result = CalcBAWCall(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility);
 					break;
 					
 				case 1:
-					result = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility);
+					result = CalcBAWPut(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility);
 					break;
 					
 				case 2:
-					x9479b4651e5c6fbb(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result, ref secondResult);
+					CalcBAWDelta(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result, ref secondResult);
 					break;
 					
 				case 3:
-					x8d73298ca0b364df(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result, ref secondResult);
+					CalcBAWTheta(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result, ref secondResult);
 					break;
 					
 				case 4:
-					x488404a79aa55a02(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result);
+					CalcBAWGamma(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result);
 					break;
 					
 				case 5:
-					x4684e0034e087d50(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result);
+					CalcBAWVega(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result);
 					break;
 					
 				case 6:
-					xb70c7da1b463b400(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result, ref secondResult);
+					CalcBAWRho(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility, ref result, ref secondResult);
 					break;
 					
 				// Bisection for implied volatility, starting from [0, upper bound]. The option
@@ -258,17 +258,17 @@ namespace OptionsNet {
 					iterations = 0;
 					do {
 						volatility = (upper + lower) / 2.0;
-						if (Math.Abs(x66ca4efe543d6c86(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility)) > targetCallPrice) {
+						if (Math.Abs(CalcBAWCall(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility)) > targetCallPrice) {
 							upper = (upper + lower) / 2.0;
 						}
 						else {
 							lower = (upper + lower) / 2.0;
 						}
 						iterations++;
-					} while (upper - lower > x8ad2147f700fd751 && volatility > 0.005 && !EndThread && iterations < maxIterations);
+					} while (upper - lower > Precision && volatility > 0.005 && !EndThread && iterations < maxIterations);
 					volatility = (upper + lower) / 2.0;
 					// A midpoint below the tolerance is reported as exactly zero volatility.
-					if (volatility < x8ad2147f700fd751) {
+					if (volatility < Precision) {
 						volatility = 0.0;
 					}
 					result = volatility;
@@ -278,30 +278,30 @@ namespace OptionsNet {
 					iterations = 0;
 					do {
 						volatility = (upper + lower) / 2.0;
-						if (CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility) > targetPutPrice) {
+						if (CalcBAWPut(spot, strike, rate, time, dividendYield, modelType, foreignRate, volatility) > targetPutPrice) {
 							upper = (upper + lower) / 2.0;
 						}
 						else {
 							lower = (upper + lower) / 2.0;
 						}
 						iterations++;
-					} while (upper - lower > x8ad2147f700fd751 && volatility > 0.005 && !EndThread && iterations < maxIterations);
+					} while (upper - lower > Precision && volatility > 0.005 && !EndThread && iterations < maxIterations);
 					volatility = (upper + lower) / 2.0;
-					if (volatility < x8ad2147f700fd751) {
+					if (volatility < Precision) {
 						volatility = 0.0;
 					}
 					result = volatility;
 					break;
 					
 				default:
-					x27c9cbdeff4fb450 = 6010;
+					_errorNumber = 6010;
 					message += " Invalid input parameter(s).";
 					result = -999.0;
 					secondResult = -999.0;
 					break;
 				}
 			}
-			args = new DoneEventArgs(message, x27c9cbdeff4fb450);
+			args = new DoneEventArgs(message, _errorNumber);
 			// Exceptions thrown by subscriber handlers are swallowed, so a failing listener cannot
 			// stop the calculation path.
 			try {
@@ -313,74 +313,74 @@ namespace OptionsNet {
 		/// <summary>
 		/// The mutex is created unowned, so the first worker can take it.
 		/// </summary>
-		private void x6dc6b19fb548c129() {
-			x21a6f28c247b3949 = false;
-			x92e17860dbaa55e3 = new Mutex(false);
+		private void InitWorker() {
+			_threadStarted = false;
+			_mutex = new Mutex(false);
 		}
 		private void MJDCore(int method, string message, double spot, double strike, double rate, double time, double volatility, double gammaJ, double jumpIntensity, double targetCallPrice, double targetPutPrice, int maxIterations, ref double result, ref double secondResult) {
 			DoneEventArgs args;
-			double upper = x2fd6262477e10ed5;
+			double upper = _maxVolatility;
 			double lower = 0.0;
 			result = -999.0;
 			secondResult = -999.0;
 			double noDividend = 0;
-			x27c9cbdeff4fb450 = xa4eb5ef84195d170(message, spot, strike, rate, time, volatility, noDividend);
+			_errorNumber = CheckInputs(message, spot, strike, rate, time, volatility, noDividend);
 			// gammaJ > 1 is rejected by throwing, so no completion event is raised for it. This
 			// differs from the other invalid inputs, which are reported through the event.
 			if (gammaJ > 1) {
-				x27c9cbdeff4fb450 = 6013;
+				_errorNumber = 6013;
 				throw new OptionsNETException(message + " GammaJ cannot be greater than 1.");
 			}
-			rate = xd31cebabd627a008(rate);
-			if (x27c9cbdeff4fb450 != 0) {
+			rate = EnsureNonZero(rate);
+			if (_errorNumber != 0) {
 				message += " Invalid input parameter(s).";
 			}
-			if (x27c9cbdeff4fb450 == 0) {
+			if (_errorNumber == 0) {
 				message = "No error";
 				int iterations;
 				switch (method) {
 				case 0:
-					result = x83adca1a3776201d(spot, strike, rate, time, volatility, gammaJ, jumpIntensity);
+					result = CalcMJDCall(spot, strike, rate, time, volatility, gammaJ, jumpIntensity);
 					break;
 					
 				case 1:
-					result = x14987b7120fe0a14(spot, strike, rate, time, volatility, gammaJ, jumpIntensity);
+					result = CalcMJDPut(spot, strike, rate, time, volatility, gammaJ, jumpIntensity);
 					break;
 					
 				case 2:
-					x5a4dcc773d909d5c(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result, ref secondResult);
+					CalcMJDDelta(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result, ref secondResult);
 					break;
 					
 				case 3:
-					x2cd4040db80c72f3(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result, ref secondResult);
+					CalcMJDTheta(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result, ref secondResult);
 					break;
 					
 				case 4:
-					x9f1dd9eb5cebc10d(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result);
+					CalcMJDGamma(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result);
 					break;
 					
 				case 5:
-					x34065bd38b1cf6f1(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result);
+					CalcMJDVega(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result);
 					break;
 					
 				case 6:
-					xdd18a1bb6f29c108(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result, ref secondResult);
+					CalcMJDRho(spot, strike, rate, time, volatility, gammaJ, jumpIntensity, ref result, ref secondResult);
 					break;
 					
 				case 7:
 					iterations = 0;
 					do {
 						volatility = (upper + lower) / 2.0;
-						if (Math.Abs(x83adca1a3776201d(spot, strike, rate, time, volatility, gammaJ, jumpIntensity)) > targetCallPrice) {
+						if (Math.Abs(CalcMJDCall(spot, strike, rate, time, volatility, gammaJ, jumpIntensity)) > targetCallPrice) {
 							upper = (upper + lower) / 2.0;
 						}
 						else {
 							lower = (upper + lower) / 2.0;
 						}
 						iterations++;
-					} while (upper - lower > x8ad2147f700fd751 && !EndThread && iterations < maxIterations);
+					} while (upper - lower > Precision && !EndThread && iterations < maxIterations);
 					volatility = (upper + lower) / 2.0;
-					if (volatility < x8ad2147f700fd751) {
+					if (volatility < Precision) {
 						volatility = 0.0;
 					}
 					result = volatility;
@@ -390,68 +390,68 @@ namespace OptionsNet {
 					iterations = 0;
 					do {
 						volatility = (upper + lower) / 2.0;
-						if (x14987b7120fe0a14(spot, strike, rate, time, volatility, gammaJ, jumpIntensity) > targetPutPrice) {
+						if (CalcMJDPut(spot, strike, rate, time, volatility, gammaJ, jumpIntensity) > targetPutPrice) {
 							upper = (upper + lower) / 2.0;
 						}
 						else {
 							lower = (upper + lower) / 2.0;
 						}
 						iterations++;
-					} while (upper - lower > x8ad2147f700fd751 && !EndThread && iterations < maxIterations);
+					} while (upper - lower > Precision && !EndThread && iterations < maxIterations);
 					volatility = (upper + lower) / 2.0;
-					if (volatility < x8ad2147f700fd751) {
+					if (volatility < Precision) {
 						volatility = 0.0;
 					}
 					result = volatility;
 					break;
 					
 				default:
-					x27c9cbdeff4fb450 = 6010;
+					_errorNumber = 6010;
 					message += " Invalid input parameter(s).";
 					result = -999.0;
 					secondResult = -999.0;
 					break;
 				}
 			}
-			args = new DoneEventArgs(message, x27c9cbdeff4fb450);
+			args = new DoneEventArgs(message, _errorNumber);
 			try {
 				Done(this, args);
 			}
 			catch {
 			}
 		}
-		private void x712db6a78a8ddc77(ref double[,] matrix, ref double[] target, long rowIndex) {
+		private void CopyRow(ref double[,] matrix, ref double[] target, long rowIndex) {
 			long columns = matrix.GetLength(1);
 			for(var i = 0L; i < columns; i++) {
-				xc5d21e9d4b2b1e62();
+				CheckInterrupt();
 				target[i] = matrix[rowIndex, i];
 			}
 		}
-		private void x712db6a78a8ddc77(ref double[,] matrix, ref double[] target, long rows, long columns, long rowIndex) {
+		private void CopyRow(ref double[,] matrix, ref double[] target, long rows, long columns, long rowIndex) {
 			for(var i = 0L; i < columns; i++) {
-				xc5d21e9d4b2b1e62();
+				CheckInterrupt();
 				target[i] = matrix[rowIndex, i];
 			}
 		}
-		private void x73ece21b449c86f4() {
-			xab73f87053762107();
+		private void ReadDelimitedVectorWorker() {
+			BeginWorker();
 			try {
-				xce665beb8d5f463c(ref xa5234e8d25efb80e, x8d3b65d028ff3f8d, xf8f703854555c387, x526703d92e955153);
+				ReadDelimitedFile(ref _dataVector, _itemCount, _fileName, _delimiter);
 			}
 			catch (ZenrilinUserException) {
-				x27c9cbdeff4fb450 = 9000;
-				x44309cddc50f860a = OptionsNET.x57232dfe9e110a18;
+				_errorNumber = 9000;
+				_lastErrorMessage = OptionsNET.UserInterruptedText;
 			}
 			catch {
-				x27c9cbdeff4fb450 = 7001;
-				x44309cddc50f860a = OptionsNET.x2262cb510bff0c14;
+				_errorNumber = 7001;
+				_lastErrorMessage = OptionsNET.UnknownErrorText;
 			}
-			x5fef72a8e39bbd07();
+			EndWorker();
 		}
-		private void x749c05d406ff7c88(int modelType, double spot, double strike, double rate, double foreignRate, double time, double dividendYield, double volatility, ref double d1, ref double d2, ref double carry) {
+		private void ComputeD1D2(int modelType, double spot, double strike, double rate, double foreignRate, double time, double dividendYield, double volatility, ref double d1, ref double d2, ref double carry) {
 			double value;
 			double minimumStrike = 0.00001;
-			carry = x44ae6d62f0a9c901(modelType, rate, dividendYield, foreignRate);
+			carry = CostOfCarry(modelType, rate, dividendYield, foreignRate);
 			// For a strike below 1e-5, ln(S/K) is replaced by 1.0 to avoid the log of zero or a
 			// near-zero value. Results for such strikes are therefore not the model value.
 			if (strike < minimumStrike) {
@@ -470,7 +470,7 @@ namespace OptionsNet {
 		/// Returns 0 for n ≤ 1. Above 100 it calls the helper directly, because the table holds
 		/// only indices 0..100.
 		/// </summary>
-		private double x75d246e50fcae7f8(int n) {
+		private double LogFactorial(int n) {
 			// The table is allocated inside the method, so any value stored in it is kept only for
 			// the current call.
 			var cache = new double[101];
@@ -478,23 +478,23 @@ namespace OptionsNet {
 				return 0;
 			}
 			if(n > 100) {
-				return x234747e7cbf634f6(n + 1.0);
+				return LogGamma(n + 1.0);
 			}
 			// This pair of comparisons is true only for exactly 0.0, which marks a slot that has
 			// not been filled yet.
 			if (cache[n] <= 0 && cache[n] >= 0) {
-				cache[n] = x234747e7cbf634f6(n + 1.0);
+				cache[n] = LogGamma(n + 1.0);
 			}
 			return cache[n];
 		}
-		private void x783950fa555602d0(double[,] firstGrid, double[,] secondGrid, double[,] thirdGrid, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, int timeSteps, int priceSteps, double[] dividendTimes, double[] dividendAmounts, long dividendCount) {
+		private void BuildTree(double[,] firstGrid, double[,] secondGrid, double[,] thirdGrid, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, int timeSteps, int priceSteps, double[] dividendTimes, double[] dividendAmounts, long dividendCount) {
 			// Model type 1 uses the routine that takes the discrete dividend schedule. All other
 			// types ignore the dividend arrays.
 			if (modelType == 1) {
-				xc46427b0cb860a20(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps, dividendTimes, dividendAmounts, dividendCount);
+				BuildDividendTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps, dividendTimes, dividendAmounts, dividendCount);
 			}
 			else {
-				BUILD_BINOMIAL_TREES(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps);
+				BuildBinomialTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps);
 			}
 		}
 		/// <summary>
@@ -502,62 +502,62 @@ namespace OptionsNet {
 		/// with a fresh bracket per strike. The iteration cap comes from a field, not from a
 		/// parameter.
 		/// </summary>
-		private void x79d3d44b032d0f27(double spot, ref double[] strikes, double rate, double time, double dividendYield, int modelType, double foreignRate, double[] callPrices, double[] putPrices, int maxIterations, double[] callVolatilities, double[] putVolatilities, long count) {
+		private void SolveBAWVolatilitySkew(double spot, ref double[] strikes, double rate, double time, double dividendYield, int modelType, double foreignRate, double[] callPrices, double[] putPrices, int maxIterations, double[] callVolatilities, double[] putVolatilities, long count) {
 			var volatility = 0.00001;
 			var computePut = 1;
 			for (var index = 0L; index < count; index++) {
-				var upper = x2fd6262477e10ed5;
+				var upper = _maxVolatility;
 				var lower = 0.0;
 				var iterations = 0;
 				do {
 					volatility = (upper + lower) / 2.0;
-					if (x66ca4efe543d6c86(spot, strikes[index], rate, time, dividendYield, modelType, foreignRate, volatility) > callPrices[index]) {
+					if (CalcBAWCall(spot, strikes[index], rate, time, dividendYield, modelType, foreignRate, volatility) > callPrices[index]) {
 						upper = (upper + lower) / 2.0;
 					}
 					else {
 						lower = (upper + lower) / 2.0;
 					}
 					iterations++;
-				} while (upper - lower > x8ad2147f700fd751 && volatility > 0.005 && !EndThread && iterations < xe2fb6aad4d9bafcb);
+				} while (upper - lower > Precision && volatility > 0.005 && !EndThread && iterations < _maxIter);
 				callVolatilities[index] = (upper + lower) / 2.0;
-				if (callVolatilities[index] < x8ad2147f700fd751) {
+				if (callVolatilities[index] < Precision) {
 					callVolatilities[index] = 0.0;
 				}
 				if (computePut == 1) {
-					upper = x2fd6262477e10ed5;
+					upper = _maxVolatility;
 					lower = 0.0;
 					iterations = 0;
 					do {
 						volatility = (upper + lower) / 2.0;
-						if (CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(spot, strikes[index], rate, time, dividendYield, modelType, foreignRate, volatility) > putPrices[index]) {
+						if (CalcBAWPut(spot, strikes[index], rate, time, dividendYield, modelType, foreignRate, volatility) > putPrices[index]) {
 							upper = (upper + lower) / 2.0;
 						}
 						else {
 							lower = (upper + lower) / 2.0;
 						}
 						iterations++;
-					} while (upper - lower > x8ad2147f700fd751 && volatility > 0.005 && !EndThread && iterations < xe2fb6aad4d9bafcb);
+					} while (upper - lower > Precision && volatility > 0.005 && !EndThread && iterations < _maxIter);
 					putVolatilities[index] = (upper + lower) / 2.0;
-					if (putVolatilities[index] < x8ad2147f700fd751) {
+					if (putVolatilities[index] < Precision) {
 						putVolatilities[index] = 0.0;
 					}
 				}
 			}
 		}
-		private void LoadData3Thd() {
-			xab73f87053762107();
+		private void CountMatrixWorker() {
+			BeginWorker();
 			try {
-				x5d0d3b150ff646ce = x5ae8feb18700b02e(ref x68ea388289705baa, ref x8d3b65d028ff3f8d, xf8f703854555c387, x526703d92e955153);
+				_rowsConsistent = CountMatrixRowsColumns(ref _rowCount, ref _itemCount, _fileName, _delimiter);
 			}
 			catch (ZenrilinUserException) {
-				x27c9cbdeff4fb450 = 9000;
-				x44309cddc50f860a = OptionsNET.x57232dfe9e110a18;
+				_errorNumber = 9000;
+				_lastErrorMessage = OptionsNET.UserInterruptedText;
 			}
 			catch {
-				x27c9cbdeff4fb450 = 7001;
-				x44309cddc50f860a = OptionsNET.x2262cb510bff0c14;
+				_errorNumber = 7001;
+				_lastErrorMessage = OptionsNET.UnknownErrorText;
 			}
-			x5fef72a8e39bbd07();
+			EndWorker();
 		}
 	}
 }

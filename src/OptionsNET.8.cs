@@ -19,7 +19,7 @@ namespace OptionsNet
             else
             {
                 Check = 3070;
-                x27c9cbdeff4fb450 = Check;
+                _errorNumber = Check;
                 xstrZError = "";
                 // The status code is set before throwing, so callers that catch still see 3070.
                 // Only the path appears in the message because the prefix is cleared first.
@@ -27,38 +27,38 @@ namespace OptionsNet
             }
         }
 
-        private int x7c8a4e5d14cefab4(string xstrZError, string ZOutFile)
+        private int CheckFolder(string xstrZError, string ZOutFile)
         {
             string ZFolder = Path.GetDirectoryName(Path.GetFullPath(ZOutFile));
             if (Directory.Exists(ZFolder))
             {
                 return 0;
             }
-            x27c9cbdeff4fb450 = 3070;
+            _errorNumber = 3070;
             throw new OptionsNETException(xstrZError + " " + ZFolder + " does not exist.");
         }
 
-        private void LoadData3ThdY()
+        private void ReadMatrixWorker()
         {
-            xab73f87053762107();
+            BeginWorker();
             try
             {
-                Calc_American_Prices_Array(ref x19e080dfdeace618, x8d3b65d028ff3f8d, xf8f703854555c387, x526703d92e955153);
+                ReadMatrixFile(ref _dataMatrix, _itemCount, _fileName, _delimiter);
             }
             catch (ZenrilinUserException)
             {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = x57232dfe9e110a18;
+                _errorNumber = 9000;
+                _lastErrorMessage = UserInterruptedText;
             }
             catch
             {
-                x27c9cbdeff4fb450 = 7001;
-                x44309cddc50f860a = x2262cb510bff0c14;
+                _errorNumber = 7001;
+                _lastErrorMessage = UnknownErrorText;
             }
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
-        private void callBS_IV(int ZPutCallFlag_local, double dblStockPrice,
+        private void CalcFR84Gamma(int ZPutCallFlag_local, double dblStockPrice,
                                                     double dblExercisePrice, double dblRiskFree,
                                                     double dblCarryCost, double dblTimeToMaturity,
                                                     double dblVolatility, double dblVegaSigma,
@@ -70,7 +70,7 @@ namespace OptionsNet
             double d2 = 0;
             double n1 = dblCarryCost/dblTimeToMaturity;
             double n2 = dblVolatility/dblVegaSigma;
-            xc264305f80578a17(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            ComputeD1D2SplitTimes(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
                                 dblTimeToMaturity, dblVolatility, dblVegaSigma, dblDividendRate, dblDividendTime,
                                 ref d1, ref d2, ref ZDelta1);
             double mul = Math.Exp((ZDelta1 - dblRiskFree)*n1);
@@ -163,7 +163,7 @@ namespace OptionsNet
             return ZError;
         }
 
-        private double x83adca1a3776201d(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
+        private double CalcMJDCall(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                       double dblTimeToMaturity, double dblVolatility, double mCarryCost,
                                       double rho)
         {
@@ -171,7 +171,7 @@ namespace OptionsNet
             // input volatility gives the same value. It also avoids dividing by rho below.
             if (rho == 0d)
             {
-                return xa4be07b238c15156(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
+                return CalcGBSCall(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
                                  dblVolatility);
             }
             else
@@ -223,7 +223,7 @@ namespace OptionsNet
                     // double. A zero time gives infinity for every i >= 1.
                     double dblN = Math.Sqrt(dblK + dblI*(i/dblTimeToMaturity));
 
-                    dblZ = xa4be07b238c15156(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
+                    dblZ = CalcGBSCall(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
                                      dblN);
 
                     dblSum = dblSum + Math.Exp(-dblTwo)*Math.Pow(dblTwo, i)/Z_FACTORIAL(i)*dblZ;
@@ -235,21 +235,21 @@ namespace OptionsNet
 
         private void InitializeComponent()
         {
-            xb7dfc13308b54974 = new Container();
+            components = new Container();
         }
 
         private void WAIT_FOR_THREAD()
         {
-            if (x3ad142f8986f25b2 != null)
+            if (_workerThread != null)
             {
                 if (!EndThread)
                 {
-                    if (x21a6f28c247b3949)
+                    if (_threadStarted)
                     {
                         // This polls every 5 ms and pumps Windows messages while it waits, so the
                         // UI thread stays responsive. It returns at once when there is no worker,
                         // when EndThread is set, or when the flag at 214 is false.
-                        while (xbbe89b7ee4c5e73b)
+                        while (_threadBusy)
                         {
                             Thread.Sleep(5);
                             Application.DoEvents();
@@ -276,17 +276,17 @@ namespace OptionsNet
             return (dblArrayMax);
         }
 
-        private int x8b704bfec96e32ff(string ZSubWord, long mOptions1, long mOptions2)
+        private int CheckMatrixSize(string ZSubWord, long mOptions1, long mOptions2)
         {
             return 0;
         }
 
-        private void x8d73298ca0b364df(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
+        private void CalcBAWTheta(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                                     double dblTimeToMaturity, double dblDividendRate,
                                                     int ZPutCallFlag_local, double dblCarryCost, double dblVolatility,
                                                     ref double AmericanDeltaVal, ref double AmericanVegaVal)
         {
-            double mTemp = x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double mTemp = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                         dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
                                                         dblCarryCost, dblVolatility);
 
@@ -295,13 +295,13 @@ namespace OptionsNet
             // 0.005 wide. The -1 sign turns a derivative in maturity into one in elapsed time.
             double dblTimeUp = 1.01*dblTimeToMaturity;
 
-            double mTemp3 = (x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
+            double mTemp3 = (CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
                                                           dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                           dblVolatility) - mTemp)/(dblTimeUp - dblTimeToMaturity);
 
             dblTimeUp = 0.99*dblTimeToMaturity;
 
-            double mTemp4 = x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
+            double mTemp4 = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
                                                          dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                          dblVolatility);
 
@@ -312,13 +312,13 @@ namespace OptionsNet
 
             AmericanDeltaVal = -1*(mTemp3 + mTemp5)/2;
 
-            mTemp = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(dblStockPrice, dblExercisePrice, dblRiskFree,
+            mTemp = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                        dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
                                                        dblCarryCost, dblVolatility);
 
             dblTimeUp = 1.01*dblTimeToMaturity;
 
-            mTemp4 = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
+            mTemp4 = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
                                                         dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                         dblVolatility);
 
@@ -328,7 +328,7 @@ namespace OptionsNet
 
             dblTimeUp = 0.99*dblTimeToMaturity;
 
-            mTemp4 = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
+            mTemp4 = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
                                                         dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                         dblVolatility);
 
@@ -338,7 +338,7 @@ namespace OptionsNet
         }
 
 
-        private void callIV_MCNT(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
+        private void CalcBJERho(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                                double dblTimeToMaturity, double dblDividendRate,
                                                int ZPutCallFlag_local, double dblCarryCost, double dblVolatility,
                                                ref double outputDelta, ref double outputVega)
@@ -352,13 +352,13 @@ namespace OptionsNet
                 dblRiskFree = tinySpot;
             }
 
-            double mTemp = xb3d396d620d3c03a(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double mTemp = CalcBJECall(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                                 dblTimeToMaturity, dblDividendRate,
                                                                 ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
             double mXup = 1.001*dblRiskFree;
 
-            double mTemp2 = xb3d396d620d3c03a(dblStockPrice, dblExercisePrice, mXup,
+            double mTemp2 = CalcBJECall(dblStockPrice, dblExercisePrice, mXup,
                                                                  dblTimeToMaturity, dblDividendRate,
                                                                  ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
@@ -366,7 +366,7 @@ namespace OptionsNet
 
             mXup = 0.999*dblRiskFree;
 
-            double mTemp4 = xb3d396d620d3c03a(dblStockPrice, dblExercisePrice, mXup,
+            double mTemp4 = CalcBJECall(dblStockPrice, dblExercisePrice, mXup,
                                                                  dblTimeToMaturity, dblDividendRate,
                                                                  ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
@@ -377,13 +377,13 @@ namespace OptionsNet
             // steps of 0.1% of the rate. For r = 0.05 the shifted rates are 0.05005 and 0.04995.
             outputDelta = (mTemp3 + mTemp5)/2;
 
-            mTemp = xfbc7c0cc35644687(dblStockPrice, dblExercisePrice, dblRiskFree,
+            mTemp = CalcBJEPut(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                           dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
                                                           dblCarryCost, dblVolatility);
 
             mXup = 1.001*dblRiskFree;
 
-            mTemp4 = xfbc7c0cc35644687(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
+            mTemp4 = CalcBJEPut(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
                                                            dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                            dblVolatility);
 
@@ -393,7 +393,7 @@ namespace OptionsNet
 
             mXup = 0.999*dblRiskFree;
 
-            mTemp4 = xfbc7c0cc35644687(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
+            mTemp4 = CalcBJEPut(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
                                                            dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                            dblVolatility);
 
@@ -402,7 +402,7 @@ namespace OptionsNet
             outputVega = (mTemp3 + mTemp5)/2;
         }
 
-        private double x93beb3719edc90c2(int ZPutCallFlag_local, double dblStockPrice,
+        private double CalcGBSPut(int ZPutCallFlag_local, double dblStockPrice,
                                                           double dblExercisePrice, double dblRiskFree,
                                                           double dblCarryCost, double dblTimeToMaturity,
                                                           double dblDividendRate, double dblVolatility)
@@ -413,17 +413,17 @@ namespace OptionsNet
             double dblTempVal1 = 0;
             double dblTempVal2 = 0;
 
-            x749c05d406ff7c88(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            ComputeD1D2(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
                        dblTimeToMaturity, dblDividendRate, dblVolatility, ref d1, ref d2, ref dblCostOfCarry);
 
-            dblTempVal1 = x97d15d34570907b7(-d1);
-            dblTempVal2 = x97d15d34570907b7(-d2);
+            dblTempVal1 = CumNorm(-d1);
+            dblTempVal2 = CumNorm(-d2);
 
             return dblExercisePrice*Math.Exp(-dblRiskFree*dblTimeToMaturity)*dblTempVal2 -
                    dblStockPrice*Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)*dblTempVal1;
         }
 
-        private void x9479b4651e5c6fbb(double dblStockPrice, double dblExercisePrice,
+        private void CalcBAWDelta(double dblStockPrice, double dblExercisePrice,
                                                    double dblRiskFree, double dblTimeToMaturity,
                                                    double dblDividendRate, int ZPutCallFlag_local,
                                                    double dblCarryCost, double dblVolatility,
@@ -440,7 +440,7 @@ namespace OptionsNet
             }
 
             double tempVal1, tempVal2;
-            double dblSStar1 = x66ca4efe543d6c86(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double dblSStar1 = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                             dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
                                                             dblCarryCost, dblVolatility);
 
@@ -448,34 +448,34 @@ namespace OptionsNet
             // that means 101 and 99, so each one-sided denominator is -1 and +1 and the average is
             // a central difference.
             double Up = 1.01*dblStockPrice;
-            double mTemp = x66ca4efe543d6c86(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            double mTemp = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                         dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                         dblVolatility);
 
             tempVal1 = (dblSStar1 - mTemp)/(dblStockPrice - Up);
 
             Up = 0.99*dblStockPrice;
-            mTemp = x66ca4efe543d6c86(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            mTemp = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                  dblDividendRate, ZPutCallFlag_local, dblCarryCost, dblVolatility);
 
             tempVal2 = (dblSStar1 - mTemp)/(dblStockPrice - Up);
             outputA1 = (tempVal1 + tempVal2)/2;
 
-            double dblTempVal1 = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double dblTempVal1 = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                                     dblTimeToMaturity, dblDividendRate,
                                                                     ZPutCallFlag_local, dblCarryCost,
                                                                     dblVolatility);
 
             Up = 1.01 *dblStockPrice;
 
-            mTemp = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            mTemp = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                        dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                        dblVolatility);
 
             tempVal1 = (dblTempVal1 - mTemp)/(dblStockPrice - Up);
 
             Up = 0.99 *dblStockPrice;
-            mTemp = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            mTemp = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                        dblDividendRate, ZPutCallFlag_local, dblCarryCost,
                                                        dblVolatility);
 
@@ -483,7 +483,7 @@ namespace OptionsNet
             outputA2 = (tempVal1 + tempVal2)/2;
         }
 
-        private double CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(double dblStockPrice, double dblExercisePrice,
+        private double CalcBAWPut(double dblStockPrice, double dblExercisePrice,
                                                           double dblRiskFree, double dblTimeToMaturity,
                                                           double dblDividendRate, int ZPutCallFlag_local,
                                                           double dblCarryCost, double dblVolatility)
@@ -496,14 +496,14 @@ namespace OptionsNet
                 return -999;
             }
 
-            double dblTempVal1 = x44ae6d62f0a9c901(ZPutCallFlag_local, dblRiskFree, dblDividendRate, dblCarryCost);
+            double dblTempVal1 = CostOfCarry(ZPutCallFlag_local, dblRiskFree, dblDividendRate, dblCarryCost);
             double temp = dblVolatility*dblVolatility;
-            double temp2 = CALC_CRITICAL_PUT_PRICE(dblExercisePrice, dblTimeToMaturity, dblRiskFree, dblDividendRate,
+            double temp2 = CalcBAWCriticalPut(dblExercisePrice, dblTimeToMaturity, dblRiskFree, dblDividendRate,
                                                    ZPutCallFlag_local, dblCarryCost, dblVolatility, dblTempVal1);
 
             double triplet = 2*dblTempVal1/temp;
             // A zero rate gives 0/0 here. Callers that may pass a zero rate floor it first, as
-            // callIV_MCNT does.
+            // CalcBJERho does.
             double doublet = 2*dblRiskFree/(temp*(1 - Math.Exp(-1*dblRiskFree*dblTimeToMaturity)));
 
             double tripletloop = (Math.Log(temp2/dblExercisePrice) + (dblTempVal1 + temp/2)*dblTimeToMaturity)/
@@ -517,12 +517,12 @@ namespace OptionsNet
             // (S/S*)^exponent decay as S rises above the critical price.
             double sqrtPlusMinus = 0.5*(-1*singlet - Math.Sqrt(singletpow2 + 4*doublet));
 
-            double resultTo2 = -1*(temp2/sqrtPlusMinus)*(1.0 - Math.Exp((dblTempVal1 - dblRiskFree)*dblTimeToMaturity)*x97d15d34570907b7(-tripletloop));
+            double resultTo2 = -1*(temp2/sqrtPlusMinus)*(1.0 - Math.Exp((dblTempVal1 - dblRiskFree)*dblTimeToMaturity)*CumNorm(-tripletloop));
 
             // If stockprice is greater than the critical price compute using Barone-Adesi and Whaley approximation.
             if (dblStockPrice > temp2)
             {
-                double mZCritTemp = x93beb3719edc90c2(ZPutCallFlag_local, dblStockPrice,
+                double mZCritTemp = CalcGBSPut(ZPutCallFlag_local, dblStockPrice,
                                                                        dblExercisePrice, dblRiskFree, dblCarryCost,
                                                                        dblTimeToMaturity, dblDividendRate,
                                                                        dblVolatility);
@@ -534,13 +534,13 @@ namespace OptionsNet
             return dblExercisePrice - dblStockPrice;
         }
 
-        private double x97d15d34570907b7(double dblY)
+        private double CumNorm(double dblY)
         {
             // The polynomial below holds only for dblY >= 0. Negative inputs use the symmetry
             // N(-y) = 1 - N(y), so the recursion always goes exactly one level deep.
             if (dblY < 0)
             {
-                return (1 - x97d15d34570907b7(-1*dblY));
+                return (1 - CumNorm(-1*dblY));
             }
 
             double ZP = 0.2316419;
@@ -563,7 +563,7 @@ namespace OptionsNet
                 (1 - Z_PDF(dblY)*(ZB1*ZT + ZB2*ZTPOW2 + ZB3*ZTPOW3 + ZB4*ZTPOW4 + ZB5*ZTPOW5));
         }
 
-        private void x9c6d317d60b6885a(ref double[] dblArray, long ZTrees, string ZInFile)
+        private void ReadVectorFile(ref double[] dblArray, long ZTrees, string ZInFile)
         {
             StreamReader InStream = null;
             string InSt;
@@ -593,7 +593,7 @@ namespace OptionsNet
             }
         }
 
-        private void x9a5485e33e22f772(ref double[,] zList, string ZOutFile, int ZTab)
+        private void WriteDataFile(ref double[,] zList, string ZOutFile, int ZTab)
         {
             StreamWriter OutStream = null;
             char ZTabLocChar = ' ';
@@ -634,7 +634,7 @@ namespace OptionsNet
             OutStream.Close();
         }
 
-        private void x9a5485e33e22f772(ref double[] zModelResults, string ZOutFile, int ZTab)
+        private void WriteDataFile(ref double[] zModelResults, string ZOutFile, int ZTab)
         {
             StreamWriter OutStream = null;
             char ZTabLocChar = ' ';
@@ -671,7 +671,7 @@ namespace OptionsNet
             OutStream.Close();
         }
 
-        private void x9c18d79c62d87073(double dblStockPrice, ref double[] dblExercisePrices, double dblRiskFree,
+        private void SolveBLVolatilitySkew(double dblStockPrice, ref double[] dblExercisePrices, double dblRiskFree,
                                              double dblTimeToMaturity, double dblDividendRate,
                                              double[] dblCallPrices, double[] dblPutPrices, int iMaxIterations,
                                              double[] dblCallVols, double[] dblPutVols, long ZCount)
@@ -681,7 +681,7 @@ namespace OptionsNet
                 // This bisects between zero and the upper bound for each strike. It relies on the
                 // model price rising with sigma: a price above the market price pulls the upper
                 // end down, and otherwise the lower end moves up.
-                double dblHigh = x2fd6262477e10ed5;
+                double dblHigh = _maxVolatility;
                 double dblLow = 0;
                 int iIter = 0;
                 double dblSigma;
@@ -689,7 +689,7 @@ namespace OptionsNet
                 do
                 {
                     dblSigma = (dblHigh + dblLow)/2;
-                    if (xa4be07b238c15156(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0, dblTimeToMaturity,
+                    if (CalcGBSCall(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0, dblTimeToMaturity,
                                   dblDividendRate, dblSigma) > dblCallPrices[i])
                     {
                         dblHigh = (dblHigh + dblLow)/2;
@@ -699,29 +699,29 @@ namespace OptionsNet
                         dblLow = (dblHigh + dblLow)/2;
                     }
                     iIter++;
-                } while (dblHigh - dblLow > x8ad2147f700fd751 && !EndThread && iIter < iMaxIterations);
+                } while (dblHigh - dblLow > Precision && !EndThread && iIter < iMaxIterations);
 
                 // The midpoint of the final bracket is taken as the result. Anything below the
                 // tolerance is reported as 0, which covers market prices that fall below the model
                 // price at near-zero volatility.
                 dblCallVols[i] = (dblHigh + dblLow)/2;
-                if (dblCallVols[i] < x8ad2147f700fd751)
+                if (dblCallVols[i] < Precision)
                 {
                     dblCallVols[i] = 0;
                 }
 
                 // The bracket and counter are reset so the put search does not start from the
                 // call's result.
-                dblHigh = x2fd6262477e10ed5;
+                dblHigh = _maxVolatility;
                 dblLow = 0;
                 iIter = 0;
 
                 do
                 {
                     dblSigma = (dblHigh + dblLow)/2;
-                    // Puts are bisected against the PHI2 value rather than the BSM_M_CDB value
+                    // Puts are bisected against the CalcGBSPut value rather than the CalcGBSCall value
                     // used for calls, with flag 2 and a zero carry cost in both loops.
-                    if (x93beb3719edc90c2(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0,
+                    if (CalcGBSPut(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0,
                                                            dblTimeToMaturity, dblDividendRate, dblSigma) >
                         dblPutPrices[i])
                     {
@@ -732,51 +732,51 @@ namespace OptionsNet
                         dblLow = (dblHigh + dblLow)/2;
                     }
                     iIter++;
-                } while (dblHigh - dblLow > x8ad2147f700fd751 && !EndThread && iIter < iMaxIterations);
+                } while (dblHigh - dblLow > Precision && !EndThread && iIter < iMaxIterations);
 
                 dblPutVols[i] = (dblHigh + dblLow)/2;
-                if (dblPutVols[i] < x8ad2147f700fd751)
+                if (dblPutVols[i] < Precision)
                 {
                     dblPutVols[i] = 0;
                 }
             }
         }
 
-        private void x9ca35598fb310606()
+        private void ComputeTreeGreeks()
         {
-            xab73f87053762107();
+            BeginWorker();
             // The time step is maturity divided by the step count, and the tree has steps + 1
             // nodes per side. For T = 1 with 100 steps, dt = 0.01.
-            double dblDeltaT = x01261acf61c1af30/x98cbbc511a56790f;
-            double dblUp = Math.Exp(x282eefcbf8f6401b*Math.Sqrt(dblDeltaT));
+            double dblDeltaT = _timeToMaturity/_binSteps;
+            double dblUp = Math.Exp(_volatility*Math.Sqrt(dblDeltaT));
             double dblDown = 1d/dblUp;
             double dblDown2 = dblDown*dblDown;
             double dblUp2 = dblUp*dblUp;
-            int iNodes = x98cbbc511a56790f + 1;
+            int iNodes = _binSteps + 1;
             double[,] zCallTree = new double[iNodes, iNodes];
             double[,] zPutTree = new double[iNodes, iNodes];
             double[,] zStockTree = new double[iNodes, iNodes];
             try
             {
-                BUILD_BINOMIAL_TREES(zCallTree, zPutTree, zStockTree, x71b62cd0179d9059, x16d819009f0cd9a1,
-                                     x4bbcd5fd30779fc1, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b,
-                                     xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f, x572b66695f736cba);
+                BuildBinomialTree(zCallTree, zPutTree, zStockTree, _stockPrice, _exercisePrice,
+                                     _interestRate, _timeToMaturity, _volatility, _dividendRate,
+                                     _modelType, _foreignInterestRate, _binSteps, _flagEurAm);
                 // The base root values are saved here before the vega and rho rebuilds below.
                 // Those rebuilds overwrite the same three arrays in place, so this read must come
                 // first.
-                xd7e0c3acba74463b = zCallTree[0, 0];
-                x1d4b74a09a2f916d = zPutTree[0, 0];
+                _callPrice = zCallTree[0, 0];
+                _putPrice = zPutTree[0, 0];
 
                 double ZTiny = 0.000000000001;
-                if (Math.Abs(x282eefcbf8f6401b) < ZTiny)
+                if (Math.Abs(_volatility) < ZTiny)
                 {
-                    x7f022e295702f372 = -999;
-                    x8659dd0b61784100 = -999;
+                    _callDelta = -999;
+                    _putDelta = -999;
                 }
                 else
                 {
-                    xd91e82afb266dde3(x4f3c8855c1af11c8, 0, x71b62cd0179d9059, dblUp, dblDown, dblUp2, dblDown2,
-                                    zCallTree, zPutTree, ref x7f022e295702f372, ref x8659dd0b61784100);
+                    ComputeTreeDelta(_binMethod, 0, _stockPrice, dblUp, dblDown, dblUp2, dblDown2,
+                                    zCallTree, zPutTree, ref _callDelta, ref _putDelta);
                 }
 
                 // Node [1,2] two steps in lies at the same stock price as the root, because the up
@@ -785,94 +785,94 @@ namespace OptionsNet
                 double dblCallTheta = zCallTree[1, 2] - zCallTree[0, 0];
                 double dblPutTheta = zPutTree[1, 2] - zPutTree[0, 0];
                 double dblTwoDeltaT = 2*dblDeltaT;
-                x380c2d9d24836ec4 = dblCallTheta/dblTwoDeltaT;
-                x612767729053d29a = dblPutTheta/dblTwoDeltaT;
+                _callTheta = dblCallTheta/dblTwoDeltaT;
+                _putTheta = dblPutTheta/dblTwoDeltaT;
 
-                if (Math.Abs(x282eefcbf8f6401b) < ZTiny)
+                if (Math.Abs(_volatility) < ZTiny)
                 {
-                    x3cf998dd43d82bc0 = -999;
+                    _gamma = -999;
                 }
                 else
                 {
                     // Gamma here is the change between the upper and lower step-two slopes,
                     // divided by half the price spread between the outer step-two nodes. For S =
                     // 100 and u^2 = 1.1, d^2 = 0.909, the half spread is about 9.55.
-                    double dblSpread = x71b62cd0179d9059*(dblUp2 - dblDown2);
+                    double dblSpread = _stockPrice*(dblUp2 - dblDown2);
                     double dblHalfSpread = 0.5*dblSpread;
                     double dblUpperDiff = zCallTree[2, 2] - zCallTree[1, 2];
-                    double dblUpperMove = x71b62cd0179d9059*(dblUp2 - 1);
+                    double dblUpperMove = _stockPrice*(dblUp2 - 1);
                     double dblLowerDiff = zCallTree[1, 2] - zCallTree[0, 2];
-                    double dblLowerMove = x71b62cd0179d9059*(1 - dblDown2);
-                    x3cf998dd43d82bc0 = (dblUpperDiff/dblUpperMove - dblLowerDiff/dblLowerMove)/dblHalfSpread;
+                    double dblLowerMove = _stockPrice*(1 - dblDown2);
+                    _gamma = (dblUpperDiff/dblUpperMove - dblLowerDiff/dblLowerMove)/dblHalfSpread;
                 }
 
-                if (x30144c178ca6f380)
+                if (_doVega)
                 {
-                    if (Math.Abs(x282eefcbf8f6401b) < ZTiny)
+                    if (Math.Abs(_volatility) < ZTiny)
                     {
-                        x86c0381f3849e6f1 = -999;
+                        _vega = -999;
                     }
                     else
                     {
                         // Vega bumps volatility by 1% and divides by (base - bumped), which is
                         // negative. The difference of base minus bumped price over that
                         // denominator is therefore a forward slope.
-                        double dblNewVolatility = x282eefcbf8f6401b*1.01;
-                        double dblDiffVolatility = x282eefcbf8f6401b - dblNewVolatility;
-                        BUILD_BINOMIAL_TREES(zCallTree, zPutTree, zStockTree, x71b62cd0179d9059, x16d819009f0cd9a1,
-                                             x4bbcd5fd30779fc1, x01261acf61c1af30, dblNewVolatility,
-                                             xa3793e72634f162b, xf71dad5677518ff5, xbb86f2bfab73d171,
-                                             x98cbbc511a56790f, x572b66695f736cba);
-                        x86c0381f3849e6f1 = (xd7e0c3acba74463b - zCallTree[0, 0])/dblDiffVolatility;
+                        double dblNewVolatility = _volatility*1.01;
+                        double dblDiffVolatility = _volatility - dblNewVolatility;
+                        BuildBinomialTree(zCallTree, zPutTree, zStockTree, _stockPrice, _exercisePrice,
+                                             _interestRate, _timeToMaturity, dblNewVolatility,
+                                             _dividendRate, _modelType, _foreignInterestRate,
+                                             _binSteps, _flagEurAm);
+                        _vega = (_callPrice - zCallTree[0, 0])/dblDiffVolatility;
                     }
                 }
                 else
                 {
-                    x86c0381f3849e6f1 = 0;
+                    _vega = 0;
                 }
 
-                if (x1970ffb30e871060)
+                if (_doRho)
                 {
                     // A rate below 1e-12 is floored and written back to the field itself, so later
                     // reads of that field see the floored value. The floor gives the 5% bump a
                     // nonzero width.
-                    if (x4bbcd5fd30779fc1 < ZTiny)
+                    if (_interestRate < ZTiny)
                     {
-                        x4bbcd5fd30779fc1 = ZTiny;
+                        _interestRate = ZTiny;
                     }
-                    double dblNewRate = x4bbcd5fd30779fc1*1.05;
-                    double dblDiffRate = x4bbcd5fd30779fc1 - dblNewRate;
-                    BUILD_BINOMIAL_TREES(zCallTree, zPutTree, zStockTree, x71b62cd0179d9059, x16d819009f0cd9a1,
-                                         dblNewRate, x01261acf61c1af30, x282eefcbf8f6401b, xa3793e72634f162b,
-                                         xf71dad5677518ff5, xbb86f2bfab73d171, x98cbbc511a56790f,
-                                         x572b66695f736cba);
+                    double dblNewRate = _interestRate*1.05;
+                    double dblDiffRate = _interestRate - dblNewRate;
+                    BuildBinomialTree(zCallTree, zPutTree, zStockTree, _stockPrice, _exercisePrice,
+                                         dblNewRate, _timeToMaturity, _volatility, _dividendRate,
+                                         _modelType, _foreignInterestRate, _binSteps,
+                                         _flagEurAm);
                     // Both rho values reuse the root prices saved before any rebuild. Call and put
                     // come from the same rebuilt tree.
-                    double dblCallRho = (xd7e0c3acba74463b - zCallTree[0, 0])/dblDiffRate;
-                    double dblPutRho = (x1d4b74a09a2f916d - zPutTree[0, 0])/dblDiffRate;
-                    xf395465b9f4e3494 = dblCallRho;
-                    xe22a81c4a446317e = dblPutRho;
+                    double dblCallRho = (_callPrice - zCallTree[0, 0])/dblDiffRate;
+                    double dblPutRho = (_putPrice - zPutTree[0, 0])/dblDiffRate;
+                    _callRho = dblCallRho;
+                    _putRho = dblPutRho;
                 }
                 else
                 {
-                    xf395465b9f4e3494 = 0;
-                    xe22a81c4a446317e = 0;
+                    _callRho = 0;
+                    _putRho = 0;
                 }
             }
             catch (ZenrilinUserException)
             {
-                x27c9cbdeff4fb450 = 9000;
-                x44309cddc50f860a = x57232dfe9e110a18;
+                _errorNumber = 9000;
+                _lastErrorMessage = UserInterruptedText;
             }
             catch
             {
-                x27c9cbdeff4fb450 = 7001;
-                x44309cddc50f860a = x2262cb510bff0c14;
+                _errorNumber = 7001;
+                _lastErrorMessage = UnknownErrorText;
             }
-            x5fef72a8e39bbd07();
+            EndWorker();
         }
 
-        private void x9e5e7559ca19e501(int ZPutCallFlag_local, double dblStockPrice, double dblExercisePrice,
+        private void CalcGBSGamma(int ZPutCallFlag_local, double dblStockPrice, double dblExercisePrice,
                                 double dblRiskFree, double dblCarryCost, double dblTimeToMaturity,
                                 double dblDividendRate, double dblVolatility, ref double GammaVal)
         {
@@ -888,7 +888,7 @@ namespace OptionsNet
                 return;
             }
 
-            x749c05d406ff7c88(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            ComputeD1D2(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
                        dblTimeToMaturity, dblDividendRate, dblVolatility, ref d1, ref d2, ref dblCostOfCarry);
             GammaVal = Z_PDF(d1)*Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)/
                        (dblStockPrice*dblVolatility*Math.Sqrt(dblTimeToMaturity));

@@ -10,19 +10,19 @@ namespace OptionsNet
 		/// Second difference with steps of 1% of the spot, divided by the product of the two steps.
 		/// For SPrice 100 the points are 101, 100 and 99, so DeltaS is 1 * 1 = 1.
 		/// </summary>
-		private void x9f1dd9eb5cebc10d(double SPrice, double T, double X, double r, double b, double v, double Q, ref double Delta)
+		private void CalcMJDGamma(double SPrice, double T, double X, double r, double b, double v, double Q, ref double Delta)
 		{
-			double FirstValue = x83adca1a3776201d(SPrice, T, X, r, b, v, Q);
+			double FirstValue = CalcMJDCall(SPrice, T, X, r, b, v, Q);
 			double UpPrice = (1.0 + 0.01) * SPrice;
-			double SecondValue = x83adca1a3776201d(UpPrice, T, X, r, b, v, Q);
+			double SecondValue = CalcMJDCall(UpPrice, T, X, r, b, v, Q);
 			double DownPrice = (1.0 - 0.01) * SPrice;
-			double ThirdValue = x83adca1a3776201d(DownPrice, T, X, r, b, v, Q);
+			double ThirdValue = CalcMJDCall(DownPrice, T, X, r, b, v, Q);
 			double DeltaS = (UpPrice - SPrice) * (SPrice - DownPrice);
 			Delta = (SecondValue - 2 * FirstValue + ThirdValue)
 				/ DeltaS;
 		}
 
-		private double xa4be07b238c15156(int CallPutFlag, double SPrice, double X, double r, double Q,
+		private double CalcGBSCall(int CallPutFlag, double SPrice, double X, double r, double Q,
 			double T, double Yield, double v)
 		{
 			double CarryRate = 0;
@@ -30,10 +30,10 @@ namespace OptionsNet
 			double ThirdDevTerm = 0;
 			double SecondTerm = 0;
 			double ThirdTerm = 0;
-			x749c05d406ff7c88(CallPutFlag, SPrice, X, r, Q,
+			ComputeD1D2(CallPutFlag, SPrice, X, r, Q,
 				T, Yield, v, ref SecondDevTerm, ref ThirdDevTerm, ref CarryRate);
-			SecondTerm = x97d15d34570907b7(SecondDevTerm);
-			ThirdTerm = x97d15d34570907b7(ThirdDevTerm);
+			SecondTerm = CumNorm(SecondDevTerm);
+			ThirdTerm = CumNorm(ThirdDevTerm);
 			return SPrice * Math.Exp((CarryRate - r) * T)
 				* SecondTerm - X * Math.Exp(-r * T) * ThirdTerm;
 		}
@@ -42,7 +42,7 @@ namespace OptionsNet
 		/// Each failed check throws, so the method only ever returns 0. A zero interest rate and a
 		/// zero volatility pass these checks.
 		/// </summary>
-		private int xa4eb5ef84195d170(string File1, double SPrice, double X, double r,
+		private int CheckInputs(string File1, double SPrice, double X, double r,
 			double T, double v, double Dividend)
 		{
 			int ErrorCode = 0;
@@ -100,36 +100,36 @@ namespace OptionsNet
 			double d = -(Math.Log(SPrice / H) + (b + (Gamma - 0.5) * vSquare) * T) / (v * Math.Sqrt(T));
 			double Kappa = 2 * b / vSquare + (2 * Gamma - 1);
 			return Math.Exp(Lambda) * Math.Pow(SPrice, Gamma)
-				* (x97d15d34570907b7(d) - Math.Pow(I / SPrice, Kappa)
-				* x97d15d34570907b7(d - 2 * Math.Log(I / SPrice) / (v * Math.Sqrt(T))));
+				* (CumNorm(d) - Math.Pow(I / SPrice, Kappa)
+				* CumNorm(d - 2 * Math.Log(I / SPrice) / (v * Math.Sqrt(T))));
 		}
 
 		/// <summary>
 		/// Starts the worker, then either runs the field-selected method on this thread or waits
 		/// for the worker to finish.
 		/// </summary>
-		private void ExitThd(ref string File1)
+		private void StartAndWait(ref string File1)
 		{
-			this.x3ad142f8986f25b2.Start();
-			if (this.x57bb5653c9edfb14)
+			this._workerThread.Start();
+			if (this._blockingMode)
 			{
-				this.xd634a8632678302f();
+				this.WaitWithMessagePump();
 			}
 			else
 			{
-				this.x3ad142f8986f25b2.Join();
+				this._workerThread.Join();
 			}
 			// Clears the interrupt flag so the next run does not stop at once.
 			if (this.EndThread) this.EndThread = false;
 			// Error code 0 replaces File1 with "No Error". Any other code appends the stored
 			// message.
-			if (this.x27c9cbdeff4fb450 == 0)
+			if (this._errorNumber == 0)
 			{
 				File1 = @"No Error";
 			}
 			else
 			{
-				File1 = File1 + this.x44309cddc50f860a;
+				File1 = File1 + this._lastErrorMessage;
 			}
 		}
 
@@ -138,7 +138,7 @@ namespace OptionsNet
 		/// of X, Y and Rho is reduced to that case by reflection or by splitting into two calls
 		/// with Y = 0.
 		/// </summary>
-		private double mdilog(double X, double Y, double Rho)
+		private double CumBivariateNormal(double X, double Y, double Rho)
 		{
 			var Veg = new double[5];
 			var Wei = new double[5];
@@ -165,21 +165,21 @@ namespace OptionsNet
 				return Sum * Math.Sqrt(ORSquare) / Pi;
 			}
 			if ((X <= 0) && (Y >= 0) && (Rho >= 0))
-				return x97d15d34570907b7(X)
-					- mdilog(X, -Y, -Rho);
+				return CumNorm(X)
+					- CumBivariateNormal(X, -Y, -Rho);
 			if ((X >= 0) && (Y <= 0) && (Rho >= 0))
-				return x97d15d34570907b7(Y) - mdilog(-X, Y, -Rho);
+				return CumNorm(Y) - CumBivariateNormal(-X, Y, -Rho);
 			if ((X >= 0) && (Y >= 0) && (Rho <= 0))
-				return x97d15d34570907b7(X)
-					+ x97d15d34570907b7(Y) - 1 + mdilog(-X, -Y, Rho);
+				return CumNorm(X)
+					+ CumNorm(Y) - 1 + CumBivariateNormal(-X, -Y, Rho);
 			// A sign mix that matches none of the cases above and has X * Y * Rho <= 0 falls
 			// through and returns 0.
 			if (X * Y * Rho > 0)
 			{
-				double mU = (Rho * X - Y) * xce3f110709a7d652(X) * dpt;
-				double mPhiDP = (Rho * Y - X) * xce3f110709a7d652(Y) * dpt;
-				double mBiPhiID = 0.25 * (1 - xce3f110709a7d652(X) * xce3f110709a7d652(Y));
-				mRho = mdilog(X, 0, mU) + mdilog(Y, 0, mPhiDP)
+				double mU = (Rho * X - Y) * Sign(X) * dpt;
+				double mPhiDP = (Rho * Y - X) * Sign(Y) * dpt;
+				double mBiPhiID = 0.25 * (1 - Sign(X) * Sign(Y));
+				mRho = CumBivariateNormal(X, 0, mU) + CumBivariateNormal(Y, 0, mPhiDP)
 					- mBiPhiID;
 			}
 			return mRho;
@@ -190,7 +190,7 @@ namespace OptionsNet
 		/// the answers go into CallPrice and PutPrice, indexed by strike. The upper bound starts
 		/// from a field and the lower bound from zero.
 		/// </summary>
-		private void xa8f3d9084561d1d7(double[,] B, double[,] C, double[,] D, double SPrice, double[] X,
+		private void SolveBinVolatilitySkew(double[,] B, double[,] C, double[,] D, double SPrice, double[] X,
 			double r, double T, double b, int iCallPut, double Tolerance, int Successful, int Kount,
 			int iPrint, double[] Err1, double[] Err2, int MaxIter, double[] CallPrice, double[] PutPrice,
 			int iDoPut, long NumPerms)
@@ -201,14 +201,14 @@ namespace OptionsNet
 			double Delta = 0.00001;
 			for (int IQ = 0; IQ < NumPerms; IQ++)
 			{
-				double Success = this.x2fd6262477e10ed5;
+				double Success = this._maxVolatility;
 				double failure = 0;
 				Count = 0;
 				bool loopvar_00002;
 				do
 				{
 					Delta = (Success + failure) / 2;
-					x227436f4598d0580(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
+					ComputeLatticePrices(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
 						Tolerance, Successful, Kount, iPrint, ref OutPut, ref OutPutS);
 					// When the absolute output is still above that strike's Err1, the trial is
 					// treated as too high and becomes the new upper bound. Otherwise it becomes
@@ -219,35 +219,35 @@ namespace OptionsNet
 					// The loop stops when the bracket is narrower than the threshold field, when
 					// the user sets EndThread, or after MaxIter passes, whichever comes first. An
 					// interrupted run still stores the current midpoint.
-					loopvar_00002 = ((Success - failure) > x8ad2147f700fd751) && !this.EndThread
+					loopvar_00002 = ((Success - failure) > Precision) && !this.EndThread
 						&& Count < MaxIter;
 				} while (loopvar_00002);
 				CallPrice[IQ] = ((Success + failure) / 2);
 				// A midpoint below the same threshold is stored as exactly 0, so a result that
 				// collapsed to the lower bound reads as zero rather than a tiny number.
-				if (CallPrice[IQ] < x8ad2147f700fd751) CallPrice[IQ] = 0;
+				if (CallPrice[IQ] < Precision) CallPrice[IQ] = 0;
 				// The put search runs only when iDoPut is 1. It repeats the call bisection but
 				// tests OutPutS against Err2.
 				if (iDoPut == 1)
 				{
-					Success = this.x2fd6262477e10ed5;
+					Success = this._maxVolatility;
 					failure = 0;
 					Count = 0;
 					bool loopvar_00003;
 					do
 					{
 						Delta = (Success + failure) / 2;
-						x227436f4598d0580(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
+						ComputeLatticePrices(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
 							Tolerance, Successful, Kount, iPrint, ref OutPut, ref OutPutS);
 						if (System.Math.Abs(OutPutS) > Err2[IQ])
 							Success = ((Success + failure) / 2);
 						else failure = ((Success + failure) / 2);
 						Count = ((Count + 1));
-						loopvar_00003 = ((Success - failure) > x8ad2147f700fd751) && !this.EndThread
+						loopvar_00003 = ((Success - failure) > Precision) && !this.EndThread
 							&& Count < MaxIter;
 					} while (loopvar_00003);
 					PutPrice[IQ] = ((Success + failure) / 2);
-					if (PutPrice[IQ] < x8ad2147f700fd751) PutPrice[IQ] = 0;
+					if (PutPrice[IQ] < Precision) PutPrice[IQ] = 0;
 				}
 			}
 		}
@@ -256,15 +256,15 @@ namespace OptionsNet
 		/// In thread mode, waits on the handle before resetting the run flags and clearing the
 		/// error code to 0.
 		/// </summary>
-		private void xab73f87053762107()
+		private void BeginWorker()
 		{
 			if (this.m_ThreadMode)
 			{
-				this.x92e17860dbaa55e3.WaitOne();
-				this.x21a6f28c247b3949 = true;
-				this.x4a7a2cc7bc4fc675 = false;
-				this.xbbe89b7ee4c5e73b = true;
-				this.x27c9cbdeff4fb450 = 0;
+				this._mutex.WaitOne();
+				this._threadStarted = true;
+				this._endThread = false;
+				this._threadBusy = true;
+				this._errorNumber = 0;
 			}
 		}
 
@@ -273,7 +273,7 @@ namespace OptionsNet
 		/// sides differ by less than the threshold, relative to X. There is no iteration cap, so
 		/// the loop runs until that test passes.
 		/// </summary>
-		private double CALC_CRITICAL_PUT_PRICE(double X, double T, double r, double Yield, int CallPutFlag,
+		private double CalcBAWCriticalPut(double X, double T, double r, double Yield, int CallPutFlag,
 			double Q, double v, double b)
 		{
 			double vSquare = v * v;
@@ -289,29 +289,29 @@ namespace OptionsNet
 			double d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 			double Q1 = 0.5 * (-NMinusOne - Math.Sqrt(NMinusOneSquare + 4 * K));
 			double LHS = X - Si;
-			double RHS = x93beb3719edc90c2(CallPutFlag, Si, X, r, Q, T, Yield, v)
-				- (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(-d1)) * Si / Q1;
-			double bi = -Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) * (1 - 1 / Q1)
+			double RHS = CalcGBSPut(CallPutFlag, Si, X, r, Q, T, Yield, v)
+				- (1 - Math.Exp((b - r) * T) * CumNorm(-d1)) * Si / Q1;
+			double bi = -Math.Exp((b - r) * T) * CumNorm(-d1) * (1 - 1 / Q1)
 				- (1 + Math.Exp((b - r) * T) * Z_PDF(-d1) / (v * Math.Sqrt(T))) / Q1;
-			double E = x8ad2147f700fd751;
+			double E = Precision;
 			while (Math.Abs(LHS - RHS) / X > E)
 			{
 				Si = (X - RHS + bi * Si) / (1 + bi);
 				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 				LHS = X - Si;
-				RHS = x93beb3719edc90c2(CallPutFlag, Si, X, r, Q, T, Yield, v)
-					- (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(-d1)) * Si / Q1;
-				bi = -Math.Exp((b - r) * T) * x97d15d34570907b7(-d1) * (1 - 1 / Q1)
+				RHS = CalcGBSPut(CallPutFlag, Si, X, r, Q, T, Yield, v)
+					- (1 - Math.Exp((b - r) * T) * CumNorm(-d1)) * Si / Q1;
+				bi = -Math.Exp((b - r) * T) * CumNorm(-d1) * (1 - 1 / Q1)
 					- (1 + Math.Exp((b - r) * T) * Z_PDF(-d1) / (v * Math.Sqrt(T))) / Q1;
 			}
 			return Si;
 		}
 
 		/// <summary>
-		/// Call counterpart of CALC_CRITICAL_PUT_PRICE. It uses the positive root q2u in place of
+		/// Call counterpart of CalcBAWCriticalPut. It uses the positive root q2u in place of
 		/// q1u and the mirrored update for Si.
 		/// </summary>
-		private double xad50573e393af4d5(double X, double T, double r, double Yield, int CallPutFlag,
+		private double CalcBAWCriticalCall(double X, double T, double r, double Yield, int CallPutFlag,
 			double Q, double v, double b)
 		{
 			double vSquare = v * v;
@@ -327,19 +327,19 @@ namespace OptionsNet
 			double d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 			double Q2 = 0.5 * (-NMinusOne + Math.Sqrt(NMinusOneSquare + 4 * K));
 			double LHS = Si - X;
-			double RHS = xa4be07b238c15156(CallPutFlag, Si, X, r, Q, T, Yield, v)
-				+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1)) * Si / Q2;
-			double bi = Math.Exp((b - r) * T) * x97d15d34570907b7(d1) * (1 - 1 / Q2)
+			double RHS = CalcGBSCall(CallPutFlag, Si, X, r, Q, T, Yield, v)
+				+ (1 - Math.Exp((b - r) * T) * CumNorm(d1)) * Si / Q2;
+			double bi = Math.Exp((b - r) * T) * CumNorm(d1) * (1 - 1 / Q2)
 				+ (1 - Math.Exp((b - r) * T) * Z_PDF(d1) / (v * Math.Sqrt(T))) / Q2;
-			double E = x8ad2147f700fd751;
+			double E = Precision;
 			while (Math.Abs(LHS - RHS) / X > E)
 			{
 				Si = (X + RHS - bi * Si) / (1 - bi);
 				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 				LHS = Si - X;
-				RHS = xa4be07b238c15156(CallPutFlag, Si, X, r, Q, T, Yield, v)
-					+ (1 - Math.Exp((b - r) * T) * x97d15d34570907b7(d1)) * Si / Q2;
-				bi = Math.Exp((b - r) * T) * x97d15d34570907b7(d1) * (1 - 1 / Q2)
+				RHS = CalcGBSCall(CallPutFlag, Si, X, r, Q, T, Yield, v)
+					+ (1 - Math.Exp((b - r) * T) * CumNorm(d1)) * Si / Q2;
+				bi = Math.Exp((b - r) * T) * CumNorm(d1) * (1 - 1 / Q2)
 					+ (1 - Math.Exp((b - r) * T) * Z_PDF(d1) / (v * Math.Sqrt(T))) / Q2;
 			}
 			return Si;
@@ -348,7 +348,7 @@ namespace OptionsNet
 		/// <summary>
 		/// A Value equal to MaxValue passes. Only a larger value sets error 3072 and throws.
 		/// </summary>
-		private int xf2018d008e3ab3ea(string File1, string Delimiter, int Value, int MaxValue)
+		private int CheckSaveDelimiter(string File1, string Delimiter, int Value, int MaxValue)
 		{
 			int ErrorCode = 0;
 			if (!(Value > MaxValue))
@@ -356,8 +356,8 @@ namespace OptionsNet
 				return ErrorCode;
 			}
 			ErrorCode = 3072;
-			this.x27c9cbdeff4fb450 = ErrorCode;
-			if (this.x27c9cbdeff4fb450 == 0)
+			this._errorNumber = ErrorCode;
+			if (this._errorNumber == 0)
 			{
 				File1 = @"No Error ";
 			}
@@ -370,21 +370,21 @@ namespace OptionsNet
 		}
 
 		/// <summary>
-		/// When the carry rate b is at least r, the American call is priced with xa4be07b238c15156.
+		/// When the carry rate b is at least r, the American call is priced with CalcGBSCall.
 		/// Otherwise the closed-form approximation is used.
 		/// </summary>
 		private double mAmericanCall(double SPrice, double X, double r, double T, double Yield,
 			int CallPutFlag, double Q, double v, double b)
 		{
 			if (b >= r)
-				return xa4be07b238c15156(CallPutFlag, SPrice, X, r, Q, T, Yield, v);
+				return CalcGBSCall(CallPutFlag, SPrice, X, r, Q, T, Yield, v);
 			return mBSAmericanCallApprox(SPrice, X, r, T, Yield, v, b);
 		}
 
-		private double xb3d396d620d3c03a(double SPrice, double X, double r, double T, double Yield,
+		private double CalcBJECall(double SPrice, double X, double r, double T, double Yield,
 			int CallPutFlag, double Q, double v)
 		{
-			double b = x44ae6d62f0a9c901(CallPutFlag, r, Yield, Q);
+			double b = CostOfCarry(CallPutFlag, r, Yield, Q);
 			double Price = mAmericanCall(SPrice, X, r, T, Yield, CallPutFlag, Q, v, b);
 			return Price;
 		}
@@ -392,24 +392,24 @@ namespace OptionsNet
 		/// <summary>
 		/// ZenrilinUserException must be caught before Exception so it maps to 9000 rather than 7001.
 		/// </summary>
-		private void mSelect()
+		private void CountDelimitedVectorWorker()
 		{
-			xab73f87053762107();
+			BeginWorker();
 			try
 			{
-				this.x8d3b65d028ff3f8d = x26443b64b424887e(this.xf8f703854555c387, this.x526703d92e955153);
+				this._itemCount = CountDelimitedItems(this._fileName, this._delimiter);
 			}
 			catch (ZenrilinUserException)
 			{
-				this.x27c9cbdeff4fb450 = 9000;
-				this.x44309cddc50f860a = x57232dfe9e110a18;
+				this._errorNumber = 9000;
+				this._lastErrorMessage = UserInterruptedText;
 			}
 			catch (Exception)
 			{
-				this.x27c9cbdeff4fb450 = 7001;
-				this.x44309cddc50f860a = x2262cb510bff0c14;
+				this._errorNumber = 7001;
+				this._lastErrorMessage = UnknownErrorText;
 			}
-			this.x5fef72a8e39bbd07();
+			this.EndWorker();
 		}
 
 		private double mBSAmericanCallApprox(double SPrice, double X, double r, double T, double Yield,
@@ -454,27 +454,27 @@ namespace OptionsNet
 		/// Rho comes from shifting the rate by plus and minus 1% and averaging the two one-sided
 		/// slopes. For r = 0.05 the shifted rates are 0.0505 and 0.0495.
 		/// </summary>
-		private void xb70c7da1b463b400(double SPrice, double X, double r, double T, double Yield, int CallPutFlag,
+		private void CalcBAWRho(double SPrice, double X, double r, double T, double Yield, int CallPutFlag,
 			double Q, double v, ref double CallRho, ref double PutRho)
 		{
 			double MinRate = 1e-12;
 			// A zero rate would make both shifts equal r, and each slope would divide 0 by 0. The
 			// floor keeps the denominators nonzero.
 			if (r < MinRate) r = MinRate;
-			double BaseValue = x66ca4efe543d6c86(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
+			double BaseValue = CalcBAWCall(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
 			double NewRate = 1.01 * r;
-			double NewValue = x66ca4efe543d6c86(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			double NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
 			double UpSlope = (BaseValue - NewValue) / (r - NewRate);
 			NewRate = 0.99 * r;
-			NewValue = x66ca4efe543d6c86(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
 			double DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			CallRho = (UpSlope + DownSlope) / 2;
-			BaseValue = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
+			BaseValue = CalcBAWPut(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
 			NewRate = 1.01 * r;
-			NewValue = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
 			UpSlope = (BaseValue - NewValue) / (r - NewRate);
 			NewRate = 0.99 * r;
-			NewValue = CALC_BAW_AMERICAN_TO_EUROPEAN_PHI1(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
 			DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			PutRho = (UpSlope + DownSlope) / 2;
 		}
