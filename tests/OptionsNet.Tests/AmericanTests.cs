@@ -10,7 +10,7 @@ namespace OptionsNet.Tests
         // BAW/BJE input: b = r - q = -0.04, so both the call and the put carry an early-exercise premium.
         const double S = 100, X = 100, R = .08, T = .25, V = .2, Q = .12;
         const int M = 1;
-        // RGW input (textbook example) and MJD input (the D6 case).
+        // RGW input (textbook example) and MJD input (a large lambda*T).
         const double RS = 80, RX = 82, RR = .06, RT = 1.0 / 3, RV = .3, D = 4, DT = .25;
         const double MG = .5, ML = 10;
 
@@ -156,11 +156,11 @@ namespace OptionsNet.Tests
         [Fact] public void RGWRho_CentralDifference() { double r = 0; o.RGWRho(RS, RX, RR, RT, RV, D, DT, ref r); Fd(D1(x => Rgw(RS, x, RT, RV), RR, 1e-4), r); }
         [Fact] public void RGWImpliedVolatility_Roundtrip() => Near(.25, o.RGWImpliedVolatility(RS, RX, RR, RT, D, DT, Rgw(RS, RR, RT, .25), 100), 1e-5);
 
-        // D6 case: Merton series with lambda*T = 10 (50-term Poisson sum); parity C - P = S - X e^(-rT) = 4.8771.
-        [Fact] public void MJDCallPrice_D6() => Near(14.1960, MjdC(100, .05, 1, .3), 1e-4);
+        // Merton series with lambda*T = 10 (50-term Poisson sum); parity C - P = S - X e^(-rT) = 4.8771.
+        [Fact] public void MJDCallPrice_LargeLambdaT() => Near(14.1960, MjdC(100, .05, 1, .3), 1e-4);
 
         [Fact]
-        public void MJDPutPrice_D6Parity()
+        public void MJDPutPrice_LargeLambdaT_Parity()
         {
             var p = MjdP(100, .05, 1, .3);
             Near(9.3189, p, 1e-4); Near(4.8771, MjdC(100, .05, 1, .3) - p, 1e-4);

@@ -273,7 +273,7 @@ namespace OptionsNet.Tests
             Assert.Equal(.3, o.BinPutImpliedVolatilityDiv(100, 100, .05, .5, 0, ref D, ref Dt, 1, 0, 100, 0, p, 100), 4);
         }
 
-        [Fact] // D7
+        [Fact]
         public void BinImpliedVolatilitySkewDiv_BothThreadModes_ReturnQuoteVolatility()
         {
             var o = new OptionsNET(); double[] K = { 95, 100, 105 }, c = new double[3], p = new double[3], ivc = null, ivp = null, d = { 1 };
@@ -302,7 +302,7 @@ namespace OptionsNet.Tests
             Assert.Equal(c0, c1, 1e-3); Assert.Equal(p0, p1, 1e-3);
         }
 
-        [Fact] // D8
+        [Fact]
         public void BinImpliedVolatilityPut_MaxIter2_ReturnsFinalMidpoint()
         {
             var o = new OptionsNET(); double c = 0, p = 0;
@@ -312,7 +312,7 @@ namespace OptionsNet.Tests
             Assert.Equal(.625, o.BinImpliedVolatilityPutDiv(100, 100, .05, .5, 0, ref D, ref Dt, 1, 0, 100, 0, p, 2), 6);
         }
 
-        [Fact] // D9
+        [Fact]
         public void BinDeltaDiv_TwoStep_DividesByEscrowedPrice()
         {
             var o = new OptionsNET { BinMethod = 1 }; double cd = 0, pd = 0;

@@ -217,7 +217,7 @@ namespace OptionsNet.Tests
         }
 
         [Fact]
-        public void D10_CommaMatrixLoadsBackAsTwoByTwoWithDoneCodeZero()
+        public void CommaMatrixLoadsBackAsTwoByTwoWithDoneCodeZero()
         {
             var o = new OptionsNET();
             var codes = Codes(o);

@@ -198,7 +198,7 @@ namespace OptionsNet.Tests
         [Fact] public void GKImpliedVolatilityPut_RecoversSigma() => Assert.Equal(V, o.GKImpliedVolatilityPut(S, K, R, T, Q, o.GKPutPrice(S, K, R, T, V, Q), 100), 1e-5);
         [Fact] public void GKImpliedVolatilitySkew_RecoversSigma_BothThreadModes()
         {
-            // slip D5: foreign rate .03 must reach the carry
+            // the foreign rate .03 must reach the carry
             var k = (double[])Ks.Clone();
             var c = Array.ConvertAll(Ks, x => o.GKCallPrice(100, x, .05, .5, .25, .03));
             var p = Array.ConvertAll(Ks, x => o.GKPutPrice(100, x, .05, .5, .25, .03));
@@ -264,8 +264,7 @@ namespace OptionsNet.Tests
             AssertSkew(V, (ref double[] ic, ref double[] ip) => o.FR84ImpliedVolatilitySkew(S, ref k, R, CD, CY, TD, TY, Q, ref c, ref p, 100, ref ic, ref ip));
         }
 
-        // ---------- Mended slips ----------
-        [Fact] public void D1_Rho_WhenCarryIsZero_IsNotFuturesRho()
+        [Fact] public void Rho_WhenCarryIsZero_IsNotFuturesRho()
         {
             double c = 0, p = 0;
             o.BSRho(100, 100, .05, .5, .2, .05, ref c, ref p);
@@ -275,12 +274,12 @@ namespace OptionsNet.Tests
             o.FR84Rho(100, 100, .02, 182.5, 365, 126, 252, .2, .02, ref c, ref p);
             Assert.Equal(23.3560, c, 4); Assert.Equal(-26.1465, p, 4);
         }
-        [Fact] public void D2_BuyOnPutBid_SellOnCallOffer_ShiftByParity()
+        [Fact] public void BuyOnPutBid_SellOnCallOffer_ShiftByParity()
         {
             double c30 = o.BSCallPrice(100, 100, .05, .5, .3, 0), p30 = o.BSPutPrice(100, 100, .05, .5, .3, 0);
             Assert.Equal(30.0, o.BuyImpliedVolatility(100, 100, .05, .5, .2, 0, p30, 100, 0), 1e-3);
             Assert.Equal(30.0, o.SellImpliedVolatility(100, 100, .05, .5, .2, 0, c30, 100, 1), 1e-3);
         }
-        [Fact] public void D3_LTPOnPutLast_IsPutVolatility() => Assert.Equal(30.0, o.LTPImpliedVolatility(100, 100, .05, .5, .2, 0, o.BSPutPrice(100, 100, .05, .5, .3, 0), 100, 0), 1e-3);
+        [Fact] public void LTPOnPutLast_IsPutVolatility() => Assert.Equal(30.0, o.LTPImpliedVolatility(100, 100, .05, .5, .2, 0, o.BSPutPrice(100, 100, .05, .5, .3, 0), 100, 0), 1e-3);
     }
 }
