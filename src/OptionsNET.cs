@@ -243,69 +243,69 @@ namespace OptionsNet
         // Returns the Barone-Adesi and Whaley American call price.
         public double BAWCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate)
         {
-            string _LastErrorMessage = "Error in BAWCallPrice:";
-            double _PriceC = 0;
-            double _PriceP = 0;
+            string errorPrefix = "Error in BAWCallPrice:";
+            double callPrice = 0;
+            double unused = 0;
             // Code 0 asks for a price. The three zeros fill the call value, put value and
             // iteration slots, which pricing does not use.
-            BAWCore(0, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(0, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, ModelType,
-                ForeignRate, 0, 0, 0, ref _PriceC, ref _PriceP);
+                ForeignRate, 0, 0, 0, ref callPrice, ref unused);
 
-            return _PriceC;
+            return callPrice;
         }
 
         public void BAWDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CDelta, ref double PDelta)
         {
-            string _LastErrorMessage = "Error in BAWDelta: ";
+            string errorPrefix = "Error in BAWDelta: ";
             // Code 2 (MethodDelta) fills both the call and the put delta in a single evaluation.
-            BAWCore(2, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(2, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, ModelType,
                 ForeignRate, 0, 0, 0, ref CDelta, ref PDelta);
         }
 
         public void BAWGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double Gamma)
         {
-            string _LastErrorMessage = "Error in BAWGamma: ";
-            double _junk = 0;
+            string errorPrefix = "Error in BAWGamma: ";
+            double unused = 0;
             // Gamma is the same for the call and the put, so the second output goes to a discard
             // variable.
-            BAWCore(4, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(4, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, ModelType,
-                ForeignRate, 0, 0, 0, ref Gamma, ref _junk);
+                ForeignRate, 0, 0, 0, ref Gamma, ref unused);
         }
 
         public double BAWImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignRate, double CallValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BAWImpliedVolatility: ";
-            double _junk = 0;
+            string errorPrefix = "Error in BAWImpliedVolatility: ";
+            double unused = 0;
 
-            double _tempVol = 0;
+            double impliedVolatility = 0;
             // The solver starts from a volatility of 0.1. The call market value takes the call
             // slot and the put slot stays 0.
-            BAWCore(7, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(7, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, 0.1, DividendRate, ModelType,
-                ForeignRate, CallValue, 0, MaxIter, ref _tempVol, ref _junk);
-            return _tempVol;
+                ForeignRate, CallValue, 0, MaxIter, ref impliedVolatility, ref unused);
+            return impliedVolatility;
         }
 
         public double BAWImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignRate, double PutValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BAWImpliedVolatilityPut: ";
-            double _junk = 0;
+            string errorPrefix = "Error in BAWImpliedVolatilityPut: ";
+            double unused = 0;
 
-            double _tempVol = 0;
+            double impliedVolatility = 0;
             // For the put, the market value goes in the second value slot and the call slot stays
             // 0, which is the reverse of the call version.
-            BAWCore(8, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(8, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, 0.1, DividendRate, ModelType,
-                ForeignRate, 0, PutValue, MaxIter, ref _tempVol, ref _junk);
-            return _tempVol;
+                ForeignRate, 0, PutValue, MaxIter, ref impliedVolatility, ref unused);
+            return impliedVolatility;
         }
 
         public void BAWImpliedVolatilitySkew(double StockPrice, ref double[] ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignRate, ref double[] CallValue, ref double[] PutValue, int MaxIter, ref double[] IVolatilityCall, ref double[] IVolatilityPut)
         {
-            string _LastErrorMessage = "Error in BAWImpliedVolatilitySkew";
+            string message = "Error in BAWImpliedVolatilitySkew";
             // The interest rate is passed through this conversion once here, before it is stored
             // for the worker.
             InterestRate = EnsureNonZero(InterestRate);
@@ -346,7 +346,7 @@ namespace OptionsNet
                 // Every field the worker reads is filled in above before the thread object is
                 // built, so the thread sees a complete request.
                 _workerThread = new Thread(BAWImpliedVolatilitySkewThd);
-                RunWorker(_LastErrorMessage);
+                RunWorker(message);
             }
             else
             {
@@ -359,42 +359,42 @@ namespace OptionsNet
         // Returns the Barone-Adesi and Whaley American put option price
         public double BAWPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate)
         {
-            string _LastErrorMessage = "Error in BAWPutPrice: ";
-            double _PriceC = 0;
-            double _PriceP = 0;
+            string errorPrefix = "Error in BAWPutPrice: ";
+            double putPrice = 0;
+            double unused = 0;
             // Code 1 (MethodPutPrice) selects the put price.
-            BAWCore(1, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(1, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, ModelType,
-                ForeignRate, 0, 0, 0, ref _PriceC, ref _PriceP);
-            return _PriceC;
+                ForeignRate, 0, 0, 0, ref putPrice, ref unused);
+            return putPrice;
         }
 
         public void BAWRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CRho, ref double PRho)
         {
-            string _LastErrorMessage = "Error in BAWRho: ";
+            string errorPrefix = "Error in BAWRho: ";
             // Code 6 (MethodRho) returns both the call and the put rho.
-            BAWCore(6, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(6, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, ModelType,
                 ForeignRate, 0, 0, 0, ref CRho, ref PRho);
         }
 
         public void BAWTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CTheta, ref double PTheta)
         {
-            string _LastErrorMessage = "Error in BAWTheta: ";
+            string errorPrefix = "Error in BAWTheta: ";
             // Code 3 (MethodTheta) returns both the call and the put theta.
-            BAWCore(3, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(3, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, ModelType,
                 ForeignRate, 0, 0, 0, ref CTheta, ref PTheta);
         }
 
         public void BAWVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double Vega)
         {
-            string _LastErrorMessage = "Error in BAWVega: ";
-            double _junk = 0;
+            string errorPrefix = "Error in BAWVega: ";
+            double unused = 0;
             // Vega is a single value, so the second output is discarded.
-            BAWCore(5, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BAWCore(5, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, ModelType,
-                ForeignRate, 0, 0, 0, ref Vega, ref _junk);
+                ForeignRate, 0, 0, 0, ref Vega, ref unused);
         }
 
         /// <summary>
@@ -403,360 +403,360 @@ namespace OptionsNet
         /// </summary>
         public void BinCallDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CDelta)
         {
-            string _LastErrorMessage = "Error in BinCallDelta";
-            double _junk = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            bool _junk6 = false;
-            double _junk8 = 0;
-            bool _junk9 = false;
-            double _junk11 = 0;
-            double _junk12 = 0;
-            double _junk13 = 0;
+            string errorPrefix = "Error in BinCallDelta";
+            double unusedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double unusedPutDelta = 0;
             // Empty dividend arrays stand for no discrete dividends in the variants that do not
             // take them.
-            double[] _junk14 = new double[] {};
-            double[] _junk15 = new double[] {};
+            double[] noDividends = new double[] {};
+            double[] noDividendTimes = new double[] {};
             // This uses the same delta code as BinDelta but keeps only the call delta. The put
             // delta slot goes to a discard variable.
-            BinCore(2, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, Volatility, DividendRate, _junk14, _junk15, ModelType,
-                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref _junk1, ref _junk2, ref CDelta, ref _junk13, ref _junk3, ref _junk4,
-                ref _junk5, _junk6, ref _junk8, _junk9, ref _junk11, ref _junk12, ref _junk);
+            BinCore(2, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
+                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref CDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta,
+                ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         public void BinCallDeltaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CDelta)
         {
-            string _LastErrorMessage = "Error in BinCallDeltaDiv";
-            double _junk = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            bool _junk6 = false;
-            double _junk8 = 0;
-            bool _junk9 = false;
-            double _junk11 = 0;
-            double _junk12 = 0;
-            double _junk13 = 0;
+            string errorPrefix = "Error in BinCallDeltaDiv";
+            double unusedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double unusedPutDelta = 0;
             // The caller's dividend amounts and times go through unchanged. Code 22 selects the
             // delta that accounts for dividends.
-            BinCore(MethodDeltaDiv, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodDeltaDiv, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
-                0.0, 0.0, 0, ref _junk1, ref _junk2, ref CDelta, ref _junk13, ref _junk3, ref _junk4,
-                ref _junk5, _junk6, ref _junk8, _junk9, ref _junk11, ref _junk12, ref _junk);
+                0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref CDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta,
+                ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         public double BinCallImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double CallValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BinCallImpliedVolatility";
-            double _value = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            double _junk7 = 0;
-            bool _junk8 = false;
-            double _junk10 = 0;
-            bool _junk11 = false;
-            double _junk13 = 0;
-            double _junk14 = 0;
+            string errorPrefix = "Error in BinCallImpliedVolatility";
+            double impliedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
             // The implied volatility search is seeded with a volatility of 0.1. The result comes
             // back through the last reference argument, not through the volatility argument.
-            double _tempVol = 0.1;
-            double[] junk3 = new double[] {};
-            double[] junk4 = new double[] {};
-            BinCore(7, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, _tempVol, DividendRate, junk3, junk4, ModelType,
+            double startVolatility = 0.1;
+            double[] noDividends = new double[] {};
+            double[] noDividendTimes = new double[] {};
+            BinCore(7, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, startVolatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
-                CallValue, 0.0, MaxIter, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref _junk7, _junk8, ref _junk10, _junk11, ref _junk13, ref _junk14, ref _value);
+                CallValue, 0.0, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
             // This method and BinImpliedVolatility pass the same code and arguments, so both
             // return the same result.
-            return _value;
+            return impliedVolatility;
         }
 
         public double BinCallImpliedVolatilityDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double CallValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BinCallImpliedVolatilityDiv";
-            double _value = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            double _junk7 = 0;
-            bool _junk8 = false;
-            double _junk10 = 0;
-            bool _junk11 = false;
-            double _junk13 = 0;
-            double _junk14 = 0;
-            double _tempVol = 0.1;
+            string errorPrefix = "Error in BinCallImpliedVolatilityDiv";
+            double impliedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double startVolatility = 0.1;
             // Code 27 is the dividend variant of the call implied volatility (7 + 20).
-            BinCore(MethodImpliedVolatilityDiv, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, _tempVol, DividendRate, Dividends, DividendTimes, ModelType,
+            BinCore(MethodImpliedVolatilityDiv, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
-                CallValue, 0.0, MaxIter, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref _junk7, _junk8, ref _junk10, _junk11, ref _junk13, ref _junk14, ref _value);
-            return _value;
+                CallValue, 0.0, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+            return impliedVolatility;
         }
 
         // Compute the price of the Binomial American call.
         public void BinCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice)
         {
-            string _LastErrorMessage = "Error in BinCallPrice";
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            bool _junk7 = false;
-            double _junk9 = 0;
-            bool _junk10 = false;
-            double _junk12 = 0;
-            double _junk13 = 0;
-            double _junk14 = 0;
-            double[] _junk15 = new double[] {};
-            double[] _junk16 = new double[] {};
+            string errorPrefix = "Error in BinCallPrice";
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            double unusedVolatility = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double unusedPutPrice = 0;
+            double[] noDividends = new double[] {};
+            double[] noDividendTimes = new double[] {};
             // Code 0 writes the price into the first reference output, which is bound to CPrice.
-            BinCore(0, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, Volatility, DividendRate, _junk15, _junk16, ModelType,
-                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref _junk14, ref _junk1, ref _junk2,
-                ref _junk3, ref _junk4, ref _junk5, _junk7, ref _junk9, _junk10, ref _junk12, ref _junk13, ref _junk6);
+            BinCore(0, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
+                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         // Compute the price of the Binomial Dividend-paying American call.
         public void BinCallPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice)
         {
-            string _LastErrorMessage = "Error in BinCallPriceDiv";
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            bool _junk7 = false;
-            double _junk9 = 0;
-            bool _junk10 = false;
-            double _junk12 = 0;
-            double _junk13 = 0;
-            double _junk14 = 0;
+            string errorPrefix = "Error in BinCallPriceDiv";
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            double unusedVolatility = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double unusedPutPrice = 0;
             // Code 20 prices with the discrete dividends given by the two arrays.
-            BinCore(MethodPriceDiv, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodPriceDiv, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType,
-                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref _junk14, ref _junk1, ref _junk2,
-                ref _junk3, ref _junk4, ref _junk5, _junk7, ref _junk9, _junk10, ref _junk12, ref _junk13, ref _junk6);
+                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         public void BinDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CDelta, ref double PDelta)
         {
-            string _LastErrorMessage = "Error in BinDelta";
-            double _junk = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            bool _junk6 = false;
-            double _junk8 = 0;
-            bool _junk9 = false;
-            double _junk11 = 0;
-            double _junk12 = 0;
-            double[] _junk13 = new double[] {};
-            double[] _junk14 = new double[] {};
+            string errorPrefix = "Error in BinDelta";
+            double unusedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double[] noDividends = new double[] {};
+            double[] noDividendTimes = new double[] {};
             // Code 2 fills the third and fourth reference outputs with the call and put deltas.
-            BinCore(2, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, Volatility, DividendRate, _junk13, _junk14, ModelType,
-                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref _junk1, ref _junk2, ref CDelta, ref PDelta, ref _junk3, ref _junk4,
-                ref _junk5, _junk6, ref _junk8, _junk9, ref _junk11, ref _junk12, ref _junk);
+            BinCore(2, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
+                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref CDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta,
+                ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         public void BinDeltaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CDelta, ref double PDelta)
         {
-            string _LastErrorMessage = "Error in BinDeltaDiv";
-            double _junk = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            bool _junk6 = false;
-            double _junk8 = 0;
-            bool _junk9 = false;
-            double _junk11 = 0;
-            double _junk12 = 0;
-            BinCore(MethodDeltaDiv, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            string errorPrefix = "Error in BinDeltaDiv";
+            double unusedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            BinCore(MethodDeltaDiv, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType,
-                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref _junk1, ref _junk2, ref CDelta, ref PDelta, ref _junk3, ref _junk4,
-                ref _junk5, _junk6, ref _junk8, _junk9, ref _junk11, ref _junk12, ref _junk);
+                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref CDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta,
+                ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         public void BinGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Gamma)
         {
-            string _LastErrorMessage = "Error in BinGamma";
-            double _junk = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            bool _junk7 = false;
-            double _junk9 = 0;
-            bool _junk10 = false;
-            double _junk12 = 0;
-            double _junk13 = 0;
-            double[] _junk14 = new double[] {};
-            double[] _junk15 = new double[] {};
+            string errorPrefix = "Error in BinGamma";
+            double unusedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double[] noDividends = new double[] {};
+            double[] noDividendTimes = new double[] {};
             // Gamma comes back in the seventh reference output. All other outputs are discarded.
-            BinCore(4, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, Volatility, DividendRate, _junk14, _junk15, ModelType,
-                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref Gamma, _junk7, ref _junk9, _junk10, ref _junk12, ref _junk13, ref _junk);
+            BinCore(4, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
+                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref Gamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         public void BinGammaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Gamma)
         {
-            string _LastErrorMessage = "Error in BinGammaDiv";
-            double _junk = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            bool _junk7 = false;
-            double _junk9 = 0;
-            bool _junk10 = false;
-            double _junk12 = 0;
-            double _junk13 = 0;
+            string errorPrefix = "Error in BinGammaDiv";
+            double unusedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
             // Code 24 is gamma with discrete dividends (4 + 20).
-            BinCore(MethodGammaDiv, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodGammaDiv, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType,
-                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref Gamma, _junk7, ref _junk9, _junk10, ref _junk12, ref _junk13, ref _junk);
+                ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref Gamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
         }
 
         public double BinImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double CallValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BinImpliedVolatility";
-            double _value = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            double _junk7 = 0;
-            bool _junk8 = false;
-            double _junk10 = 0;
-            bool _junk11 = false;
-            double _junk13 = 0;
-            double _junk14 = 0;
-            double _tempVol = 0.1;
+            string errorPrefix = "Error in BinImpliedVolatility";
+            double impliedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double startVolatility = 0.1;
 
-            double[] junk3 = new double[] {};
-            double[] junk4 = new double[] {};
-            BinCore(7, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, _tempVol, DividendRate, junk3, junk4, ModelType,
+            double[] noDividends = new double[] {};
+            double[] noDividendTimes = new double[] {};
+            BinCore(7, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, startVolatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
-                CallValue, 0.0, MaxIter, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref _junk7, _junk8, ref _junk10, _junk11, ref _junk13, ref _junk14, ref _value);
-            return _value;
+                CallValue, 0.0, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+            return impliedVolatility;
         }
 
         public double BinImpliedVolatilityDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double CallValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BinImpliedVolatilityDiv";
-            double _value = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            double _junk7 = 0;
-            bool _junk8 = false;
-            double _junk10 = 0;
-            bool _junk11 = false;
-            double _junk13 = 0;
-            double _junk14 = 0;
-            double _tempVol = 0.1;
-            BinCore(MethodImpliedVolatilityDiv, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, _tempVol, DividendRate, Dividends, DividendTimes, ModelType,
+            string errorPrefix = "Error in BinImpliedVolatilityDiv";
+            double impliedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double startVolatility = 0.1;
+            BinCore(MethodImpliedVolatilityDiv, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
-                CallValue, 0.0, MaxIter, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref _junk7, _junk8, ref _junk10, _junk11, ref _junk13, ref _junk14, ref _value);
-            return _value;
+                CallValue, 0.0, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+            return impliedVolatility;
         }
 
         public double BinImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double PutValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BinImpliedVolatilityPut";
-            double _value = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            double _junk7 = 0;
-            bool _junk8 = false;
-            double _junk10 = 0;
-            bool _junk11 = false;
-            double _junk13 = 0;
-            double _junk14 = 0;
-            double _tempVol = 0.1;
-            double[] junk3 = new double[] {};
-            double[] junk4 = new double[] {};
+            string errorPrefix = "Error in BinImpliedVolatilityPut";
+            double impliedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double startVolatility = 0.1;
+            double[] noDividends = new double[] {};
+            double[] noDividendTimes = new double[] {};
             // The put market value takes the second value slot and the call slot is 0.0. Code 8
             // selects the put search.
-            BinCore(8, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, _tempVol, DividendRate, junk3, junk4, ModelType,
+            BinCore(8, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, startVolatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
-                0.0, PutValue, MaxIter, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref _junk7, _junk8, ref _junk10, _junk11, ref _junk13, ref _junk14, ref _value);
-            return _value;
+                0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+            return impliedVolatility;
         }
 
         public double BinImpliedVolatilityPutDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double PutValue, int MaxIter)
         {
-            string _LastErrorMessage = "Error in BinImpliedVolatilityPutDiv";
-            double _value = 0;
-            double _junk1 = 0;
-            double _junk2 = 0;
-            double _junk3 = 0;
-            double _junk4 = 0;
-            double _junk5 = 0;
-            double _junk6 = 0;
-            double _junk7 = 0;
-            bool _junk8 = false;
-            double _junk10 = 0;
-            bool _junk11 = false;
-            double _junk13 = 0;
-            double _junk14 = 0;
-            double _tempVol = 0.1;
+            string errorPrefix = "Error in BinImpliedVolatilityPutDiv";
+            double impliedVolatility = 0;
+            double unusedCallPrice = 0;
+            double unusedPutPrice = 0;
+            double unusedCallDelta = 0;
+            double unusedPutDelta = 0;
+            double unusedCallTheta = 0;
+            double unusedPutTheta = 0;
+            double unusedGamma = 0;
+            bool doVega = false;
+            double unusedVega = 0;
+            bool doRho = false;
+            double unusedCallRho = 0;
+            double unusedPutRho = 0;
+            double startVolatility = 0.1;
             // Code 28 is the put implied volatility with dividends (8 + 20).
-            BinCore(MethodImpliedVolatilityPutDiv, _LastErrorMessage, StockPrice, ExercisePrice, InterestRate,
-                TimeToMaturity, _tempVol, DividendRate, Dividends, DividendTimes, ModelType,
+            BinCore(MethodImpliedVolatilityPutDiv, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+                TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
-                0.0, PutValue, MaxIter, ref _junk1, ref _junk2, ref _junk3, ref _junk4,
-                ref _junk5, ref _junk6, ref _junk7, _junk8, ref _junk10, _junk11, ref _junk13, ref _junk14, ref _value);
-            return _value;
+                0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
+                ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+            return impliedVolatility;
         }
 
         public void BinImpliedVolatilitySkew(double StockPrice, ref double[] ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double[] CallValue, ref double[] PutValue, int MaxIter, ref double[] IVolatilityCall, ref double[] IVolatilityPut)
         {
-            string _LastErrorMessage = "Error in BinImpliedVolatilitySkew";
+            string message = "Error in BinImpliedVolatilitySkew";
             // The error number is cleared before the rate conversion, so the check below only
             // reflects this call.
             _errorNumber = 0;
@@ -768,24 +768,24 @@ namespace OptionsNet
             if (_errorNumber != 0)
             {
                 //  Invalid input parameter(s)
-                _LastErrorMessage += " Invalid input parameter(s).";
+                message += " Invalid input parameter(s).";
             }
             else
             {
                 // BinSteps and FlagEurAm are checked before any state is stored, so a rejected
                 // request leaves the previous skew fields as they were.
-                _errorNumber = ValidateBinoParam(_LastErrorMessage, BinSteps, FlagEurAm);
+                _errorNumber = ValidateBinoParam(message, BinSteps, FlagEurAm);
                 if (_errorNumber != 0)
                 {
                     // Invalid input parameter(s)
-                    _LastErrorMessage += " Invalid input parameter(s).";
+                    message += " Invalid input parameter(s).";
                 }
             }
 
             // On any input error the method returns with empty result arrays and starts no worker.
             if (_errorNumber == 0)
             {
-                _LastErrorMessage = "No Error";
+                message = "No Error";
                 _errorNumber = 0;
                 _stockPrice = StockPrice;
                 _timeToMaturity = TimeToMaturity;
@@ -814,7 +814,7 @@ namespace OptionsNet
                     _workerThread = new Thread(BinImpliedVolatilitySkewThd);
                     // The worker is started and monitored by the shared helper, which also
                     // receives the message text for this request.
-                    RunWorker(_LastErrorMessage);
+                    RunWorker(message);
                 }
                 else
                 {
