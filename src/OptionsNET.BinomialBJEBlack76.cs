@@ -18,10 +18,10 @@ namespace OptionsNet {
          IVolatilityPut = new double[0];
          // This volatility is a placeholder so the shared validator has a value to check. The
          // solver does not take it as an input here.
-         var num = 0.1;
+         var placeholderVolatility = 0.1;
          // Only the first strike is validated, so an empty strike array throws here before any
          // error text is set. Strikes after the first reach the solver without this check.
-         _errorNumber=CheckModelInputs(text, StockPrice, ExercisePrice[0], InterestRate, TimeToMaturity, num, DividendRate, ModelType, ForeignInterestRate);
+         _errorNumber=CheckModelInputs(text, StockPrice, ExercisePrice[0], InterestRate, TimeToMaturity, placeholderVolatility, DividendRate, ModelType, ForeignInterestRate);
          if (_errorNumber != 0)
             text+=" Invalid input parameter(s).";
          else {
@@ -81,40 +81,40 @@ namespace OptionsNet {
       public void BinPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice) {
          var text = "Error in BinPrice";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
          // Empty dividend arrays stand for no discrete dividends. The Div variants pass the
          // caller's arrays in these slots.
          var array = new double[0];
-         var array2 = new double[0];
+         var noDividendTimes = new double[0];
          // Operation codes for the Div variants are the plain code plus 20: 9 here and 29 in
          // BinPriceDiv, 1 in BinPutPrice and 21 in BinPutPriceDiv. Keep that pairing if codes are
          // added. The three zero arguments are the call value, the put value and the iteration
          // limit, which only the implied-volatility codes read.
-         BinCore(9, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(9, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice) {
          var text = "Error in BinPriceDiv";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
-         BinCore(29, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         BinCore(29, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       /// <summary>
       /// Returns price, delta, theta and gamma in one tree run. Vega and rho are computed only when
@@ -124,11 +124,11 @@ namespace OptionsNet {
          var text = "Error in BinPriceGreeks";
          var num = 0.0;
          var array = new double[0];
-         var array2 = new double[0];
+         var noDividendTimes = new double[0];
          // The ref order is fixed: call and put price, call and put delta, call and put theta,
          // gamma, vega flag and vega, rho flag, then call and put rho, then the implied-volatility
          // result.
-         BinCore(10, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
+         BinCore(10, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
       }
       public void BinPriceGreeksDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice, ref double CDelta, ref double PDelta, ref double CTheta, ref double PTheta, ref double Gamma, bool DoVega, ref double Vega, bool DoRho, ref double CRho, ref double PRho) {
          var text = "Error in BinPriceGreeksDiv";
@@ -138,38 +138,38 @@ namespace OptionsNet {
       public void BinPutDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDelta";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
-         var num10 = 0.0;
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         var unusedCallDelta = 0.0;
          var array = new double[0];
-         var array2 = new double[0];
+         var noDividendTimes = new double[0];
          // PDelta goes in the fourth ref slot, after a dummy call delta. Moving it one slot to the
          // left would return the call delta.
-         BinCore(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num10, ref PDelta, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinPutDeltaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDeltaDiv";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
-         var num10 = 0.0;
-         BinCore(22, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num10, ref PDelta, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         var unusedCallDelta = 0.0;
+         BinCore(22, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       /// <summary>
       /// Solves for the put volatility that reproduces PutValue on the tree, with at most MaxIter
@@ -177,185 +177,185 @@ namespace OptionsNet {
       /// </summary>
       public double BinPutImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double PutValue, int MaxIter) {
          var text = "Error in BinPutImpliedVolatility";
-         var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
-         var num7 = 0.0;
-         var num8 = 0.0;
+         var impliedVolatility = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num9 = 0.0;
-         var flag2 = false;
-         var num10 = 0.0;
-         var num11 = 0.0;
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
          // This is the starting volatility for the iteration, passed in the volatility slot. The
          // market put goes in the put-value slot, and the call value is left at zero.
-         var num12 = 0.1;
+         var startVolatility = 0.1;
          var array = new double[0];
-         var array2 = new double[0];
+         var noDividendTimes = new double[0];
          // Code 8 here is matched by 28 in the dividend variant. The solver's answer is read from
          // the final argument and not from the price slots.
-         BinCore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, num12, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref num10, ref num11, ref num);
-         return num;
+         BinCore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+         return impliedVolatility;
       }
       public double BinPutImpliedVolatilityDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double PutValue, int MaxIter) {
          var text = "Error in BinPutImpliedVolatilityDiv";
-         var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
-         var num7 = 0.0;
-         var num8 = 0.0;
+         var impliedVolatility = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num9 = 0.0;
-         var flag2 = false;
-         var num10 = 0.0;
-         var num11 = 0.0;
-         var num12 = 0.1;
-         BinCore(28, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, num12, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref num10, ref num11, ref num);
-         return num;
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         var startVolatility = 0.1;
+         BinCore(28, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+         return impliedVolatility;
       }
       public void BinPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate,  int BinSteps, int FlagEurAm, ref double PPrice) {
          var text = "Error in BinPutPrice";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
-         var num10 = 0.0;
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         var unusedCallPrice = 0.0;
          var array = new double[0];
-         var array2 = new double[0];
+         var noDividendTimes = new double[0];
          // The put price is the second price slot, so the first slot takes a dummy call price.
-         BinCore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num10, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinPutPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PPrice) {
          var text = "Error in BinPutPriceDiv";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
-         var num10 = 0.0;
-         BinCore(21, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num10, ref PPrice, ref num2, ref num3, ref num4, ref num5, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         var unusedCallPrice = 0.0;
+         BinCore(21, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRho";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
-         var num7 = 0.0;
-         var num8 = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num9 = 0.0;
-         // The rho flag is set here. With it false, the rho slots would be left as passed in.
-         var flag2 = true;
+         var unusedVega = 0.0;
+         // The rho flag is set here, though code 6 turns rho on whatever this flag says.
+         var doRho = true;
          var array = new double[0];
-         var array2 = new double[0];
+         var noDividendTimes = new double[0];
          // Rho comes back in the two slots after the rho flag. Every earlier slot is a dummy.
-         BinCore(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref CRho, ref PRho, ref num);
+         BinCore(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
       }
       public void BinRhoDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRhoDiv";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
-         var num7 = 0.0;
-         var num8 = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num9 = 0.0;
-         var flag2 = true;
-         BinCore(26, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref num9, flag2, ref CRho, ref PRho, ref num);
+         var unusedVega = 0.0;
+         var doRho = true;
+         BinCore(26, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
       }
       public void BinTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinTheta";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
          var array = new double[0];
-         var array2 = new double[0];
+         var noDividendTimes = new double[0];
          // Theta takes the fifth and sixth ref slots, after the price and delta dummies.
-         BinCore(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref CTheta, ref PTheta, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         BinCore(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinThetaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes,  int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinThetaDiv";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedGamma = 0.0;
          var flag = false;
-         var num7 = 0.0;
-         var flag2 = false;
-         var num8 = 0.0;
-         var num9 = 0.0;
-         BinCore(23, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref CTheta, ref PTheta, ref num6, flag, ref num7, flag2, ref num8, ref num9, ref num);
+         var unusedVega = 0.0;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         BinCore(23, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVega";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
-         var num7 = 0.0;
-         var num8 = 0.0;
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
          // The vega flag is true and the rho flag is false, so only vega is computed besides the
          // base tree.
-         var flag = true;
-         var flag2 = false;
-         var num9 = 0.0;
-         var num10 = 0.0;
+         var doVega = true;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
          var array = new double[0];
-         var array2 = new double[0];
-         BinCore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, array2, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref Vega, flag2, ref num9, ref num10, ref num);
+         var noDividendTimes = new double[0];
+         BinCore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinVegaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVegaDiv";
          var num = 0.0;
-         var num2 = 0.0;
-         var num3 = 0.0;
-         var num4 = 0.0;
-         var num5 = 0.0;
-         var num6 = 0.0;
-         var num7 = 0.0;
-         var num8 = 0.0;
-         var flag = true;
-         var flag2 = false;
-         var num9 = 0.0;
-         var num10 = 0.0;
-         BinCore(25, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref num2, ref num3, ref num4, ref num5, ref num6, ref num7, ref num8, flag, ref Vega, flag2, ref num9, ref num10, ref num);
+         var unusedCallPrice = 0.0;
+         var unusedPutPrice = 0.0;
+         var unusedCallDelta = 0.0;
+         var unusedPutDelta = 0.0;
+         var unusedCallTheta = 0.0;
+         var unusedPutTheta = 0.0;
+         var unusedGamma = 0.0;
+         var doVega = true;
+         var doRho = false;
+         var unusedCallRho = 0.0;
+         var unusedPutRho = 0.0;
+         BinCore(25, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       /// <summary>
       /// Closed-form pricing with continuous dividend rate and foreign rate, for European exercise
@@ -363,10 +363,10 @@ namespace OptionsNet {
       /// </summary>
       public double BJECallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate) {
          var text = "Error in BJECallPrice:";
-         var num = 0.0;
-         var num2 = 0.0;
-         BJECore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref num2, ref num);
-         return num2;
+         var unused = 0.0;
+         var callPrice = 0.0;
+         BJECore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref callPrice, ref unused);
+         return callPrice;
       }
       public void BJEDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CDelta, ref double PDelta) {
          var text = "Error in BJEDelta: ";
@@ -376,26 +376,26 @@ namespace OptionsNet {
       }
       public void BJEGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double Gamma) {
          var text = "Error in BJEGamma: ";
-         var num = 0.0;
-         BJECore(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Gamma, ref num);
+         var unused = 0.0;
+         BJECore(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Gamma, ref unused);
       }
       public double BJEImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignRate, double CallValue, int MaxIter) {
          var text = "Error in BJEImpliedVolatility: ";
-         var num = 0.0;
-         var num2 = 0.0;
+         var unused = 0.0;
+         var impliedVolatility = 0.0;
          // Volatility 0.1 is the solver's start. The call value goes in the first value slot, and
          // the put slot stays zero.
-         BJECore(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, CallValue, 0.0, MaxIter, ref num2, ref num);
-         return num2;
+         BJECore(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, CallValue, 0.0, MaxIter, ref impliedVolatility, ref unused);
+         return impliedVolatility;
       }
       public double BJEImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, int ModelType, double ForeignRate, double PutValue, int MaxIter) {
          var text = "Error in BJEImpliedVolatilityPut: ";
-         var num = 0.0;
-         var num2 = 0.0;
+         var unused = 0.0;
+         var impliedVolatility = 0.0;
          // For the put solve the value slots swap: the call slot stays zero and PutValue goes
          // second.
-         BJECore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, 0.0, PutValue, MaxIter, ref num2, ref num);
-         return num2;
+         BJECore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, DividendRate, ModelType, ForeignRate, 0.0, PutValue, MaxIter, ref impliedVolatility, ref unused);
+         return impliedVolatility;
       }
       /// <summary>
       /// Unlike the binomial ladder, nothing is validated before the inputs are stored. Bad inputs
@@ -439,10 +439,10 @@ namespace OptionsNet {
       }
       public double BJEPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate) {
          var text = "Error in BJEPutPrice: ";
-         var num = 0.0;
-         var num2 = 0.0;
-         BJECore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref num2, ref num);
-         return num2;
+         var unused = 0.0;
+         var putPrice = 0.0;
+         BJECore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref putPrice, ref unused);
+         return putPrice;
       }
       public void BJERho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double CRho, ref double PRho) {
          var text = "Error in BJERho: ";
@@ -454,8 +454,8 @@ namespace OptionsNet {
       }
       public void BJEVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignRate, ref double Vega) {
          var text = "Error in BJEVega: ";
-         var num = 0.0;
-         BJECore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Vega, ref num);
+         var unused = 0.0;
+         BJECore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, ModelType, ForeignRate, 0.0, 0.0, 0, ref Vega, ref unused);
       }
       /// <summary>
       /// This model takes no dividend input, so zero goes in the dividend-rate slot for every BL
@@ -463,10 +463,10 @@ namespace OptionsNet {
       /// </summary>
       public double BLCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility) {
          var text = "Error in BLCallPrice:";
-         var num = 0.0;
-         var num2 = 0.0;
-         BLCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref num2, ref num);
-         return num2;
+         var unused = 0.0;
+         var callPrice = 0.0;
+         BLCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref callPrice, ref unused);
+         return callPrice;
       }
       public void BLDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double CDelta, ref double PDelta) {
          var text = "Error in BLDelta: ";
@@ -474,24 +474,24 @@ namespace OptionsNet {
       }
       public void BLGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double Gamma) {
          var text = "Error in BLGamma: ";
-         var num = 0.0;
-         BLCore(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Gamma, ref num);
+         var unused = 0.0;
+         BLCore(4, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Gamma, ref unused);
       }
       public double BLImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double CallValue, int MaxIter) {
          var text = "Error in BLImpliedVolatility: ";
-         var num = 0.0;
-         var num2 = 0.0;
+         var unused = 0.0;
+         var impliedVolatility = 0.0;
          // The starting volatility 0.1 and MaxIter go to the solver. A MaxIter of zero is passed
          // through unchanged.
-         BLCore(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, CallValue, 0.0, MaxIter, ref num2, ref num);
-         return num2;
+         BLCore(7, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, CallValue, 0.0, MaxIter, ref impliedVolatility, ref unused);
+         return impliedVolatility;
       }
       public double BLImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double PutValue, int MaxIter) {
          var text = "Error in BLImpliedVolatilityPut: ";
-         var num = 0.0;
-         var num2 = 0.0;
-         BLCore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, 0.0, PutValue, MaxIter, ref num2, ref num);
-         return num2;
+         var unused = 0.0;
+         var impliedVolatility = 0.0;
+         BLCore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 0.1, 0.0, 0.0, PutValue, MaxIter, ref impliedVolatility, ref unused);
+         return impliedVolatility;
       }
       /// <summary>
       /// Same shared-field design as the other ladders, with no dividend or model inputs stored.
@@ -525,10 +525,10 @@ namespace OptionsNet {
       }
       public double BLPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility) {
          var text = "Error in BLPutPrice: ";
-         var num = 0.0;
-         var num2 = 0.0;
-         BLCore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref num2, ref num);
-         return num2;
+         var unused = 0.0;
+         var putPrice = 0.0;
+         BLCore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref putPrice, ref unused);
+         return putPrice;
       }
       public void BLRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double CRho, ref double PRho) {
          var text = "Error in BLRho: ";
@@ -540,15 +540,15 @@ namespace OptionsNet {
       }
       public void BLVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, ref double Vega) {
          var text = "Error in BLVega: ";
-         var num = 0.0;
-         BLCore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Vega, ref num);
+         var unused = 0.0;
+         BLCore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, 0.0, 0.0, 0.0, 0, ref Vega, ref unused);
       }
       public double BSCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate) {
          var text = "Error in BSCallPrice:";
-         var num = 0.0;
-         var num2 = 0.0;
-         BSCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, 0.0, 0.0, 0, ref num2, ref num);
-         return num2;
+         var unused = 0.0;
+         var callPrice = 0.0;
+         BSCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, 0.0, 0.0, 0, ref callPrice, ref unused);
+         return callPrice;
       }
       /// <summary>
       /// This overload sends the market value in the call-value slot and a fixed limit of 100
@@ -556,10 +556,10 @@ namespace OptionsNet {
       /// </summary>
       public double BSCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate,double marketValue) {
          var text = "Error in BSCallPrice:";
-         var num = 0.0;
-         var num2 = 0.0;
-         BSCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, marketValue, 0.0, 100, ref num2, ref num);
-         return num2;
+         var unused = 0.0;
+         var callPrice = 0.0;
+         BSCore(0, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, marketValue, 0.0, 100, ref callPrice, ref unused);
+         return callPrice;
       }
 
       public void BSDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double CDelta, ref double PDelta) {
