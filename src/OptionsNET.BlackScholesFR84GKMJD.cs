@@ -1,7 +1,5 @@
 using System;
 using System.Threading;
-using System.ComponentModel;
-using System.Windows.Forms;
 
 namespace OptionsNet
 {
@@ -62,12 +60,12 @@ namespace OptionsNet
 			//
 			// Set the volatility to a default value.
 			double Volatility = 0.10;
-			// Mode 7 takes the call premium in the call slot and the iteration cap MaxIter. The
+			// Mode 7 takes the call premium in the call slot, and BSCore ignores MaxIter. The
 			// result stays a fraction, not a percentage.
 			BSCore(7, p_Error, StockPrice, ExercisePrice, InterestRate, 
 				TimeToMaturity, Volatility, DividendRate, CallValue, 0, MaxIter, ref BSImplVol, ref Dummy);
-			// Per the remarks above, -1.0 is returned when the search leaves its range, so callers
-			// have to test for that sentinel before using the value.
+			// The search always ends inside its range, so no -1.0 sentinel comes back. Invalid
+			// input throws before the search starts.
 			return BSImplVol;
 		}
 
@@ -97,7 +95,7 @@ namespace OptionsNet
 			// stays zero.
 			BSCore(8, p_Error, StockPrice, ExercisePrice, InterestRate, 
 				TimeToMaturity, Volatility, DividendRate, 0, PutValue, MaxIter, ref PutImplVol, ref Dummy);
-			// -1.0 signals a result outside the search range rather than a real volatility.
+			// Invalid input throws, so the value returned is always a volatility from the search.
 			return PutImplVol;
 		}
 
@@ -108,41 +106,42 @@ namespace OptionsNet
 		{
 			string p_Error = "Error in BuyImpliedVolatility: ";
 			double Dummy = 0.0, BSImplVol = 0.0;
-			double CystallisedPut, CystallisedCall;
+			double CallLeg, PutLeg;
 			// The call and put are priced at the caller's Volatility only to derive the second leg
 			// below. They do not seed the implied-volatility search.
 			double call = BSCallPrice(StockPrice,ExercisePrice,InterestRate,TimeToMaturity,Volatility,DividendRate);
 			double put = BSPutPrice(StockPrice,ExercisePrice,InterestRate,TimeToMaturity,Volatility,DividendRate);
 			// Any nonzero IsCE takes this branch, because Convert.ToBoolean treats every nonzero
-			// int as true. The bid is used as the put leg and the call leg is derived by put-call
-			// shifting. For example, with a bid of 5.0 and a model put of 2.0, the call leg is
+			// int as true. The bid is used as the call leg and the put leg is derived by put-call
+			// shifting. For example, with a bid of 5.0 and a model put of 2.0, the put leg is
 			// 7.0.
 			if (Convert.ToBoolean(IsCE))
 			{			
-				CystallisedPut = BidPrice;
+				CallLeg = BidPrice;
 				// A model put of exactly zero switches to the call-based shift, so the derived leg
 				// is built from the model call instead.
 				if (put != 0) 
-					{CystallisedCall = BidPrice + put;}
+					{PutLeg = BidPrice + put;}
 				else
-				{CystallisedCall = BidPrice - call;}
+				{PutLeg = BidPrice - call;}
 			}
 			else						
 			{				
 				// This is the non-CE side, reached only when IsCE is zero. The bid becomes the
-				// call leg and the put leg is derived from it.
-				CystallisedCall = BidPrice;
+				// put leg and the call leg is derived from it.
+				PutLeg = BidPrice;
 				if (put != 0) 
-				{CystallisedPut = BidPrice + call - put;}
+				{CallLeg = BidPrice + call - put;}
 				else
-				{CystallisedPut = BidPrice + call;}		
+				{CallLeg = BidPrice + call;}		
 			}
 			//call method parameter valuse assignment			
-			double Volatility1 = 0.10;
+			double PlaceholderVolatility = 0.10;
 			// Mode 7 searches for a volatility that reproduces the call value passed in. The
-			// search starts from 0.10, whatever Volatility the caller supplied.
+			// 0.10 only has to pass the input check, since the search bisects the whole
+			// volatility range.
 			BSCore(7, p_Error, StockPrice, ExercisePrice, InterestRate, 
-				TimeToMaturity, Volatility1, DividendRate, CystallisedPut, 0, MaxIter, ref BSImplVol, ref Dummy);
+				TimeToMaturity, PlaceholderVolatility, DividendRate, CallLeg, 0, MaxIter, ref BSImplVol, ref Dummy);
 			// The core returns volatility as a fraction, and this method scales it by 100. A
 			// fractional 0.25 is returned as 25.0, so callers get percentage points, unlike
 			// BSImpliedVolatility.
@@ -156,35 +155,36 @@ namespace OptionsNet
 		{
 			string p_Error = "Error in SellImpliedVolatility: ";
 			double Dummy = 0.0, BSImplVol = 0.0;
-			double CentralPut, CentralCall;
+			double CallLeg, PutLeg;
 			// These prices, taken at the caller's Volatility, only feed the leg derivation. The
-			// search itself always restarts from 0.10.
+			// search itself bisects the whole volatility range, and the 0.10 below only passes
+			// the input check.
 			double call = BSCallPrice(StockPrice,ExercisePrice,InterestRate,TimeToMaturity,Volatility,DividendRate);
 			double put = BSPutPrice(StockPrice,ExercisePrice,InterestRate,TimeToMaturity,Volatility,DividendRate);
 			// Any nonzero IsCE counts as true here.
 			if (Convert.ToBoolean(IsCE))
 			{
 				// With an offer of 4.0, a model put of 1.5 and a model call of 2.5, the put leg becomes 3.0.
-				CentralPut = OfferPrice;
+				CallLeg = OfferPrice;
 				if (put != 0)
-					{CentralCall = OfferPrice + put - call;}
+					{PutLeg = OfferPrice + put - call;}
 				else
-					{CentralCall = OfferPrice - call;}
+					{PutLeg = OfferPrice - call;}
 			}
 			else
 			{
-				CentralCall = OfferPrice;
+				PutLeg = OfferPrice;
 				if (put != 0)
-				{CentralPut = OfferPrice - put;}
+				{CallLeg = OfferPrice - put;}
 				else
-				{CentralPut = OfferPrice + call;}
+				{CallLeg = OfferPrice + call;}
 			}
 			//call method parameter valuse assignment			
-			double Volatility1 = 0.10;
-			// Mode 8 searches against the put value slot, and the derived call leg is what gets
+			double PlaceholderVolatility = 0.10;
+			// Mode 8 searches against the put value slot, and the put leg is what gets
 			// passed into that slot.
 			BSCore(8, p_Error, StockPrice, ExercisePrice, InterestRate, 
-				TimeToMaturity, Volatility1, DividendRate, 0, CentralCall, MaxIter, ref BSImplVol, ref Dummy);
+				TimeToMaturity, PlaceholderVolatility, DividendRate, 0, PutLeg, MaxIter, ref BSImplVol, ref Dummy);
 			// The result is scaled to percentage points, like the buy side. A fraction of 0.18
 			// comes back as 18.0.
 			return BSImplVol*100; 
@@ -198,8 +198,8 @@ namespace OptionsNet
 			double TimeToMaturity, double Volatility, double DividendRate, 
 			double LTP, int MaxIter, int IsCE)
 		{
-			// Nonzero IsCE goes to the buy path and zero goes to the sell path. Both calls pass IsCE
-			// on as their own IsCE argument.
+			// Nonzero IsCE goes to the buy path and zero goes to the sell path. The buy call passes 1
+			// and the sell call passes IsCE on as their own IsCE argument.
 			if (Convert.ToBoolean(IsCE))
 			{return BuyImpliedVolatility(StockPrice, ExercisePrice, InterestRate, TimeToMaturity, 
 				Volatility, DividendRate, LTP, MaxIter, 1);}
@@ -303,11 +303,11 @@ namespace OptionsNet
 		public double BSPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate)
 		{
 			string p_Error = "Error in BSPutPrice: ";
-			double CPrice = 0.0, PPrice = 0.0;
-			// Mode 1 fills both prices. Only the put is returned, and the call written into CPrice
-			// is discarded.
+			double Dummy = 0.0, PPrice = 0.0;
+			// Mode 1 fills only the put price. The second output is an unused dummy that keeps
+			// its -999.0 sentinel.
 			BSCore(1, p_Error, StockPrice, ExercisePrice, InterestRate, 
-				TimeToMaturity, Volatility, DividendRate, 0, 0, 0, ref PPrice, ref CPrice);
+				TimeToMaturity, Volatility, DividendRate, 0, 0, 0, ref PPrice, ref Dummy);
 			return PPrice;
 		}
 
@@ -325,14 +325,14 @@ namespace OptionsNet
 		public double BSPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, double marketvalue)
 		{
 			string p_Error = "Error in BSPutPrice: ";
-			double CPrice = 0.0, PPrice = 0.0;
+			double Dummy = 0.0, PPrice = 0.0;
 			// This overload passes 100 as the iteration count and the market value in the put
 			// slot, alongside the caller's Volatility, into mode 1.
-			int ImplVol = 100;
-			// Mode 1 writes the put into the first ref output and the call into the second. This
-			// is why PPrice is listed first here.
+			int MaxIter = 100;
+			// Mode 1 writes only the put, priced at the caller's Volatility; it ignores the market
+			// value and the iteration count, and the second output is an unused dummy.
 			BSCore(1, p_Error, StockPrice, ExercisePrice, InterestRate, 
-				TimeToMaturity, Volatility, DividendRate, 0, marketvalue, ImplVol, ref PPrice, ref CPrice);
+				TimeToMaturity, Volatility, DividendRate, 0, marketvalue, MaxIter, ref PPrice, ref Dummy);
 			return PPrice;
 		}
 		/// <summary>
@@ -508,7 +508,8 @@ namespace OptionsNet
 			//
 			// Set the iteration search volatility.
 			double Volatility = 0.10;
-			// Mode 7 uses the call value and starts the search at 10 percent volatility.
+			// Mode 7 searches against the call value. The 10 percent volatility only passes the
+			// input check.
 			FR84Core(7, p_Error, StockPrice, ExercisePrice, InterestRate, 
 				CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, Volatility, DividendRate, 
 				CallValue, 0, MaxIter, ref FR84IV, ref Dummy);
@@ -801,7 +802,7 @@ namespace OptionsNet
 			//
 			// Set the search volatility.
 			double Volatility = 0.10;
-			// Starts the search at 0.10. The result comes back as a fraction.
+			// 0.10 only passes the input check. The result comes back as a fraction.
 			GKCore(7, p_Error, StockPrice, ExercisePrice, InterestRate, 
 				TimeToMaturity, Volatility, ForeignRate, CallValue, 0, MaxIter, ref GKIV, ref Dummy);
 			return GKIV;
@@ -1014,9 +1015,9 @@ namespace OptionsNet
 			// Every entry starts at -999.0. Columns still holding -999.0 afterwards were not
 			// computed, for example when the input check fails or while a threaded run is still
 			// going.
-			double[] QHsvTemp = new double[NbrCols];
+			double[] Volatilities = new double[NbrCols];
 			for(int i=0; i<NbrCols; i++)
-			{QHsvTemp[i] = -999.0;}
+			{Volatilities[i] = -999.0;}
 
 			// A nonzero status from CheckHist skips the whole calculation and leaves the -999.0
 			// placeholders in place.
@@ -1027,12 +1028,12 @@ namespace OptionsNet
 			// Start the threads when the dimensions are consistent.
 			if (_errorNumber == 0)
 			{
-				p_Error       = "No error";
+				p_Error       = NoErrorText;
 				// The worker reads the prices and the window length from shared fields, and writes
 				// into the same array that is returned below.
 				_priceMatrix       = Prices;
 				_tradingDays = TradingDays;
-				_volatilities       = QHsvTemp;
+				_volatilities       = Volatilities;
 				if (m_ThreadMode)
 				{
 					InitWorker();
@@ -1040,13 +1041,13 @@ namespace OptionsNet
 					RunWorker(p_Error);
 					// The array is returned while the worker may still be writing to it, so it can
 					// hold -999.0 values when first read.
-					return QHsvTemp;
+					return Volatilities;
 				}
 				else
 					HistoricalVolatilityWorker();
 			}
 			// Without thread mode the array is fully computed at this point.
-			return QHsvTemp;
+			return Volatilities;
 
 		}
 
@@ -1080,7 +1081,7 @@ namespace OptionsNet
 				return RetVal;
 			//
 			// Start the threads when the dimensions are consistent.
-			p_Error       = "No error";
+			p_Error       = NoErrorText;
 			// The worker reads the series and the window from shared fields.
 			_priceVector       = Prices;
 			_tradingDays = TradingDays;
@@ -1224,8 +1225,8 @@ namespace OptionsNet
 		public void LoadData(ref double[,] X, string FileName, int Delimiter)
 		{
 			// Both dimensions start at 1 as placeholders until the file has been sized.
+			Int64 p_NbrCols      = 1;
 			Int64 p_NbrRows      = 1;
-			Int64 i                  = 1;
 
 			string p_Error = "Error in LoadData:";
 
@@ -1236,7 +1237,7 @@ namespace OptionsNet
 			_delimiter = Delimiter;
 			//
 			// Initialize the return range.
-			X = new Double[i,p_NbrRows];
+			X = new Double[p_NbrRows,p_NbrCols];
 			_dataMatrix = X;
 			//
 			// Start the processing when the dimensions are consistent.
@@ -1252,10 +1253,10 @@ namespace OptionsNet
 			// The sizing pass sets the verified flag and both dimensions. These three reads depend
 			// on that pass having finished.
 			bool p_RowsVerified = _rowsConsistent;
-			i             = _rowCount;
-			p_NbrRows = _itemCount;
+			p_NbrRows = _rowCount;
+			p_NbrCols = _itemCount;
 			// The dimensions are checked before the array is allocated at that size.
-			CheckMatrixSize(p_Error,i,p_NbrRows);
+			CheckMatrixSize(p_Error,p_NbrRows,p_NbrCols);
 			CheckRowsConsistent(p_Error, FileName, p_RowsVerified);
 			//
 			// Process the data when there is information.
@@ -1263,7 +1264,7 @@ namespace OptionsNet
 			{
 				//
 				// Initialize the return range.
-				X = new Double[i,p_NbrRows];
+				X = new Double[p_NbrRows,p_NbrCols];
 				_dataMatrix = X;
 				//
 				// Start the processing.
@@ -1368,7 +1369,7 @@ namespace OptionsNet
 			//
 			// Set the search volatility.
 			double Volatility = 0.10;
-			// Mode 7 starts the search at 0.10, with the jump inputs held fixed at the caller's
+			// 0.10 only passes the input check, and mode 7 holds the jump inputs at the caller's
 			// values.
 			MJDCore(7, p_Error, StockPrice, ExercisePrice, InterestRate, 
 				TimeToMaturity, Volatility, Gamma, Lambda, CallValue, 0, MaxIter, ref MJDIV, ref Dummy);
@@ -1496,10 +1497,10 @@ namespace OptionsNet
 			double Gamma, double Lambda)
 		{
 			string p_Error = "Error in MJDPutPrice: ";
-			double CPrice = 0.0, PPrice = 0.0;
+			double Dummy = 0.0, PPrice = 0.0;
 			// Mode 1 puts the put price in the first output.
 			MJDCore(1, p_Error, StockPrice, ExercisePrice, InterestRate, 
-				TimeToMaturity, Volatility, Gamma, Lambda, 0, 0, 0, ref PPrice, ref CPrice);
+				TimeToMaturity, Volatility, Gamma, Lambda, 0, 0, 0, ref PPrice, ref Dummy);
 			return PPrice;
 		}
 
