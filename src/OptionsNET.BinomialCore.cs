@@ -14,7 +14,7 @@ namespace OptionsNet {
 		/// chosen calculation inline or on a new thread when m_ThreadMode is set. The result fields
 		/// are copied back to the ref outputs only when validation passed.
 		/// </summary>
-		private void BinCore(int functionId, string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, double[] inputArray1, double[] inputArray2, int modelType, double foreignRate, int steps, int latticeOption, double auxValue1, double auxValue2, int maxIter, ref double callPrice, ref double putPrice, ref double callDelta, ref double putDelta, ref double callTheta, ref double putTheta, ref double gamma, bool computeVega, ref double vega, bool computeRho, ref double callRho, ref double putRho, ref double usedVolatility) {
+		private void BinCore(int functionId, string errorText, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, double[] dividends, double[] dividendTimes, int modelType, double foreignRate, int steps, int latticeOption, double callMarketValue, double putMarketValue, int maxIter, ref double callPrice, ref double putPrice, ref double callDelta, ref double putDelta, ref double callTheta, ref double putTheta, ref double gamma, bool computeVega, ref double vega, bool computeRho, ref double callRho, ref double putRho, ref double usedVolatility) {
 			// Clears the outputs first so a rejected call never returns values from an earlier
 			// run.
 			ResetOutputs(ref callPrice, ref putPrice, ref callDelta, ref putDelta, ref callTheta, ref putTheta, ref gamma, ref vega, ref callRho, ref putRho, ref usedVolatility);
@@ -22,11 +22,11 @@ namespace OptionsNet {
 			if (_errorNumber == 0) {
 				_errorNumber = ValidateBinoParam(errorText, steps, latticeOption);
 			}
-			if (_errorNumber == 0 && inputArray1.Rank > 1) {
+			if (_errorNumber == 0 && dividends.Rank > 1) {
 				_errorNumber = 4003;
 				throw new OptionsNETException(errorText + " Input array must be 1-D.");
 			}
-			if (_errorNumber == 0 && inputArray2.Rank > 1) {
+			if (_errorNumber == 0 && dividendTimes.Rank > 1) {
 				_errorNumber = 4003;
 				throw new OptionsNETException(errorText + " Input array must be 1-D.");
 			}
@@ -58,8 +58,8 @@ namespace OptionsNet {
 				_dividendRate = dividendRate;
 				_interestRate = interestRate;
 				_maxIter = maxIter;
-				_dividends = inputArray1;
-				_dividendTimes = inputArray2;
+				_dividends = dividends;
+				_dividendTimes = dividendTimes;
 				_doVega = computeVega;
 				_doRho = computeRho;
 				_exercisePrice = exercisePrice;
@@ -68,8 +68,8 @@ namespace OptionsNet {
 				_binSteps = steps;
 				_flagEurAm = latticeOption;
 				_modelType = modelType;
-				_callMarketValue = auxValue1;
-				_putMarketValue = auxValue2;
+				_callMarketValue = callMarketValue;
+				_putMarketValue = putMarketValue;
 				switch (functionId) {
 				case 0:
 				case 1:
@@ -464,7 +464,7 @@ namespace OptionsNet {
 			}
 		}
 
-		private void ComputeLatticePrices(double[,] callTree, double[,] putTree, double[,] workTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate, int stepCount, int steps, int latticeOption, ref double callPrice, ref double putPrice) {
+		private void ComputeLatticePrices(double[,] callTree, double[,] putTree, double[,] workTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate, int stepCount, int unusedSteps, int latticeOption, ref double callPrice, ref double putPrice) {
 			BuildBinomialTree(callTree, putTree, workTree, stockPrice, exercisePrice, interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate, stepCount, latticeOption);
 			callPrice = callTree[0, 0];
 			putPrice = putTree[0, 0];
@@ -500,16 +500,16 @@ namespace OptionsNet {
 			double down = 1 / up;
 			double downSquared = down * down;
 			double upSquared = up * up;
-			int arraySize = _dividends.GetLength(0);
+			int dividendCount = _dividends.GetLength(0);
 			int treeSize = _binSteps + 1;
 			double[,] callTree = new double[treeSize, treeSize];
 			double[,] putTree = new double[treeSize, treeSize];
 			double[,] workTree = new double[treeSize, treeSize];
 			try {
-				BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, arraySize);
+				BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, dividendCount);
 				_callPrice = callTree[0, 0];
 				_putPrice = putTree[0, 0];
-				double dividendValue = PresentValueOfDividends(_modelType, _interestRate, _dividends, _dividendTimes, arraySize);
+				double dividendValue = PresentValueOfDividends(_modelType, _interestRate, _dividends, _dividendTimes, dividendCount);
 				double tolerance = .000000000001;
 				if (Math.Abs(_volatility) < tolerance) {
 					_callDelta = -999;
@@ -549,7 +549,7 @@ namespace OptionsNet {
 						double volatilityDifference = _volatility - bumpedVolatility;
 						// The lattice re-run overwrites callTree, so the base call price must
 						// already be saved in the field set above before this call.
-						BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, bumpedVolatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, arraySize);
+						BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, bumpedVolatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, dividendCount);
 						_vega = (_callPrice - callTree[0, 0]) / volatilityDifference;
 					}
 				} else {
@@ -565,7 +565,7 @@ namespace OptionsNet {
 					double rateDifference = _interestRate - bumpedRate;
 					// Rho divides by a negative difference (rate - 1.05*rate). Example: rate 0.04
 					// gives a difference of -0.002.
-					BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, bumpedRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, arraySize);
+					BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, bumpedRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, dividendCount);
 					double callRho = (_callPrice - callTree[0, 0]) / rateDifference;
 					double putRho = (_putPrice - putTree[0, 0]) / rateDifference;
 					_callRho = callRho;
@@ -642,7 +642,7 @@ namespace OptionsNet {
 		/// trial volatility was too high. Each search stops at the width limit, at maxIter, or when
 		/// the thread is told to end. Results below the width limit are reported as 0.
 		/// </summary>
-		private void SolveMJDVolatilitySkew(double stockPrice, ref double[] exercisePrices, double interestRate, double timeToMaturity, double dividendRate, double foreignRate, double[] callPrices, double[] putPrices, int maxIter, double[] callVolatilities, double[] putVolatilities, long count) {
+		private void SolveMJDVolatilitySkew(double stockPrice, ref double[] exercisePrices, double interestRate, double timeToMaturity, double jumpShare, double jumpIntensity, double[] callPrices, double[] putPrices, int maxIter, double[] callVolatilities, double[] putVolatilities, long count) {
 			// trialVolatility is reassigned before each use, so this starting value is never read.
 			double trialVolatility = .00001;
 			int computePut = 1;
@@ -652,7 +652,7 @@ namespace OptionsNet {
 				int iterations = 0;
 				do {
 					trialVolatility = (upper + lower) / 2;
-					if (CalcMJDCall(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, dividendRate, foreignRate) > callPrices[i]) {
+					if (CalcMJDCall(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, jumpShare, jumpIntensity) > callPrices[i]) {
 						upper = (upper + lower) / 2;
 					} else {
 						lower = (upper + lower) / 2;
@@ -669,7 +669,7 @@ namespace OptionsNet {
 					iterations = 0;
 					do {
 						trialVolatility = (upper + lower) / 2;
-						if (CalcMJDPut(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, dividendRate, foreignRate) > putPrices[i]) {
+						if (CalcMJDPut(stockPrice, exercisePrices[i], interestRate, timeToMaturity, trialVolatility, jumpShare, jumpIntensity) > putPrices[i]) {
 							upper = (upper + lower) / 2;
 						} else {
 							lower = (upper + lower) / 2;

@@ -45,15 +45,15 @@ namespace OptionsNet {
         }
 
         public void SaveData(ref double[] X, string FileName) {
-            string OutputDatFile = "Error in SaveData:";
+            string errorPrefix = "Error in SaveData:";
             long Rows = X.GetLength(0);
             // Sizes are checked before any state is stored, so a rejected call leaves the last
             // saved file name, delimiter and data untouched.
-            this.CheckPositiveSize(OutputDatFile, Rows, "M");
-            this.CheckVectorSize(OutputDatFile, Rows);
+            this.CheckPositiveSize(errorPrefix, Rows, "M");
+            this.CheckVectorSize(errorPrefix, Rows);
             int delimiter = 3;
-            this.CheckFolder(OutputDatFile, FileName);
-            this.CheckSaveDelimiter(OutputDatFile, FileName, delimiter, 3);
+            this.CheckFolder(errorPrefix, FileName);
+            this.CheckSaveDelimiter(errorPrefix, FileName, delimiter, 3);
             this._fileName = FileName;
             this._delimiter = delimiter;
             this._dataVector = X;
@@ -61,88 +61,88 @@ namespace OptionsNet {
             if (this.m_ThreadMode) {
                 this.InitWorker();
                 this._workerThread = new Thread(this.SaveVectorWorker);
-                this.RunWorker(OutputDatFile);
+                this.RunWorker(errorPrefix);
             } else {
                 this.SaveVectorWorker();
             }
         }
 
         public void SaveData(ref double[,] X, string FileName) {
-            string OutputDatFile = "Error in SaveData:";
+            string errorPrefix = "Error in SaveData:";
             long RowCount = X.GetLength(0);
             long ColCount = X.GetLength(1);
-            this.CheckPositiveSize(OutputDatFile, RowCount, "M");
-            this.CheckPositiveSize(OutputDatFile, ColCount, "N");
-            this.CheckMatrixSize(OutputDatFile, RowCount, ColCount);
+            this.CheckPositiveSize(errorPrefix, RowCount, "M");
+            this.CheckPositiveSize(errorPrefix, ColCount, "N");
+            this.CheckMatrixSize(errorPrefix, RowCount, ColCount);
             int delimiter = 0;
-            this.CheckSaveDelimiter(OutputDatFile, FileName, delimiter, 3);
+            this.CheckSaveDelimiter(errorPrefix, FileName, delimiter, 3);
             this._fileName = FileName;
             this._delimiter = delimiter;
             this._dataMatrix = X;
             if (this.m_ThreadMode) {
                 this.InitWorker();
                 this._workerThread = new Thread(this.SaveMatrixWorker);
-                this.RunWorker(OutputDatFile);
+                this.RunWorker(errorPrefix);
             } else {
                 this.SaveMatrixWorker();
             }
         }
 
         public void SaveData(ref double[,] X, string FileName, int Delimiter) {
-            string OutputDatFile = "Error in SaveData:";
+            string errorPrefix = "Error in SaveData:";
             long RowCount = X.GetLength(0);
             long ColCount = X.GetLength(1);
-            this.CheckPositiveSize(OutputDatFile, RowCount, "M");
-            this.CheckPositiveSize(OutputDatFile, ColCount, "N");
-            this.CheckMatrixSize(OutputDatFile, RowCount, ColCount);
-            this.CheckSaveDelimiter(OutputDatFile, FileName, Delimiter, 3);
+            this.CheckPositiveSize(errorPrefix, RowCount, "M");
+            this.CheckPositiveSize(errorPrefix, ColCount, "N");
+            this.CheckMatrixSize(errorPrefix, RowCount, ColCount);
+            this.CheckSaveDelimiter(errorPrefix, FileName, Delimiter, 3);
             this._fileName = FileName;
             this._delimiter = Delimiter;
             this._dataMatrix = X;
             if (this.m_ThreadMode) {
                 this.InitWorker();
                 this._workerThread = new Thread(this.SaveMatrixWorker);
-                this.RunWorker(OutputDatFile);
+                this.RunWorker(errorPrefix);
             } else {
                 this.SaveMatrixWorker();
             }
         }
 
         public void SaveData(ref double[] X, string FileName, int Delimiter) {
-            string OutputDatFile = "Error in SaveData:";
+            string errorPrefix = "Error in SaveData:";
             long Rows = X.GetLength(0);
-            this.CheckPositiveSize(OutputDatFile, Rows, "M");
-            this.CheckVectorSize(OutputDatFile, Rows);
-            this.CheckFolder(OutputDatFile, FileName);
-            this.CheckSaveDelimiter(OutputDatFile, FileName, Delimiter, 3);
+            this.CheckPositiveSize(errorPrefix, Rows, "M");
+            this.CheckVectorSize(errorPrefix, Rows);
+            this.CheckFolder(errorPrefix, FileName);
+            this.CheckSaveDelimiter(errorPrefix, FileName, Delimiter, 3);
             this._fileName = FileName;
             this._delimiter = Delimiter;
             this._dataVector = X;
             if (this.m_ThreadMode) {
                 this.InitWorker();
                 this._workerThread = new Thread(this.SaveVectorWorker);
-                this.RunWorker(OutputDatFile);
+                this.RunWorker(errorPrefix);
             } else {
                 this.SaveVectorWorker();
             }
         }
 
         // Methods
-        private void CalcBJEGamma(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double gamma) {
+        private void CalcBJEGamma(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int modelType, double foreignRate, double volatility, ref double gamma) {
             // Volatility within 1e-12 of zero yields the -999 sentinel instead of a gamma, since
             // the price curve in stock has no usable curvature there.
             double tolerance = 0.000000000001;
             if (Math.Abs(volatility) < tolerance) {
                 gamma = -999;
             } else {
-                double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+                double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
                 // Central second difference with symmetric 1% shifts. For stockPrice 100: up 101,
                 // down 99, denominator (101-100)*(100-99) = 1, so gamma = upPrice - 2*price +
                 // downPrice.
                 double upStock = 1.01 * stockPrice;
-                double upPrice = this.CalcBJECall(upStock, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+                double upPrice = this.CalcBJECall(upStock, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
                 double downStock = 0.99 * stockPrice;
-                double downPrice = this.CalcBJECall(downStock, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+                double downPrice = this.CalcBJECall(downStock, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
                 // The product of the two shift widths equals h squared only because the shifts are
                 // symmetric; changing one factor without the other skews the estimate.
                 double denominator = (upStock - stockPrice) * (stockPrice - downStock);
@@ -154,8 +154,8 @@ namespace OptionsNet {
             this.BeginWorker();
             int iterations = 0;
             double volatility = 0.00001;
-            double firstResult = 0;
-            double secondResult = 0;
+            double callPrice = 0;
+            double putPrice = 0;
             int size = this._binSteps + 1;
             double[,] callValues = new double[size, size];
             double[,] putValues = new double[size, size];
@@ -175,11 +175,11 @@ namespace OptionsNet {
                 }
                 do {
                     this._volatility = (upper + lower) / 2;
-                    this.ComputeLatticePrices(callValues, putValues, stockTree, this._stockPrice, this._exercisePrice, this._interestRate, this._timeToMaturity, this._volatility, this._dividendRate, this._modelType, this._foreignInterestRate, steps, steps, this._flagEurAm, ref firstResult, ref secondResult);
+                    this.ComputeLatticePrices(callValues, putValues, stockTree, this._stockPrice, this._exercisePrice, this._interestRate, this._timeToMaturity, this._volatility, this._dividendRate, this._modelType, this._foreignInterestRate, steps, steps, this._flagEurAm, ref callPrice, ref putPrice);
                     // Bisection on volatility needs the model value to rise with volatility: a
                     // value above the target means the midpoint is too high, so the upper bound
                     // drops to it.
-                    if (Math.Abs(secondResult) > this._putMarketValue) {
+                    if (Math.Abs(putPrice) > this._putMarketValue) {
                         upper = (upper + lower) / 2;
                     } else {
                         lower = (upper + lower) / 2;
@@ -214,10 +214,10 @@ namespace OptionsNet {
             this.EndWorker();
         }
 
-        private void BuildBinomialTree(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividend, int dividendType, double dividendTime, int steps, int exerciseStyle) {
+        private void BuildBinomialTree(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividend, int modelType, double foreignRate, int steps, int exerciseStyle) {
             int step = 0;
             int node = 0;
-            double carry = this.CostOfCarry(dividendType, interestRate, dividend, dividendTime);
+            double carry = this.CostOfCarry(modelType, interestRate, dividend, foreignRate);
             // Cox-Ross-Rubinstein tree: up = exp(vol*sqrt(dt)), down = 1/up, and the risk-neutral
             // probability uses the carry rate. For vol 0.2 and dt 0.01, up is about 1.0202.
             double dt = timeToMaturity / steps;
@@ -416,7 +416,7 @@ namespace OptionsNet {
             this.EndWorker();
         }
 
-        private void SolveBinVolatilitySkewDiv(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividend, double[] dividendAmounts, double[] dividendTimes, int dividendType, double dividendTime, int steps, int secondarySteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
+        private void SolveBinVolatilitySkewDiv(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividend, double[] dividendAmounts, double[] dividendTimes, int modelType, double foreignRate, int steps, int unusedSteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
             int iterations = 0;
             double callPrice = 0;
             double putPrice = 0;
@@ -428,7 +428,7 @@ namespace OptionsNet {
                 iterations = 0;
                 do {
                     volatility = (upper + lower) / 2;
-                    this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                    this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, modelType, foreignRate, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
                     callPrice = callValues[0, 0];
                     // The bracket for each strike restarts at 0 to the shared upper bound, and the
                     // call and put solves are independent. The put solve runs only when solvePuts
@@ -451,7 +451,7 @@ namespace OptionsNet {
                     do {
                         iterations++;
                         volatility = (upper + lower) / 2;
-                        this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, dividendType, dividendTime, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                        this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, modelType, foreignRate, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
                         putPrice = putValues[0, 0];
                         if (Math.Abs(putPrice) > putTargets[index]) {
                             upper = (upper + lower) / 2;
@@ -467,25 +467,25 @@ namespace OptionsNet {
             }
         }
 
-        private void CalcBJETheta(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int dividendType, double dividendTime, double volatility, ref double callTheta, ref double putTheta) {
-            double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+        private void CalcBJETheta(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int modelType, double foreignRate, double volatility, ref double callTheta, ref double putTheta) {
+            double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
             // Theta is the negated average of a forward and a backward slope in time, each over a
             // 1% change in maturity. For T = 0.5 the steps are 0.505 and 0.495, both 0.005 wide.
             double shiftedTime = 1.01 * timeToMaturity;
-            double forwardSlope = (this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility) - price) / (shiftedTime - timeToMaturity);
+            double forwardSlope = (this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility) - price) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            double shiftedPrice = this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility);
+            double shiftedPrice = this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility);
             double backwardSlope = (price - shiftedPrice) / (timeToMaturity - shiftedTime);
             // The sign flips because the slope is taken in time to maturity, while theta measures
             // value lost as calendar time passes.
             callTheta = -((forwardSlope + backwardSlope) / 2);
             // The put theta repeats the call steps with the other pricer, reusing price and
             // shiftedTime, so each must be reassigned before use.
-            price = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, dividendType, dividendTime, volatility);
+            price = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
             shiftedTime = 1.01 * timeToMaturity;
-            forwardSlope = (this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility) - price) / (shiftedTime - timeToMaturity);
+            forwardSlope = (this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility) - price) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            shiftedPrice = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, dividendType, dividendTime, volatility);
+            shiftedPrice = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility);
             backwardSlope = (price - shiftedPrice) / (timeToMaturity - shiftedTime);
             putTheta = -((forwardSlope + backwardSlope) / 2);
         }
@@ -529,11 +529,11 @@ namespace OptionsNet {
             return price;
         }
 
-        private double PresentValueOfDividends(int dividendType, double interestRate, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
+        private double PresentValueOfDividends(int modelType, double interestRate, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
             double presentValue = 0;
-            // Only dividend type 1 discounts the listed cash dividends. Every other type returns
+            // Only model type 1 discounts the listed cash dividends. Every other type returns
             // 0.
-            if (dividendType == 1) {
+            if (modelType == 1) {
                 for (long index = dividendCount - 1; index >= 0; index--) {
                     presentValue += dividendAmounts[index] * Math.Exp(-interestRate * dividendTimes[index]);
                 }
