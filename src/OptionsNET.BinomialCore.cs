@@ -1,7 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Windows.Forms;
-using System.Threading;
 using System.IO;
 
 namespace OptionsNet {
@@ -51,7 +48,7 @@ namespace OptionsNet {
 			// value as the caller passed it.
 			interestRate = EnsureNonZero(interestRate);
 			if (_errorNumber == 0) {
-				errorText = "No error";
+				errorText = NoErrorText;
 				_errorNumber = 0;
 				_stockPrice = stockPrice;
 				_timeToMaturity = timeToMaturity;
@@ -566,10 +563,8 @@ namespace OptionsNet {
 					// Rho divides by a negative difference (rate - 1.05*rate). Example: rate 0.04
 					// gives a difference of -0.002.
 					BuildTree(callTree, putTree, workTree, _stockPrice, _exercisePrice, bumpedRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, dividendCount);
-					double callRho = (_callPrice - callTree[0, 0]) / rateDifference;
-					double putRho = (_putPrice - putTree[0, 0]) / rateDifference;
-					_callRho = callRho;
-					_putRho = putRho;
+					_callRho = (_callPrice - callTree[0, 0]) / rateDifference;
+					_putRho = (_putPrice - putTree[0, 0]) / rateDifference;
 				} else {
 					_callRho = 0;
 					_putRho = 0;

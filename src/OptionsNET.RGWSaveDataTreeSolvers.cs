@@ -197,10 +197,10 @@ namespace OptionsNet {
                 }
                 this._volatility = volatility;
             } catch (ZenrilinUserException) {
-                this._errorNumber = 0x2328;
+                this._errorNumber = 9000;
                 this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this._errorNumber = 0x1b59;
+                this._errorNumber = 7001;
                 this._lastErrorMessage = "Unknown error in computing this method";
             }
             // The tree buffers are dropped before completion so the large arrays are not held
@@ -329,10 +329,10 @@ namespace OptionsNet {
             try {
                 this.ReadVectorFile(ref this._dataVector, this._itemCount, this._fileName);
             } catch (ZenrilinUserException) {
-                this._errorNumber = 0x2328;
+                this._errorNumber = 9000;
                 this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this._errorNumber = 0x1b59;
+                this._errorNumber = 7001;
                 this._lastErrorMessage = "Unknown error in computing this method";
             }
             this.EndWorker();
@@ -362,10 +362,10 @@ namespace OptionsNet {
             try {
                 this.WriteDataFile(ref this._dataMatrix, this._fileName, this._delimiter);
             } catch (ZenrilinUserException) {
-                this._errorNumber = 0x2328;
+                this._errorNumber = 9000;
                 this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this._errorNumber = 0x1b59;
+                this._errorNumber = 7001;
                 this._lastErrorMessage = "Unknown error in computing this method";
             }
             this.EndWorker();
@@ -407,7 +407,7 @@ namespace OptionsNet {
             try {
                 this.SolveGKVolatilitySkew(this._stockPrice, ref this._exercisePrices, this._interestRate, this._timeToMaturity, this._foreignRate, this._callValues, this._putValues, this._maxIter, this._callVolatilities, this._putVolatilities, this._itemCount);
             } catch (ZenrilinUserException) {
-                this._errorNumber = 0x2328;
+                this._errorNumber = 9000;
                 this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
                 this._errorNumber = 6016;
@@ -491,7 +491,7 @@ namespace OptionsNet {
         }
 
         private double CalcMJDPut(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity) {
-            // With no jumps the price reduces to the plain analytic call with the full volatility.
+            // With no jumps the price reduces to the plain analytic put with the full volatility.
             if (jumpIntensity == 0) {
                 return this.CalcGBSPut(1, stockPrice, exercisePrice, interestRate, 0, timeToMaturity, 0, volatility);
             }
@@ -573,10 +573,10 @@ namespace OptionsNet {
                 }
                 this._volatility = volatility;
             } catch (ZenrilinUserException) {
-                this._errorNumber = 0x2328;
+                this._errorNumber = 9000;
                 this._lastErrorMessage = "User interrupted method";
             } catch (Exception) {
-                this._errorNumber = 0x1b59;
+                this._errorNumber = 7001;
                 this._lastErrorMessage = "Unknown error in computing this method";
             }
             callValues = new double[0, 0];
