@@ -100,66 +100,66 @@ namespace OptionsNet
         }
 
         /// <summary>
-        /// Computes, by central differences in the time to maturity, the theta of the option
-        /// value and the matching time derivative of its companion measure.
+        /// Computes, by central differences in the time to maturity, the theta of the
+        /// Merton jump-diffusion call and put values.
         /// </summary>
         /// <param name="assetPrice">Price of the asset underlying the option</param>
         /// <param name="exercisePrice">Exercise price of the option</param>
         /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
         /// <param name="timeToMaturity">Time remaining for the option to expire</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
-        /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
-        /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
-        /// <param name="theta">Computed theta of the option value</param>
-        /// <param name="companionTheta">Computed time derivative of the companion measure</param>
-        private void CalcMJDTheta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double theta, ref double companionTheta)
+        /// <param name="jumpShare">Share of the total variance that comes from jumps (gamma)</param>
+        /// <param name="jumpIntensity">Expected number of jumps per year (lambda)</param>
+        /// <param name="callTheta">Computed theta of the call</param>
+        /// <param name="putTheta">Computed theta of the put</param>
+        private void CalcMJDTheta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity, ref double callTheta, ref double putTheta)
         {
             // Theta is the negative of the time derivative. Each one-sided slope uses a 1%
             // relative step in the time to maturity.
-            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             // The step scales with the time to maturity. For example, T = 0.5 gives steps of 0.005
             // either way. T must be nonzero, or both steps are zero and the quotients are NaN.
             var shiftedTime = 1.01 * timeToMaturity;
-            var upSlope = (CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
+            var upSlope = (CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, jumpShare, jumpIntensity) - baseValue) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            var shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
+            var shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, jumpShare, jumpIntensity);
             var downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
             // Averaging the forward and backward slopes gives the central difference. Its sign is
             // flipped so that theta measures value lost as time passes.
-            theta = -(upSlope + downSlope) / 2d;
-            // The same 1% central difference is taken on the second measure, reusing the local
+            callTheta = -(upSlope + downSlope) / 2d;
+            // The same 1% central difference is taken on the put value, reusing the local
             // variables.
-            baseValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            baseValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             shiftedTime = 1.01 * timeToMaturity;
-            upSlope = (CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag) - baseValue) / (shiftedTime - timeToMaturity);
+            upSlope = (CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, jumpShare, jumpIntensity) - baseValue) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            shiftedValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, shiftedTime, volatility, jumpShare, jumpIntensity);
             downSlope = (baseValue - shiftedValue) / (timeToMaturity - shiftedTime);
-            companionTheta = -(upSlope + downSlope) / 2d;
+            putTheta = -(upSlope + downSlope) / 2d;
         }
 
         /// <summary>
-        /// Computes the vega of the option value by central differences in the volatility.
+        /// Computes the vega of the call value by central differences in the volatility.
         /// </summary>
         /// <param name="assetPrice">Price of the asset underlying the option</param>
         /// <param name="exercisePrice">Exercise price of the option</param>
         /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
         /// <param name="timeToMaturity">Time remaining for the option to expire</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
-        /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
-        /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
+        /// <param name="jumpShare">Share of the total variance that comes from jumps (gamma)</param>
+        /// <param name="jumpIntensity">Expected number of jumps per year (lambda)</param>
         /// <param name="vega">Computed vega</param>
-        private void CalcMJDVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double vega)
+        private void CalcMJDVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity, ref double vega)
         {
             // Vega uses 1% relative steps in volatility on each side. A volatility of zero makes
             // both denominators zero.
-            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             var shiftedVolatility = 1.01 * volatility;
-            var shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
+            var shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, jumpShare, jumpIntensity);
             // The numerator and denominator are both negated, so this is still the forward slope.
             var upSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
             shiftedVolatility = 0.99 * volatility;
-            shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, shiftedVolatility, jumpShare, jumpIntensity);
             var downSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
             // This is the mean of the forward and backward slopes. No sign flip is applied, unlike
             // theta.
@@ -285,10 +285,10 @@ namespace OptionsNet
         /// </summary>
         /// <param name="Mode">0 for an index, 1 for a commodity, 2 for a futures contract, 3 for a currency</param>
         /// <param name="RiskFreeRate">Continuously compounding rate of interest</param>
-        /// <param name="StorageCostQ">Storage costs as a percentage of the spot price of the underlying (Mode 1)</param>
+        /// <param name="DividendYield">Continuous dividend yield of the underlying (Mode 1)</param>
         /// <param name="ForeignRiskFreeRate">Risk free interest rate of the foreign currency (Mode 3)</param>
         /// <returns>Cost of carry of the underlying</returns>
-        private double CostOfCarry(int Mode, double RiskFreeRate, double StorageCostQ, double ForeignRiskFreeRate)
+        private double CostOfCarry(int Mode, double RiskFreeRate, double DividendYield, double ForeignRiskFreeRate)
         {
             // Any mode outside 0 to 3 falls through to the foreign exchange branch and gets a
             // carry of 0.
@@ -299,7 +299,7 @@ namespace OptionsNet
             }
             else if (Mode == 1)
             {
-                return RiskFreeRate - StorageCostQ;
+                return RiskFreeRate - DividendYield;
             }
             else if (Mode == 2)
             {
@@ -326,12 +326,12 @@ namespace OptionsNet
         /// <param name="exercisePrice">Exercise price of the option</param>
         /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
         /// <param name="timeToMaturity">Time remaining for the option to expire</param>
-        /// <param name="storageCost">Storage cost of the underlying</param>
-        /// <param name="carryMode">Market whose cost of carry is used</param>
-        /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
+        /// <param name="dividendYield">Continuous dividend yield of the underlying</param>
+        /// <param name="modelType">Market whose cost of carry is used</param>
+        /// <param name="foreignRate">Risk free interest rate of the foreign currency</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="vega">Computed vega</param>
-        private void CalcBAWVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double vega)
+        private void CalcBAWVega(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividendYield, int modelType, double foreignRate, double volatility, ref double vega)
         {
             // Below this magnitude the value is treated as zero volatility, and -999 is returned
             // as a marker instead of a derivative.
@@ -342,14 +342,14 @@ namespace OptionsNet
             }
             else
             {
-                var baseValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var baseValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividendYield, modelType, foreignRate, volatility);
                 var shiftedVolatility = 1.01 * volatility;
-                var shiftedValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
+                var shiftedValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividendYield, modelType, foreignRate, shiftedVolatility);
                 // The numerator and denominator are both negated, so this is the forward slope
                 // over a 1% step.
                 var upSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
                 shiftedVolatility = 0.99 * volatility;
-                shiftedValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, shiftedVolatility);
+                shiftedValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividendYield, modelType, foreignRate, shiftedVolatility);
                 var downSlope = (baseValue - shiftedValue) / (volatility - shiftedVolatility);
                 vega = (upSlope + downSlope) / 2d;
             }
@@ -373,12 +373,12 @@ namespace OptionsNet
         /// <param name="exercisePrice">Exercise price of the option</param>
         /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
         /// <param name="timeToMaturity">Time remaining for the option to expire</param>
-        /// <param name="storageCost">Storage cost of the underlying</param>
-        /// <param name="carryMode">Market whose cost of carry is used</param>
-        /// <param name="foreignRiskFreeRate">Risk free interest rate of the foreign currency</param>
+        /// <param name="dividendYield">Continuous dividend yield of the underlying</param>
+        /// <param name="modelType">Market whose cost of carry is used</param>
+        /// <param name="foreignRate">Risk free interest rate of the foreign currency</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
         /// <param name="gamma">Computed gamma</param>
-        private void CalcBAWGamma(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double storageCost, int carryMode, double foreignRiskFreeRate, double volatility, ref double gamma)
+        private void CalcBAWGamma(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double dividendYield, int modelType, double foreignRate, double volatility, ref double gamma)
         {
             var minimumVolatility = 0.000000000001;
             if (Math.Abs(volatility) < minimumVolatility)
@@ -387,13 +387,13 @@ namespace OptionsNet
             }
             else
             {
-                var baseValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var baseValue = CalcBAWCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, dividendYield, modelType, foreignRate, volatility);
                 // Price steps are 1% of the asset price each side. An asset price of zero makes
                 // stepProduct zero.
                 var upperPrice = 1.01 * assetPrice;
-                var upperValue = CalcBAWCall(upperPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var upperValue = CalcBAWCall(upperPrice, exercisePrice, riskFreeRate, timeToMaturity, dividendYield, modelType, foreignRate, volatility);
                 var lowerPrice = 0.99 * assetPrice;
-                var lowerValue = CalcBAWCall(lowerPrice, exercisePrice, riskFreeRate, timeToMaturity, storageCost, carryMode, foreignRiskFreeRate, volatility);
+                var lowerValue = CalcBAWCall(lowerPrice, exercisePrice, riskFreeRate, timeToMaturity, dividendYield, modelType, foreignRate, volatility);
                 // With equal steps h = 0.01 * S this is h^2. For example, S = 100 gives h = 1 and
                 // a divisor of 1.
                 var stepProduct = (upperPrice - assetPrice) * (assetPrice - lowerPrice);
@@ -417,11 +417,11 @@ namespace OptionsNet
                 CheckInterrupt();
                 // Scans stop on values equal to the pivot from either side. Equal keys are then
                 // swapped, which keeps the partition balanced when there are many duplicates.
-                while (values[(Int32)left] > pivot && left < last)
+                while (values[left] > pivot && left < last)
                 {
                     left++;
                 }
-                while (pivot > values[(Int32)right] && right > first)
+                while (pivot > values[right] && right > first)
                 {
                     right--;
                 }
@@ -431,7 +431,7 @@ namespace OptionsNet
                 {
                     if (left < right)
                     {
-                        Swap(ref values[(Int32)left], ref values[(Int32)right], ref indices[(Int32)left], ref indices[(Int32)right]);
+                        Swap(ref values[left], ref values[right], ref indices[left], ref indices[right]);
                     }
                     left++;
                     right--;
@@ -504,18 +504,18 @@ namespace OptionsNet
         /// given target prices for every element of the input array.
         /// Results below 1e-06 are set to zero.
         /// </summary>
-        private void SolveFR84VolatilitySkew(double leadingInput, ref double[] variedInputs, double input3, double input4, double input5, double input6, double input7, double input8, double[] firstTargetPrices, double[] secondTargetPrices, int iterationLimit, double[] firstVolatilities, double[] secondVolatilities, long count)
+        private void SolveFR84VolatilitySkew(double stockPrice, ref double[] exercisePrices, double interestRate, double calDaysToMaturity, double calDaysPerYear, double tradingDaysToMaturity, double tradingDaysPerYear, double dividendRate, double[] callPrices, double[] putPrices, int iterationLimit, double[] callVolatilities, double[] putVolatilities, long count)
         {
             // Each element runs its own bisection between 0 and the stored upper bound. The price
             // must rise with volatility for the halving rule to hold.
             double volatility = 0;
-            var computeSecond = 1;
+            var solvePut = 1;
             for (var index = 0L; index < count; index++)
             {
                 var upper = _maxVolatility;
                 var lower = 0d;
                 var iterations = 0;
-                bool continueFirst;
+                bool continueCall;
                 do
                 {
                     // Each pass halves the bracket. For example, a starting width of 2 reaches
@@ -523,7 +523,7 @@ namespace OptionsNet
                     volatility = (upper + lower) / 2;
                     // A model price above the target means the volatility is too high, so the
                     // upper bound moves down.
-                    if (CalcFR84Call(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > firstTargetPrices[(Int32)index])
+                    if (CalcFR84Call(1, stockPrice, exercisePrices[index], interestRate, calDaysToMaturity, calDaysPerYear, tradingDaysToMaturity, tradingDaysPerYear, dividendRate, volatility) > callPrices[index])
                     {
                         upper = (upper + lower) / 2;
                     }
@@ -532,30 +532,30 @@ namespace OptionsNet
                         lower = (upper + lower) / 2;
                     }
                     iterations = iterations + 1;
-                    continueFirst = upper - lower > 0.000001 && !(EndThread || iterations >= iterationLimit);
+                    continueCall = upper - lower > Precision && !(EndThread || iterations >= iterationLimit);
                 }
-                while (continueFirst);
+                while (continueCall);
                 // The result is the midpoint of the final bracket. If the loop stopped early this
                 // is the best estimate so far, not a converged value.
                 volatility = (upper + lower) / 2;
                 // Results that end up within the tolerance of zero are reported as exactly zero.
-                if ((volatility < 0.000001))
+                if ((volatility < Precision))
                 {
                     volatility = 0d;
                 }
-                firstVolatilities[(Int32)index] = volatility;
+                callVolatilities[index] = volatility;
                 // The second target is solved by the same bisection, using the other pricing
                 // function and its own targets.
-                if ((computeSecond == 1))
+                if ((solvePut == 1))
                 {
                     upper = _maxVolatility;
                     lower = 0d;
                     iterations = 0;
-                    bool continueSecond;
+                    bool continuePut;
                     do
                     {
                         volatility = (upper + lower) / 2;
-                        if (CalcFR84Put(1, leadingInput, variedInputs[(Int32)index], input3, input4, input5, input6, input7, input8, volatility) > secondTargetPrices[(Int32)index])
+                        if (CalcFR84Put(1, stockPrice, exercisePrices[index], interestRate, calDaysToMaturity, calDaysPerYear, tradingDaysToMaturity, tradingDaysPerYear, dividendRate, volatility) > putPrices[index])
                         {
                             upper = (upper + lower) / 2;
                         }
@@ -564,15 +564,15 @@ namespace OptionsNet
                             lower = (upper + lower) / 2;
                         }
                         iterations = iterations + 1;
-                        continueSecond = upper - lower > 0.000001 && !(EndThread || iterations >= iterationLimit);
+                        continuePut = upper - lower > Precision && !(EndThread || iterations >= iterationLimit);
                     }
-                    while (continueSecond);
+                    while (continuePut);
                     volatility = (upper + lower) / 2;
-                    if ((volatility < 0.000001))
+                    if ((volatility < Precision))
                     {
                         volatility = 0d;
                     }
-                    secondVolatilities[(Int32)index] = volatility;
+                    putVolatilities[index] = volatility;
                 }
             }
         }
@@ -621,7 +621,7 @@ namespace OptionsNet
             // have at least rowCount rows.
             while (row < rowCount)
             {
-                matrix[(Int32)row, (Int32)columnIndex] = column[(Int32)row];
+                matrix[row, columnIndex] = column[row];
                 row++;
             }
         }
@@ -660,7 +660,7 @@ namespace OptionsNet
                     {
                         return;
                     }
-                    meanReturn = meanReturn + (Math.Log(prices[(Int32)row, (Int32)column]) - Math.Log(prices[(Int32)row - 1, (Int32)column]));
+                    meanReturn = meanReturn + (Math.Log(prices[row, column]) - Math.Log(prices[row - 1, column]));
                     row = row + 1;
                 }
                 // A near-zero sum is snapped to 0. Otherwise it is averaged over the rowCount - 1
@@ -681,7 +681,7 @@ namespace OptionsNet
                     {
                         return;
                     }
-                    var deviation = Math.Log(prices[(Int32)row, (Int32)column]) - Math.Log(prices[(Int32)row - 1, (Int32)column]) - meanReturn;
+                    var deviation = Math.Log(prices[row, column]) - Math.Log(prices[row - 1, column]) - meanReturn;
                     sumOfSquares = sumOfSquares + deviation * deviation;
                     row = row + 1;
                 }
@@ -700,59 +700,59 @@ namespace OptionsNet
                 double periodVolatility = Math.Sqrt(sumOfSquares);
                 // Scaled by the square root of the periods per year. For example, a daily standard
                 // deviation of 0.01 with 252 periods gives about 0.1587.
-                volatilities[(Int32)column] = periodVolatility * Math.Sqrt(periodsPerYear);
+                volatilities[column] = periodVolatility * Math.Sqrt(periodsPerYear);
             }
         }
 
 
         /// <summary>
-        /// Computes, by central differences in the asset price, the delta of the option value
-        /// and the matching price derivative of its companion measure.
+        /// Computes, by central differences in the asset price, the delta of the Merton
+        /// jump-diffusion call and put values.
         /// </summary>
         /// <param name="assetPrice">Price of the asset underlying the option</param>
         /// <param name="exercisePrice">Exercise price of the option</param>
         /// <param name="riskFreeRate">Continuously compounding rate of interest</param>
         /// <param name="timeToMaturity">Time remaining for the option to expire</param>
         /// <param name="volatility">The instantaneous standard deviation in the return of the underlying</param>
-        /// <param name="cashFlowRate">A continuous, proportional cash flow per year based on the asset price</param>
-        /// <param name="typeFlag">1 for a call option and 0 for a put option</param>
-        /// <param name="delta">Computed delta of the option value</param>
-        /// <param name="companionDelta">Computed price derivative of the companion measure</param>
+        /// <param name="jumpShare">Share of the total variance that comes from jumps (gamma)</param>
+        /// <param name="jumpIntensity">Expected number of jumps per year (lambda)</param>
+        /// <param name="callDelta">Computed delta of the call</param>
+        /// <param name="putDelta">Computed delta of the put</param>
 
-        private void CalcMJDDelta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double cashFlowRate, double typeFlag, ref double delta, ref double companionDelta)
+        private void CalcMJDDelta(double assetPrice, double exercisePrice, double riskFreeRate, double timeToMaturity, double volatility, double jumpShare, double jumpIntensity, ref double callDelta, ref double putDelta)
         {
             // Delta uses 1% relative steps in the asset price on each side. An asset price of zero
             // makes the denominators zero.
-            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var baseValue = CalcMJDCall(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             var shiftedPrice = 1.01 * assetPrice;
-            var shiftedValue = CalcMJDCall(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            var shiftedValue = CalcMJDCall(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             // The numerator and denominator are both negated, so this is the forward slope.
             var upSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
             shiftedPrice = 0.99 * assetPrice;
-            shiftedValue = CalcMJDCall(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDCall(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             var downSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
-            delta = (upSlope + downSlope) / 2d;
-            // The same central difference in price is taken on the second measure.
-            baseValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            callDelta = (upSlope + downSlope) / 2d;
+            // The same central difference in price is taken on the put value.
+            baseValue = CalcMJDPut(assetPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             shiftedPrice = 1.01 * assetPrice;
-            shiftedValue = CalcMJDPut(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDPut(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             upSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
             shiftedPrice = 0.99 * assetPrice;
-            shiftedValue = CalcMJDPut(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, cashFlowRate, typeFlag);
+            shiftedValue = CalcMJDPut(shiftedPrice, exercisePrice, riskFreeRate, timeToMaturity, volatility, jumpShare, jumpIntensity);
             downSlope = (baseValue - shiftedValue) / (assetPrice - shiftedPrice);
-            companionDelta = (upSlope + downSlope) / 2d;
+            putDelta = (upSlope + downSlope) / 2d;
         }
 
         /// <summary>
-        /// Solves the volatility of the stored inputs by bisection on the model's pricing error
+        /// Solves the volatility of the stored inputs by bisection on the model's call price
         /// and stores the result; records any error.
         /// </summary>
         private void SolveBinCallVolatility()
         {
             BeginWorker();
             var iterationCount = 0;
-            var pricingError = 0d;
-            var secondOutput = 0d;
+            var callPrice = 0d;
+            var putPrice = 0d;
             // The grids hold one node more than the step count in each dimension.
             int size = _binSteps + 1;
             var firstGrid = new double[size, size];
@@ -781,11 +781,11 @@ namespace OptionsNet
                     // The trial volatility is written to the field before each model call, so the
                     // model reads it.
                     _volatility = (upper + lower) / 2;
-                    ComputeLatticePrices(firstGrid, secondGrid, thirdGrid, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, steps, steps, _flagEurAm, ref pricingError, ref secondOutput);
-                    // A pricing error beyond the tolerance moves the upper bound down; otherwise
-                    // the lower bound moves up. This assumes such errors appear only above the
-                    // solution.
-                    if (Math.Abs(pricingError) > _callMarketValue)
+                    ComputeLatticePrices(firstGrid, secondGrid, thirdGrid, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, steps, steps, _flagEurAm, ref callPrice, ref putPrice);
+                    // A model call price above the market value moves the upper bound down;
+                    // otherwise the lower bound moves up. This assumes the price rises with
+                    // volatility.
+                    if (Math.Abs(callPrice) > _callMarketValue)
                     {
                         upper = (upper + lower) / 2;
                     }
@@ -834,28 +834,28 @@ namespace OptionsNet
         /// Reads a delimited data file and counts its data rows and the number of values on the
         /// first data row. Blank lines and lines starting with % are skipped.
         ///  </summary>
-        ///  <param name="_MatRow"> Output number of rows. </param>
-        ///  <param name="_MatColumn"> Output number of columns. </param>
-        ///   <param name="_FileChoice">Input string of the exact name of the data file.</param>
-        ///   <param name="_DelimFlag">0 = Space, 1 = Comma, 2 = Tab. </param>
+        ///  <param name="rowCount"> Output number of rows. </param>
+        ///  <param name="columnCount"> Output number of columns. </param>
+        ///   <param name="fileName">Input string of the exact name of the data file.</param>
+        ///   <param name="delimiterFlag">0 = Space, 1 = Comma, 2 = Tab. </param>
         /// <returns>False when a data row holds a different number of values than the first one.</returns>
-        private bool CountMatrixRowsColumns(ref int _MatRow, ref int _MatColumn, string _FileChoice, int _DelimFlag)
+        private bool CountMatrixRowsColumns(ref int rowCount, ref int columnCount, string fileName, int delimiterFlag)
         {
             System.IO.StreamReader infile = default(System.IO.StreamReader);
-            int valuecount = 0;
+            int firstValueCount = 0;
 
-            int valuecount0 = 0;
+            int lineValueCount = 0;
 
             string line;
             string linetrim;
             char delchar = ' ';
 
-            bool checkflag = true;
-            bool endfileflag = false;
+            bool sameCounts = true;
+            bool stopSearch = false;
             // The file is opened read-only but shares read access, so other readers may hold it
             // open at the same time.
-            infile = new System.IO.StreamReader(new System.IO.FileStream(_FileChoice, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read));
-            switch (_DelimFlag)
+            infile = new System.IO.StreamReader(new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read));
+            switch (delimiterFlag)
             {
                 case 0:
                     delchar = ' ';
@@ -874,7 +874,7 @@ namespace OptionsNet
             int linecount = 0;
             // This first loop looks for the first data line. Its field count becomes the reference
             // column count.
-            while (!(endfileflag))
+            while (!(stopSearch))
             {
                 line = infile.ReadLine();
                 if ((line != null))
@@ -886,14 +886,14 @@ namespace OptionsNet
                     {
                         // Empty fields are kept, except with a space delimiter, where a run of
                         // spaces separates two columns.
-                        valuecount = linetrim.Split(new[] { delchar }, delchar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None).GetLength(0);
+                        firstValueCount = linetrim.Split(new[] { delchar }, delchar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None).GetLength(0);
                         linecount = linecount + 1;
-                        endfileflag = true;
+                        stopSearch = true;
                     }
                 }
                 else
                 {
-                    endfileflag = true;
+                    stopSearch = true;
                 }
             }
             // Every later data line is counted. A field count that differs from the first line
@@ -903,17 +903,17 @@ namespace OptionsNet
                 linetrim = line.Trim();
                 if (linetrim != null && linetrim.CompareTo("") != 0 && linetrim.Substring(0, 1).CompareTo("%") != 0)
                 {
-                    valuecount0 = linetrim.Split(new[] { delchar }, delchar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None).GetLength(0);
-                    if (!(valuecount == valuecount0))
-                        checkflag = false;
+                    lineValueCount = linetrim.Split(new[] { delchar }, delchar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None).GetLength(0);
+                    if (!(firstValueCount == lineValueCount))
+                        sameCounts = false;
                     linecount = linecount + 1;
                 }
             }
             infile.Close();
             // A file with no data lines gives 0 rows and 0 columns and returns true.
-            _MatRow = linecount;
-            _MatColumn = valuecount;
-            return checkflag;
+            rowCount = linecount;
+            columnCount = firstValueCount;
+            return sameCounts;
         }
 
     }
