@@ -487,14 +487,14 @@ namespace OptionsNet {
 			}
 			return cache[n];
 		}
-		private void BuildTree(double[,] firstGrid, double[,] secondGrid, double[,] thirdGrid, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, int timeSteps, int priceSteps, double[] dividendTimes, double[] dividendAmounts, long dividendCount) {
+		private void BuildTree(double[,] firstGrid, double[,] secondGrid, double[,] thirdGrid, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, int timeSteps, int exerciseStyle, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
 			// Model type 1 uses the routine that takes the discrete dividend schedule. All other
 			// types ignore the dividend arrays.
 			if (modelType == 1) {
-				BuildDividendTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps, dividendTimes, dividendAmounts, dividendCount);
+				BuildDividendTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
 			}
 			else {
-				BuildBinomialTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, priceSteps);
+				BuildBinomialTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, exerciseStyle);
 			}
 		}
 		/// <summary>

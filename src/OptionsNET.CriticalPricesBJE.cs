@@ -10,83 +10,83 @@ namespace OptionsNet
 		/// Second difference with steps of 1% of the spot, divided by the product of the two steps.
 		/// For SPrice 100 the points are 101, 100 and 99, so DeltaS is 1 * 1 = 1.
 		/// </summary>
-		private void CalcMJDGamma(double SPrice, double T, double X, double r, double b, double v, double Q, ref double Delta)
+		private void CalcMJDGamma(double SPrice, double X, double r, double T, double v, double GammaJ, double JumpIntensity, ref double Gamma)
 		{
-			double FirstValue = CalcMJDCall(SPrice, T, X, r, b, v, Q);
+			double BaseValue = CalcMJDCall(SPrice, X, r, T, v, GammaJ, JumpIntensity);
 			double UpPrice = (1.0 + 0.01) * SPrice;
-			double SecondValue = CalcMJDCall(UpPrice, T, X, r, b, v, Q);
+			double UpValue = CalcMJDCall(UpPrice, X, r, T, v, GammaJ, JumpIntensity);
 			double DownPrice = (1.0 - 0.01) * SPrice;
-			double ThirdValue = CalcMJDCall(DownPrice, T, X, r, b, v, Q);
+			double DownValue = CalcMJDCall(DownPrice, X, r, T, v, GammaJ, JumpIntensity);
 			double DeltaS = (UpPrice - SPrice) * (SPrice - DownPrice);
-			Delta = (SecondValue - 2 * FirstValue + ThirdValue)
+			Gamma = (UpValue - 2 * BaseValue + DownValue)
 				/ DeltaS;
 		}
 
-		private double CalcGBSCall(int CallPutFlag, double SPrice, double X, double r, double Q,
+		private double CalcGBSCall(int ModelType, double SPrice, double X, double r, double ForeignRate,
 			double T, double Yield, double v)
 		{
 			double CarryRate = 0;
-			double SecondDevTerm = 0;
-			double ThirdDevTerm = 0;
-			double SecondTerm = 0;
-			double ThirdTerm = 0;
-			ComputeD1D2(CallPutFlag, SPrice, X, r, Q,
-				T, Yield, v, ref SecondDevTerm, ref ThirdDevTerm, ref CarryRate);
-			SecondTerm = CumNorm(SecondDevTerm);
-			ThirdTerm = CumNorm(ThirdDevTerm);
+			double d1 = 0;
+			double d2 = 0;
+			double Nd1 = 0;
+			double Nd2 = 0;
+			ComputeD1D2(ModelType, SPrice, X, r, ForeignRate,
+				T, Yield, v, ref d1, ref d2, ref CarryRate);
+			Nd1 = CumNorm(d1);
+			Nd2 = CumNorm(d2);
 			return SPrice * Math.Exp((CarryRate - r) * T)
-				* SecondTerm - X * Math.Exp(-r * T) * ThirdTerm;
+				* Nd1 - X * Math.Exp(-r * T) * Nd2;
 		}
 
 		/// <summary>
 		/// Each failed check throws, so the method only ever returns 0. A zero interest rate and a
 		/// zero volatility pass these checks.
 		/// </summary>
-		private int CheckInputs(string File1, double SPrice, double X, double r,
+		private int CheckInputs(string Message, double SPrice, double X, double r,
 			double T, double v, double Dividend)
 		{
 			int ErrorCode = 0;
 			if (SPrice <= 0)
 			{
 				ErrorCode = 6010;
-				throw new OptionsNETException(File1
+				throw new OptionsNETException(Message
 					+ @" Stock Price must be greater than 0.");
 			}
 			if (X <= 0)
 			{
 				ErrorCode = 6010;
-				throw new OptionsNETException(File1
+				throw new OptionsNETException(Message
 					+ @" Exercise Price must be greater than 0.");
 			}
 			if (r < 0)
 			{
 				ErrorCode = 6010;
-				throw new OptionsNETException(File1
+				throw new OptionsNETException(Message
 					+ @" Interest Rate must be greater than 0.");
 			}
 			if (T <= 0)
 			{
 				ErrorCode = 6010;
-				throw new OptionsNETException(File1
+				throw new OptionsNETException(Message
 					+ @" Time To Maturity must be greater than 0.");
 			}
 			if (v < 0)
 			{
 				ErrorCode = 6010;
-				throw new OptionsNETException(File1
+				throw new OptionsNETException(Message
 					+ @" Volatility must be greater than or equal to 0.");
 			}
 			if (Dividend < 0)
 			{
 				ErrorCode = 6010;
-				throw new OptionsNETException(File1
+				throw new OptionsNETException(Message
 					+ @" Dividend Rate cannot be less than 0.");
 			}
 			// The dividend rate must lie in the closed range from 0 to 1.
 			if (Dividend > 1)
 			{
 				ErrorCode = 6010;
-				throw new OptionsNETException(File1
+				throw new OptionsNETException(Message
 					+ @" Dividend Rate cannot be greater than 1.");
 			}
 			return ErrorCode;
@@ -108,7 +108,7 @@ namespace OptionsNet
 		/// Starts the worker, then either runs the field-selected method on this thread or waits
 		/// for the worker to finish.
 		/// </summary>
-		private void StartAndWait(ref string File1)
+		private void StartAndWait(ref string Message)
 		{
 			this._workerThread.Start();
 			if (this._blockingMode)
@@ -121,15 +121,15 @@ namespace OptionsNet
 			}
 			// Clears the interrupt flag so the next run does not stop at once.
 			if (this.EndThread) this.EndThread = false;
-			// Error code 0 replaces File1 with "No Error". Any other code appends the stored
+			// Error code 0 replaces Message with "No Error". Any other code appends the stored
 			// message.
 			if (this._errorNumber == 0)
 			{
-				File1 = @"No Error";
+				Message = @"No Error";
 			}
 			else
 			{
-				File1 = File1 + this._lastErrorMessage;
+				Message = Message + this._lastErrorMessage;
 			}
 		}
 
@@ -140,20 +140,20 @@ namespace OptionsNet
 		/// </summary>
 		private double CumBivariateNormal(double X, double Y, double Rho)
 		{
-			var Veg = new double[5];
-			var Wei = new double[5];
+			var Weight = new double[5];
+			var Node = new double[5];
 			double Pi = 3.141592653589793;
-			double mRho = 0;
-			Veg[0] = 0.24840615;
-			Veg[1] = 0.39233107;
-			Veg[2] = 0.21141819;
-			Veg[3] = 0.03324666;
-			Veg[4] = 0.00082485334;
-			Wei[0] = 0.10024215;
-			Wei[1] = 0.48281397;
-			Wei[2] = 1.0609498;
-			Wei[3] = 1.7797294;
-			Wei[4] = 2.6697604;
+			double Result = 0;
+			Weight[0] = 0.24840615;
+			Weight[1] = 0.39233107;
+			Weight[2] = 0.21141819;
+			Weight[3] = 0.03324666;
+			Weight[4] = 0.00082485334;
+			Node[0] = 0.10024215;
+			Node[1] = 0.48281397;
+			Node[2] = 1.0609498;
+			Node[3] = 1.7797294;
+			Node[4] = 2.6697604;
 			double ORSquare = 1 - Rho * Rho, pcsr = Math.Sqrt(2 * ORSquare);
 			double upx = X / pcsr, upy = Y / pcsr, dpt = 1 / Math.Sqrt(X * X - 2 * Rho * X * Y + Y * Y);
 			if ((X <= 0) && (Y <= 0) && (Rho <= 0))
@@ -161,7 +161,7 @@ namespace OptionsNet
 				double Sum = 0;
 				for (int I = 0; I < 5; I++)
 					for (int J = 0; J < 5; J++)
-						Sum = Sum + Veg[I] * Veg[J] * Math.Exp(upx * (2 * Wei[I] - upx) + upy * (2 * Wei[J] - upy) + 2 * Rho * (Wei[I] - upx) * (Wei[J] - upy));
+						Sum = Sum + Weight[I] * Weight[J] * Math.Exp(upx * (2 * Node[I] - upx) + upy * (2 * Node[J] - upy) + 2 * Rho * (Node[I] - upx) * (Node[J] - upy));
 				return Sum * Math.Sqrt(ORSquare) / Pi;
 			}
 			if ((X <= 0) && (Y >= 0) && (Rho >= 0))
@@ -176,78 +176,78 @@ namespace OptionsNet
 			// through and returns 0.
 			if (X * Y * Rho > 0)
 			{
-				double mU = (Rho * X - Y) * Sign(X) * dpt;
-				double mPhiDP = (Rho * Y - X) * Sign(Y) * dpt;
-				double mBiPhiID = 0.25 * (1 - Sign(X) * Sign(Y));
-				mRho = CumBivariateNormal(X, 0, mU) + CumBivariateNormal(Y, 0, mPhiDP)
-					- mBiPhiID;
+				double Rho1 = (Rho * X - Y) * Sign(X) * dpt;
+				double Rho2 = (Rho * Y - X) * Sign(Y) * dpt;
+				double SignTerm = 0.25 * (1 - Sign(X) * Sign(Y));
+				Result = CumBivariateNormal(X, 0, Rho1) + CumBivariateNormal(Y, 0, Rho2)
+					- SignTerm;
 			}
-			return mRho;
+			return Result;
 		}
 
 		/// <summary>
-		/// Finds one volatility per strike by bisection. The trial value is passed as Delta, and
-		/// the answers go into CallPrice and PutPrice, indexed by strike. The upper bound starts
+		/// Finds one volatility per strike by bisection and stores the call and put answers in
+		/// CallVolatilities and PutVolatilities, indexed by strike. The upper bound starts
 		/// from a field and the lower bound from zero.
 		/// </summary>
-		private void SolveBinVolatilitySkew(double[,] B, double[,] C, double[,] D, double SPrice, double[] X,
-			double r, double T, double b, int iCallPut, double Tolerance, int Successful, int Kount,
-			int iPrint, double[] Err1, double[] Err2, int MaxIter, double[] CallPrice, double[] PutPrice,
-			int iDoPut, long NumPerms)
+		private void SolveBinVolatilitySkew(double[,] CallTree, double[,] PutTree, double[,] WorkTree, double SPrice, double[] X,
+			double r, double T, double Yield, int ModelType, double ForeignRate, int StepCount, int Steps,
+			int ExerciseStyle, double[] CallPrices, double[] PutPrices, int MaxIter, double[] CallVolatilities, double[] PutVolatilities,
+			int iDoPut, long StrikeCount)
 		{
-			int Count = 0;
-			double OutPut = 0;
-			double OutPutS = 0;
-			double Delta = 0.00001;
-			for (int IQ = 0; IQ < NumPerms; IQ++)
+			int Iterations = 0;
+			double CallPrice = 0;
+			double PutPrice = 0;
+			double Volatility = 0.00001;
+			for (int Index = 0; Index < StrikeCount; Index++)
 			{
-				double Success = this._maxVolatility;
-				double failure = 0;
-				Count = 0;
-				bool loopvar_00002;
+				double Upper = this._maxVolatility;
+				double Lower = 0;
+				Iterations = 0;
+				bool CallSearching;
 				do
 				{
-					Delta = (Success + failure) / 2;
-					ComputeLatticePrices(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
-						Tolerance, Successful, Kount, iPrint, ref OutPut, ref OutPutS);
-					// When the absolute output is still above that strike's Err1, the trial is
+					Volatility = (Upper + Lower) / 2;
+					ComputeLatticePrices(CallTree, PutTree, WorkTree, SPrice, X[Index], r, T, Volatility, Yield, ModelType,
+						ForeignRate, StepCount, Steps, ExerciseStyle, ref CallPrice, ref PutPrice);
+					// When the absolute output is still above that strike's CallPrices, the trial is
 					// treated as too high and becomes the new upper bound. Otherwise it becomes
 					// the new lower bound.
-					if (System.Math.Abs(OutPut) > Err1[IQ]) Success = ((Success + failure) / 2);
-					else failure = ((Success + failure) / 2);
-					Count = ((Count + 1));
+					if (System.Math.Abs(CallPrice) > CallPrices[Index]) Upper = (Upper + Lower) / 2;
+					else Lower = (Upper + Lower) / 2;
+					Iterations = ((Iterations + 1));
 					// The loop stops when the bracket is narrower than the threshold field, when
 					// the user sets EndThread, or after MaxIter passes, whichever comes first. An
 					// interrupted run still stores the current midpoint.
-					loopvar_00002 = ((Success - failure) > Precision) && !this.EndThread
-						&& Count < MaxIter;
-				} while (loopvar_00002);
-				CallPrice[IQ] = ((Success + failure) / 2);
+					CallSearching = Upper - Lower > Precision && !this.EndThread
+						&& Iterations < MaxIter;
+				} while (CallSearching);
+				CallVolatilities[Index] = (Upper + Lower) / 2;
 				// A midpoint below the same threshold is stored as exactly 0, so a result that
 				// collapsed to the lower bound reads as zero rather than a tiny number.
-				if (CallPrice[IQ] < Precision) CallPrice[IQ] = 0;
+				if (CallVolatilities[Index] < Precision) CallVolatilities[Index] = 0;
 				// The put search runs only when iDoPut is 1. It repeats the call bisection but
-				// tests OutPutS against Err2.
+				// tests PutPrice against PutPrices.
 				if (iDoPut == 1)
 				{
-					Success = this._maxVolatility;
-					failure = 0;
-					Count = 0;
-					bool loopvar_00003;
+					Upper = this._maxVolatility;
+					Lower = 0;
+					Iterations = 0;
+					bool PutSearching;
 					do
 					{
-						Delta = (Success + failure) / 2;
-						ComputeLatticePrices(B, C, D, SPrice, X[IQ], r, T, Delta, b, iCallPut,
-							Tolerance, Successful, Kount, iPrint, ref OutPut, ref OutPutS);
-						if (System.Math.Abs(OutPutS) > Err2[IQ])
-							Success = ((Success + failure) / 2);
-						else failure = ((Success + failure) / 2);
-						Count = ((Count + 1));
-						loopvar_00003 = ((Success - failure) > Precision) && !this.EndThread
-							&& Count < MaxIter;
-					} while (loopvar_00003);
-					PutPrice[IQ] = ((Success + failure) / 2);
-					if (PutPrice[IQ] < Precision) PutPrice[IQ] = 0;
+						Volatility = (Upper + Lower) / 2;
+						ComputeLatticePrices(CallTree, PutTree, WorkTree, SPrice, X[Index], r, T, Volatility, Yield, ModelType,
+							ForeignRate, StepCount, Steps, ExerciseStyle, ref CallPrice, ref PutPrice);
+						if (System.Math.Abs(PutPrice) > PutPrices[Index])
+							Upper = (Upper + Lower) / 2;
+						else Lower = (Upper + Lower) / 2;
+						Iterations = ((Iterations + 1));
+						PutSearching = Upper - Lower > Precision && !this.EndThread
+							&& Iterations < MaxIter;
+					} while (PutSearching);
+					PutVolatilities[Index] = (Upper + Lower) / 2;
+					if (PutVolatilities[Index] < Precision) PutVolatilities[Index] = 0;
 				}
 			}
 		}
@@ -273,8 +273,8 @@ namespace OptionsNet
 		/// sides differ by less than the threshold, relative to X. There is no iteration cap, so
 		/// the loop runs until that test passes.
 		/// </summary>
-		private double CalcBAWCriticalPut(double X, double T, double r, double Yield, int CallPutFlag,
-			double Q, double v, double b)
+		private double CalcBAWCriticalPut(double X, double T, double r, double Yield, int ModelType,
+			double ForeignRate, double v, double b)
 		{
 			double vSquare = v * v;
 			double N = 2 * b / vSquare;
@@ -289,7 +289,7 @@ namespace OptionsNet
 			double d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 			double Q1 = 0.5 * (-NMinusOne - Math.Sqrt(NMinusOneSquare + 4 * K));
 			double LHS = X - Si;
-			double RHS = CalcGBSPut(CallPutFlag, Si, X, r, Q, T, Yield, v)
+			double RHS = CalcGBSPut(ModelType, Si, X, r, ForeignRate, T, Yield, v)
 				- (1 - Math.Exp((b - r) * T) * CumNorm(-d1)) * Si / Q1;
 			double bi = -Math.Exp((b - r) * T) * CumNorm(-d1) * (1 - 1 / Q1)
 				- (1 + Math.Exp((b - r) * T) * Z_PDF(-d1) / (v * Math.Sqrt(T))) / Q1;
@@ -299,7 +299,7 @@ namespace OptionsNet
 				Si = (X - RHS + bi * Si) / (1 + bi);
 				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 				LHS = X - Si;
-				RHS = CalcGBSPut(CallPutFlag, Si, X, r, Q, T, Yield, v)
+				RHS = CalcGBSPut(ModelType, Si, X, r, ForeignRate, T, Yield, v)
 					- (1 - Math.Exp((b - r) * T) * CumNorm(-d1)) * Si / Q1;
 				bi = -Math.Exp((b - r) * T) * CumNorm(-d1) * (1 - 1 / Q1)
 					- (1 + Math.Exp((b - r) * T) * Z_PDF(-d1) / (v * Math.Sqrt(T))) / Q1;
@@ -311,8 +311,8 @@ namespace OptionsNet
 		/// Call counterpart of CalcBAWCriticalPut. It uses the positive root q2u in place of
 		/// q1u and the mirrored update for Si.
 		/// </summary>
-		private double CalcBAWCriticalCall(double X, double T, double r, double Yield, int CallPutFlag,
-			double Q, double v, double b)
+		private double CalcBAWCriticalCall(double X, double T, double r, double Yield, int ModelType,
+			double ForeignRate, double v, double b)
 		{
 			double vSquare = v * v;
 			double N = 2 * b / vSquare;
@@ -327,7 +327,7 @@ namespace OptionsNet
 			double d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 			double Q2 = 0.5 * (-NMinusOne + Math.Sqrt(NMinusOneSquare + 4 * K));
 			double LHS = Si - X;
-			double RHS = CalcGBSCall(CallPutFlag, Si, X, r, Q, T, Yield, v)
+			double RHS = CalcGBSCall(ModelType, Si, X, r, ForeignRate, T, Yield, v)
 				+ (1 - Math.Exp((b - r) * T) * CumNorm(d1)) * Si / Q2;
 			double bi = Math.Exp((b - r) * T) * CumNorm(d1) * (1 - 1 / Q2)
 				+ (1 - Math.Exp((b - r) * T) * Z_PDF(d1) / (v * Math.Sqrt(T))) / Q2;
@@ -337,7 +337,7 @@ namespace OptionsNet
 				Si = (X + RHS - bi * Si) / (1 - bi);
 				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
 				LHS = Si - X;
-				RHS = CalcGBSCall(CallPutFlag, Si, X, r, Q, T, Yield, v)
+				RHS = CalcGBSCall(ModelType, Si, X, r, ForeignRate, T, Yield, v)
 					+ (1 - Math.Exp((b - r) * T) * CumNorm(d1)) * Si / Q2;
 				bi = Math.Exp((b - r) * T) * CumNorm(d1) * (1 - 1 / Q2)
 					+ (1 - Math.Exp((b - r) * T) * Z_PDF(d1) / (v * Math.Sqrt(T))) / Q2;
@@ -346,12 +346,12 @@ namespace OptionsNet
 		}
 
 		/// <summary>
-		/// A Value equal to MaxValue passes. Only a larger value sets error 3072 and throws.
+		/// A Delimiter equal to MaxDelimiter passes. Only a larger value sets error 3072 and throws.
 		/// </summary>
-		private int CheckSaveDelimiter(string File1, string Delimiter, int Value, int MaxValue)
+		private int CheckSaveDelimiter(string Message, string FileName, int Delimiter, int MaxDelimiter)
 		{
 			int ErrorCode = 0;
-			if (!(Value > MaxValue))
+			if (Delimiter <= MaxDelimiter)
 			{
 				return ErrorCode;
 			}
@@ -359,14 +359,14 @@ namespace OptionsNet
 			this._errorNumber = ErrorCode;
 			if (this._errorNumber == 0)
 			{
-				File1 = @"No Error ";
+				Message = @"No Error ";
 			}
 			else
 			{
-				File1 = "";
+				Message = "";
 			}
-			throw new OptionsNETException(File1
-				+ @" Invalid delimiter value used to read file: " + Delimiter + ".");
+			throw new OptionsNETException(Message
+				+ @" Invalid delimiter value used to read file: " + FileName + ".");
 		}
 
 		/// <summary>
@@ -374,18 +374,18 @@ namespace OptionsNet
 		/// Otherwise the closed-form approximation is used.
 		/// </summary>
 		private double mAmericanCall(double SPrice, double X, double r, double T, double Yield,
-			int CallPutFlag, double Q, double v, double b)
+			int ModelType, double Q, double v, double b)
 		{
 			if (b >= r)
-				return CalcGBSCall(CallPutFlag, SPrice, X, r, Q, T, Yield, v);
+				return CalcGBSCall(ModelType, SPrice, X, r, Q, T, Yield, v);
 			return mBSAmericanCallApprox(SPrice, X, r, T, Yield, v, b);
 		}
 
 		private double CalcBJECall(double SPrice, double X, double r, double T, double Yield,
-			int CallPutFlag, double Q, double v)
+			int ModelType, double ForeignRate, double v)
 		{
-			double b = CostOfCarry(CallPutFlag, r, Yield, Q);
-			double Price = mAmericanCall(SPrice, X, r, T, Yield, CallPutFlag, Q, v, b);
+			double b = CostOfCarry(ModelType, r, Yield, ForeignRate);
+			double Price = mAmericanCall(SPrice, X, r, T, Yield, ModelType, ForeignRate, v, b);
 			return Price;
 		}
 
@@ -454,27 +454,27 @@ namespace OptionsNet
 		/// Rho comes from shifting the rate by plus and minus 1% and averaging the two one-sided
 		/// slopes. For r = 0.05 the shifted rates are 0.0505 and 0.0495.
 		/// </summary>
-		private void CalcBAWRho(double SPrice, double X, double r, double T, double Yield, int CallPutFlag,
+		private void CalcBAWRho(double SPrice, double X, double r, double T, double Yield, int ModelType,
 			double Q, double v, ref double CallRho, ref double PutRho)
 		{
 			double MinRate = 1e-12;
 			// A zero rate would make both shifts equal r, and each slope would divide 0 by 0. The
 			// floor keeps the denominators nonzero.
 			if (r < MinRate) r = MinRate;
-			double BaseValue = CalcBAWCall(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
+			double BaseValue = CalcBAWCall(SPrice, X, r, T, Yield, ModelType, Q, v);
 			double NewRate = 1.01 * r;
-			double NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			double NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
 			double UpSlope = (BaseValue - NewValue) / (r - NewRate);
 			NewRate = 0.99 * r;
-			NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
 			double DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			CallRho = (UpSlope + DownSlope) / 2;
-			BaseValue = CalcBAWPut(SPrice, X, r, T, Yield, CallPutFlag, Q, v);
+			BaseValue = CalcBAWPut(SPrice, X, r, T, Yield, ModelType, Q, v);
 			NewRate = 1.01 * r;
-			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
 			UpSlope = (BaseValue - NewValue) / (r - NewRate);
 			NewRate = 0.99 * r;
-			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, CallPutFlag, Q, v);
+			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
 			DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			PutRho = (UpSlope + DownSlope) / 2;
 		}
