@@ -8,7 +8,7 @@ namespace OptionsNet
 {
     public sealed partial class OptionsNET : Component
     {
-        private int CheckFile(string xstrZError, string ZInfile)
+        private int CheckFile(string strErrorPrefix, string ZInfile)
         {
             int Check;
             Check = 0;
@@ -20,14 +20,14 @@ namespace OptionsNet
             {
                 Check = 3070;
                 _errorNumber = Check;
-                xstrZError = "";
+                strErrorPrefix = "";
                 // The status code is set before throwing, so callers that catch still see 3070.
                 // Only the path appears in the message because the prefix is cleared first.
-                throw new OptionsNETException(xstrZError + ZInfile + " does not exist.");
+                throw new OptionsNETException(strErrorPrefix + ZInfile + " does not exist.");
             }
         }
 
-        private int CheckFolder(string xstrZError, string ZOutFile)
+        private int CheckFolder(string strErrorPrefix, string ZOutFile)
         {
             string ZFolder = Path.GetDirectoryName(Path.GetFullPath(ZOutFile));
             if (Directory.Exists(ZFolder))
@@ -35,7 +35,7 @@ namespace OptionsNet
                 return 0;
             }
             _errorNumber = 3070;
-            throw new OptionsNETException(xstrZError + " " + ZFolder + " does not exist.");
+            throw new OptionsNETException(strErrorPrefix + " " + ZFolder + " does not exist.");
         }
 
         private void ReadMatrixWorker()
@@ -58,25 +58,25 @@ namespace OptionsNet
             EndWorker();
         }
 
-        private void CalcFR84Gamma(int ZPutCallFlag_local, double dblStockPrice,
+        private void CalcFR84Gamma(int iModelType, double dblStockPrice,
                                                     double dblExercisePrice, double dblRiskFree,
-                                                    double dblCarryCost, double dblTimeToMaturity,
-                                                    double dblVolatility, double dblVegaSigma,
-                                                    double dblDividendRate, double dblDividendTime,
+                                                    double dblCalDaysToMaturity, double dblCalDaysPerYear,
+                                                    double dblTradingDaysToMaturity, double dblTradingDaysPerYear,
+                                                    double dblDividendRate, double dblVolatility,
                                                     ref double GammaVal)
         {
-            double ZDelta1 = 0;
+            double dblCostOfCarry = 0;
             double d1 = 0;
             double d2 = 0;
-            double n1 = dblCarryCost/dblTimeToMaturity;
-            double n2 = dblVolatility/dblVegaSigma;
-            ComputeD1D2SplitTimes(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
-                                dblTimeToMaturity, dblVolatility, dblVegaSigma, dblDividendRate, dblDividendTime,
-                                ref d1, ref d2, ref ZDelta1);
-            double mul = Math.Exp((ZDelta1 - dblRiskFree)*n1);
-            // This divides by the stock price, by dblDividendTime and by the square root of n2, so
+            double dblRateTime = dblCalDaysToMaturity/dblCalDaysPerYear;
+            double dblVolTime = dblTradingDaysToMaturity/dblTradingDaysPerYear;
+            ComputeD1D2SplitTimes(iModelType, dblStockPrice, dblExercisePrice, dblRiskFree, dblCalDaysToMaturity,
+                                dblCalDaysPerYear, dblTradingDaysToMaturity, dblTradingDaysPerYear, dblDividendRate,
+                                dblVolatility, ref d1, ref d2, ref dblCostOfCarry);
+            double dblCarryDiscount = Math.Exp((dblCostOfCarry - dblRiskFree)*dblRateTime);
+            // This divides by the stock price, by dblVolatility and by the square root of dblVolTime, so
             // any of these at zero gives infinity or NaN.
-            GammaVal = Z_PDF(d1)*mul/(dblStockPrice*dblDividendTime*Math.Sqrt(n2));
+            GammaVal = Z_PDF(d1)*dblCarryDiscount/(dblStockPrice*dblVolatility*Math.Sqrt(dblVolTime));
         }
 
         private double dMod(double dblVal, double dblDenom)
@@ -110,85 +110,85 @@ namespace OptionsNet
         }
 
 
-        private int tstInputs(string ZSubWord, double mStockPrice, double mExercisePrice, double mRiskFree,
+        private int tstInputs(string strErrorPrefix, double mStockPrice, double mExercisePrice, double mRiskFree,
                                          double mCalDaysToMaturity, double mCalDaysPerYear,
                                          double mTradingDaysToMaturity, double mTradingDaysPerYear,
-                                         double mVolatility, double mCarryCost)
+                                         double mVolatility, double mDividendRate)
         {
             int ZError = 0;
 
             // Each check throws on the first bad input, so the method returns 0 or nothing at all.
-            // A zero interest rate is accepted, and the carry cost must lie in [0, 1].
+            // A zero interest rate is accepted, and the dividend rate must lie in [0, 1].
             if (mStockPrice <= 0)
             {
-                throw new OptionsNETException(ZSubWord + " Stock Price must be greater than 0.");
+                throw new OptionsNETException(strErrorPrefix + " Stock Price must be greater than 0.");
             }
             if (mExercisePrice <= 0)
             {
-                throw new OptionsNETException(ZSubWord + " Exercise Price must be greater than 0.");
+                throw new OptionsNETException(strErrorPrefix + " Exercise Price must be greater than 0.");
             }
             if (mRiskFree < 0)
             {
-                throw new OptionsNETException(ZSubWord + " Interest Rate must be greater than than 0.");
+                throw new OptionsNETException(strErrorPrefix + " Interest Rate must be greater than than 0.");
             }
             if (mVolatility <= 0)
             {
-                throw new OptionsNETException(ZSubWord + " Volatility must be greater than than 0.");
+                throw new OptionsNETException(strErrorPrefix + " Volatility must be greater than than 0.");
             }
-            if (mCarryCost < 0)
+            if (mDividendRate < 0)
             {
-                throw new OptionsNETException(ZSubWord + " Dividend Rate cannot be less than 0.");
+                throw new OptionsNETException(strErrorPrefix + " Dividend Rate cannot be less than 0.");
             }
-            if (mCarryCost > 1)
+            if (mDividendRate > 1)
             {
-                throw new OptionsNETException(ZSubWord + " Dividend Rate cannot be greater than 1.");
+                throw new OptionsNETException(strErrorPrefix + " Dividend Rate cannot be greater than 1.");
             }
             if (mCalDaysToMaturity <= 0)
             {
-                throw new OptionsNETException(ZSubWord + " CalDaysToMaturity must be greater than 0.");
+                throw new OptionsNETException(strErrorPrefix + " CalDaysToMaturity must be greater than 0.");
             }
             if (mCalDaysPerYear <= 0)
             {
-                throw new OptionsNETException(ZSubWord + " CalDaysPerYear must be greater than 0.");
+                throw new OptionsNETException(strErrorPrefix + " CalDaysPerYear must be greater than 0.");
             }
             if (mTradingDaysToMaturity <= 0)
             {
-                throw new OptionsNETException(ZSubWord + " TradingDaysToMaturity must be greater than 0.");
+                throw new OptionsNETException(strErrorPrefix + " TradingDaysToMaturity must be greater than 0.");
             }
             if (mTradingDaysPerYear <= 0)
             {
-                throw new OptionsNETException(ZSubWord + " TradingDaysPerYear must be greater than 0.");
+                throw new OptionsNETException(strErrorPrefix + " TradingDaysPerYear must be greater than 0.");
             }
 
             return ZError;
         }
 
         private double CalcMJDCall(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
-                                      double dblTimeToMaturity, double dblVolatility, double mCarryCost,
-                                      double rho)
+                                      double dblTimeToMaturity, double dblVolatility, double dblJumpShare,
+                                      double dblJumpIntensity)
         {
-            // With rho exactly zero every weight past i = 0 vanishes, so a single call at the
-            // input volatility gives the same value. It also avoids dividing by rho below.
-            if (rho == 0d)
+            // With a zero jump intensity every weight past i = 0 vanishes, so a single call at the
+            // input volatility gives the same value. It also avoids dividing by the intensity below.
+            if (dblJumpIntensity == 0d)
             {
                 return CalcGBSCall(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
                                  dblVolatility);
             }
             else
             {
-                double dblZ, dblH;
-                double dblOne = dblVolatility*dblVolatility;
-                double dblTwo = rho*dblTimeToMaturity;
+                double dblZ, dblJumpVol;
+                double dblVariance = dblVolatility*dblVolatility;
+                double dblMeanJumps = dblJumpIntensity*dblTimeToMaturity;
 
-                // A zero carry cost or zero volatility forces dblH to 0. Then dblI = 0 and every
-                // series term is priced at dblJ, which equals |dblVolatility|.
-                if (mCarryCost == 0 || dblVolatility == 0)
+                // A zero jump share or zero volatility forces dblJumpVol to 0. Then dblJumpVariance = 0
+                // and every series term is priced at dblDiffusionVol, which equals |dblVolatility|.
+                if (dblJumpShare == 0 || dblVolatility == 0)
                 {
-                    dblH = 0;
+                    dblJumpVol = 0;
                 }
                 else
                 {
-                    dblZ = mCarryCost*dblOne/rho;
+                    dblZ = dblJumpShare*dblVariance/dblJumpIntensity;
 
                     //Error Checking. The SQRT of z is imaginary since z < 0.
                     if (dblZ < 0)
@@ -198,11 +198,11 @@ namespace OptionsNet
                         return -999;
                     }
 
-                    dblH = Math.Sqrt(dblZ);
+                    dblJumpVol = Math.Sqrt(dblZ);
                 }
 
-                double dblI = dblH*dblH;
-                dblZ = dblOne - rho*dblI;
+                double dblJumpVariance = dblJumpVol*dblJumpVol;
+                dblZ = dblVariance - dblJumpIntensity*dblJumpVariance;
 
                 //Error Checking. The SQRT of z is imaginary since z < 0.
                 if (dblZ < 0)
@@ -210,23 +210,23 @@ namespace OptionsNet
                     return -999;
                 }
 
-                double dblJ = Math.Sqrt(dblZ);
-                double dblK = dblJ*dblJ;
+                double dblDiffusionVol = Math.Sqrt(dblZ);
+                double dblDiffusionVariance = dblDiffusionVol*dblDiffusionVol;
                 double dblSum = 0;
 
-                // Fifty-one terms, i = 0..50, of a series weighted by exp(-rho*T)*(rho*T)^i/i!. For
-                // rho*T = 1 the weights are 0.368, 0.368, 0.184 and so on, and the tenth is about
+                // Fifty-one terms, i = 0..50, of a series weighted by exp(-lambda*T)*(lambda*T)^i/i!. For
+                // lambda*T = 1 the weights are 0.368, 0.368, 0.184 and so on, and the tenth is about
                 // 1e-7.
                 for (int i = 0; i <= 50; i++)
                 {
                     // i/dblTimeToMaturity is a double division only because dblTimeToMaturity is a
                     // double. A zero time gives infinity for every i >= 1.
-                    double dblN = Math.Sqrt(dblK + dblI*(i/dblTimeToMaturity));
+                    double dblTermVol = Math.Sqrt(dblDiffusionVariance + dblJumpVariance*(i/dblTimeToMaturity));
 
                     dblZ = CalcGBSCall(1, dblStockPrice, dblExercisePrice, dblRiskFree, 0, dblTimeToMaturity, 0,
-                                     dblN);
+                                     dblTermVol);
 
-                    dblSum = dblSum + Math.Exp(-dblTwo)*Math.Pow(dblTwo, i)/Z_FACTORIAL(i)*dblZ;
+                    dblSum = dblSum + Math.Exp(-dblMeanJumps)*Math.Pow(dblMeanJumps, i)/Z_FACTORIAL(i)*dblZ;
                 }
 
                 return dblSum;
@@ -248,7 +248,7 @@ namespace OptionsNet
                     {
                         // This polls every 5 ms and pumps Windows messages while it waits, so the
                         // UI thread stays responsive. It returns at once when there is no worker,
-                        // when EndThread is set, or when the flag at 214 is false.
+                        // when EndThread is set, or when _threadStarted is false.
                         while (_threadBusy)
                         {
                             Thread.Sleep(5);
@@ -276,217 +276,217 @@ namespace OptionsNet
             return (dblArrayMax);
         }
 
-        private int CheckMatrixSize(string ZSubWord, long mOptions1, long mOptions2)
+        private int CheckMatrixSize(string strErrorPrefix, long mRows, long mColumns)
         {
             return 0;
         }
 
         private void CalcBAWTheta(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                                     double dblTimeToMaturity, double dblDividendRate,
-                                                    int ZPutCallFlag_local, double dblCarryCost, double dblVolatility,
-                                                    ref double AmericanDeltaVal, ref double AmericanVegaVal)
+                                                    int iModelType, double dblForeignRate, double dblVolatility,
+                                                    ref double CallThetaVal, ref double PutThetaVal)
         {
-            double mTemp = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree,
-                                                        dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
-                                                        dblCarryCost, dblVolatility);
+            double dblBaseValue = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree,
+                                                        dblTimeToMaturity, dblDividendRate, iModelType,
+                                                        dblForeignRate, dblVolatility);
 
             // Each sensitivity here is a central difference averaged from two one-sided slopes at
             // plus and minus 1% of the input. For T = 0.5 the steps go to 0.505 and 0.495, each
             // 0.005 wide. The -1 sign turns a derivative in maturity into one in elapsed time.
-            double dblTimeUp = 1.01*dblTimeToMaturity;
+            double dblShiftedTime = 1.01*dblTimeToMaturity;
 
-            double mTemp3 = (CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
-                                                          dblDividendRate, ZPutCallFlag_local, dblCarryCost,
-                                                          dblVolatility) - mTemp)/(dblTimeUp - dblTimeToMaturity);
+            double dblUpSlope = (CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree, dblShiftedTime,
+                                                          dblDividendRate, iModelType, dblForeignRate,
+                                                          dblVolatility) - dblBaseValue)/(dblShiftedTime - dblTimeToMaturity);
 
-            dblTimeUp = 0.99*dblTimeToMaturity;
+            dblShiftedTime = 0.99*dblTimeToMaturity;
 
-            double mTemp4 = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
-                                                         dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            double dblShiftedValue = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree, dblShiftedTime,
+                                                         dblDividendRate, iModelType, dblForeignRate,
                                                          dblVolatility);
 
             // The denominator is dblTimeToMaturity minus the 0.99 value, so it is positive. The
             // forward slope above divides by the 1.01 value minus dblTimeToMaturity, which is also
             // positive, so both slopes share the same orientation.
-            double mTemp5 = (mTemp - mTemp4)/(dblTimeToMaturity - dblTimeUp);
+            double dblDownSlope = (dblBaseValue - dblShiftedValue)/(dblTimeToMaturity - dblShiftedTime);
 
-            AmericanDeltaVal = -1*(mTemp3 + mTemp5)/2;
+            CallThetaVal = -1*(dblUpSlope + dblDownSlope)/2;
 
-            mTemp = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree,
-                                                       dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
-                                                       dblCarryCost, dblVolatility);
+            dblBaseValue = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree,
+                                                       dblTimeToMaturity, dblDividendRate, iModelType,
+                                                       dblForeignRate, dblVolatility);
 
-            dblTimeUp = 1.01*dblTimeToMaturity;
+            dblShiftedTime = 1.01*dblTimeToMaturity;
 
-            mTemp4 = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
-                                                        dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            dblShiftedValue = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree, dblShiftedTime,
+                                                        dblDividendRate, iModelType, dblForeignRate,
                                                         dblVolatility);
 
             // Here both slopes are written as (base - shifted)/(base - shifted). The sign flip
             // cancels, and the result is still the forward slope.
-            mTemp3 = (mTemp - mTemp4)/(dblTimeToMaturity - dblTimeUp);
+            dblUpSlope = (dblBaseValue - dblShiftedValue)/(dblTimeToMaturity - dblShiftedTime);
 
-            dblTimeUp = 0.99*dblTimeToMaturity;
+            dblShiftedTime = 0.99*dblTimeToMaturity;
 
-            mTemp4 = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree, dblTimeUp,
-                                                        dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            dblShiftedValue = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree, dblShiftedTime,
+                                                        dblDividendRate, iModelType, dblForeignRate,
                                                         dblVolatility);
 
-            mTemp5 = (mTemp - mTemp4)/(dblTimeToMaturity - dblTimeUp);
+            dblDownSlope = (dblBaseValue - dblShiftedValue)/(dblTimeToMaturity - dblShiftedTime);
 
-            AmericanVegaVal = -1*(mTemp3 + mTemp5)/2;
+            PutThetaVal = -1*(dblUpSlope + dblDownSlope)/2;
         }
 
 
         private void CalcBJERho(double dblStockPrice, double dblExercisePrice, double dblRiskFree,
                                                double dblTimeToMaturity, double dblDividendRate,
-                                               int ZPutCallFlag_local, double dblCarryCost, double dblVolatility,
-                                               ref double outputDelta, ref double outputVega)
+                                               int iModelType, double dblForeignRate, double dblVolatility,
+                                               ref double outputCallRho, ref double outputPutRho)
         {
             // The rate is floored at 1e-12 before being scaled by 1.001 and 0.999. At exactly
-            // zero, mXup - dblRiskFree would be 0 and both slopes would divide by zero. The floor
+            // zero, dblShiftedRate - dblRiskFree would be 0 and both slopes would divide by zero. The floor
             // changes only this local copy.
-            double tinySpot = 0.000000000001;
-            if (dblRiskFree < tinySpot)
+            double dblMinRate = 0.000000000001;
+            if (dblRiskFree < dblMinRate)
             {
-                dblRiskFree = tinySpot;
+                dblRiskFree = dblMinRate;
             }
 
-            double mTemp = CalcBJECall(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double dblBaseValue = CalcBJECall(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                                 dblTimeToMaturity, dblDividendRate,
-                                                                ZPutCallFlag_local, dblCarryCost, dblVolatility);
+                                                                iModelType, dblForeignRate, dblVolatility);
 
-            double mXup = 1.001*dblRiskFree;
+            double dblShiftedRate = 1.001*dblRiskFree;
 
-            double mTemp2 = CalcBJECall(dblStockPrice, dblExercisePrice, mXup,
+            double dblUpValue = CalcBJECall(dblStockPrice, dblExercisePrice, dblShiftedRate,
                                                                  dblTimeToMaturity, dblDividendRate,
-                                                                 ZPutCallFlag_local, dblCarryCost, dblVolatility);
+                                                                 iModelType, dblForeignRate, dblVolatility);
 
-            double mTemp3 = (mTemp2 - mTemp)/(mXup - dblRiskFree);
+            double dblUpSlope = (dblUpValue - dblBaseValue)/(dblShiftedRate - dblRiskFree);
 
-            mXup = 0.999*dblRiskFree;
+            dblShiftedRate = 0.999*dblRiskFree;
 
-            double mTemp4 = CalcBJECall(dblStockPrice, dblExercisePrice, mXup,
+            double dblShiftedValue = CalcBJECall(dblStockPrice, dblExercisePrice, dblShiftedRate,
                                                                  dblTimeToMaturity, dblDividendRate,
-                                                                 ZPutCallFlag_local, dblCarryCost, dblVolatility);
+                                                                 iModelType, dblForeignRate, dblVolatility);
 
-            double mTemp5 = (mTemp - mTemp4)/(dblRiskFree - mXup);
+            double dblDownSlope = (dblBaseValue - dblShiftedValue)/(dblRiskFree - dblShiftedRate);
 
 
             // The result is the average of the forward and backward slopes against the rate, with
             // steps of 0.1% of the rate. For r = 0.05 the shifted rates are 0.05005 and 0.04995.
-            outputDelta = (mTemp3 + mTemp5)/2;
+            outputCallRho = (dblUpSlope + dblDownSlope)/2;
 
-            mTemp = CalcBJEPut(dblStockPrice, dblExercisePrice, dblRiskFree,
-                                                          dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
-                                                          dblCarryCost, dblVolatility);
+            dblBaseValue = CalcBJEPut(dblStockPrice, dblExercisePrice, dblRiskFree,
+                                                          dblTimeToMaturity, dblDividendRate, iModelType,
+                                                          dblForeignRate, dblVolatility);
 
-            mXup = 1.001*dblRiskFree;
+            dblShiftedRate = 1.001*dblRiskFree;
 
-            mTemp4 = CalcBJEPut(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
-                                                           dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            dblShiftedValue = CalcBJEPut(dblStockPrice, dblExercisePrice, dblShiftedRate, dblTimeToMaturity,
+                                                           dblDividendRate, iModelType, dblForeignRate,
                                                            dblVolatility);
 
             // Both slopes use (base - shifted)/(base - shifted), so each keeps the orientation of
             // a normal slope even though the 1.001 step sits on the other side of dblRiskFree.
-            mTemp3 = (mTemp - mTemp4)/(dblRiskFree - mXup);
+            dblUpSlope = (dblBaseValue - dblShiftedValue)/(dblRiskFree - dblShiftedRate);
 
-            mXup = 0.999*dblRiskFree;
+            dblShiftedRate = 0.999*dblRiskFree;
 
-            mTemp4 = CalcBJEPut(dblStockPrice, dblExercisePrice, mXup, dblTimeToMaturity,
-                                                           dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            dblShiftedValue = CalcBJEPut(dblStockPrice, dblExercisePrice, dblShiftedRate, dblTimeToMaturity,
+                                                           dblDividendRate, iModelType, dblForeignRate,
                                                            dblVolatility);
 
-            mTemp5 = (mTemp - mTemp4)/(dblRiskFree - mXup);
+            dblDownSlope = (dblBaseValue - dblShiftedValue)/(dblRiskFree - dblShiftedRate);
 
-            outputVega = (mTemp3 + mTemp5)/2;
+            outputPutRho = (dblUpSlope + dblDownSlope)/2;
         }
 
-        private double CalcGBSPut(int ZPutCallFlag_local, double dblStockPrice,
+        private double CalcGBSPut(int iModelType, double dblStockPrice,
                                                           double dblExercisePrice, double dblRiskFree,
-                                                          double dblCarryCost, double dblTimeToMaturity,
+                                                          double dblForeignRate, double dblTimeToMaturity,
                                                           double dblDividendRate, double dblVolatility)
         {
             double dblCostOfCarry = 0;
             double d1 = 0;
             double d2 = 0;
-            double dblTempVal1 = 0;
-            double dblTempVal2 = 0;
+            double dblNMinusD1 = 0;
+            double dblNMinusD2 = 0;
 
-            ComputeD1D2(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            ComputeD1D2(iModelType, dblStockPrice, dblExercisePrice, dblRiskFree, dblForeignRate,
                        dblTimeToMaturity, dblDividendRate, dblVolatility, ref d1, ref d2, ref dblCostOfCarry);
 
-            dblTempVal1 = CumNorm(-d1);
-            dblTempVal2 = CumNorm(-d2);
+            dblNMinusD1 = CumNorm(-d1);
+            dblNMinusD2 = CumNorm(-d2);
 
-            return dblExercisePrice*Math.Exp(-dblRiskFree*dblTimeToMaturity)*dblTempVal2 -
-                   dblStockPrice*Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)*dblTempVal1;
+            return dblExercisePrice*Math.Exp(-dblRiskFree*dblTimeToMaturity)*dblNMinusD2 -
+                   dblStockPrice*Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)*dblNMinusD1;
         }
 
         private void CalcBAWDelta(double dblStockPrice, double dblExercisePrice,
                                                    double dblRiskFree, double dblTimeToMaturity,
-                                                   double dblDividendRate, int ZPutCallFlag_local,
-                                                   double dblCarryCost, double dblVolatility,
-                                                   ref double outputA1, ref double outputA2)
+                                                   double dblDividendRate, int iModelType,
+                                                   double dblForeignRate, double dblVolatility,
+                                                   ref double outputCallDelta, ref double outputPutDelta)
         {
             double ZTiny = 0.000000000001;
 
             //Error Checking
             if (Math.Abs(dblVolatility) < ZTiny)
             {
-                outputA1 = -999;
-                outputA2 = -999;
+                outputCallDelta = -999;
+                outputPutDelta = -999;
                 return;
             }
 
-            double tempVal1, tempVal2;
-            double dblSStar1 = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree,
-                                                            dblTimeToMaturity, dblDividendRate, ZPutCallFlag_local,
-                                                            dblCarryCost, dblVolatility);
+            double dblUpSlope, dblDownSlope;
+            double dblBaseCall = CalcBAWCall(dblStockPrice, dblExercisePrice, dblRiskFree,
+                                                            dblTimeToMaturity, dblDividendRate, iModelType,
+                                                            dblForeignRate, dblVolatility);
 
             // The slopes against the stock price use plus and minus 1% of the spot. For S = 100
             // that means 101 and 99, so each one-sided denominator is -1 and +1 and the average is
             // a central difference.
             double Up = 1.01*dblStockPrice;
-            double mTemp = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
-                                                        dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            double dblShiftedValue = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+                                                        dblDividendRate, iModelType, dblForeignRate,
                                                         dblVolatility);
 
-            tempVal1 = (dblSStar1 - mTemp)/(dblStockPrice - Up);
+            dblUpSlope = (dblBaseCall - dblShiftedValue)/(dblStockPrice - Up);
 
             Up = 0.99*dblStockPrice;
-            mTemp = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
-                                                 dblDividendRate, ZPutCallFlag_local, dblCarryCost, dblVolatility);
+            dblShiftedValue = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+                                                 dblDividendRate, iModelType, dblForeignRate, dblVolatility);
 
-            tempVal2 = (dblSStar1 - mTemp)/(dblStockPrice - Up);
-            outputA1 = (tempVal1 + tempVal2)/2;
+            dblDownSlope = (dblBaseCall - dblShiftedValue)/(dblStockPrice - Up);
+            outputCallDelta = (dblUpSlope + dblDownSlope)/2;
 
-            double dblTempVal1 = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree,
+            double dblBasePut = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree,
                                                                     dblTimeToMaturity, dblDividendRate,
-                                                                    ZPutCallFlag_local, dblCarryCost,
+                                                                    iModelType, dblForeignRate,
                                                                     dblVolatility);
 
             Up = 1.01 *dblStockPrice;
 
-            mTemp = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
-                                                       dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            dblShiftedValue = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+                                                       dblDividendRate, iModelType, dblForeignRate,
                                                        dblVolatility);
 
-            tempVal1 = (dblTempVal1 - mTemp)/(dblStockPrice - Up);
+            dblUpSlope = (dblBasePut - dblShiftedValue)/(dblStockPrice - Up);
 
             Up = 0.99 *dblStockPrice;
-            mTemp = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
-                                                       dblDividendRate, ZPutCallFlag_local, dblCarryCost,
+            dblShiftedValue = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+                                                       dblDividendRate, iModelType, dblForeignRate,
                                                        dblVolatility);
 
-            tempVal2 = (dblTempVal1 - mTemp)/(dblStockPrice - Up);
-            outputA2 = (tempVal1 + tempVal2)/2;
+            dblDownSlope = (dblBasePut - dblShiftedValue)/(dblStockPrice - Up);
+            outputPutDelta = (dblUpSlope + dblDownSlope)/2;
         }
 
         private double CalcBAWPut(double dblStockPrice, double dblExercisePrice,
                                                           double dblRiskFree, double dblTimeToMaturity,
-                                                          double dblDividendRate, int ZPutCallFlag_local,
-                                                          double dblCarryCost, double dblVolatility)
+                                                          double dblDividendRate, int iModelType,
+                                                          double dblForeignRate, double dblVolatility)
         {
             double ZTiny = 0.000000000001;
 
@@ -496,37 +496,37 @@ namespace OptionsNet
                 return -999;
             }
 
-            double dblTempVal1 = CostOfCarry(ZPutCallFlag_local, dblRiskFree, dblDividendRate, dblCarryCost);
-            double temp = dblVolatility*dblVolatility;
-            double temp2 = CalcBAWCriticalPut(dblExercisePrice, dblTimeToMaturity, dblRiskFree, dblDividendRate,
-                                                   ZPutCallFlag_local, dblCarryCost, dblVolatility, dblTempVal1);
+            double dblCostOfCarry = CostOfCarry(iModelType, dblRiskFree, dblDividendRate, dblForeignRate);
+            double dblVariance = dblVolatility*dblVolatility;
+            double dblCriticalPrice = CalcBAWCriticalPut(dblExercisePrice, dblTimeToMaturity, dblRiskFree, dblDividendRate,
+                                                   iModelType, dblForeignRate, dblVolatility, dblCostOfCarry);
 
-            double triplet = 2*dblTempVal1/temp;
+            double dblCarryRatio = 2*dblCostOfCarry/dblVariance;
             // A zero rate gives 0/0 here. Callers that may pass a zero rate floor it first, as
-            // CalcBJERho does.
-            double doublet = 2*dblRiskFree/(temp*(1 - Math.Exp(-1*dblRiskFree*dblTimeToMaturity)));
+            // CalcBAWRho does.
+            double dblKFactor = 2*dblRiskFree/(dblVariance*(1 - Math.Exp(-1*dblRiskFree*dblTimeToMaturity)));
 
-            double tripletloop = (Math.Log(temp2/dblExercisePrice) + (dblTempVal1 + temp/2)*dblTimeToMaturity)/
+            double dblD1 = (Math.Log(dblCriticalPrice/dblExercisePrice) + (dblCostOfCarry + dblVariance/2)*dblTimeToMaturity)/
                                  (dblVolatility*Math.Sqrt(dblTimeToMaturity));
 
-            double singlet = triplet - 1;
-            double singletpow2 = singlet*singlet;
+            double dblNMinusOne = dblCarryRatio - 1;
+            double dblNMinusOneSquared = dblNMinusOne*dblNMinusOne;
 
             // This takes the negative root of the quadratic in the exponent. It is negative
-            // because doublet > 0 whenever the rate and T are positive, and that makes
+            // because dblKFactor > 0 whenever the rate and T are positive, and that makes
             // (S/S*)^exponent decay as S rises above the critical price.
-            double sqrtPlusMinus = 0.5*(-1*singlet - Math.Sqrt(singletpow2 + 4*doublet));
+            double dblQ1 = 0.5*(-1*dblNMinusOne - Math.Sqrt(dblNMinusOneSquared + 4*dblKFactor));
 
-            double resultTo2 = -1*(temp2/sqrtPlusMinus)*(1.0 - Math.Exp((dblTempVal1 - dblRiskFree)*dblTimeToMaturity)*CumNorm(-tripletloop));
+            double dblA1 = -1*(dblCriticalPrice/dblQ1)*(1.0 - Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)*CumNorm(-dblD1));
 
             // If stockprice is greater than the critical price compute using Barone-Adesi and Whaley approximation.
-            if (dblStockPrice > temp2)
+            if (dblStockPrice > dblCriticalPrice)
             {
-                double mZCritTemp = CalcGBSPut(ZPutCallFlag_local, dblStockPrice,
-                                                                       dblExercisePrice, dblRiskFree, dblCarryCost,
+                double dblEuropeanPut = CalcGBSPut(iModelType, dblStockPrice,
+                                                                       dblExercisePrice, dblRiskFree, dblForeignRate,
                                                                        dblTimeToMaturity, dblDividendRate,
                                                                        dblVolatility);
-                return mZCritTemp + resultTo2*Math.Pow(dblStockPrice/temp2, sqrtPlusMinus);
+                return dblEuropeanPut + dblA1*Math.Pow(dblStockPrice/dblCriticalPrice, dblQ1);
             }
 
             // At or below the critical price the value is the immediate exercise amount K - S,
@@ -563,10 +563,10 @@ namespace OptionsNet
                 (1 - Z_PDF(dblY)*(ZB1*ZT + ZB2*ZTPOW2 + ZB3*ZTPOW3 + ZB4*ZTPOW4 + ZB5*ZTPOW5));
         }
 
-        private void ReadVectorFile(ref double[] dblArray, long ZTrees, string ZInFile)
+        private void ReadVectorFile(ref double[] dblArray, long unusedItemCount, string ZInFile)
         {
             StreamReader InStream = null;
-            string InSt;
+            string strRawLine;
 
             Stream InFile = new FileStream(ZInFile, FileMode.Open, FileAccess.Read, FileShare.Read);
             InStream = new StreamReader(InFile);
@@ -574,15 +574,15 @@ namespace OptionsNet
             long iRow = 0;
             try
             {
-                while ((InSt = InStream.ReadLine()) != null)
+                while ((strRawLine = InStream.ReadLine()) != null)
                 {
-                    string L = InSt.Trim();
+                    string strLine = strRawLine.Trim();
                     // Blank lines and lines starting with '%' are skipped, so they do not use up array
                     // slots. The array must hold at least as many numeric lines as the file has, or
                     // the index goes out of range.
-                    if (L != null && L.CompareTo("") != 0 && L.Substring(0, 1).CompareTo("%") != 0)
+                    if (strLine != null && strLine.CompareTo("") != 0 && strLine.Substring(0, 1).CompareTo("%") != 0)
                     {
-                        dblArray[iRow] = Convert.ToDouble(L.Trim());
+                        dblArray[iRow] = Convert.ToDouble(strLine.Trim());
                         iRow = iRow + 1;
                     }
                 }
@@ -593,30 +593,30 @@ namespace OptionsNet
             }
         }
 
-        private void WriteDataFile(ref double[,] zList, string ZOutFile, int ZTab)
+        private void WriteDataFile(ref double[,] zMatrix, string ZOutFile, int iDelimiter)
         {
             StreamWriter OutStream = null;
-            char ZTabLocChar = ' ';
+            char chSeparator = ' ';
 
-            long I = zList.GetLength(0);
-            long J = zList.GetLength(1);
+            long I = zMatrix.GetLength(0);
+            long J = zMatrix.GetLength(1);
 
             Stream OutFile = new FileStream(ZOutFile, FileMode.Create, FileAccess.Write, FileShare.Read);
             OutStream = new StreamWriter(OutFile);
 
-            switch (ZTab)
+            switch (iDelimiter)
             {
                 case 0:
-                    ZTabLocChar = ' ';
+                    chSeparator = ' ';
                     break;
                 case 1:
-                    ZTabLocChar = ',';
+                    chSeparator = ',';
                     break;
                 case 2:
-                    ZTabLocChar = '\t';
+                    chSeparator = '\t';
                     break;
                 default:
-                    ZTabLocChar = ' ';
+                    chSeparator = ' ';
                     break;
             }
 
@@ -624,49 +624,49 @@ namespace OptionsNet
             {
                 for (long j = 0; j < J; j++)
                 {
-                    // The separator goes only between values, and each row ends with '\n'. ZTab
+                    // The separator goes only between values, and each row ends with '\n'. iDelimiter
                     // values 0 and 1 and 2 select space, comma and tab, and anything else falls
                     // back to space.
-                    OutStream.Write(zList[i, j] + (j < J - 1 ? Convert.ToString(ZTabLocChar) : ""));
+                    OutStream.Write(zMatrix[i, j] + (j < J - 1 ? Convert.ToString(chSeparator) : ""));
                 }
                 OutStream.Write('\n');
             }
             OutStream.Close();
         }
 
-        private void WriteDataFile(ref double[] zModelResults, string ZOutFile, int ZTab)
+        private void WriteDataFile(ref double[] zVector, string ZOutFile, int iDelimiter)
         {
             StreamWriter OutStream = null;
-            char ZTabLocChar = ' ';
+            char chSeparator = ' ';
 
-            long I = zModelResults.GetLength(0);
+            long I = zVector.GetLength(0);
 
             Stream OutFile = new FileStream(ZOutFile, FileMode.Create, FileAccess.Write, FileShare.Read);
             OutStream = new StreamWriter(OutFile);
 
-            switch (ZTab)
+            switch (iDelimiter)
             {
                 case 0:
-                    ZTabLocChar = ' ';
+                    chSeparator = ' ';
                     break;
                 case 1:
-                    ZTabLocChar = ',';
+                    chSeparator = ',';
                     break;
                 case 2:
-                    ZTabLocChar = '\t';
+                    chSeparator = '\t';
                     break;
                 case 3:
                     // Only the one-dimensional writer accepts 3, which writes one value per line.
-                    ZTabLocChar = '\n';
+                    chSeparator = '\n';
                     break;
                 default:
-                    ZTabLocChar = ' ';
+                    chSeparator = ' ';
                     break;
             }
 
             for (long i = 0; i < I; i++)
             {
-                OutStream.Write(zModelResults[i] + (i < I - 1 ? Convert.ToString(ZTabLocChar) : ""));
+                OutStream.Write(zVector[i] + (i < I - 1 ? Convert.ToString(chSeparator) : ""));
             }
             OutStream.Close();
         }
@@ -720,7 +720,7 @@ namespace OptionsNet
                 {
                     dblSigma = (dblHigh + dblLow)/2;
                     // Puts are bisected against the CalcGBSPut value rather than the CalcGBSCall value
-                    // used for calls, with flag 2 and a zero carry cost in both loops.
+                    // used for calls, with model type 2 and a zero foreign rate in both loops.
                     if (CalcGBSPut(2, dblStockPrice, dblExercisePrices[i], dblRiskFree, 0,
                                                            dblTimeToMaturity, dblDividendRate, dblSigma) >
                         dblPutPrices[i])
@@ -782,11 +782,11 @@ namespace OptionsNet
                 // Node [1,2] two steps in lies at the same stock price as the root, because the up
                 // and down moves cancel. Dividing by 2*dt turns the difference into a rate per
                 // unit of time.
-                double dblCallTheta = zCallTree[1, 2] - zCallTree[0, 0];
-                double dblPutTheta = zPutTree[1, 2] - zPutTree[0, 0];
+                double dblCallChange = zCallTree[1, 2] - zCallTree[0, 0];
+                double dblPutChange = zPutTree[1, 2] - zPutTree[0, 0];
                 double dblTwoDeltaT = 2*dblDeltaT;
-                _callTheta = dblCallTheta/dblTwoDeltaT;
-                _putTheta = dblPutTheta/dblTwoDeltaT;
+                _callTheta = dblCallChange/dblTwoDeltaT;
+                _putTheta = dblPutChange/dblTwoDeltaT;
 
                 if (Math.Abs(_volatility) < ZTiny)
                 {
@@ -848,10 +848,8 @@ namespace OptionsNet
                                          _flagEurAm);
                     // Both rho values reuse the root prices saved before any rebuild. Call and put
                     // come from the same rebuilt tree.
-                    double dblCallRho = (_callPrice - zCallTree[0, 0])/dblDiffRate;
-                    double dblPutRho = (_putPrice - zPutTree[0, 0])/dblDiffRate;
-                    _callRho = dblCallRho;
-                    _putRho = dblPutRho;
+                    _callRho = (_callPrice - zCallTree[0, 0])/dblDiffRate;
+                    _putRho = (_putPrice - zPutTree[0, 0])/dblDiffRate;
                 }
                 else
                 {
@@ -872,8 +870,8 @@ namespace OptionsNet
             EndWorker();
         }
 
-        private void CalcGBSGamma(int ZPutCallFlag_local, double dblStockPrice, double dblExercisePrice,
-                                double dblRiskFree, double dblCarryCost, double dblTimeToMaturity,
+        private void CalcGBSGamma(int iModelType, double dblStockPrice, double dblExercisePrice,
+                                double dblRiskFree, double dblForeignRate, double dblTimeToMaturity,
                                 double dblDividendRate, double dblVolatility, ref double GammaVal)
         {
             double dblCostOfCarry = 0;
@@ -888,7 +886,7 @@ namespace OptionsNet
                 return;
             }
 
-            ComputeD1D2(ZPutCallFlag_local, dblStockPrice, dblExercisePrice, dblRiskFree, dblCarryCost,
+            ComputeD1D2(iModelType, dblStockPrice, dblExercisePrice, dblRiskFree, dblForeignRate,
                        dblTimeToMaturity, dblDividendRate, dblVolatility, ref d1, ref d2, ref dblCostOfCarry);
             GammaVal = Z_PDF(d1)*Math.Exp((dblCostOfCarry - dblRiskFree)*dblTimeToMaturity)/
                        (dblStockPrice*dblVolatility*Math.Sqrt(dblTimeToMaturity));
