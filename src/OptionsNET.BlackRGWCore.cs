@@ -1,6 +1,4 @@
-using System;
 using System.ComponentModel;
-using System.Windows.Forms;
 
 namespace OptionsNet
 {
@@ -14,7 +12,7 @@ namespace OptionsNet
     {
         #region OptionsNet Interface
         /// <summary>
-        /// OptionsNET's American Method computes American option values and sensitivities.
+        /// Computes Black-76 option values and sensitivities (model type 2, cost of carry 0).
         /// </summary>
         /// <param name="optionType">Selects the computation, 0 through 8.  Types 7 and 8
         /// solve for the implied volatility of the call and the put market price.</param>
@@ -394,7 +392,7 @@ namespace OptionsNet
         /// <summary>
         /// Solves by bisection for the implied volatilities of calls and puts at each strike.
         /// </summary>
-        private void SolveGKVolatilitySkew(double s, ref double[] strikes, double r, double t, double q,
+        private void SolveGKVolatilitySkew(double s, ref double[] strikes, double r, double t, double foreignRate,
             double[] callPrices, double[] putPrices, int iterationLimit,
             double[] callVols, double[] putVols, long count)
         {
@@ -412,7 +410,7 @@ namespace OptionsNet
                 do
                 {
                     vol = (volHigh + volLow) / 2;
-                    if (CalcGBSCall(3, s, strikes[i], r, q, t, 0, vol) > callPrices[i])
+                    if (CalcGBSCall(3, s, strikes[i], r, foreignRate, t, 0, vol) > callPrices[i])
                         volHigh = (volHigh + volLow) / 2;
                     else
                         volLow = (volHigh + volLow) / 2;
@@ -431,7 +429,7 @@ namespace OptionsNet
                     do
                     {
                         vol = (volHigh + volLow) / 2;
-                        if (CalcGBSPut(3, s, strikes[i], r, q, t, 0, vol) > putPrices[i])
+                        if (CalcGBSPut(3, s, strikes[i], r, foreignRate, t, 0, vol) > putPrices[i])
                             volHigh = (volHigh + volLow) / 2;
                         else
                             volLow = (volHigh + volLow) / 2;
@@ -445,40 +443,40 @@ namespace OptionsNet
         }
 
         /// <summary>
-        /// Deltas of both tree values, averaged over a 1% move up and down in the underlying.
+        /// Call and put deltas, averaged over a 1% move up and down in the underlying.
         /// Both are -999 when the volatility is zero.
         /// </summary>
         private void CalcBJEDelta(double s, double x, double r, double t, double q,
-            int steps, double extra, double v, ref double firstDelta, ref double secondDelta)
+            int modelType, double foreignRate, double v, ref double callDelta, ref double putDelta)
         {
             double tolerance = 1e-12;
-            // A volatility within 1e-12 of zero reports -999 for both deltas and skips the tree
+            // A volatility within 1e-12 of zero reports -999 for both deltas and skips the pricing
             // calls entirely.
             if (System.Math.Abs(v) < tolerance)
             {
-                firstDelta = -999;
-                secondDelta = -999;
+                callDelta = -999;
+                putDelta = -999;
             }
             else
             {
-                double value = CalcBJECall(s, x, r, t, q, steps, extra, v);
+                double value = CalcBJECall(s, x, r, t, q, modelType, foreignRate, v);
                 double bumped = 1.01 * s;
-                double bumpedValue = CalcBJECall(bumped, x, r, t, q, steps, extra, v);
+                double bumpedValue = CalcBJECall(bumped, x, r, t, q, modelType, foreignRate, v);
                 double upDelta = (value - bumpedValue) / (s - bumped);
                 bumped = 0.99 * s;
-                bumpedValue = CalcBJECall(bumped, x, r, t, q, steps, extra, v);
+                bumpedValue = CalcBJECall(bumped, x, r, t, q, modelType, foreignRate, v);
                 double downDelta = (value - bumpedValue) / (s - bumped);
-                firstDelta = (upDelta + downDelta) / 2;
-                // The second delta repeats the same 1% central difference on the second tree
-                // routine, using identical steps and extra arguments.
-                value = CalcBJEPut(s, x, r, t, q, steps, extra, v);
+                callDelta = (upDelta + downDelta) / 2;
+                // The put delta repeats the same 1% central difference on the put routine,
+                // using identical model type and foreign rate arguments.
+                value = CalcBJEPut(s, x, r, t, q, modelType, foreignRate, v);
                 bumped = 1.01 * s;
-                bumpedValue = CalcBJEPut(bumped, x, r, t, q, steps, extra, v);
+                bumpedValue = CalcBJEPut(bumped, x, r, t, q, modelType, foreignRate, v);
                 upDelta = (value - bumpedValue) / (s - bumped);
                 bumped = 0.99 * s;
-                bumpedValue = CalcBJEPut(bumped, x, r, t, q, steps, extra, v);
+                bumpedValue = CalcBJEPut(bumped, x, r, t, q, modelType, foreignRate, v);
                 downDelta = (value - bumpedValue) / (s - bumped);
-                secondDelta = (upDelta + downDelta) / 2;
+                putDelta = (upDelta + downDelta) / 2;
             }
         }
 
