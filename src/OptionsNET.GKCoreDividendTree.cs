@@ -1,7 +1,6 @@
 using System; //For Math, Convert
 using System.ComponentModel; //For Component
 using System.IO; //For file routines
-using System.Reflection; //For Assembly
 using System.Windows.Forms; //For DoEvents 
 using System.Threading; //To run some tasks in background
 
@@ -11,40 +10,40 @@ namespace OptionsNet
 
 	public sealed partial class OptionsNET : Component
 	{
-		private void BuildDividendTree(double[,] Vcall, double[,] pMat, double[,] Vstock, double Price, double Strike, double IntRate, double TimeToMat, double Volatility, double Div, int DivType, double DivAsPercent, int BinSteps, int FlagEurAm, double[] DivAmt, double[] DivDate, long nDividends)
+		private void BuildDividendTree(double[,] Vcall, double[,] Vput, double[,] Vstock, double Price, double Strike, double IntRate, double TimeToMat, double Volatility, double Div, int ModelType, double ForeignRate, int BinSteps, int FlagEurAm, double[] DivAmt, double[] DivDate, long nDividends)
 		{
 			long I = 0;
 			long Y = 0;
 			long m = 0;
 			double J = 0;
 			double K = 0;
-			double KRow1 = 0;
+			double PrevStepTime = 0;
 
-			double Dk = 0;
-			double pUp = 0;
-			double pDwn = 0;
-			double ErdT = 0;
-			double B = 0;
+			double Discount = 0;
+			double UpFactor = 0;
+			double DownFactor = 0;
+			double ProbUp = 0;
+			double RemainingDivs = 0;
 
 			double Drift = 0;
-			double dK = 0;
-			double Temp = 0;
+			double Dt = 0;
+			double UnusedDivValue = 0;
 			double SumDiv = 0;
 
-			Drift = CostOfCarry(DivType, IntRate, Div, DivAsPercent);
+			Drift = CostOfCarry(ModelType, IntRate, Div, ForeignRate);
 
-			dK = TimeToMat / BinSteps;
+			Dt = TimeToMat / BinSteps;
 
-			Dk = Math.Exp(-IntRate * dK);
+			Discount = Math.Exp(-IntRate * Dt);
 			// Up factor u = e^(sigma*sqrt(dt)) and down factor 1/u keep the tree recombining.
 			// Example: sigma 0.2, 100 steps over 1 year gives dt 0.01, u = e^0.02 ≈ 1.0202, d ≈
 			// 0.9802.
-			pUp = Math.Exp(Volatility * Math.Sqrt(dK));
-			pDwn = 1 / pUp;
-			// Risk-neutral up-move probability from the drift: (e^(Drift*dK) - d) / (u - d). It
-			// stays within 0..1 only while e^(Drift*dK) lies between pDwn and pUp, so a large
+			UpFactor = Math.Exp(Volatility * Math.Sqrt(Dt));
+			DownFactor = 1 / UpFactor;
+			// Risk-neutral up-move probability from the drift: (e^(Drift*Dt) - d) / (u - d). It
+			// stays within 0..1 only while e^(Drift*Dt) lies between DownFactor and UpFactor, so a large
 			// drift against a small volatility or few steps gives negative weights.
-			ErdT = (Math.Exp(Drift * dK) - pDwn) / (pUp - pDwn);
+			ProbUp = (Math.Exp(Drift * Dt) - DownFactor) / (UpFactor - DownFactor);
 
 			// build the lattice of relative stock moves
 			Vstock[0, 0] = 1;
@@ -59,17 +58,17 @@ namespace OptionsNet
 
 				Y = I;
 				while (!(Y < 1)) {
-					Vstock[Y, I] = pUp * Vstock[Y - 1, I - 1];
+					Vstock[Y, I] = UpFactor * Vstock[Y - 1, I - 1];
 					Y -= 1;
 				}
-				Vstock[0, I] = pDwn * Vstock[0, I - 1];
+				Vstock[0, I] = DownFactor * Vstock[0, I - 1];
 				I += 1;
 			}
 
 			SumDiv = 0;
         // Present value of all cash dividends is taken out of the spot before the multipliers are
         // applied. K is still 0 here, so every dividend with a non-negative date is counted.
-        if (DivType == 1) 
+        if (ModelType == 1) 
         {
             for (m = nDividends - 1; m>=0; m--)
             {
@@ -92,22 +91,22 @@ namespace OptionsNet
 					return;
 				}
 
-				// J and K both hold the time of step I; KRow1 holds the time of the step before,
+				// J and K both hold the time of step I; PrevStepTime holds the time of the step before,
 				// or the same time at step 0.
-				K = I * dK;
-				J = I * dK;
+				K = I * Dt;
+				J = I * Dt;
 
 				if (I > 0) {
-					KRow1 = (I - 1) * dK;
+					PrevStepTime = (I - 1) * Dt;
 				} else {
-					KRow1 = K;
+					PrevStepTime = K;
 				}
 
-				Temp = 0;
-        // B adds back the dividends still to be paid after this step, discounted to the step's
-        // time, so the tree works on the dividend-free part of the price. Temp is computed the
+				UnusedDivValue = 0;
+        // RemainingDivs adds back the dividends still to be paid after this step, discounted to the step's
+        // time, so the tree works on the dividend-free part of the price. UnusedDivValue is computed the
         // same way but is not used below.
-        if (DivType == 1) 
+        if (ModelType == 1) 
         {
             for (m = nDividends-1; m>=0; m--)
             {
@@ -117,11 +116,11 @@ namespace OptionsNet
 
                 if (K <= DivDate[m])
                 {
-                    Temp += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - KRow1));
+                    UnusedDivValue += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - PrevStepTime));
                 }
             }
 
-            B = 0;
+            RemainingDivs = 0;
 
             for (m = nDividends-1; m>=0; m--) 
             {
@@ -131,7 +130,7 @@ namespace OptionsNet
 
                 if (K <= DivDate[m])
                 {
-                    B += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - J));
+                    RemainingDivs += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - J));
                 }
             }
 
@@ -148,7 +147,7 @@ namespace OptionsNet
 					// remaining dividend value. This must run once per node, because the lattice
 					// is overwritten in place.
 					Vstock[Y, I] = (Price - SumDiv) * Vstock[Y, I];
-					Vstock[Y, I] = Vstock[Y, I] +  B;
+					Vstock[Y, I] = Vstock[Y, I] +  RemainingDivs;
 				}
 
 				I += 1;
@@ -161,7 +160,7 @@ namespace OptionsNet
 					return;
 				}
 				// Terminal payoffs: the put is max(K - S, 0) and the call is max(S - K, 0).
-				pMat[Y, BinSteps] = Math.Max((Strike - Vstock[Y, BinSteps]), 0);
+				Vput[Y, BinSteps] = Math.Max((Strike - Vstock[Y, BinSteps]), 0);
 				Vcall[Y, BinSteps] = Math.Max((Vstock[Y, BinSteps] - Strike), 0);
 
 				Y += 1;
@@ -190,8 +189,8 @@ namespace OptionsNet
 					while (Y < BinSteps  ) {
 						// American rollback: the discounted expectation is compared with the
 						// intrinsic value at the node one step earlier, and the larger is kept.
-						pMat[Y, I - 1] = Math.Max((ErdT * (pMat[Y + 1, I]) + (1 - ErdT) * pMat[Y, I]) * Dk, Math.Max((Strike - Vstock[Y, I - 1]), 0));
-						Vcall[Y, I - 1] = Math.Max((ErdT * (Vcall[Y + 1, I]) + (1 - ErdT) * Vcall[Y, I]) * Dk, Math.Max((Vstock[Y, I - 1] - Strike), 0));
+						Vput[Y, I - 1] = Math.Max((ProbUp * (Vput[Y + 1, I]) + (1 - ProbUp) * Vput[Y, I]) * Discount, Math.Max((Strike - Vstock[Y, I - 1]), 0));
+						Vcall[Y, I - 1] = Math.Max((ProbUp * (Vcall[Y + 1, I]) + (1 - ProbUp) * Vcall[Y, I]) * Discount, Math.Max((Vstock[Y, I - 1] - Strike), 0));
 						Y += 1;
 					}
 				}
@@ -211,8 +210,8 @@ namespace OptionsNet
 
 					Y = 0;
 					while (Y < BinSteps  ) {
-						pMat[Y, I - 1] = ( ErdT * (pMat[Y + 1, I]) + ( 1 - ErdT) * pMat[Y, I]) * Dk;
-						Vcall[Y, I - 1] = ( ErdT * (Vcall[Y + 1, I]) + (1 - ErdT) * Vcall[Y, I]) * Dk;
+						Vput[Y, I - 1] = ( ProbUp * (Vput[Y + 1, I]) + ( 1 - ProbUp) * Vput[Y, I]) * Discount;
+						Vcall[Y, I - 1] = ( ProbUp * (Vcall[Y + 1, I]) + (1 - ProbUp) * Vcall[Y, I]) * Discount;
 						Y += 1;
 					}
 				}
@@ -240,10 +239,9 @@ namespace OptionsNet
 				double temp = 1;
 				// Multiplies value down to 1. A negative value returns 1, because the loop then
 				// never runs.
-				for (int dummy = 0; dummy < value; dummy++)
+				for (int i = 0; i < value; i++)
 				{
-					double temp1 = value - dummy;
-					temp = temp * temp1;
+					temp = temp * (value - i);
 				}
 				return temp;
 			}
@@ -258,27 +256,27 @@ namespace OptionsNet
 			}
 		}
 
-		private void CalcRGWGamma(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double gamma)
+		private void CalcRGWGamma(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivTime, double Volatility, ref double gamma)
 		{
-			double BasePrice = CalcRGWCall(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double BasePrice = CalcRGWCall(Price, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
 			double PriceUp = 1.01 * Price;
-			double Up = CalcRGWCall(PriceUp, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double Up = CalcRGWCall(PriceUp, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
 			double PriceDown = 0.99 * Price;
-			double Down = CalcRGWCall(PriceDown, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double Down = CalcRGWCall(PriceDown, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
 			// A central second difference with a 1% bump each way. dS2 equals (0.01*Price)^2,
 			// which is zero when Price is 0.
 			double dS2 = (PriceUp - Price) * (Price - PriceDown);
 			gamma = (Up - 2 * BasePrice + Down) / dS2;
 		}
 
-		private void CalcFR84Theta(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
+		private void CalcFR84Theta(int ModelType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
 		{
 			double CostOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double T = DaysToMat / DaysPerYear;
 			double TVol = TradingDaysToMat / TradingDaysPerYear;
-			ComputeD1D2SplitTimes(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			ComputeD1D2SplitTimes(ModelType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
 			double Nd1 = CumNorm(d1);
 			double Nd2 = CumNorm(d2);
 			double NMinusD1 = CumNorm(-d1);
@@ -298,7 +296,7 @@ namespace OptionsNet
 			PutTheta = TimeDecay + PutCarry + PutRate;
 		}
 
-		private void CalcRGWRho(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivAsPercent, double Volatility, ref double rho)
+		private void CalcRGWRho(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivTime, double Volatility, ref double rho)
 		{
 			double Tol = 0;
 			Tol = 0.000000000001;
@@ -307,17 +305,17 @@ namespace OptionsNet
 			{
 				IntRate = Tol;
 			}
-			double BasePrice = CalcRGWCall(Price, Strike, IntRate, TimeToMat, div, DivAsPercent, Volatility);
+			double BasePrice = CalcRGWCall(Price, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
 
 			double NewRate = 1.01 * IntRate;
-			double tempPrice = CalcRGWCall(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
+			double BumpedPrice = CalcRGWCall(Price, Strike, NewRate, TimeToMat, div, DivTime, Volatility);
 			// Forward and backward slopes are averaged, which gives a central estimate of the
 			// derivative.
-			double RhoUp = (BasePrice - tempPrice) / (IntRate - NewRate);
+			double RhoUp = (BasePrice - BumpedPrice) / (IntRate - NewRate);
 
 			NewRate = 0.99 * IntRate;
-			tempPrice = CalcRGWCall(Price, Strike, NewRate, TimeToMat, div, DivAsPercent, Volatility);
-			double RhoDown = (BasePrice - tempPrice) / (IntRate - NewRate);
+			BumpedPrice = CalcRGWCall(Price, Strike, NewRate, TimeToMat, div, DivTime, Volatility);
+			double RhoDown = (BasePrice - BumpedPrice) / (IntRate - NewRate);
 
 			rho = (RhoUp + RhoDown) / 2;
 		}
@@ -332,7 +330,7 @@ namespace OptionsNet
 			}
 		}
 
-		private void CalcBJEVega(double Price, double Strike, double IntRate, double TimeToMat, double div, int DivType, double DivAsPercent, double Volatility, ref double vega)
+		private void CalcBJEVega(double Price, double Strike, double IntRate, double TimeToMat, double div, int ModelType, double ForeignRate, double Volatility, ref double vega)
 		{
 			double Tol = 0;
 			Tol = 0.000000000001;
@@ -344,17 +342,17 @@ namespace OptionsNet
 			}
 			else
 			{
-				double obj_ReferenceOptionPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, Volatility);
+				double BasePrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, ModelType, ForeignRate, Volatility);
 
 				double NewVol = 1.01 * Volatility;
-				double tempPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
-				double I = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
+				double BumpedPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, ModelType, ForeignRate, NewVol);
+				double VegaUp = (BasePrice - BumpedPrice) / (Volatility - NewVol);
 
 				NewVol = 0.99 * Volatility;
-				tempPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, DivType, DivAsPercent, NewVol);
-				double J = (obj_ReferenceOptionPrice - tempPrice) / (Volatility - NewVol);
+				BumpedPrice = CalcBJECall(Price, Strike, IntRate, TimeToMat, div, ModelType, ForeignRate, NewVol);
+				double VegaDown = (BasePrice - BumpedPrice) / (Volatility - NewVol);
 
-				vega = ((I + J) / 2);
+				vega = (VegaUp + VegaDown) / 2;
 			}
 		}
 
@@ -372,13 +370,13 @@ namespace OptionsNet
 				return 0;
 		}
 
-		private void ReadDelimitedFile(ref double[] w, long cnt, string fName, int DelimiterSelection)
+		private void ReadDelimitedFile(ref double[] values, long count, string fileName, int DelimiterSelection)
 		{
-			StreamReader parseFile = null;
+			StreamReader reader = null;
 			char delimChar = ' ';
-			Stream storefile = new FileStream(fName, FileMode.Open, FileAccess.Read, FileShare.Read);
+			Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-			parseFile = new StreamReader(storefile);
+			reader = new StreamReader(stream);
 			switch (DelimiterSelection) {
 				case 0:
 					delimChar = ' ';
@@ -405,16 +403,16 @@ namespace OptionsNet
 					break;
 			}
 			try {
-				string strStreamData = parseFile.ReadToEnd().Trim();
+				string strStreamData = reader.ReadToEnd().Trim();
 				if ((strStreamData != null) && strStreamData.CompareTo("") != 0) {
 					string[] strMultiStrings = strStreamData.Split(new[] { delimChar }, delimChar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
 
-					for (long i = 0; i < cnt; i++) {
-						w[i] = Convert.ToDouble(strMultiStrings[i].Trim());
+					for (long i = 0; i < count; i++) {
+						values[i] = Convert.ToDouble(strMultiStrings[i].Trim());
 					}
 				}
 			} finally {
-				parseFile.Close();
+				reader.Close();
 			}
 		}
 
@@ -428,59 +426,59 @@ namespace OptionsNet
 			}
 		}
 
-		private void GKCore(int OptPricingType, string Subfunc, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate, double CallPrice, double PutPrice, int MaxIterations, ref double Greek, ref double ContraGreek)
+		private void GKCore(int OptPricingType, string Message, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate, double CallPrice, double PutPrice, int MaxIterations, ref double Result, ref double SecondResult)
 		{
 			DoneEventArgs objMessage = null;
             // The bisection bracket starts at [0, Hi]. If the target price lies above the model
             // price at Hi, the result converges to Hi.
             double Hi = _maxVolatility;
             double Lo = 0;
-			double volatility_local = 0;
+			double TrialVol = 0;
 			int i = 0;
 
-			Greek = -999;
-			ContraGreek = -999;
+			Result = -999;
+			SecondResult = -999;
 			// ErrorCheck throws on bad input instead of returning a code, so this path runs only
 			// with valid parameters.
-			_errorNumber = ErrorCheck(Subfunc, StockPrice, StrikePrice, InterestRate, TimeToMaturity, Volatility, ForeignInterestRate);
+			_errorNumber = ErrorCheck(Message, StockPrice, StrikePrice, InterestRate, TimeToMaturity, Volatility, ForeignInterestRate);
 			if (_errorNumber != 0) {
-				Subfunc = Subfunc + " Invalid input parameter(s).";
+				Message = Message + " Invalid input parameter(s).";
 			}
 			// Keeps the rate away from 0 at ±1e-8 before it is used in the pricing calls.
 			InterestRate = EnsureNonZero(InterestRate);
 			if (_errorNumber == 0) {
-				Subfunc = "No error";
+				Message = "No error";
 
 				switch (OptPricingType)
 				{
 					case 0:
-						Greek = CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						Result = CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
 						break;
 					case 1:
-						Greek = CalcGBSPut(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
+						Result = CalcGBSPut(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility);
 						break;
 					case 2:
-						CalcGBSDelta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						CalcGBSDelta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Result, ref SecondResult);
 						break;
 					case 3:
-						CalcGBSTheta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						CalcGBSTheta(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Result, ref SecondResult);
 						break;
 					case 4:
-						CalcGBSGamma(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						CalcGBSGamma(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Result);
 						break;
 					case 5:
-						CalcGBSVega(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek);
+						CalcGBSVega(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Result);
 						break;
 					case 6:
-						ComputeRho(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Greek, ref ContraGreek);
+						ComputeRho(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, Volatility, ref Result, ref SecondResult);
 						break;
 					case 7: //Implied Volatility from the call price
 						i = 0;
 						do {
-							volatility_local = (Hi + Lo) / 2;
+							TrialVol = (Hi + Lo) / 2;
 							// Bisection assumes that the price rises with volatility: if the model
 							// is too high, the upper bound moves down.
-							if (System.Math.Abs(CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local)) > CallPrice)
+							if (System.Math.Abs(CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, TrialVol)) > CallPrice)
 							{
 								Hi = (Hi + Lo) / 2;
 							}
@@ -490,21 +488,21 @@ namespace OptionsNet
 							}
 
 							i += 1;
-						} while (!(!(Hi - Lo > Precision) | EndThread | i >= MaxIterations));
-						volatility_local = (Hi + Lo) / 2;
+						} while (Hi - Lo > Precision && !EndThread && i < MaxIterations);
+						TrialVol = (Hi + Lo) / 2;
 						// Results below the tolerance are reported as 0.
-						if (volatility_local < Precision)
+						if (TrialVol < Precision)
 						{
-							volatility_local = 0;
+							TrialVol = 0;
 						}
-						Greek = volatility_local;
+						Result = TrialVol;
 						break;
 					case 8: //Implied Volatility from the put price
 						i = 0;
 						do
 						{
-							volatility_local = (Hi + Lo) / 2;
-							if (CalcGBSPut(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, volatility_local) > PutPrice)
+							TrialVol = (Hi + Lo) / 2;
+							if (CalcGBSPut(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, TrialVol) > PutPrice)
 							{
 								Hi = (Hi + Lo) / 2;
 							}
@@ -514,24 +512,24 @@ namespace OptionsNet
 							}
 
 							i += 1;
-						} while (!(!(Hi - Lo > Precision) | EndThread | i >= MaxIterations));
-						volatility_local = (Hi + Lo) / 2;
-						if (volatility_local < Precision)
+						} while (Hi - Lo > Precision && !EndThread && i < MaxIterations);
+						TrialVol = (Hi + Lo) / 2;
+						if (TrialVol < Precision)
 						{
-							volatility_local = 0;
+							TrialVol = 0;
 						}
-						Greek = volatility_local;
+						Result = TrialVol;
 						break;
 						default:
 						_errorNumber = 6010;
-						Subfunc = Subfunc + " Invalid input parameter(s).";
-						Greek = -999;
-						ContraGreek = -999;
+						Message = Message + " Invalid input parameter(s).";
+						Result = -999;
+						SecondResult = -999;
 						break;
 				}
 
 			}
-			objMessage = new DoneEventArgs(Subfunc, _errorNumber);
+			objMessage = new DoneEventArgs(Message, _errorNumber);
 			try {
 				// The completion event is raised on this worker thread. Exceptions from handlers
 				// are swallowed so that they cannot end the thread.
@@ -571,60 +569,60 @@ namespace OptionsNet
 			}
 		}
 
-		private int ErrorCheck(string Subfunc, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate)
+		private int ErrorCheck(string Message, double StockPrice, double StrikePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignInterestRate)
 		{
 			int retErr = 0;
 			if (StockPrice <= 0)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " Stock Price must be greater than 0.");
+				throw new OptionsNETException(Message + " Stock Price must be greater than 0.");
 			}
 			if (StrikePrice <= 0)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " Exercise Price must be greater than 0.");
+				throw new OptionsNETException(Message + " Exercise Price must be greater than 0.");
 			}
 			if (InterestRate < 0)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " Interest Rate must be greater than than 0.");
+				throw new OptionsNETException(Message + " Interest Rate must be greater than than 0.");
 			}
 			if (TimeToMaturity <= 0)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " Time To Maturity must be greater than than 0.");
+				throw new OptionsNETException(Message + " Time To Maturity must be greater than than 0.");
 			}
 			if (Volatility <= 0)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " Volatility must be greater than than 0.");
+				throw new OptionsNETException(Message + " Volatility must be greater than than 0.");
 			}
 			if (ForeignInterestRate < 0)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + "  Foreign Interest Rate cannot be less than 0.");
+				throw new OptionsNETException(Message + "  Foreign Interest Rate cannot be less than 0.");
 			}
 			if (ForeignInterestRate > 1)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + "  Foreign Interest Rate cannot be greater than 1.");
+				throw new OptionsNETException(Message + "  Foreign Interest Rate cannot be greater than 1.");
 			}
 			return retErr;
 		}
 
-		private void CalcFR84Vega(int OptType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double vega)
+		private void CalcFR84Vega(int ModelType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double vega)
 		{
 			double CostOfCarry = 0;
 			double d1 = 0;
 			double d2 = 0;
 			double T = DaysToMat / DaysPerYear;
 			double TVol = TradingDaysToMat / TradingDaysPerYear;
-			ComputeD1D2SplitTimes(OptType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
+			ComputeD1D2SplitTimes(ModelType, Price, Strike, IntRate, DaysToMat, DaysPerYear, TradingDaysToMat, TradingDaysPerYear, Div, Volatility, ref d1, ref d2, ref CostOfCarry);
 			double CarryFactor = Math.Exp((CostOfCarry - IntRate) * T);
 			vega = Price * Math.Sqrt(TVol) * Z_PDF(d1) * CarryFactor;
 		}
 
-		private int ExtraDataCheck(string Subfunc, long nDataPoints, long MaxLags)
+		private int ExtraDataCheck(string Message, long nDataPoints, long MaxLags)
 		{
 			int retErr = 0;
 
@@ -638,12 +636,12 @@ namespace OptionsNet
 				retErr = 3078;
 				_errorNumber = retErr;
 				if (_errorNumber == 0) {
-					Subfunc = "No Error ";
+					Message = "No Error ";
 				} else {
-					Subfunc = "";
+					Message = "";
 				}
 
-				throw new OptionsNETException(Subfunc + " MaxLags must not be greater than the number of data points.");
+				throw new OptionsNETException(Message + " MaxLags must not be greater than the number of data points.");
 			}
 		}
 
@@ -670,37 +668,37 @@ namespace OptionsNet
 			}
 		}
 
-		private double Z_PDF(double tmp)
+		private double Z_PDF(double x)
 		{
 			// Standard normal density; 0.398942... is 1/sqrt(2*pi).
-			return 0.398942280401433 * Math.Exp(-tmp * tmp * 0.5);
+			return 0.398942280401433 * Math.Exp(-x * x * 0.5);
 		}
 
-		private string GetFileVersion(System.Reflection.Assembly TargAssem)
+		private string GetFileVersion(System.Reflection.Assembly assembly)
 		{
 			// Only the major and minor parts of the assembly version are returned.
-			Version FileVersionInfo = TargAssem.GetName().Version;
-			return (FileVersionInfo.Major.ToString() + "." + FileVersionInfo.Minor.ToString());
+			Version version = assembly.GetName().Version;
+			return (version.Major.ToString() + "." + version.Minor.ToString());
 		}
 
-		private int ValidateBinoParam(string Subfunc, int BinSteps, int FlagEurAm)
+		private int ValidateBinoParam(string Message, int BinSteps, int FlagEurAm)
 		{
 			int retErr = 0;
 			if (!(BinSteps > 0))
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " BinSteps must be greater than than 0.");
+				throw new OptionsNETException(Message + " BinSteps must be greater than than 0.");
 			}
 			// The upper bound caps the tree arrays, which grow as the square of BinSteps.
 			if (BinSteps > 5000)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " BinSteps cannot be greater than 5000.");
+				throw new OptionsNETException(Message + " BinSteps cannot be greater than 5000.");
 			}
 			if (FlagEurAm < 0 | FlagEurAm > 1)
 			{
 				retErr = 6010;
-				throw new OptionsNETException(Subfunc + " FlagEurAm must be set to either 0 or 1.");
+				throw new OptionsNETException(Message + " FlagEurAm must be set to either 0 or 1.");
 			}
 			return retErr;
 		}
