@@ -2,7 +2,6 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
-using OptionsNet.Utilities;
 using System.ComponentModel;
 #endregion
 
@@ -18,25 +17,25 @@ namespace OptionsNet
         #region Overhead Functions
 
         /// <summary>
-        /// Finite-difference kernel. errcode selects which grid slice is differenced: 0 takes
+        /// Finite-difference kernel. binMethod selects which grid slice is differenced: 0 takes
         /// column 1 between rows 0 and 1, anything else takes column 2 between rows 0 and 2. Both
         /// results share the same divisor so they stay on one scale.
         /// </summary>
-        private void ComputeTreeDelta(int errcode, double Sigma_Low, double Sigma_High, double Step_High, double Step_Low, double Span_High, double Span_Low, double[,] trials, double[,] payoff, ref double PayoffLow, ref double PayoffHigh)
+        private void ComputeTreeDelta(int binMethod, double dividendValue, double stockPrice, double up, double down, double upSquared, double downSquared, double[,] callTree, double[,] putTree, ref double callDelta, ref double putDelta)
         {
-            double incmnt;
+            double priceSpread;
 
-            if (errcode == 0)
+            if (binMethod == 0)
             {
-                incmnt = (Sigma_High - Sigma_Low) * (Step_High - Step_Low);
-                PayoffLow = (trials[1, 1] - trials[0, 1]) / incmnt;
-                PayoffHigh = (payoff[1, 1] - payoff[0, 1]) / incmnt;
+                priceSpread = (stockPrice - dividendValue) * (up - down);
+                callDelta = (callTree[1, 1] - callTree[0, 1]) / priceSpread;
+                putDelta = (putTree[1, 1] - putTree[0, 1]) / priceSpread;
             }
             else
             {
-                incmnt = (Sigma_High - Sigma_Low) * (Span_High - Span_Low);
-                PayoffLow = (trials[2, 2] - trials[0, 2]) / incmnt;
-                PayoffHigh = (payoff[2, 2] - payoff[0, 2]) / incmnt;
+                priceSpread = (stockPrice - dividendValue) * (upSquared - downSquared);
+                callDelta = (callTree[2, 2] - callTree[0, 2]) / priceSpread;
+                putDelta = (putTree[2, 2] - putTree[0, 2]) / priceSpread;
             }
         }
         /// <summary>
@@ -44,7 +43,7 @@ namespace OptionsNet
         /// reading them after a rejected input or an unknown model sees -999 rather than a stale
         /// value. The completion event is raised on every path, including failed validation.
         /// </summary>
-        private void FR84Core(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Divs, double Carry, double OptionVal, double Vol, double MaxVol, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
+        private void FR84Core(int Method, string ErrMess, double Stock, double Strike, double Rate, double CalDaysToMaturity, double CalDaysPerYear, double TradingDaysToMaturity, double TradingDaysPerYear, double Vol, double DividendRate, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
         {
             DoneEventArgs e;
             double volhigh = _maxVolatility; // max allowable volatility
@@ -55,7 +54,7 @@ namespace OptionsNet
 
             // A nonzero validation code skips the whole model switch, leaves the outputs at -999
             // and is passed unchanged to the event.
-            _errorNumber = tstInputs(ErrMess, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, Vol, MaxVol);
+            _errorNumber = tstInputs(ErrMess, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, Vol, DividendRate);
             if (_errorNumber != 0) ErrMess += " Invalid input parameter(s).";
 
             // Rate is adjusted here before any model sees it, so every branch below prices with
@@ -64,30 +63,30 @@ namespace OptionsNet
             if (_errorNumber == 0)
             {
                 ErrMess = "No error";
-                switch (PricingModel)
+                switch (Method)
                 {
                     // Models 0 to 6 hand off to model-specific routines. Models 7 and 8 run the
                     // bisection inline against the caller's target call or put value.
                     case 0:
-                        returnValue1 = CalcFR84Call(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
+                        returnValue1 = CalcFR84Call(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol);
                         break;
                     case 1:
-                        returnValue1 = CalcFR84Put(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol);
+                        returnValue1 = CalcFR84Put(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol);
                         break;
                     case 2:
-                        CalcFR84Delta(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        CalcFR84Delta(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 3:
-                        CalcFR84Theta(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        CalcFR84Theta(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 4:
-                        CalcFR84Gamma(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
+                        CalcFR84Gamma(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol, ref returnValue1);
                         break;
                     case 5:
-                        CalcFR84Vega(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1);
+                        CalcFR84Vega(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol, ref returnValue1);
                         break;
                     case 6:
-                        CalcFR84Rho(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol, ref returnValue1, ref returnValue2);
+                        CalcFR84Rho(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 7:
                         // Bisection on [0, volhigh]. A model value above the target means the
@@ -101,7 +100,7 @@ namespace OptionsNet
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (Math.Abs(CalcFR84Call(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol)) > CallVal)
+                            if (Math.Abs(CalcFR84Call(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol)) > CallVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -130,7 +129,7 @@ namespace OptionsNet
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (CalcFR84Put(1, Stock, Strike, Rate, TTime, Divs, Carry, OptionVal, MaxVol, Vol) > PutVal)
+                            if (CalcFR84Put(1, Stock, Strike, Rate, CalDaysToMaturity, CalDaysPerYear, TradingDaysToMaturity, TradingDaysPerYear, DividendRate, Vol) > PutVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -218,20 +217,20 @@ namespace OptionsNet
         /// volatility. Otherwise the result is S·√T·φ(d1)·e^((carry−r)T), with carry and d1 taken
         /// from ComputeD1D2.
         /// </summary>
-        private void CalcGBSVega(int PricingModel, double Stock, double Strike, double Rate, double Divs, double TTime, double Offset, double Vol, ref double retVal)
+        private void CalcGBSVega(int ModelType, double Stock, double Strike, double Rate, double ForeignRate, double TTime, double DividendYield, double Vol, ref double retVal)
         {
             double carry = 0;
             double d1 = 0;
             double d2 = 0;
-            double locDelta = 1E-12;
+            double minVolatility = 1E-12;
 
-            if (Math.Abs(Vol) < locDelta)
+            if (Math.Abs(Vol) < minVolatility)
             {
                 retVal = -999;
             }
             else
             {
-                ComputeD1D2(PricingModel, Stock, Strike, Rate, Divs, TTime, Offset, Vol, ref d1, ref d2, ref carry);
+                ComputeD1D2(ModelType, Stock, Strike, Rate, ForeignRate, TTime, DividendYield, Vol, ref d1, ref d2, ref carry);
 
                 retVal = Stock * Math.Sqrt(TTime) * Z_PDF(d1) * Math.Exp((carry - Rate) * TTime);
             }
@@ -248,7 +247,7 @@ namespace OptionsNet
             catch { _errorNumber = 6016; _lastErrorMessage = SkewErrorText; }
             EndWorker();
         }
-        private void ReadMatrixFile(ref double[,] data, long numberofopts, string filepath, int delimittertype)
+        private void ReadMatrixFile(ref double[,] data, long columnCount, string filepath, int delimittertype)
         {
             StreamReader iReadStream = null;
             // FileShare.Read lets other readers keep the file open while it is being loaded.
@@ -279,11 +278,11 @@ namespace OptionsNet
             {
                 while ((aLine = iReadStream.ReadLine()) != null)
                 {
-                    string t1 = aLine.Trim();
-                    if (t1 != null && t1.CompareTo("") != 0 && t1.Substring(0, 1).CompareTo("%") != 0)
+                    string trimmed = aLine.Trim();
+                    if (trimmed != null && trimmed.CompareTo("") != 0 && trimmed.Substring(0, 1).CompareTo("%") != 0)
                     {
-                        string[] vals = t1.Split(new[] { d1 }, d1 == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
-                        for (long col = 0; col < numberofopts; ++col)
+                        string[] vals = trimmed.Split(new[] { d1 }, d1 == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
+                        for (long col = 0; col < columnCount; ++col)
                         {
                             data[row, col] = Convert.ToDouble(vals[col].Trim());
                         }
@@ -318,16 +317,16 @@ namespace OptionsNet
         /// </summary>
         static void sortSwapAtIndex(ref double[] ary, ref double[] inputArray, long posIndex, long negIndex)
         {
-            double nDeltaPos = ary[posIndex];
+            double oldValue = ary[posIndex];
             ary[posIndex] = inputArray[negIndex];
-            inputArray[negIndex] = nDeltaPos;
+            inputArray[negIndex] = oldValue;
         }
 
         /// <summary>
-        /// Same flow as FR84Core, but validation and pricing take Steps and Offset in place of
-        /// dividends and carry.
+        /// Same flow as FR84Core, but validation and pricing take ModelType and ForeignRate in place of
+        /// the day counts, and TTime as the only time.
         /// </summary>
-        private void BJECore(int PricingModel, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double MaxVol, int Steps, double Offset, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
+        private void BJECore(int Method, string ErrMess, double Stock, double Strike, double Rate, double TTime, double Vol, double DividendRate, int ModelType, double ForeignRate, double CallVal, double PutVal, int MaxIter, ref double returnValue1, ref double returnValue2)
         {
             DoneEventArgs e;
             double volhigh = _maxVolatility; // max allowable volatility
@@ -335,42 +334,42 @@ namespace OptionsNet
             returnValue1 = -999;
             returnValue2 = -999;
 
-            _errorNumber = CheckModelInputs(ErrMess, Stock, Strike, Rate, TTime, Vol, MaxVol, Steps, Offset);
+            _errorNumber = CheckModelInputs(ErrMess, Stock, Strike, Rate, TTime, Vol, DividendRate, ModelType, ForeignRate);
             if (_errorNumber != 0) ErrMess += " Invalid input parameter(s).";
 
             Rate = EnsureNonZero(Rate);
             if (_errorNumber == 0)
             {
                 ErrMess = "No error";
-                switch (PricingModel)
+                switch (Method)
                 {
                     case 0:
-                        returnValue1 = CalcBJECall(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        returnValue1 = CalcBJECall(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol);
                         break;
                     case 1:
-                        returnValue1 = CalcBJEPut(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol);
+                        returnValue1 = CalcBJEPut(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol);
                         break;
                     case 2:
-                        CalcBJEDelta(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        CalcBJEDelta(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 3:
-                        CalcBJETheta(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        CalcBJETheta(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 4:
-                        CalcBJEGamma(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
+                        CalcBJEGamma(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol, ref returnValue1);
                         break;
                     case 5:
-                        CalcBJEVega(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1);
+                        CalcBJEVega(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol, ref returnValue1);
                         break;
                     case 6:
-                        CalcBJERho(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol, ref returnValue1, ref returnValue2);
+                        CalcBJERho(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 7:
                         int ix_1 = 0;
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (Math.Abs(CalcBJECall(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol)) > CallVal)
+                            if (Math.Abs(CalcBJECall(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol)) > CallVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -396,7 +395,7 @@ namespace OptionsNet
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
-                            if (CalcBJEPut(Stock, Strike, Rate, TTime, MaxVol, Steps, Offset, Vol) > PutVal)
+                            if (CalcBJEPut(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol) > PutVal)
                             {
                                 volhigh = (vollow + volhigh) / 2;
                             }
@@ -435,14 +434,14 @@ namespace OptionsNet
         }
 
         /// <summary>
-        /// Builds the skew row by row. Each strike exTCs[row] gets its own bisection with fresh
-        /// bounds: the call is solved against expiredates[row] and the put against pxs[row].
+        /// Builds the skew row by row. Each strike exercisePrices[row] gets its own bisection with fresh
+        /// bounds: the call is solved against callPrices[row] and the put against putPrices[row].
         /// Results below Precision become 0. The iteration cap comes from the shared field, not from
         /// the maxiter argument.
         /// </summary>
-        private void SolveBJEVolatilitySkew(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, int problemClass, double offset, double[] expiredates, double[] pxs, int maxiter, double[] syn_calls, double[] syn_puts, long numRows)
+        private void SolveBJEVolatilitySkew(double stock, ref double[] exercisePrices, double rate, double ttime, double dividendRate, int modelType, double offset, double[] callPrices, double[] putPrices, int maxiter, double[] callVolatilities, double[] putVolatilities, long numRows)
         {
-            double optionuser = 1E-5;
+            double volatility = 1E-5;
             int putflag = 1;
             // An EndThread interrupt stops each remaining row's loop after one pass, so later rows
             // still receive a value.
@@ -454,8 +453,8 @@ namespace OptionsNet
                 int ix = 0;
                 do
                 {
-                    optionuser = (volhigh + vollow) / 2;
-                    if (CalcBJECall(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > expiredates[row])
+                    volatility = (volhigh + vollow) / 2;
+                    if (CalcBJECall(stock, exercisePrices[row], rate, ttime, dividendRate, modelType, offset, volatility) > callPrices[row])
                     {
                         volhigh = (volhigh + vollow) / 2;
                     }
@@ -467,8 +466,8 @@ namespace OptionsNet
                 }
                 while ((volhigh - vollow > Precision & !EndThread && ix < _maxIter) == true);
 
-                syn_calls[row] = (volhigh + vollow) / 2;
-                if (syn_calls[row] < Precision) syn_calls[row] = 0;
+                callVolatilities[row] = (volhigh + vollow) / 2;
+                if (callVolatilities[row] < Precision) callVolatilities[row] = 0;
 
                 if (putflag == 1)
                 {
@@ -477,8 +476,8 @@ namespace OptionsNet
                     ix = 0;
                     do
                     {
-                        optionuser = (volhigh + vollow) / 2;
-                        if (CalcBJEPut(stock, exTCs[row], rate, ttime, maxvol, problemClass, offset, optionuser) > pxs[row])
+                        volatility = (volhigh + vollow) / 2;
+                        if (CalcBJEPut(stock, exercisePrices[row], rate, ttime, dividendRate, modelType, offset, volatility) > putPrices[row])
                         {
                             volhigh = (volhigh + vollow) / 2;
                         }
@@ -489,8 +488,8 @@ namespace OptionsNet
                         ix++;
                     }
                     while ((volhigh - vollow > Precision & !EndThread && ix < _maxIter) == true);
-                    syn_puts[row] = (volhigh + vollow) / 2;
-                    if (syn_puts[row] < Precision) syn_puts[row] = 0;
+                    putVolatilities[row] = (volhigh + vollow) / 2;
+                    if (putVolatilities[row] < Precision) putVolatilities[row] = 0;
                 }
             }
         }
@@ -499,10 +498,10 @@ namespace OptionsNet
         /// argument fixed at 0. Here the counter rises before each evaluation, and the cap is the
         /// maxiter argument.
         /// </summary>
-        private void SolveBSVolatilitySkew(double stock, ref double[] exTCs, double rate, double ttime, double maxvol, ref double[] expiredates, ref double[] pxs, int maxiter, ref double[] syn_calls, ref double[] syn_puts, long numRows)
+        private void SolveBSVolatilitySkew(double stock, ref double[] exercisePrices, double rate, double ttime, double dividendRate, ref double[] callPrices, ref double[] putPrices, int maxiter, ref double[] callVolatilities, ref double[] putVolatilities, long numRows)
         {
             long ix = 0;
-            double optionuser = 1E-5;
+            double volatility = 1E-5;
             int putflag = 1;
             for (long row = 0; row < numRows; row++)
             {
@@ -512,8 +511,8 @@ namespace OptionsNet
                 do
                 {
                     ix++;
-                    optionuser = (volhigh + vollow) / 2;
-                    if (CalcGBSCall(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > expiredates[row])
+                    volatility = (volhigh + vollow) / 2;
+                    if (CalcGBSCall(1, stock, exercisePrices[row], rate, 0, ttime, dividendRate, volatility) > callPrices[row])
                     {
                         volhigh = (volhigh + vollow) / 2;
                     }
@@ -524,8 +523,8 @@ namespace OptionsNet
                 }
                 while ((volhigh - vollow > Precision & !EndThread && ix < maxiter) == true);
 
-                syn_calls[row] = (volhigh + vollow) / 2;
-                if (syn_calls[row] < Precision) syn_calls[row] = 0;
+                callVolatilities[row] = (volhigh + vollow) / 2;
+                if (callVolatilities[row] < Precision) callVolatilities[row] = 0;
 
                 if (putflag == 1)
                 {
@@ -535,8 +534,8 @@ namespace OptionsNet
                     do
                     {
                         ix++;
-                        optionuser = (volhigh + vollow) / 2;
-                        if (CalcGBSPut(1, stock, exTCs[row], rate, 0, ttime, maxvol, optionuser) > pxs[row])
+                        volatility = (volhigh + vollow) / 2;
+                        if (CalcGBSPut(1, stock, exercisePrices[row], rate, 0, ttime, dividendRate, volatility) > putPrices[row])
                         {
                             volhigh = (volhigh + vollow) / 2;
                         }
@@ -546,8 +545,8 @@ namespace OptionsNet
                         }
                     }
                     while ((volhigh - vollow > Precision & !EndThread && ix < maxiter) == true);
-                    syn_puts[row] = (volhigh + vollow) / 2;
-                    if (syn_puts[row] < Precision) syn_puts[row] = 0;
+                    putVolatilities[row] = (volhigh + vollow) / 2;
+                    if (putVolatilities[row] < Precision) putVolatilities[row] = 0;
                 }
             }
         }
@@ -557,29 +556,29 @@ namespace OptionsNet
         /// floored at 1e-12 so the bump is never zero-width. For example, at Rate 0.05 the bumps
         /// are 0.05005 and 0.04995, a step of 0.00005 each way.
         /// </summary>
-        private void CalcMJDRho(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double Offset, ref double callRho, ref double putRho)
+        private void CalcMJDRho(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double JumpIntensity, ref double callRho, ref double putRho)
             {
-                double locDelta = 1E-12;
-                if (Rate < locDelta)
+                double minRate = 1E-12;
+                if (Rate < minRate)
                 {
-                    Rate = locDelta;
+                    Rate = minRate;
                 }
-                double baseVal = CalcMJDCall(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                double baseVal = CalcMJDCall(Stock, Strike, Rate, TTime, Vol, Yield, JumpIntensity);
                 double shifted = 1.001 * Rate;
-                double upSlope = (CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, Offset) - baseVal) / (shifted - Rate);
+                double upSlope = (CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity) - baseVal) / (shifted - Rate);
                 shifted = .999 * Rate;
-                double shiftedVal = CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                double shiftedVal = CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity);
                 double downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 callRho = (upSlope + downSlope) / 2;
 
-                baseVal = CalcMJDPut(Stock, Strike, Rate, TTime, Vol, Yield, Offset);
+                baseVal = CalcMJDPut(Stock, Strike, Rate, TTime, Vol, Yield, JumpIntensity);
                 shifted = 1.001 * Rate;
-                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity);
                 // (base − up)/(Rate − up) is the same slope as (up − base)/(up − Rate), so the put
                 // uses the same forward difference as the call.
                 upSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 shifted = .999 * Rate;
-                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, Offset);
+                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity);
                 downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 putRho = (upSlope + downSlope) / 2;
             }
@@ -599,8 +598,4 @@ namespace OptionsNet
 
         #endregion
     }
-}
-
-namespace OptionsNet.Utilities
-{
 }

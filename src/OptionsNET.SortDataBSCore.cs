@@ -180,10 +180,10 @@ namespace OptionsNet {
             // (N+1).
             int treeDimension = _binSteps + 1;
 
-            double[,] z, z_channel, z_logonly;
+            double[,] z, putTree, workTree;
             z = new double[treeDimension, treeDimension];
-            z_channel = new double[treeDimension, treeDimension];
-            z_logonly = new double[treeDimension, treeDimension];
+            putTree = new double[treeDimension, treeDimension];
+            workTree = new double[treeDimension, treeDimension];
 
             try {
 
@@ -199,7 +199,7 @@ namespace OptionsNet {
 
                     BuildTree(
 
-                    z, z_channel, z_logonly, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType,
+                    z, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType,
 
                     _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, scheduleLength);
 
@@ -238,11 +238,11 @@ namespace OptionsNet {
             // The three grids grow with the square of the step count, so they are dropped here
             // before completion is reported.
             z = new double[0, 0];
-            z_channel = new double[0, 0];
-            z_logonly = new double[0, 0];
+            putTree = new double[0, 0];
+            workTree = new double[0, 0];
             z = null;
-            z_channel = null;
-            z_logonly = null;
+            putTree = null;
+            workTree = null;
 
             EndWorker();
         }
@@ -376,7 +376,7 @@ namespace OptionsNet {
 
             const int invalidDelimiterCode = 3072;
 
-            int function_ReturnValue = 0;
+            int result = 0;
             // check whether delimiter is invalid
             if (delimiter > 2) {
                 // code for invalid delimiter
@@ -391,19 +391,19 @@ namespace OptionsNet {
                 throw new OptionsNETException(errorStr + " " + invalidDelimiterMessage + fileName + ".");
             }
 
-            return function_ReturnValue;
+            return result;
         }
 
         /// <summary>
         /// Method 0 to 6 selects a direct pricing or sensitivity model. Method 7 bisects on the
-        /// first model's absolute output against deltaTolerance, and method 8 bisects on the second
-        /// model's signed output against priceTolerance. Any other value returns code 6010.
+        /// first model's absolute output against callPrice, and method 8 bisects on the second
+        /// model's signed output against putPrice. Any other value returns code 6010.
         /// </summary>
         private void BSCore(int method,
         string errorStr,
-        double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double volatility, double yieldRate, double deltaTolerance,
-        double priceTolerance,
-        int steps, ref double result, ref double delta) {
+        double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double volatility, double yieldRate, double callPrice,
+        double putPrice,
+        int unusedMaxIter, ref double result, ref double secondResult) {
 
             // Common calling function for the implied volatility calculation.
             // Catches invalid inputs before being sent down the correct pipeline based on the method argument.
@@ -417,7 +417,7 @@ namespace OptionsNet {
             // -999 is the sentinel for "no result", and callers see it whenever validation or the
             // method choice fails.
             result = -999.0D;
-            delta = -999.0D;
+            secondResult = -999.0D;
 
             // A nonzero code from the input check skips the whole switch, but the callback still
             // fires with that code.
@@ -444,13 +444,13 @@ namespace OptionsNet {
                     case 2:
 
                         CalcGBSDelta(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
-                        ref result, ref delta);
+                        ref result, ref secondResult);
 
                         break;
                     case 3:
 
                         CalcGBSTheta(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
-                        ref result, ref delta);
+                        ref result, ref secondResult);
                         break;
                     case 4:
 
@@ -465,7 +465,7 @@ namespace OptionsNet {
                     case 6:
 
                         ComputeRho(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility,
-                        ref result, ref delta);
+                        ref result, ref secondResult);
 
                         break;
                     case 7:
@@ -475,7 +475,7 @@ namespace OptionsNet {
                         // of 1e-6, that takes 21 halvings.
                         do {
                             volatility = ((upper + lower)) / (2.0D);
-                            if (System.Math.Abs(CalcGBSCall(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility)) > deltaTolerance) {
+                            if (System.Math.Abs(CalcGBSCall(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility)) > callPrice) {
                                 upper = ((upper + lower)) / (2.0D);
                             } else {
                                 lower = ((upper + lower)) / (2.0D);
@@ -497,7 +497,7 @@ namespace OptionsNet {
                         do {
 
                             volatility = ((upper + lower)) / (2.0D);
-                            if (CalcGBSPut(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility) > priceTolerance) {
+                            if (CalcGBSPut(1, underlyingPrice, strikePrice, interestRate, 0, timeToExpiry, yieldRate, volatility) > putPrice) {
                                 upper = ((upper + lower)) / (2.0D);
                             } else {
                                 lower = ((upper + lower)) / (2.0D);
@@ -516,7 +516,7 @@ namespace OptionsNet {
                         _errorNumber = 6010;
                         errorStr = errorStr + " Invalid input parameter(s).";
                         result = -999.0D;
-                        delta = -999.0D;
+                        secondResult = -999.0D;
 
                         break;
                 }
@@ -538,8 +538,8 @@ namespace OptionsNet {
         /// Returns -999 when |volatility| is below 1e-12, because the approximation is not
         /// evaluated at essentially zero volatility.
         /// </summary>
-        private double CalcBJEPut(double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double yieldRate, int k,
-                double carry, double volatility) {
+        private double CalcBJEPut(double underlyingPrice, double strikePrice, double interestRate, double timeToExpiry, double yieldRate, int modelType,
+                double foreignRate, double volatility) {
             const double minimumVolatility = 1e-12;
 
             double approximation;
@@ -550,7 +550,7 @@ namespace OptionsNet {
             }
 
             // Approx
-            approximation = CostOfCarry(k, interestRate, yieldRate, carry);
+            approximation = CostOfCarry(modelType, interestRate, yieldRate, foreignRate);
 
             approximation = mBSAmericanCallApprox(strikePrice, underlyingPrice, interestRate - approximation,
             timeToExpiry, yieldRate, volatility, -approximation);
@@ -560,87 +560,87 @@ namespace OptionsNet {
         /// <summary>
         /// Rate sensitivity. The rate is floored at 1e-12 before use, so a zero or negative rate is
         /// priced as 1e-12. For Black-76 (optionType 2) the results use both d terms. Otherwise
-        /// only the bb term is used.
+        /// only the d2 term is used.
         /// </summary>
-        private void ComputeRho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double carry, double timeToExpiry,
+        private void ComputeRho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double foreignRate, double timeToExpiry,
         double yieldRate, double volatility, ref double callValue, ref double putValue) {
-            double bb = 0;
-            double dd;
-            double d2;
-            double d = 0;
+            double d2 = 0;
             double nd1;
+            double nMinusD1;
+            double d = 0;
             double nd2;
-            double Nnd1;
-            double Nnd2;
-            double dummy_d = 0;
+            double nMinusD2;
+            double callPrice;
+            double putPrice;
+            double unusedCarry = 0;
             double eps = Convert.ToDouble(0.000000000001);
 
             if (interestRate < eps)
                 interestRate = eps;
 
-            ComputeD1D2(optionType, underlyingPrice, strikePrice, interestRate, carry, timeToExpiry, yieldRate, volatility, ref d, ref bb, ref dummy_d);
-            nd1 = CumNorm(bb);
-            nd2 = CumNorm(-bb);
+            ComputeD1D2(optionType, underlyingPrice, strikePrice, interestRate, foreignRate, timeToExpiry, yieldRate, volatility, ref d, ref d2, ref unusedCarry);
+            nd2 = CumNorm(d2);
+            nMinusD2 = CumNorm(-d2);
 
             if (optionType == 2) {
-                dd = CumNorm(d);
-                d2 = CumNorm(-d);
+                nd1 = CumNorm(d);
+                nMinusD1 = CumNorm(-d);
 
                 // Every term here discounts by the same factor, exp(-r*T). With r = 0.05 and T =
                 // 0.5, that factor is about 0.9753.
-                Nnd1 = underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * dd - strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nd1;
-                Nnd2 = strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nd2 - underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * d2;
-                callValue = -timeToExpiry * Nnd1;
-                putValue = -timeToExpiry * Nnd2;
+                callPrice = underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * nd1 - strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nd2;
+                putPrice = strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nMinusD2 - underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * nMinusD1;
+                callValue = -timeToExpiry * callPrice;
+                putValue = -timeToExpiry * putPrice;
             } else {
 
-                callValue = strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nd1;
-                putValue = -strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nd2;
+                callValue = strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nd2;
+                putValue = -strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nMinusD2;
             }
         }
         /// <summary>
         /// Same calculation as ComputeRho, but the time comes from separate day counts. Only the
-        /// collection time t_collection scales and discounts the result. For example, 30 / 365
+        /// calendar time calendarTime scales and discounts the result. For example, 30 / 365
         /// gives 0.0822.
         /// </summary>
-        private void CalcFR84Rho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double collectionDays, double collectionDayBase,
-        double outlayDays, double outlayDayBase, double yieldRate, double volatility, ref double callValue, ref double putValue) {
+        private void CalcFR84Rho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double calDays, double calDaysPerYear,
+        double tradingDays, double tradingDaysPerYear, double yieldRate, double volatility, ref double callValue, ref double putValue) {
 
-            double bb = 0;
-            double dd;
-            double d = 0;
+            double d2 = 0;
             double nd1;
-            double Nnd1;
+            double d = 0;
             double nd2;
-            double Nnd2;
-            double dummy_d = 0;
+            double callPrice;
+            double nMinusD2;
+            double putPrice;
+            double unusedCarry = 0;
             double eps = Convert.ToDouble(0.000000000001);
 
             if (interestRate < eps)
                 interestRate = eps;
 
-            double t_collection = collectionDays / collectionDayBase;
-            // t_outlay is calculated but not used in the formulas below. The outlay day count
-            // affects the result only through the call that computes d and bb.
-            double t_outlay = outlayDays / outlayDayBase;
-            ComputeD1D2SplitTimes(optionType, underlyingPrice, strikePrice, interestRate, collectionDays, collectionDayBase, outlayDays, outlayDayBase, yieldRate, volatility, ref d, ref bb, ref dummy_d);
-            nd1 = CumNorm(bb);
-            nd2 = CumNorm(-bb);
+            double calendarTime = calDays / calDaysPerYear;
+            // tradingTime is calculated but not used in the formulas below. The trading day count
+            // affects the result only through the call that computes d and d2.
+            double tradingTime = tradingDays / tradingDaysPerYear;
+            ComputeD1D2SplitTimes(optionType, underlyingPrice, strikePrice, interestRate, calDays, calDaysPerYear, tradingDays, tradingDaysPerYear, yieldRate, volatility, ref d, ref d2, ref unusedCarry);
+            nd2 = CumNorm(d2);
+            nMinusD2 = CumNorm(-d2);
 
             if (optionType == 2) {
-                dd = CumNorm(d);
-                double d2 = CumNorm(-d);
+                nd1 = CumNorm(d);
+                double nMinusD1 = CumNorm(-d);
 
-                Nnd1 = underlyingPrice * System.Math.Exp(-interestRate * t_collection) * dd - strikePrice * System.Math.Exp(-interestRate * t_collection) * nd1;
-                Nnd2 = strikePrice * System.Math.Exp(
-                            -interestRate * t_collection) * nd2
-                        - underlyingPrice * System.Math.Exp(-interestRate * t_collection) * d2;
-                callValue = -t_collection * Nnd1;
-                putValue = -t_collection * Nnd2;
+                callPrice = underlyingPrice * System.Math.Exp(-interestRate * calendarTime) * nd1 - strikePrice * System.Math.Exp(-interestRate * calendarTime) * nd2;
+                putPrice = strikePrice * System.Math.Exp(
+                            -interestRate * calendarTime) * nMinusD2
+                        - underlyingPrice * System.Math.Exp(-interestRate * calendarTime) * nMinusD1;
+                callValue = -calendarTime * callPrice;
+                putValue = -calendarTime * putPrice;
             } else {
 
-                callValue = strikePrice * t_collection * System.Math.Exp(-interestRate * t_collection) * nd1;
-                putValue = -strikePrice * t_collection * System.Math.Exp(-interestRate * t_collection) * nd2;
+                callValue = strikePrice * calendarTime * System.Math.Exp(-interestRate * calendarTime) * nd2;
+                putValue = -strikePrice * calendarTime * System.Math.Exp(-interestRate * calendarTime) * nMinusD2;
             }
 
         }
