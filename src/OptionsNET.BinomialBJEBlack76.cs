@@ -99,7 +99,7 @@ namespace OptionsNet {
          // BinPriceDiv, 1 in BinPutPrice and 21 in BinPutPriceDiv. Keep that pairing if codes are
          // added. The three zero arguments are the call value, the put value and the iteration
          // limit, which only the implied-volatility codes read.
-         BinCore(9, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPrices, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice) {
          var text = "Error in BinPriceDiv";
@@ -114,7 +114,7 @@ namespace OptionsNet {
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         BinCore(29, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPricesDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       /// <summary>
       /// Returns price, delta, theta and gamma in one tree run. Vega and rho are computed only when
@@ -128,12 +128,12 @@ namespace OptionsNet {
          // The ref order is fixed: call and put price, call and put delta, call and put theta,
          // gamma, vega flag and vega, rho flag, then call and put rho, then the implied-volatility
          // result.
-         BinCore(10, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
+         BinCore(MethodPriceGreeks, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
       }
       public void BinPriceGreeksDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice, ref double CDelta, ref double PDelta, ref double CTheta, ref double PTheta, ref double Gamma, bool DoVega, ref double Vega, bool DoRho, ref double CRho, ref double PRho) {
          var text = "Error in BinPriceGreeksDiv";
          var num = 0.0;
-         BinCore(30, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
+         BinCore(MethodPriceGreeksDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
       }
       public void BinPutDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDelta";
@@ -153,7 +153,7 @@ namespace OptionsNet {
          var noDividendTimes = new double[0];
          // PDelta goes in the fourth ref slot, after a dummy call delta. Moving it one slot to the
          // left would return the call delta.
-         BinCore(2, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodDelta, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinPutDeltaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDeltaDiv";
@@ -169,7 +169,7 @@ namespace OptionsNet {
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var unusedCallDelta = 0.0;
-         BinCore(22, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodDeltaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       /// <summary>
       /// Solves for the put volatility that reproduces PutValue on the tree, with at most MaxIter
@@ -197,7 +197,7 @@ namespace OptionsNet {
          var noDividendTimes = new double[0];
          // Code 8 here is matched by 28 in the dividend variant. The solver's answer is read from
          // the final argument and not from the price slots.
-         BinCore(8, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+         BinCore(MethodImpliedVolatilityPut, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
          return impliedVolatility;
       }
       public double BinPutImpliedVolatilityDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double PutValue, int MaxIter) {
@@ -216,7 +216,7 @@ namespace OptionsNet {
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var startVolatility = 0.1;
-         BinCore(28, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+         BinCore(MethodImpliedVolatilityPutDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
          return impliedVolatility;
       }
       public void BinPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate,  int BinSteps, int FlagEurAm, ref double PPrice) {
@@ -236,7 +236,7 @@ namespace OptionsNet {
          var array = new double[0];
          var noDividendTimes = new double[0];
          // The put price is the second price slot, so the first slot takes a dummy call price.
-         BinCore(1, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPutPrice, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinPutPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PPrice) {
          var text = "Error in BinPutPriceDiv";
@@ -252,7 +252,7 @@ namespace OptionsNet {
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var unusedCallPrice = 0.0;
-         BinCore(21, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPutPriceDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRho";
@@ -271,7 +271,7 @@ namespace OptionsNet {
          var array = new double[0];
          var noDividendTimes = new double[0];
          // Rho comes back in the two slots after the rho flag. Every earlier slot is a dummy.
-         BinCore(6, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
+         BinCore(MethodRho, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
       }
       public void BinRhoDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRhoDiv";
@@ -286,7 +286,7 @@ namespace OptionsNet {
          var flag = false;
          var unusedVega = 0.0;
          var doRho = true;
-         BinCore(26, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
+         BinCore(MethodRhoDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
       }
       public void BinTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinTheta";
@@ -304,7 +304,7 @@ namespace OptionsNet {
          var array = new double[0];
          var noDividendTimes = new double[0];
          // Theta takes the fifth and sixth ref slots, after the price and delta dummies.
-         BinCore(3, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodTheta, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinThetaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes,  int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinThetaDiv";
@@ -319,7 +319,7 @@ namespace OptionsNet {
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         BinCore(23, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodThetaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVega";
@@ -339,7 +339,7 @@ namespace OptionsNet {
          var unusedPutRho = 0.0;
          var array = new double[0];
          var noDividendTimes = new double[0];
-         BinCore(5, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodVega, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       public void BinVegaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVegaDiv";
@@ -355,7 +355,7 @@ namespace OptionsNet {
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         BinCore(25, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodVegaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
       }
       /// <summary>
       /// Closed-form pricing with continuous dividend rate and foreign rate, for European exercise

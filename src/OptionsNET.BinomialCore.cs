@@ -33,10 +33,10 @@ namespace OptionsNet {
 			if (_errorNumber == 0) {
 				switch (functionId) {
 				// Only these function ids take MaxIter, so the check is limited to them.
-				case (7):
-				case (8):
-				case (27):
-				case (28):
+				case MethodImpliedVolatility:
+				case MethodImpliedVolatilityPut:
+				case MethodImpliedVolatilityDiv:
+				case MethodImpliedVolatilityPutDiv:
 					if (maxIter < 1) {
 						_errorNumber = 5066;
 						throw new OptionsNETException(errorText + " MaxIter must be greater than 0.");
@@ -68,12 +68,12 @@ namespace OptionsNet {
 				_callMarketValue = callMarketValue;
 				_putMarketValue = putMarketValue;
 				switch (functionId) {
-				case 0:
-				case 1:
-				case 2:
-				case 3:
-				case 4:
-				case 9:
+				case MethodPrice:
+				case MethodPutPrice:
+				case MethodDelta:
+				case MethodTheta:
+				case MethodGamma:
+				case MethodPrices:
 					if (!m_ThreadMode) {
 						ComputeTreeGreeks();
 					} else {
@@ -82,7 +82,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 5:
+				case MethodVega:
 					// Function 5 forces vega on whatever the caller requested. Function 6 below
 					// does the same for rho, and 25 and 26 repeat this for the lattice path.
 					_doVega = true;
@@ -94,7 +94,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 6:
+				case MethodRho:
 					_doRho = true;
 					if (!m_ThreadMode) {
 						ComputeTreeGreeks();
@@ -104,7 +104,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 7:
+				case MethodImpliedVolatility:
 					if (!m_ThreadMode) {
 						SolveBinCallVolatility();
 					} else {
@@ -113,7 +113,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 8:
+				case MethodImpliedVolatilityPut:
 					if (!m_ThreadMode) {
 						SolveBinPutVolatility();
 					} else {
@@ -122,7 +122,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 10:
+				case MethodPriceGreeks:
 					if (!m_ThreadMode) {
 						ComputeTreeGreeks();
 					} else {
@@ -131,12 +131,12 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 20:
-				case 21:
-				case 22:
-				case 23:
-				case 24:
-				case 29:
+				case MethodPriceDiv:
+				case MethodPutPriceDiv:
+				case MethodDeltaDiv:
+				case MethodThetaDiv:
+				case MethodGammaDiv:
+				case MethodPricesDiv:
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
 					} else {
@@ -145,7 +145,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 25:
+				case MethodVegaDiv:
 					_doVega = true;
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
@@ -155,7 +155,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 26:
+				case MethodRhoDiv:
 					_doRho = true;
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
@@ -165,7 +165,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 27:
+				case MethodImpliedVolatilityDiv:
 					if (!m_ThreadMode) {
 						SolveBinCallVolatilityDiv();
 					} else {
@@ -174,7 +174,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 28:
+				case MethodImpliedVolatilityPutDiv:
 					if (!m_ThreadMode) {
 						SolveBinPutVolatilityDiv();
 					} else {
@@ -183,7 +183,7 @@ namespace OptionsNet {
 						RunWorker(errorText);
 					}
 					break;
-				case 30:
+				case MethodPriceGreeksDiv:
 					if (!m_ThreadMode) {
 						ComputeLatticeGreeks();
 					} else {

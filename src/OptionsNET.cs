@@ -14,10 +14,10 @@ namespace OptionsNet
         const int MethodPriceDiv = 20;
         const int MethodVega = 5;
         const string NoErrorText = "No error";
-        const int MethodCode30 = 30;
+        const int MethodPriceGreeksDiv = 30;
         const string UserInterruptedText = "User interrupted method";
         const int MethodPrice = 0;
-        const int MethodCode9 = 9;
+        const int MethodPrices = 9;
         const int MethodPutPriceDiv = 21;
         const int MethodGamma = 4;
         const int MethodTheta = 3;
@@ -28,7 +28,7 @@ namespace OptionsNet
         const double Precision = 1E-06;
         const string NoErrorMessage = "No error";
         const int MethodImpliedVolatility = 7;
-        const int MethodCode29 = 29;
+        const int MethodPricesDiv = 29;
         const int MethodImpliedVolatilityPut = 8;
         const int Mode1 = 1;
         const string InvalidInputText = "Invalid input parameter(s).";
@@ -37,7 +37,7 @@ namespace OptionsNet
         const int MethodDelta = 2;
         const string SkewErrorText = "Error in computing Implied Volatility Skew";
         const string SingularMatrixText = "Matrix is singular.";
-        const int MethodCode10 = 10;
+        const int MethodPriceGreeks = 10;
         const int MethodDeltaDiv = 22;
         const int MethodImpliedVolatilityPutDiv = 28;
         const int MethodVegaDiv = 25;
@@ -422,7 +422,7 @@ namespace OptionsNet
             double[] noDividendTimes = new double[] {};
             // This uses the same delta code as BinDelta but keeps only the call delta. The put
             // delta slot goes to a discard variable.
-            BinCore(2, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodDelta, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref CDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta,
                 ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
@@ -473,7 +473,7 @@ namespace OptionsNet
             double startVolatility = 0.1;
             double[] noDividends = new double[] {};
             double[] noDividendTimes = new double[] {};
-            BinCore(7, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodImpliedVolatility, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, startVolatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
                 CallValue, 0.0, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
@@ -528,7 +528,7 @@ namespace OptionsNet
             double[] noDividends = new double[] {};
             double[] noDividendTimes = new double[] {};
             // Code 0 writes the price into the first reference output, which is bound to CPrice.
-            BinCore(0, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodPrice, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
                 ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
@@ -574,7 +574,7 @@ namespace OptionsNet
             double[] noDividends = new double[] {};
             double[] noDividendTimes = new double[] {};
             // Code 2 fills the third and fourth reference outputs with the call and put deltas.
-            BinCore(2, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodDelta, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref CDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta,
                 ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
@@ -618,7 +618,7 @@ namespace OptionsNet
             double[] noDividends = new double[] {};
             double[] noDividendTimes = new double[] {};
             // Gamma comes back in the seventh reference output. All other outputs are discarded.
-            BinCore(4, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodGamma, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
                 ref unusedCallTheta, ref unusedPutTheta, ref Gamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
@@ -666,7 +666,7 @@ namespace OptionsNet
 
             double[] noDividends = new double[] {};
             double[] noDividendTimes = new double[] {};
-            BinCore(7, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodImpliedVolatility, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, startVolatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
                 CallValue, 0.0, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
@@ -720,7 +720,7 @@ namespace OptionsNet
             double[] noDividendTimes = new double[] {};
             // The put market value takes the second value slot and the call slot is 0.0. Code 8
             // selects the put search.
-            BinCore(8, errorPrefix, StockPrice, ExercisePrice, InterestRate,
+            BinCore(MethodImpliedVolatilityPut, errorPrefix, StockPrice, ExercisePrice, InterestRate,
                 TimeToMaturity, startVolatility, DividendRate, noDividends, noDividendTimes, ModelType,
                 ForeignInterestRate, BinSteps, FlagEurAm,
                 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta,
