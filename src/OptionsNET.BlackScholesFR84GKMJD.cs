@@ -48,8 +48,6 @@ namespace OptionsNet
 		/// <param name="MaxIter">The Maximum number of search iterations
 		/// <returns>The estimated volatility
 		/// <example>BSImpliedVolatility(290.189,305,0.006628674,0.280821918,0.0,12.6,500)</example>
-		/// <remarks>If the estimate volatility is bigger then 1.0 or less than 0.0 (The min and max of volatility)
-		/// the system assign a value of -1.0 for the return value.
 		public double BSImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, 
 			double CallValue, int MaxIter)
 		{
@@ -80,8 +78,6 @@ namespace OptionsNet
 		/// <param name="PutValue">The Put premium
 		/// <param name="MaxIter">The Maximum number of search iterations
 		/// <returns>The estimated volatility
-		/// <remarks>If the estimated volatility is bigger then 1.0 or less than 0.0 (The min and max of volatility)
-		/// the return volatility value will be -1.0.
 		public double BSImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, 
 			double PutValue, int MaxIter)
 		{
@@ -233,7 +229,6 @@ namespace OptionsNet
 		///<remarks>
 		///The calculated implied volatility is expressed as a percentage.
 		///If an error occurs during processing an arithmetic exception will be thrown.  Trap this exception in your code.
-		/// Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0.0 - 1.0).  This can happen when you fall off the search interval
 		///</remarks>
 		public void BSImpliedVolatilitySkew(double StockPrice, ref double[] ExercisePrice, double InterestRate, 
 			double TimeToMaturity, double DividendRate, ref double[] CallValue, ref double[] PutValue, int MaxIter,
@@ -498,7 +493,6 @@ namespace OptionsNet
 		/// <param name="CallValue">The option call value.</param>
 		/// <param name="MaxIter">The Maximum number of search iterations.</param>
 		/// <returns>The estimated volatility.</returns>
-		/// <remarks>Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0.0 - 100).
 		public double FR84ImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double CalDaysToMaturity, 
 			double CalDaysPerYear, double TradingDaysToMaturity, double TradingDaysPerYear, double DividendRate,
 			double CallValue, int MaxIter)
@@ -531,7 +525,6 @@ namespace OptionsNet
 		/// <param name="MaxIter">The Maximum number of search iterations.</param>
 		/// <returns>The estimated volatility.</returns>
 		/// <remarks>
-		/// Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0.0 - 100).
 		/// </remarks>
 		public double FR84ImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double CalDaysToMaturity, 
 			double CalDaysPerYear, double TradingDaysToMaturity, double TradingDaysPerYear, double DividendRate,
@@ -573,7 +566,6 @@ namespace OptionsNet
 		///FR84ImpliedVolatilitySkew(306.0302,X,0.06628674,0.032876712,0.003156164,0.036073062,0,0,Y,Z,500,QAreCallVol,QAreVolPuts);
 		///The price and call/put pairs were taken from SP500 options of May 5, 2000.</example>
 		///<remarks>
-		///Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0 - 100).
 		///The calculated implied volatility is expressed as a percentage.
 		///If an error occurs during processing an arithmetic exception will be thrown.  Trap this exception in your code.
 		public void FR84ImpliedVolatilitySkew(double StockPrice, ref double[] ExercisePrice, double InterestRate, double CalDaysToMaturity, double CalDaysPerYear,
@@ -730,7 +722,7 @@ namespace OptionsNet
 		/// <param name="InterestRate">The current rate of US Treasure Bill</param>
 		/// <param name="TimeToMaturity">The natrured time of option in unit of years</param>
 		/// <param name="Volatility">The historical volatility</param>
-		/// <param name="ForeignRate">The PX_YEN_YEAR</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <returns>Call Price</returns>
 		public double GKCallPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignRate)
 		{
@@ -751,7 +743,7 @@ namespace OptionsNet
 		/// <param name="InterestRate">The current US Treasury bill rate.</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years).</param>
 		/// <param name="Volatility">The Black-Scholes volatility.</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <returns>Delta</returns>
 		public void GKDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, 
 			double Volatility, double ForeignRate, ref double CDelta, ref double PDelta)
@@ -770,7 +762,7 @@ namespace OptionsNet
 		/// <param name="InterestRate">The current US Treasury bill rate.</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years).</param>
 		/// <param name="Volatility">The Black-Scholes volatility.</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <returns>Gamma</returns>
 		public void GKGamma(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, 
 			double Volatility, double ForeignRate, ref double Gamma)
@@ -789,11 +781,10 @@ namespace OptionsNet
 		/// <param name="ExercisePrice">The option exercise price.</param>
 		/// <param name="InterestRate">The current rate of the constant T-Bill (r).</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years)</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <param name="CallValue">The option call value.</param>
 		/// <param name="MaxIter">The Maximum number of search iterations.</param>
 		/// <returns>The estimated volatility.</returns>
-		/// <remarks>Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0.0 - 100).
 		public double GKImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, 
 			double ForeignRate, double CallValue, int MaxIter)
 		{
@@ -815,11 +806,10 @@ namespace OptionsNet
 		/// <param name="ExercisePrice">The option exercise price.</param>
 		/// <param name="InterestRate">The current rate of the constant T-Bill (r).</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years).</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <param name="PutValue">The option put value.</param>
 		/// <param name="MaxIter">The Maximum number of search iterations.</param>
 		/// <returns>The estimated volatility.</returns>
-		/// <remarks>Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0.0 - 100).
 		public double GKImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, 
 			double ForeignRate, double PutValue, int MaxIter)
 		{
@@ -843,7 +833,7 @@ namespace OptionsNet
 		/// <param name="ExercisePrice">The exercise prices of options to be searched over.</param>
 		/// <param name="InterestRate">The current rate of the constant T-Bill (r).</param>
 		/// <param name="TimeToMaturity">The time to maturity of the options (in unit of years).  This function assumes times are measured in time to years.</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <param name="CallValue">The option call value.</param>
 		/// <param name="PutValue">The option put value.</param>
 		/// <param name="MaxIter">The Maximum number of search iterations.</param>
@@ -856,7 +846,6 @@ namespace OptionsNet
 		///GKImpliedVolatilitySkew(109.8,X,0.052,0.133616438,0.00903,Y,Z,500,QAreCallVol,QAreVolPuts);
 		///The price and call/put pairs were taken from Japanese Y options on February 15, 2002.</example>
 		///<remarks>
-		///Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0.0 - 100).
 		///The calculated implied volatility is expressed as a percentage.
 		///If an error occurs during processing an arithmetic exception will be thrown.  Trap this exception in your code.
 		public void GKImpliedVolatilitySkew(double StockPrice, ref double[] ExercisePrice, double InterestRate, double TimeToMaturity,
@@ -916,7 +905,7 @@ namespace OptionsNet
 		/// <param name="InterestRate">The current rate of US Treasure Bill</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years)</param>
 		/// <param name="Volatility">The historical volatility</param>
-		/// <param name="ForeignRate">The PX_YEN_YEAR</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <returns>Put Price</returns>
 		public double GKPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignRate)
 		{
@@ -936,7 +925,7 @@ namespace OptionsNet
 		/// <param name="InterestRate">The current US Treasury bill rate.</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years).</param>
 		/// <param name="Volatility">The Black-Scholes volatility.</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <returns>Rho</returns>
 		public void GKRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, 
 			double Volatility, double ForeignRate, ref double CRho, ref double PRho)
@@ -955,7 +944,7 @@ namespace OptionsNet
 		/// <param name="InterestRate">The current US Treasury bill rate.</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years).</param>
 		/// <param name="Volatility">The Black-Scholes volatility.</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <returns>Theta</returns>
 		public void GKTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, 
 			double Volatility, double ForeignRate, ref double CTheta, ref double PTheta)
@@ -974,7 +963,7 @@ namespace OptionsNet
 		/// <param name="InterestRate">The current US Treasury bill rate.</param>
 		/// <param name="TimeToMaturity">The natrured time of option (in unit of years).</param>
 		/// <param name="Volatility">The Black-Scholes volatility.</param>
-		/// <param name="ForeignRate">The continuous dividend rate on the index.</param>
+		/// <param name="ForeignRate">The continuous foreign risk-free interest rate.</param>
 		/// <returns>Vega</returns>
 		public void GKVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double ForeignRate, ref double Vega)
 		{
@@ -1359,7 +1348,6 @@ namespace OptionsNet
 		/// <param name="MaxIter">The Maximum number of search iterations.</param>
 		/// <exception cref="ApplicationException">Error trapping is included in all methods.</exception>
 		/// <returns>The estimated Black-Scholes implied volatility.</returns>
-		///<remarks>The volatility should be a positive value in the range (0.0 - 1.0).  A default value of -1.0 is assigned to the volatility if  an internal condition is violated.</remarks>
 		///<example>MJDImpliedVolatility(109.4,85.0,0.052,0.133616438,29.8,1.1,0.5,1000)</example>
 		public double MJDImpliedVolatility(double StockPrice, double ExercisePrice, double InterestRate, 
 			double TimeToMaturity, double CallValue, double Gamma, double Lambda, int MaxIter)
@@ -1389,7 +1377,6 @@ namespace OptionsNet
 		/// <param name="MaxIter">The Maximum number of search iterations.</param>
 		/// <exception cref="ApplicationException">Error trapping is included in all methods.</exception>
 		/// <returns>The estimated Black-Scholes implied volatility.</returns>
-		///<remarks>The volatility should be a positive value in the range (0.0 - 1.0).  A default value of -1.0 is assigned to the volatility if  an internal condition is violated.</remarks>
 		///<example>MJDImpliedVolatility(109.4,151.5,0.052,0.133616438,42.5,1.1,0.5,1000)</example>
 		public double MJDImpliedVolatilityPut(double StockPrice, double ExercisePrice, double InterestRate, 
 			double TimeToMaturity, double PutValue, double Gamma, double Lambda, int MaxIter)
@@ -1426,7 +1413,6 @@ namespace OptionsNet
 		///MJDImpliedVolatilitySkew(306.0302,X, 0.06628674, 0.03607306,Y,Z,0,0,500,QAreCallVol,QAreVolPuts);
 		///The price and call/put pairs were taken from SP500 options of May 5, 2000.</example>
 		///<remarks>
-		///Sets the value of the volatility to a default (negative) when the estimated volatility is out or range (0.0 - 1.0).
 		///The calculated implied volatility is expressed as a percentage.
 		///If an error occurs during processing an arithmetic exception will be thrown.  Trap this exception in your code.
 		///</remarks>
