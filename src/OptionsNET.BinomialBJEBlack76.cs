@@ -46,7 +46,7 @@ namespace OptionsNet {
             _flagEurAm=FlagEurAm;
             _modelType=ModelType;
             _foreignInterestRate=ForeignInterestRate;
-            _skewMode=1;
+            _skewMode=Mode1;
             // The output arrays below are sized from the strike count alone. The call and put
             // value arrays are stored as given and are assumed to be at least this long.
             _itemCount=ExercisePrice.GetLength(0);
