@@ -96,7 +96,7 @@ namespace OptionsNet
                         // 23 passes bring the width to about 6e-7, below Precision. The loop also
                         // stops early when EndThread is set or after MaxIter passes, so a
                         // cancelled run returns the midpoint reached so far.
-                        int ix_1 = 0;
+                        int callIterations = 0;
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
@@ -108,9 +108,9 @@ namespace OptionsNet
                             {
                                 vollow = (vollow + volhigh) / 2;
                             }
-                            ix_1++;
+                            callIterations++;
                         }
-                        while ((volhigh - vollow > Precision & !EndThread && ix_1 < MaxIter) == true);
+                        while (volhigh - vollow > Precision & !EndThread && callIterations < MaxIter);
 
                         Vol = (vollow + volhigh) / 2;
 
@@ -125,7 +125,7 @@ namespace OptionsNet
                         returnValue1 = Vol;
                         break;
                     case 8:
-                        int ix_2 = 0;
+                        int putIterations = 0;
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
@@ -137,9 +137,9 @@ namespace OptionsNet
                             {
                                 vollow = (vollow + volhigh) / 2;
                             }
-                            ix_2++;
+                            putIterations++;
                         }
-                        while ((volhigh - vollow > Precision & !EndThread && ix_2 < MaxIter) == true);
+                        while (volhigh - vollow > Precision & !EndThread && putIterations < MaxIter);
 
                         Vol = (vollow + volhigh) / 2;
 
@@ -256,20 +256,20 @@ namespace OptionsNet
 
             string aLine;
 
-            char d1 = ',';
+            char delimiter = ',';
             switch (delimittertype)
             {
                 case 0:
-                    d1 = ' ';
+                    delimiter = ' ';
                     break;
                 case 1:
-                    d1 = ',';
+                    delimiter = ',';
                     break;
                 case 2:
-                    d1 = '\t';
+                    delimiter = '\t';
                     break;
                 default:
-                    d1 = ',';
+                    delimiter = ',';
                     break;
             }
 
@@ -281,7 +281,7 @@ namespace OptionsNet
                     string trimmed = aLine.Trim();
                     if (trimmed != null && trimmed.CompareTo("") != 0 && trimmed.Substring(0, 1).CompareTo("%") != 0)
                     {
-                        string[] vals = trimmed.Split(new[] { d1 }, d1 == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
+                        string[] vals = trimmed.Split(new[] { delimiter }, delimiter == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
                         for (long col = 0; col < columnCount; ++col)
                         {
                             data[row, col] = Convert.ToDouble(vals[col].Trim());
@@ -365,7 +365,7 @@ namespace OptionsNet
                         CalcBJERho(Stock, Strike, Rate, TTime, DividendRate, ModelType, ForeignRate, Vol, ref returnValue1, ref returnValue2);
                         break;
                     case 7:
-                        int ix_1 = 0;
+                        int callIterations = 0;
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
@@ -377,9 +377,9 @@ namespace OptionsNet
                             {
                                 vollow = (vollow + volhigh) / 2;
                             }
-                            ix_1++;
+                            callIterations++;
                         }
-                        while ((volhigh - vollow > Precision & !EndThread && ix_1 < MaxIter) == true);
+                        while (volhigh - vollow > Precision & !EndThread && callIterations < MaxIter);
 
                         Vol = (vollow + volhigh) / 2;
 
@@ -391,7 +391,7 @@ namespace OptionsNet
                         returnValue1 = Vol;
                         break;
                     case 8:
-                        int ix_2 = 0;
+                        int putIterations = 0;
                         do
                         {
                             Vol = (vollow + volhigh) / 2;
@@ -403,9 +403,9 @@ namespace OptionsNet
                             {
                                 vollow = (vollow + volhigh) / 2;
                             }
-                            ix_2++;
+                            putIterations++;
                         }
-                        while ((volhigh - vollow > Precision & !EndThread && ix_2 < MaxIter) == true);
+                        while (volhigh - vollow > Precision & !EndThread && putIterations < MaxIter);
 
                         Vol = (vollow + volhigh) / 2;
 
@@ -439,7 +439,7 @@ namespace OptionsNet
         /// Results below Precision become 0. The iteration cap comes from the shared field, not from
         /// the maxiter argument.
         /// </summary>
-        private void SolveBJEVolatilitySkew(double stock, ref double[] exercisePrices, double rate, double ttime, double dividendRate, int modelType, double offset, double[] callPrices, double[] putPrices, int maxiter, double[] callVolatilities, double[] putVolatilities, long numRows)
+        private void SolveBJEVolatilitySkew(double stock, ref double[] exercisePrices, double rate, double ttime, double dividendRate, int modelType, double foreignRate, double[] callPrices, double[] putPrices, int maxiter, double[] callVolatilities, double[] putVolatilities, long numRows)
         {
             double volatility = 1E-5;
             int putflag = 1;
@@ -450,11 +450,11 @@ namespace OptionsNet
                 double volhigh = _maxVolatility; // max allowable volatility
                 double vollow = 0; // minimum allowable volatility
 
-                int ix = 0;
+                int iterations = 0;
                 do
                 {
                     volatility = (volhigh + vollow) / 2;
-                    if (CalcBJECall(stock, exercisePrices[row], rate, ttime, dividendRate, modelType, offset, volatility) > callPrices[row])
+                    if (CalcBJECall(stock, exercisePrices[row], rate, ttime, dividendRate, modelType, foreignRate, volatility) > callPrices[row])
                     {
                         volhigh = (volhigh + vollow) / 2;
                     }
@@ -462,9 +462,9 @@ namespace OptionsNet
                     {
                         vollow = (volhigh + vollow) / 2;
                     }
-                    ix++;
+                    iterations++;
                 }
-                while ((volhigh - vollow > Precision & !EndThread && ix < _maxIter) == true);
+                while (volhigh - vollow > Precision & !EndThread && iterations < _maxIter);
 
                 callVolatilities[row] = (volhigh + vollow) / 2;
                 if (callVolatilities[row] < Precision) callVolatilities[row] = 0;
@@ -473,11 +473,11 @@ namespace OptionsNet
                 {
                     volhigh = _maxVolatility; // max allowable volatility
                     vollow = 0; // minimum allowable volatility
-                    ix = 0;
+                    iterations = 0;
                     do
                     {
                         volatility = (volhigh + vollow) / 2;
-                        if (CalcBJEPut(stock, exercisePrices[row], rate, ttime, dividendRate, modelType, offset, volatility) > putPrices[row])
+                        if (CalcBJEPut(stock, exercisePrices[row], rate, ttime, dividendRate, modelType, foreignRate, volatility) > putPrices[row])
                         {
                             volhigh = (volhigh + vollow) / 2;
                         }
@@ -485,9 +485,9 @@ namespace OptionsNet
                         {
                             vollow = (volhigh + vollow) / 2;
                         }
-                        ix++;
+                        iterations++;
                     }
-                    while ((volhigh - vollow > Precision & !EndThread && ix < _maxIter) == true);
+                    while (volhigh - vollow > Precision & !EndThread && iterations < _maxIter);
                     putVolatilities[row] = (volhigh + vollow) / 2;
                     if (putVolatilities[row] < Precision) putVolatilities[row] = 0;
                 }
@@ -500,17 +500,17 @@ namespace OptionsNet
         /// </summary>
         private void SolveBSVolatilitySkew(double stock, ref double[] exercisePrices, double rate, double ttime, double dividendRate, ref double[] callPrices, ref double[] putPrices, int maxiter, ref double[] callVolatilities, ref double[] putVolatilities, long numRows)
         {
-            long ix = 0;
+            long iterations = 0;
             double volatility = 1E-5;
             int putflag = 1;
             for (long row = 0; row < numRows; row++)
             {
                 double volhigh = _maxVolatility; // max allowable volatility
                 double vollow = 0; // minimum allowable volatility
-                ix = 0;
+                iterations = 0;
                 do
                 {
-                    ix++;
+                    iterations++;
                     volatility = (volhigh + vollow) / 2;
                     if (CalcGBSCall(1, stock, exercisePrices[row], rate, 0, ttime, dividendRate, volatility) > callPrices[row])
                     {
@@ -521,7 +521,7 @@ namespace OptionsNet
                         vollow = (volhigh + vollow) / 2;
                     }
                 }
-                while ((volhigh - vollow > Precision & !EndThread && ix < maxiter) == true);
+                while (volhigh - vollow > Precision & !EndThread && iterations < maxiter);
 
                 callVolatilities[row] = (volhigh + vollow) / 2;
                 if (callVolatilities[row] < Precision) callVolatilities[row] = 0;
@@ -530,10 +530,10 @@ namespace OptionsNet
                 {
                     volhigh = _maxVolatility; // max allowable volatility
                     vollow = 0; // minimum allowable volatility
-                    ix = 0;
+                    iterations = 0;
                     do
                     {
-                        ix++;
+                        iterations++;
                         volatility = (volhigh + vollow) / 2;
                         if (CalcGBSPut(1, stock, exercisePrices[row], rate, 0, ttime, dividendRate, volatility) > putPrices[row])
                         {
@@ -544,7 +544,7 @@ namespace OptionsNet
                             vollow = (volhigh + vollow) / 2;
                         }
                     }
-                    while ((volhigh - vollow > Precision & !EndThread && ix < maxiter) == true);
+                    while (volhigh - vollow > Precision & !EndThread && iterations < maxiter);
                     putVolatilities[row] = (volhigh + vollow) / 2;
                     if (putVolatilities[row] < Precision) putVolatilities[row] = 0;
                 }
@@ -556,29 +556,29 @@ namespace OptionsNet
         /// floored at 1e-12 so the bump is never zero-width. For example, at Rate 0.05 the bumps
         /// are 0.05005 and 0.04995, a step of 0.00005 each way.
         /// </summary>
-        private void CalcMJDRho(double Stock, double Strike, double Rate, double TTime, double Vol, double Yield, double JumpIntensity, ref double callRho, ref double putRho)
+        private void CalcMJDRho(double Stock, double Strike, double Rate, double TTime, double Vol, double JumpShare, double JumpIntensity, ref double callRho, ref double putRho)
             {
                 double minRate = 1E-12;
                 if (Rate < minRate)
                 {
                     Rate = minRate;
                 }
-                double baseVal = CalcMJDCall(Stock, Strike, Rate, TTime, Vol, Yield, JumpIntensity);
+                double baseVal = CalcMJDCall(Stock, Strike, Rate, TTime, Vol, JumpShare, JumpIntensity);
                 double shifted = 1.001 * Rate;
-                double upSlope = (CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity) - baseVal) / (shifted - Rate);
+                double upSlope = (CalcMJDCall(Stock, Strike, shifted, TTime, Vol, JumpShare, JumpIntensity) - baseVal) / (shifted - Rate);
                 shifted = .999 * Rate;
-                double shiftedVal = CalcMJDCall(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity);
+                double shiftedVal = CalcMJDCall(Stock, Strike, shifted, TTime, Vol, JumpShare, JumpIntensity);
                 double downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 callRho = (upSlope + downSlope) / 2;
 
-                baseVal = CalcMJDPut(Stock, Strike, Rate, TTime, Vol, Yield, JumpIntensity);
+                baseVal = CalcMJDPut(Stock, Strike, Rate, TTime, Vol, JumpShare, JumpIntensity);
                 shifted = 1.001 * Rate;
-                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity);
+                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, JumpShare, JumpIntensity);
                 // (base − up)/(Rate − up) is the same slope as (up − base)/(up − Rate), so the put
                 // uses the same forward difference as the call.
                 upSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 shifted = .999 * Rate;
-                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, Yield, JumpIntensity);
+                shiftedVal = CalcMJDPut(Stock, Strike, shifted, TTime, Vol, JumpShare, JumpIntensity);
                 downSlope = (baseVal - shiftedVal) / (Rate - shifted);
                 putRho = (upSlope + downSlope) / 2;
             }

@@ -27,8 +27,8 @@ namespace OptionsNet {
 
             string errorPrefix = "Error in Sort:";
 
-            // The row and column counts are held as long, but elements are later indexed with an
-            // (int) cast.
+            // The row and column counts are held as long, and the elements are later indexed with
+            // long values too.
             long rowCount = source.GetLength(0);
             long columnCount = source.GetLength(1);
 
@@ -159,17 +159,12 @@ namespace OptionsNet {
         }
         /// <summary>
         /// Bisection for volatility on a tree model. Each pass prices the tree at the midpoint of
-        /// [lower, upper] and keeps the half in which |z[0,0]| sits on the same side of the target
+        /// [lower, upper] and keeps the half in which |callTree[0,0]| sits on the same side of the target
         /// as before. The loop stops when the bracket is at most 1e-6 wide, when EndThread is set,
         /// or at the iteration cap. For example, a starting upper bound of 5 needs 23 halvings,
         /// because 5 / 2^23 is about 5.96e-7.
         /// </summary>
         private void SolveBinCallVolatilityDiv() {
-
-            const double tolerance = 0.000001d;
-
-            const string unknownErrorMessage = "Unknown error in computing this method";
-            const string userInterruptedMessage = "User interrupted method";
 
             BeginWorker();
 
@@ -180,10 +175,10 @@ namespace OptionsNet {
             // (N+1).
             int treeDimension = _binSteps + 1;
 
-            double[,] z, putTree, workTree;
-            z = new double[treeDimension, treeDimension];
+            double[,] callTree, putTree, stockTree;
+            callTree = new double[treeDimension, treeDimension];
             putTree = new double[treeDimension, treeDimension];
-            workTree = new double[treeDimension, treeDimension];
+            stockTree = new double[treeDimension, treeDimension];
 
             try {
 
@@ -191,58 +186,58 @@ namespace OptionsNet {
                 double upper = _maxVolatility;
                 // The lower end of the bracket is always zero, so this search never returns a
                 // negative volatility.
-                double lower = 0.0D / 1.0d;
+                double lower = 0.0D;
 
                 // Bin American with Greek delta as termination criteria
                 do {
-                    _volatility = (((upper + lower)) / (2.0d));
+                    _volatility = (upper + lower) / 2.0D;
 
                     BuildTree(
 
-                    z, putTree, workTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType,
+                    callTree, putTree, stockTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType,
 
                     _foreignInterestRate, _binSteps, _flagEurAm, _dividends, _dividendTimes, scheduleLength);
 
-                    double treeValue = z[0, 0];
+                    double treeValue = callTree[0, 0];
 
                     if (System.Math.Abs(treeValue) > _callMarketValue) {
-                        upper = (((upper + lower)) / (2.0d));
+                        upper = (upper + lower) / 2.0D;
                     } else {
-                        lower = (((upper + lower)) / (2.0d));
+                        lower = (upper + lower) / 2.0D;
                     }
 
                     interval = upper - lower;
 
                     iterationCount = iterationCount + 1;
 
-                } while (!(interval <= tolerance || EndThread == true || iterationCount >= _maxIter));
+                } while (!(interval <= Precision || EndThread || iterationCount >= _maxIter));
 
                 // The answer is the midpoint of the final bracket, not either end of it.
-                _volatility = ((upper + lower) ) / (2.0d);
+                _volatility = (upper + lower) / 2.0D;
 
                 // A midpoint below the tolerance cannot be told apart from zero, so it is reported
                 // as exactly 0.
-                if (_volatility < tolerance) {
+                if (_volatility < Precision) {
                     // IV is likely between -0.000001 and 0.000001
-                    _volatility = 0.0D / 1.0d;
+                    _volatility = 0.0D;
                 }
 
             } catch (ZenrilinUserException) {
                 _errorNumber = 9000;
-                _lastErrorMessage = userInterruptedMessage;
+                _lastErrorMessage = UserInterruptedText;
             } catch (System.Exception) {
                 _errorNumber = 7001;
-                _lastErrorMessage = unknownErrorMessage;
+                _lastErrorMessage = UnknownErrorText;
             }
 
             // The three grids grow with the square of the step count, so they are dropped here
             // before completion is reported.
-            z = new double[0, 0];
+            callTree = new double[0, 0];
             putTree = new double[0, 0];
-            workTree = new double[0, 0];
-            z = null;
+            stockTree = new double[0, 0];
+            callTree = null;
             putTree = null;
-            workTree = null;
+            stockTree = null;
 
             EndWorker();
         }
@@ -252,18 +247,15 @@ namespace OptionsNet {
         /// reports errors only through the status code and message fields, never by throwing.
         /// </summary>
         private void SortVectorWorker() {
-            const string unknownErrorMessage = "Unknown error in computing this method";
-            const string userInterruptedMessage = "User interrupted method";
-
             BeginWorker();
             try {
                 RankData(ref _dataVector, ref _sortedVector, ref _rankVector, _sortOrder);
             } catch (ZenrilinUserException) {
                 _errorNumber = 9000;
-                _lastErrorMessage = userInterruptedMessage;
+                _lastErrorMessage = UserInterruptedText;
             } catch (System.Exception) {
                 _errorNumber = 7001;
-                _lastErrorMessage = unknownErrorMessage;
+                _lastErrorMessage = UnknownErrorText;
             }
             EndWorker();
         }
@@ -273,28 +265,26 @@ namespace OptionsNet {
         /// </summary>
         private void BinImpliedVolatilitySkewThd() {
 
-            const string userInterruptedMessage = "User interrupted method";
-
             BeginWorker();
 
             _errorNumber = 0;
             int treeDimension = _binSteps + 1;
 
-            double[,] firstTree = new double[treeDimension, treeDimension];
-            double[,] secondTree = new double[treeDimension, treeDimension];
-            double[,] thirdTree = new double[treeDimension, treeDimension];
+            double[,] callTree = new double[treeDimension, treeDimension];
+            double[,] putTree = new double[treeDimension, treeDimension];
+            double[,] stockTree = new double[treeDimension, treeDimension];
 
             try {
                 SolveBinVolatilitySkew(
 
-                firstTree, secondTree, thirdTree, _stockPrice, _exercisePrices, _interestRate, _timeToMaturity, _dividendRate,
+                callTree, putTree, stockTree, _stockPrice, _exercisePrices, _interestRate, _timeToMaturity, _dividendRate,
 
                 _modelType, _foreignInterestRate, _binSteps, _binSteps, _flagEurAm, _callValues, _putValues,
 
                 _maxIter, _callVolatilities, _putVolatilities, _skewMode, _itemCount);
             } catch (ZenrilinUserException) {
                 _errorNumber = 9000;
-                _lastErrorMessage = userInterruptedMessage;
+                _lastErrorMessage = UserInterruptedText;
             } catch (System.Exception) {
                 _errorNumber = 6016;
                 _lastErrorMessage = SkewErrorText;
@@ -308,8 +298,6 @@ namespace OptionsNet {
         /// </summary>
         private void MJDImpliedVolatilitySkewThd() {
 
-            const string userInterruptedMessage = "User interrupted method";
-
             BeginWorker();
 
             _errorNumber = 0;
@@ -319,7 +307,7 @@ namespace OptionsNet {
                 _putValues, _maxIter, _callVolatilities, _putVolatilities, _itemCount);
             } catch (ZenrilinUserException) {
                 _errorNumber = 9000;
-                _lastErrorMessage = userInterruptedMessage;
+                _lastErrorMessage = UserInterruptedText;
             } catch (System.Exception) {
                 _errorNumber = 6016;
                 _lastErrorMessage = SkewErrorText;
@@ -412,7 +400,7 @@ namespace OptionsNet {
 
 
             double upper = _maxVolatility;
-            double lower = 0.0D / 1.0d;
+            double lower = 0.0D;
 
             // -999 is the sentinel for "no result", and callers see it whenever validation or the
             // method choice fails.
@@ -487,7 +475,7 @@ namespace OptionsNet {
                         // As in the tree search, a result smaller than the tolerance is reported
                         // as 0.
                         if (volatility < Precision) {
-                            volatility = 0.0D / 1.0d;
+                            volatility = 0.0D;
                         }
                         result = volatility;
 
@@ -507,7 +495,7 @@ namespace OptionsNet {
                         volatility = ((upper + lower)) / (2.0D);
 
                         if (volatility < Precision) {
-                            volatility = 0.0D / 1.0d;
+                            volatility = 0.0D;
                         }
                         result = volatility;
                         break;
@@ -542,7 +530,7 @@ namespace OptionsNet {
                 double foreignRate, double volatility) {
             const double minimumVolatility = 1e-12;
 
-            double approximation;
+            double carry;
 
             if (System.Math.Abs(volatility) < minimumVolatility) {
                 // Unknown problem
@@ -550,52 +538,50 @@ namespace OptionsNet {
             }
 
             // Approx
-            approximation = CostOfCarry(modelType, interestRate, yieldRate, foreignRate);
+            carry = CostOfCarry(modelType, interestRate, yieldRate, foreignRate);
 
-            approximation = mBSAmericanCallApprox(strikePrice, underlyingPrice, interestRate - approximation,
-            timeToExpiry, yieldRate, volatility, -approximation);
-
-            return approximation;
+            return mBSAmericanCallApprox(strikePrice, underlyingPrice, interestRate - carry,
+            timeToExpiry, yieldRate, volatility, -carry);
         }
         /// <summary>
         /// Rate sensitivity. The rate is floored at 1e-12 before use, so a zero or negative rate is
-        /// priced as 1e-12. For Black-76 (optionType 2) the results use both d terms. Otherwise
+        /// priced as 1e-12. For Black-76 (modelType 2) the results use both d terms. Otherwise
         /// only the d2 term is used.
         /// </summary>
-        private void ComputeRho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double foreignRate, double timeToExpiry,
-        double yieldRate, double volatility, ref double callValue, ref double putValue) {
+        private void ComputeRho(int modelType, double underlyingPrice, double strikePrice, double interestRate, double foreignRate, double timeToExpiry,
+        double yieldRate, double volatility, ref double callRho, ref double putRho) {
             double d2 = 0;
             double nd1;
             double nMinusD1;
-            double d = 0;
+            double d1 = 0;
             double nd2;
             double nMinusD2;
             double callPrice;
             double putPrice;
             double unusedCarry = 0;
-            double eps = Convert.ToDouble(0.000000000001);
+            double eps = 1E-12;
 
             if (interestRate < eps)
                 interestRate = eps;
 
-            ComputeD1D2(optionType, underlyingPrice, strikePrice, interestRate, foreignRate, timeToExpiry, yieldRate, volatility, ref d, ref d2, ref unusedCarry);
+            ComputeD1D2(modelType, underlyingPrice, strikePrice, interestRate, foreignRate, timeToExpiry, yieldRate, volatility, ref d1, ref d2, ref unusedCarry);
             nd2 = CumNorm(d2);
             nMinusD2 = CumNorm(-d2);
 
-            if (optionType == 2) {
-                nd1 = CumNorm(d);
-                nMinusD1 = CumNorm(-d);
+            if (modelType == 2) {
+                nd1 = CumNorm(d1);
+                nMinusD1 = CumNorm(-d1);
 
                 // Every term here discounts by the same factor, exp(-r*T). With r = 0.05 and T =
                 // 0.5, that factor is about 0.9753.
                 callPrice = underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * nd1 - strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nd2;
                 putPrice = strikePrice * System.Math.Exp(-interestRate * timeToExpiry) * nMinusD2 - underlyingPrice * System.Math.Exp(-interestRate * timeToExpiry) * nMinusD1;
-                callValue = -timeToExpiry * callPrice;
-                putValue = -timeToExpiry * putPrice;
+                callRho = -timeToExpiry * callPrice;
+                putRho = -timeToExpiry * putPrice;
             } else {
 
-                callValue = strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nd2;
-                putValue = -strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nMinusD2;
+                callRho = strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nd2;
+                putRho = -strikePrice * timeToExpiry * System.Math.Exp(-interestRate * timeToExpiry) * nMinusD2;
             }
         }
         /// <summary>
@@ -603,44 +589,44 @@ namespace OptionsNet {
         /// calendar time calendarTime scales and discounts the result. For example, 30 / 365
         /// gives 0.0822.
         /// </summary>
-        private void CalcFR84Rho(int optionType, double underlyingPrice, double strikePrice, double interestRate, double calDays, double calDaysPerYear,
-        double tradingDays, double tradingDaysPerYear, double yieldRate, double volatility, ref double callValue, ref double putValue) {
+        private void CalcFR84Rho(int modelType, double underlyingPrice, double strikePrice, double interestRate, double calDays, double calDaysPerYear,
+        double tradingDays, double tradingDaysPerYear, double yieldRate, double volatility, ref double callRho, ref double putRho) {
 
             double d2 = 0;
             double nd1;
-            double d = 0;
+            double d1 = 0;
             double nd2;
             double callPrice;
             double nMinusD2;
             double putPrice;
             double unusedCarry = 0;
-            double eps = Convert.ToDouble(0.000000000001);
+            double eps = 1E-12;
 
             if (interestRate < eps)
                 interestRate = eps;
 
             double calendarTime = calDays / calDaysPerYear;
             // tradingTime is calculated but not used in the formulas below. The trading day count
-            // affects the result only through the call that computes d and d2.
+            // affects the result only through the call that computes d1 and d2.
             double tradingTime = tradingDays / tradingDaysPerYear;
-            ComputeD1D2SplitTimes(optionType, underlyingPrice, strikePrice, interestRate, calDays, calDaysPerYear, tradingDays, tradingDaysPerYear, yieldRate, volatility, ref d, ref d2, ref unusedCarry);
+            ComputeD1D2SplitTimes(modelType, underlyingPrice, strikePrice, interestRate, calDays, calDaysPerYear, tradingDays, tradingDaysPerYear, yieldRate, volatility, ref d1, ref d2, ref unusedCarry);
             nd2 = CumNorm(d2);
             nMinusD2 = CumNorm(-d2);
 
-            if (optionType == 2) {
-                nd1 = CumNorm(d);
-                double nMinusD1 = CumNorm(-d);
+            if (modelType == 2) {
+                nd1 = CumNorm(d1);
+                double nMinusD1 = CumNorm(-d1);
 
                 callPrice = underlyingPrice * System.Math.Exp(-interestRate * calendarTime) * nd1 - strikePrice * System.Math.Exp(-interestRate * calendarTime) * nd2;
                 putPrice = strikePrice * System.Math.Exp(
                             -interestRate * calendarTime) * nMinusD2
                         - underlyingPrice * System.Math.Exp(-interestRate * calendarTime) * nMinusD1;
-                callValue = -calendarTime * callPrice;
-                putValue = -calendarTime * putPrice;
+                callRho = -calendarTime * callPrice;
+                putRho = -calendarTime * putPrice;
             } else {
 
-                callValue = strikePrice * calendarTime * System.Math.Exp(-interestRate * calendarTime) * nd2;
-                putValue = -strikePrice * calendarTime * System.Math.Exp(-interestRate * calendarTime) * nMinusD2;
+                callRho = strikePrice * calendarTime * System.Math.Exp(-interestRate * calendarTime) * nd2;
+                putRho = -strikePrice * calendarTime * System.Math.Exp(-interestRate * calendarTime) * nMinusD2;
             }
 
         }
@@ -668,7 +654,7 @@ namespace OptionsNet {
                 while (row < rowCount) {
                     // Ranks are stored as doubles in the output even though they are computed as
                     // long.
-                    sortedRanks[(int)row, (int)column] = columnRanks[row];
+                    sortedRanks[row, column] = columnRanks[row];
                     row = row + 1;
                 }
             }
@@ -690,12 +676,12 @@ namespace OptionsNet {
 
             for (index = 0L; index <= rowCount - 1; index++) {
                 CheckInterrupt();
-                sortedValues[(int)index] = source[(int)index];
+                sortedValues[index] = source[index];
             }
 
             for (index = 0L; index <= rowCount - 1; index++) {
                 CheckInterrupt();
-                sortedRanks[(int)index] = ranks[index];
+                sortedRanks[index] = ranks[index];
             }
 
         }
@@ -723,7 +709,7 @@ namespace OptionsNet {
 
                 // make the ranking value the result
                 while (row < rowCount) {
-                    sortedRanks[(int)row, (int)column] = columnRanks[row];
+                    sortedRanks[row, column] = columnRanks[row];
                     // increment
                     row = row + 1;
                 }
