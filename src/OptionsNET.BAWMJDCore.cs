@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.ComponentModel;
 using System.Threading;
 
 namespace OptionsNet {
@@ -218,7 +217,7 @@ namespace OptionsNet {
 			// the caller supplied it.
 			rate = EnsureNonZero(rate);
 			if (_errorNumber == 0) {
-				message = "No error";
+				message = OptionsNET.NoErrorText;
 				int iterations;
 				switch (method) {
 				case 0:
@@ -336,7 +335,7 @@ namespace OptionsNet {
 				message += " Invalid input parameter(s).";
 			}
 			if (_errorNumber == 0) {
-				message = "No error";
+				message = OptionsNET.NoErrorText;
 				int iterations;
 				switch (method) {
 				case 0:
@@ -487,14 +486,14 @@ namespace OptionsNet {
 			}
 			return cache[n];
 		}
-		private void BuildTree(double[,] firstGrid, double[,] secondGrid, double[,] thirdGrid, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, int timeSteps, int exerciseStyle, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
+		private void BuildTree(double[,] callTree, double[,] putTree, double[,] stockTree, double spot, double strike, double rate, double time, double volatility, double dividendYield, int modelType, double foreignRate, int timeSteps, int exerciseStyle, double[] dividendAmounts, double[] dividendTimes, long dividendCount) {
 			// Model type 1 uses the routine that takes the discrete dividend schedule. All other
 			// types ignore the dividend arrays.
 			if (modelType == 1) {
-				BuildDividendTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+				BuildDividendTree(callTree, putTree, stockTree, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
 			}
 			else {
-				BuildBinomialTree(firstGrid, secondGrid, thirdGrid, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, exerciseStyle);
+				BuildBinomialTree(callTree, putTree, stockTree, spot, strike, rate, time, volatility, dividendYield, modelType, foreignRate, timeSteps, exerciseStyle);
 			}
 		}
 		/// <summary>

@@ -204,7 +204,6 @@ namespace OptionsNet
 				double Upper = this._maxVolatility;
 				double Lower = 0;
 				Iterations = 0;
-				bool CallSearching;
 				do
 				{
 					Volatility = (Upper + Lower) / 2;
@@ -215,13 +214,12 @@ namespace OptionsNet
 					// the new lower bound.
 					if (System.Math.Abs(CallPrice) > CallPrices[Index]) Upper = (Upper + Lower) / 2;
 					else Lower = (Upper + Lower) / 2;
-					Iterations = ((Iterations + 1));
+					Iterations++;
 					// The loop stops when the bracket is narrower than the threshold field, when
 					// the user sets EndThread, or after MaxIter passes, whichever comes first. An
 					// interrupted run still stores the current midpoint.
-					CallSearching = Upper - Lower > Precision && !this.EndThread
-						&& Iterations < MaxIter;
-				} while (CallSearching);
+				} while (Upper - Lower > Precision && !this.EndThread
+					&& Iterations < MaxIter);
 				CallVolatilities[Index] = (Upper + Lower) / 2;
 				// A midpoint below the same threshold is stored as exactly 0, so a result that
 				// collapsed to the lower bound reads as zero rather than a tiny number.
@@ -233,7 +231,6 @@ namespace OptionsNet
 					Upper = this._maxVolatility;
 					Lower = 0;
 					Iterations = 0;
-					bool PutSearching;
 					do
 					{
 						Volatility = (Upper + Lower) / 2;
@@ -242,10 +239,9 @@ namespace OptionsNet
 						if (System.Math.Abs(PutPrice) > PutPrices[Index])
 							Upper = (Upper + Lower) / 2;
 						else Lower = (Upper + Lower) / 2;
-						Iterations = ((Iterations + 1));
-						PutSearching = Upper - Lower > Precision && !this.EndThread
-							&& Iterations < MaxIter;
-					} while (PutSearching);
+						Iterations++;
+					} while (Upper - Lower > Precision && !this.EndThread
+						&& Iterations < MaxIter);
 					PutVolatilities[Index] = (Upper + Lower) / 2;
 					if (PutVolatilities[Index] < Precision) PutVolatilities[Index] = 0;
 				}
@@ -293,8 +289,7 @@ namespace OptionsNet
 				- (1 - Math.Exp((b - r) * T) * CumNorm(-d1)) * Si / Q1;
 			double bi = -Math.Exp((b - r) * T) * CumNorm(-d1) * (1 - 1 / Q1)
 				- (1 + Math.Exp((b - r) * T) * Z_PDF(-d1) / (v * Math.Sqrt(T))) / Q1;
-			double E = Precision;
-			while (Math.Abs(LHS - RHS) / X > E)
+			while (Math.Abs(LHS - RHS) / X > Precision)
 			{
 				Si = (X - RHS + bi * Si) / (1 + bi);
 				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
@@ -331,8 +326,7 @@ namespace OptionsNet
 				+ (1 - Math.Exp((b - r) * T) * CumNorm(d1)) * Si / Q2;
 			double bi = Math.Exp((b - r) * T) * CumNorm(d1) * (1 - 1 / Q2)
 				+ (1 - Math.Exp((b - r) * T) * Z_PDF(d1) / (v * Math.Sqrt(T))) / Q2;
-			double E = Precision;
-			while (Math.Abs(LHS - RHS) / X > E)
+			while (Math.Abs(LHS - RHS) / X > Precision)
 			{
 				Si = (X + RHS - bi * Si) / (1 - bi);
 				d1 = (Math.Log(Si / X) + (b + vSquare / 2) * T) / (v * Math.Sqrt(T));
@@ -374,10 +368,10 @@ namespace OptionsNet
 		/// Otherwise the closed-form approximation is used.
 		/// </summary>
 		private double mAmericanCall(double SPrice, double X, double r, double T, double Yield,
-			int ModelType, double Q, double v, double b)
+			int ModelType, double ForeignRate, double v, double b)
 		{
 			if (b >= r)
-				return CalcGBSCall(ModelType, SPrice, X, r, Q, T, Yield, v);
+				return CalcGBSCall(ModelType, SPrice, X, r, ForeignRate, T, Yield, v);
 			return mBSAmericanCallApprox(SPrice, X, r, T, Yield, v, b);
 		}
 
@@ -385,8 +379,7 @@ namespace OptionsNet
 			int ModelType, double ForeignRate, double v)
 		{
 			double b = CostOfCarry(ModelType, r, Yield, ForeignRate);
-			double Price = mAmericanCall(SPrice, X, r, T, Yield, ModelType, ForeignRate, v, b);
-			return Price;
+			return mAmericanCall(SPrice, X, r, T, Yield, ModelType, ForeignRate, v, b);
 		}
 
 		/// <summary>
@@ -455,26 +448,26 @@ namespace OptionsNet
 		/// slopes. For r = 0.05 the shifted rates are 0.0505 and 0.0495.
 		/// </summary>
 		private void CalcBAWRho(double SPrice, double X, double r, double T, double Yield, int ModelType,
-			double Q, double v, ref double CallRho, ref double PutRho)
+			double ForeignRate, double v, ref double CallRho, ref double PutRho)
 		{
 			double MinRate = 1e-12;
 			// A zero rate would make both shifts equal r, and each slope would divide 0 by 0. The
 			// floor keeps the denominators nonzero.
 			if (r < MinRate) r = MinRate;
-			double BaseValue = CalcBAWCall(SPrice, X, r, T, Yield, ModelType, Q, v);
+			double BaseValue = CalcBAWCall(SPrice, X, r, T, Yield, ModelType, ForeignRate, v);
 			double NewRate = 1.01 * r;
-			double NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
+			double NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, ModelType, ForeignRate, v);
 			double UpSlope = (BaseValue - NewValue) / (r - NewRate);
 			NewRate = 0.99 * r;
-			NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
+			NewValue = CalcBAWCall(SPrice, X, NewRate, T, Yield, ModelType, ForeignRate, v);
 			double DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			CallRho = (UpSlope + DownSlope) / 2;
-			BaseValue = CalcBAWPut(SPrice, X, r, T, Yield, ModelType, Q, v);
+			BaseValue = CalcBAWPut(SPrice, X, r, T, Yield, ModelType, ForeignRate, v);
 			NewRate = 1.01 * r;
-			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
+			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, ModelType, ForeignRate, v);
 			UpSlope = (BaseValue - NewValue) / (r - NewRate);
 			NewRate = 0.99 * r;
-			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, ModelType, Q, v);
+			NewValue = CalcBAWPut(SPrice, X, NewRate, T, Yield, ModelType, ForeignRate, v);
 			DownSlope = (BaseValue - NewValue) / (r - NewRate);
 			PutRho = (UpSlope + DownSlope) / 2;
 		}

@@ -128,21 +128,21 @@ namespace OptionsNet {
         }
 
         // Methods
-        private void CalcBJEGamma(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int modelType, double foreignRate, double volatility, ref double gamma) {
+        private void CalcBJEGamma(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividendRate, int modelType, double foreignRate, double volatility, ref double gamma) {
             // Volatility within 1e-12 of zero yields the -999 sentinel instead of a gamma, since
             // the price curve in stock has no usable curvature there.
             double tolerance = 0.000000000001;
             if (Math.Abs(volatility) < tolerance) {
                 gamma = -999;
             } else {
-                double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
+                double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividendRate, modelType, foreignRate, volatility);
                 // Central second difference with symmetric 1% shifts. For stockPrice 100: up 101,
                 // down 99, denominator (101-100)*(100-99) = 1, so gamma = upPrice - 2*price +
                 // downPrice.
                 double upStock = 1.01 * stockPrice;
-                double upPrice = this.CalcBJECall(upStock, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
+                double upPrice = this.CalcBJECall(upStock, exercisePrice, interestRate, timeToMaturity, dividendRate, modelType, foreignRate, volatility);
                 double downStock = 0.99 * stockPrice;
-                double downPrice = this.CalcBJECall(downStock, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
+                double downPrice = this.CalcBJECall(downStock, exercisePrice, interestRate, timeToMaturity, dividendRate, modelType, foreignRate, volatility);
                 // The product of the two shift widths equals h squared only because the shifts are
                 // symmetric; changing one factor without the other skews the estimate.
                 double denominator = (upStock - stockPrice) * (stockPrice - downStock);
@@ -189,19 +189,19 @@ namespace OptionsNet {
                         steps = this._binSteps;
                     }
                     iterations++;
-                } while (((width > 0.000001) && !this.EndThread) && (iterations < this._maxIter));
+                } while (width > Precision && !this.EndThread && iterations < this._maxIter);
                 volatility = (upper + lower) / 2;
                 // Results below the bracket tolerance are reported as zero.
-                if (volatility < 0.000001) {
+                if (volatility < Precision) {
                     volatility = 0;
                 }
                 this._volatility = volatility;
             } catch (ZenrilinUserException) {
                 this._errorNumber = 9000;
-                this._lastErrorMessage = "User interrupted method";
+                this._lastErrorMessage = UserInterruptedText;
             } catch (Exception) {
                 this._errorNumber = 7001;
-                this._lastErrorMessage = "Unknown error in computing this method";
+                this._lastErrorMessage = UnknownErrorText;
             }
             // The tree buffers are dropped before completion so the large arrays are not held
             // while the completion event runs.
@@ -214,10 +214,10 @@ namespace OptionsNet {
             this.EndWorker();
         }
 
-        private void BuildBinomialTree(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividend, int modelType, double foreignRate, int steps, int exerciseStyle) {
+        private void BuildBinomialTree(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double volatility, double dividendRate, int modelType, double foreignRate, int steps, int exerciseStyle) {
             int step = 0;
             int node = 0;
-            double carry = this.CostOfCarry(modelType, interestRate, dividend, foreignRate);
+            double carry = this.CostOfCarry(modelType, interestRate, dividendRate, foreignRate);
             // Cox-Ross-Rubinstein tree: up = exp(vol*sqrt(dt)), down = 1/up, and the risk-neutral
             // probability uses the carry rate. For vol 0.2 and dt 0.01, up is about 1.0202.
             double dt = timeToMaturity / steps;
@@ -330,10 +330,10 @@ namespace OptionsNet {
                 this.ReadVectorFile(ref this._dataVector, this._itemCount, this._fileName);
             } catch (ZenrilinUserException) {
                 this._errorNumber = 9000;
-                this._lastErrorMessage = "User interrupted method";
+                this._lastErrorMessage = UserInterruptedText;
             } catch (Exception) {
                 this._errorNumber = 7001;
-                this._lastErrorMessage = "Unknown error in computing this method";
+                this._lastErrorMessage = UnknownErrorText;
             }
             this.EndWorker();
         }
@@ -363,10 +363,10 @@ namespace OptionsNet {
                 this.WriteDataFile(ref this._dataMatrix, this._fileName, this._delimiter);
             } catch (ZenrilinUserException) {
                 this._errorNumber = 9000;
-                this._lastErrorMessage = "User interrupted method";
+                this._lastErrorMessage = UserInterruptedText;
             } catch (Exception) {
                 this._errorNumber = 7001;
-                this._lastErrorMessage = "Unknown error in computing this method";
+                this._lastErrorMessage = UnknownErrorText;
             }
             this.EndWorker();
         }
@@ -408,15 +408,15 @@ namespace OptionsNet {
                 this.SolveGKVolatilitySkew(this._stockPrice, ref this._exercisePrices, this._interestRate, this._timeToMaturity, this._foreignRate, this._callValues, this._putValues, this._maxIter, this._callVolatilities, this._putVolatilities, this._itemCount);
             } catch (ZenrilinUserException) {
                 this._errorNumber = 9000;
-                this._lastErrorMessage = "User interrupted method";
+                this._lastErrorMessage = UserInterruptedText;
             } catch (Exception) {
                 this._errorNumber = 6016;
-                this._lastErrorMessage = "Error in computing Implied Volatility Skew";
+                this._lastErrorMessage = SkewErrorText;
             }
             this.EndWorker();
         }
 
-        private void SolveBinVolatilitySkewDiv(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividend, double[] dividendAmounts, double[] dividendTimes, int modelType, double foreignRate, int steps, int unusedSteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
+        private void SolveBinVolatilitySkewDiv(double[,] callValues, double[,] putValues, double[,] stockTree, double stockPrice, double[] strikes, double interestRate, double timeToMaturity, double dividendRate, double[] dividendAmounts, double[] dividendTimes, int modelType, double foreignRate, int steps, int unusedSteps, int exerciseStyle, double[] callTargets, double[] putTargets, int maxIterations, double[] callVolatilities, double[] putVolatilities, int solvePuts, long strikeCount) {
             int iterations = 0;
             double callPrice = 0;
             double putPrice = 0;
@@ -428,7 +428,7 @@ namespace OptionsNet {
                 iterations = 0;
                 do {
                     volatility = (upper + lower) / 2;
-                    this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, modelType, foreignRate, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                    this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
                     callPrice = callValues[0, 0];
                     // The bracket for each strike restarts at 0 to the shared upper bound, and the
                     // call and put solves are independent. The put solve runs only when solvePuts
@@ -439,9 +439,9 @@ namespace OptionsNet {
                         lower = (upper + lower) / 2;
                     }
                     iterations++;
-                } while ((((upper - lower) > 0.000001) && !this.EndThread) && (iterations < maxIterations));
+                } while (upper - lower > Precision && !this.EndThread && iterations < maxIterations);
                 callVolatilities[index] = (upper + lower) / 2;
-                if (callVolatilities[index] < 0.000001) {
+                if (callVolatilities[index] < Precision) {
                     callVolatilities[index] = 0;
                 }
                 if (solvePuts == 1) {
@@ -451,41 +451,41 @@ namespace OptionsNet {
                     do {
                         iterations++;
                         volatility = (upper + lower) / 2;
-                        this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividend, modelType, foreignRate, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
+                        this.BuildTree(callValues, putValues, stockTree, stockPrice, strikes[index], interestRate, timeToMaturity, volatility, dividendRate, modelType, foreignRate, steps, exerciseStyle, dividendAmounts, dividendTimes, dividendCount);
                         putPrice = putValues[0, 0];
                         if (Math.Abs(putPrice) > putTargets[index]) {
                             upper = (upper + lower) / 2;
                         } else {
                             lower = (upper + lower) / 2;
                         }
-                    } while ((((upper - lower) > 0.000001) && !this.EndThread) && (iterations < maxIterations));
+                    } while (upper - lower > Precision && !this.EndThread && iterations < maxIterations);
                     putVolatilities[index] = (upper + lower) / 2;
-                    if (putVolatilities[index] < 0.000001) {
+                    if (putVolatilities[index] < Precision) {
                         putVolatilities[index] = 0;
                     }
                 }
             }
         }
 
-        private void CalcBJETheta(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividend, int modelType, double foreignRate, double volatility, ref double callTheta, ref double putTheta) {
-            double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
+        private void CalcBJETheta(double stockPrice, double exercisePrice, double interestRate, double timeToMaturity, double dividendRate, int modelType, double foreignRate, double volatility, ref double callTheta, ref double putTheta) {
+            double price = this.CalcBJECall(stockPrice, exercisePrice, interestRate, timeToMaturity, dividendRate, modelType, foreignRate, volatility);
             // Theta is the negated average of a forward and a backward slope in time, each over a
             // 1% change in maturity. For T = 0.5 the steps are 0.505 and 0.495, both 0.005 wide.
             double shiftedTime = 1.01 * timeToMaturity;
-            double forwardSlope = (this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility) - price) / (shiftedTime - timeToMaturity);
+            double forwardSlope = (this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividendRate, modelType, foreignRate, volatility) - price) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            double shiftedPrice = this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility);
+            double shiftedPrice = this.CalcBJECall(stockPrice, exercisePrice, interestRate, shiftedTime, dividendRate, modelType, foreignRate, volatility);
             double backwardSlope = (price - shiftedPrice) / (timeToMaturity - shiftedTime);
             // The sign flips because the slope is taken in time to maturity, while theta measures
             // value lost as calendar time passes.
             callTheta = -((forwardSlope + backwardSlope) / 2);
             // The put theta repeats the call steps with the other pricer, reusing price and
             // shiftedTime, so each must be reassigned before use.
-            price = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, timeToMaturity, dividend, modelType, foreignRate, volatility);
+            price = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, timeToMaturity, dividendRate, modelType, foreignRate, volatility);
             shiftedTime = 1.01 * timeToMaturity;
-            forwardSlope = (this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility) - price) / (shiftedTime - timeToMaturity);
+            forwardSlope = (this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividendRate, modelType, foreignRate, volatility) - price) / (shiftedTime - timeToMaturity);
             shiftedTime = 0.99 * timeToMaturity;
-            shiftedPrice = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividend, modelType, foreignRate, volatility);
+            shiftedPrice = this.CalcBJEPut(stockPrice, exercisePrice, interestRate, shiftedTime, dividendRate, modelType, foreignRate, volatility);
             backwardSlope = (price - shiftedPrice) / (timeToMaturity - shiftedTime);
             putTheta = -((forwardSlope + backwardSlope) / 2);
         }
@@ -566,18 +566,18 @@ namespace OptionsNet {
                     }
                     width = upper - lower;
                     iterations++;
-                } while (((width > 0.000001) && !this.EndThread) && (iterations < this._maxIter));
+                } while (width > Precision && !this.EndThread && iterations < this._maxIter);
                 volatility = (upper + lower) / 2;
-                if (volatility < 0.000001) {
+                if (volatility < Precision) {
                     volatility = 0;
                 }
                 this._volatility = volatility;
             } catch (ZenrilinUserException) {
                 this._errorNumber = 9000;
-                this._lastErrorMessage = "User interrupted method";
+                this._lastErrorMessage = UserInterruptedText;
             } catch (Exception) {
                 this._errorNumber = 7001;
-                this._lastErrorMessage = "Unknown error in computing this method";
+                this._lastErrorMessage = UnknownErrorText;
             }
             callValues = new double[0, 0];
             putValues = new double[0, 0];

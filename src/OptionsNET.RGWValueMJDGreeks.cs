@@ -227,12 +227,12 @@ namespace OptionsNet
             // The grids have one more row and column than the step count, one for each node
             // including both ends.
             int size = _binSteps + 1;
-            var firstGrid = new double[size, size];
-            var secondGrid = new double[size, size];
-            var thirdGrid = new double[size, size];
+            var callTree = new double[size, size];
+            var putTree = new double[size, size];
+            var stockTree = new double[size, size];
             try
             {
-                SolveBinVolatilitySkewDiv(firstGrid, secondGrid, thirdGrid, _stockPrice, _exercisePrices, _interestRate, _timeToMaturity, _dividendRate, _dividends, _dividendTimes, _modelType, _foreignInterestRate, _binSteps, _binSteps, _flagEurAm, _callValues, _putValues, _maxIter, _callVolatilities, _putVolatilities, _skewMode, _itemCount);
+                SolveBinVolatilitySkewDiv(callTree, putTree, stockTree, _stockPrice, _exercisePrices, _interestRate, _timeToMaturity, _dividendRate, _dividends, _dividendTimes, _modelType, _foreignInterestRate, _binSteps, _binSteps, _flagEurAm, _callValues, _putValues, _maxIter, _callVolatilities, _putVolatilities, _skewMode, _itemCount);
             }
             catch (ZenrilinUserException)
             {
@@ -283,7 +283,7 @@ namespace OptionsNet
         /// <summary>
         /// Returns the cost of carry of the underlying for the selected market.
         /// </summary>
-        /// <param name="Mode">0 for an index, 1 for a commodity, 2 for a futures contract, 3 for a currency</param>
+        /// <param name="Mode">0 for a stock without dividends, 1 for a stock or index paying a continuous dividend yield, 2 for a futures contract, 3 for a currency</param>
         /// <param name="RiskFreeRate">Continuously compounding rate of interest</param>
         /// <param name="DividendYield">Continuous dividend yield of the underlying (Mode 1)</param>
         /// <param name="ForeignRiskFreeRate">Risk free interest rate of the foreign currency (Mode 3)</param>
@@ -755,9 +755,9 @@ namespace OptionsNet
             var putPrice = 0d;
             // The grids hold one node more than the step count in each dimension.
             int size = _binSteps + 1;
-            var firstGrid = new double[size, size];
-            var secondGrid = new double[size, size];
-            var thirdGrid = new double[size, size];
+            var callTree = new double[size, size];
+            var putTree = new double[size, size];
+            var stockTree = new double[size, size];
             try
             {
                 //Solve for volatility with the bisection method.
@@ -781,7 +781,7 @@ namespace OptionsNet
                     // The trial volatility is written to the field before each model call, so the
                     // model reads it.
                     _volatility = (upper + lower) / 2;
-                    ComputeLatticePrices(firstGrid, secondGrid, thirdGrid, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, steps, steps, _flagEurAm, ref callPrice, ref putPrice);
+                    ComputeLatticePrices(callTree, putTree, stockTree, _stockPrice, _exercisePrice, _interestRate, _timeToMaturity, _volatility, _dividendRate, _modelType, _foreignInterestRate, steps, steps, _flagEurAm, ref callPrice, ref putPrice);
                     // A model call price above the market value moves the upper bound down;
                     // otherwise the lower bound moves up. This assumes the price rises with
                     // volatility.
@@ -821,12 +821,12 @@ namespace OptionsNet
                 _lastErrorMessage = UnknownErrorText;
             }
             // Runs after both the success and the error paths.
-            firstGrid = new double[0, 0];
-            secondGrid = new double[0, 0];
-            thirdGrid = new double[0, 0];
-            firstGrid = null;
-            secondGrid = null;
-            thirdGrid = null;
+            callTree = new double[0, 0];
+            putTree = new double[0, 0];
+            stockTree = new double[0, 0];
+            callTree = null;
+            putTree = null;
+            stockTree = null;
             EndWorker();
         }
 
