@@ -448,21 +448,20 @@ namespace OptionsNet {
 			EndWorker();
 		}
 		private void ComputeD1D2(int modelType, double spot, double strike, double rate, double foreignRate, double time, double dividendYield, double volatility, ref double d1, ref double d2, ref double carry) {
-			double value;
+			double logRatio;
 			double minimumStrike = 0.00001;
 			carry = CostOfCarry(modelType, rate, dividendYield, foreignRate);
 			// For a strike below 1e-5, ln(S/K) is replaced by 1.0 to avoid the log of zero or a
 			// near-zero value. Results for such strikes are therefore not the model value.
 			if (strike < minimumStrike) {
-				value = 1.0;
+				logRatio = 1.0;
 			}
 			else {
-				value = Math.Log(spot / strike);
+				logRatio = Math.Log(spot / strike);
 			}
-			var numerator = value + (carry + 0.5 * volatility * volatility) * time;
+			var numerator = logRatio + (carry + 0.5 * volatility * volatility) * time;
 			var volSqrtTime = volatility * Math.Sqrt(time);
-			value = numerator / volSqrtTime;
-			d1 = value;
+			d1 = numerator / volSqrtTime;
 			d2 = d1 - volSqrtTime;
 		}
 		/// <summary>

@@ -154,15 +154,15 @@ namespace OptionsNet
 			Node[2] = 1.0609498;
 			Node[3] = 1.7797294;
 			Node[4] = 2.6697604;
-			double ORSquare = 1 - Rho * Rho, pcsr = Math.Sqrt(2 * ORSquare);
-			double upx = X / pcsr, upy = Y / pcsr, dpt = 1 / Math.Sqrt(X * X - 2 * Rho * X * Y + Y * Y);
+			double OneMinusRhoSquare = 1 - Rho * Rho, Scale = Math.Sqrt(2 * OneMinusRhoSquare);
+			double ScaledX = X / Scale, ScaledY = Y / Scale, InverseRoot = 1 / Math.Sqrt(X * X - 2 * Rho * X * Y + Y * Y);
 			if ((X <= 0) && (Y <= 0) && (Rho <= 0))
 			{
 				double Sum = 0;
 				for (int I = 0; I < 5; I++)
 					for (int J = 0; J < 5; J++)
-						Sum = Sum + Weight[I] * Weight[J] * Math.Exp(upx * (2 * Node[I] - upx) + upy * (2 * Node[J] - upy) + 2 * Rho * (Node[I] - upx) * (Node[J] - upy));
-				return Sum * Math.Sqrt(ORSquare) / Pi;
+						Sum = Sum + Weight[I] * Weight[J] * Math.Exp(ScaledX * (2 * Node[I] - ScaledX) + ScaledY * (2 * Node[J] - ScaledY) + 2 * Rho * (Node[I] - ScaledX) * (Node[J] - ScaledY));
+				return Sum * Math.Sqrt(OneMinusRhoSquare) / Pi;
 			}
 			if ((X <= 0) && (Y >= 0) && (Rho >= 0))
 				return CumNorm(X)
@@ -176,8 +176,8 @@ namespace OptionsNet
 			// through and returns 0.
 			if (X * Y * Rho > 0)
 			{
-				double Rho1 = (Rho * X - Y) * Sign(X) * dpt;
-				double Rho2 = (Rho * Y - X) * Sign(Y) * dpt;
+				double Rho1 = (Rho * X - Y) * Sign(X) * InverseRoot;
+				double Rho2 = (Rho * Y - X) * Sign(Y) * InverseRoot;
 				double SignTerm = 0.25 * (1 - Sign(X) * Sign(Y));
 				Result = CumBivariateNormal(X, 0, Rho1) + CumBivariateNormal(Y, 0, Rho2)
 					- SignTerm;

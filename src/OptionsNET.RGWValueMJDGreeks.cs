@@ -357,9 +357,9 @@ namespace OptionsNet
 
         private double IntrinsicPutValue(double assetPrice, double exercisePrice)
         {
-            if ((assetPrice < exercisePrice))
+            if (assetPrice < exercisePrice)
             {
-                return (exercisePrice - assetPrice);
+                return exercisePrice - assetPrice;
             }
             else
                 return 0d;
@@ -515,7 +515,6 @@ namespace OptionsNet
                 var upper = _maxVolatility;
                 var lower = 0d;
                 var iterations = 0;
-                bool continueCall;
                 do
                 {
                     // Each pass halves the bracket. For example, a starting width of 2 reaches
@@ -532,26 +531,24 @@ namespace OptionsNet
                         lower = (upper + lower) / 2;
                     }
                     iterations = iterations + 1;
-                    continueCall = upper - lower > Precision && !(EndThread || iterations >= iterationLimit);
                 }
-                while (continueCall);
+                while (upper - lower > Precision && !EndThread && iterations < iterationLimit);
                 // The result is the midpoint of the final bracket. If the loop stopped early this
                 // is the best estimate so far, not a converged value.
                 volatility = (upper + lower) / 2;
                 // Results that end up within the tolerance of zero are reported as exactly zero.
-                if ((volatility < Precision))
+                if (volatility < Precision)
                 {
                     volatility = 0d;
                 }
                 callVolatilities[index] = volatility;
                 // The second target is solved by the same bisection, using the other pricing
                 // function and its own targets.
-                if ((solvePut == 1))
+                if (solvePut == 1)
                 {
                     upper = _maxVolatility;
                     lower = 0d;
                     iterations = 0;
-                    bool continuePut;
                     do
                     {
                         volatility = (upper + lower) / 2;
@@ -564,11 +561,10 @@ namespace OptionsNet
                             lower = (upper + lower) / 2;
                         }
                         iterations = iterations + 1;
-                        continuePut = upper - lower > Precision && !(EndThread || iterations >= iterationLimit);
                     }
-                    while (continuePut);
+                    while (upper - lower > Precision && !EndThread && iterations < iterationLimit);
                     volatility = (upper + lower) / 2;
-                    if ((volatility < Precision))
+                    if (volatility < Precision)
                     {
                         volatility = 0d;
                     }
@@ -767,7 +763,7 @@ namespace OptionsNet
                 double lower = 0d;
                 // Above 50 steps, the search begins on a coarser grid and switches to the full
                 // count once the bracket narrows below 0.05.
-                if ((_binSteps > 50))
+                if (_binSteps > 50)
                 {
                     steps = _coarseSteps;
                 }
@@ -775,7 +771,6 @@ namespace OptionsNet
                 {
                     steps = _binSteps;
                 }
-                bool continueSearch;
                 do
                 {
                     // The trial volatility is written to the field before each model call, so the
@@ -800,12 +795,11 @@ namespace OptionsNet
                     }
                     iterationCount = iterationCount + 1;
                     // Stops on a narrow bracket, on the iteration limit, or when EndThread is set.
-                    continueSearch = gap > Precision && !(EndThread || iterationCount >= _maxIter);
                 }
-                while (continueSearch);
+                while (gap > Precision && !EndThread && iterationCount < _maxIter);
                 _volatility = (upper + lower) / 2;
                 // A result below the bracket tolerance is reported as zero.
-                if ((_volatility < Precision))
+                if (_volatility < Precision)
                 {
                     _volatility = 0d;
                 }
@@ -874,10 +868,10 @@ namespace OptionsNet
             int linecount = 0;
             // This first loop looks for the first data line. Its field count becomes the reference
             // column count.
-            while (!(stopSearch))
+            while (!stopSearch)
             {
                 line = infile.ReadLine();
-                if ((line != null))
+                if (line != null)
                 {
                     linetrim = line.Trim();
                     // The empty check comes first, so Substring(0, 1) always has a character to
@@ -904,7 +898,7 @@ namespace OptionsNet
                 if (linetrim != null && linetrim.CompareTo("") != 0 && linetrim.Substring(0, 1).CompareTo("%") != 0)
                 {
                     lineValueCount = linetrim.Split(new[] { delchar }, delchar == ' ' ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None).GetLength(0);
-                    if (!(firstValueCount == lineValueCount))
+                    if (firstValueCount != lineValueCount)
                         sameCounts = false;
                     linecount = linecount + 1;
                 }
