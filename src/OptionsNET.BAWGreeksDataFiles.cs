@@ -10,8 +10,7 @@ namespace OptionsNet
     {
         private int CheckFile(string strErrorPrefix, string ZInfile)
         {
-            int Check;
-            Check = 0;
+            int Check = 0;
             if (File.Exists(ZInfile))
             {
                 return Check;
@@ -273,7 +272,7 @@ namespace OptionsNet
                     dblArrayMax = zDataArray[i];
                 }
             }
-            return (dblArrayMax);
+            return dblArrayMax;
         }
 
         private int CheckMatrixSize(string strErrorPrefix, long mRows, long mColumns)
@@ -447,18 +446,18 @@ namespace OptionsNet
             // The slopes against the stock price use plus and minus 1% of the spot. For S = 100
             // that means 101 and 99, so each one-sided denominator is -1 and +1 and the average is
             // a central difference.
-            double Up = 1.01*dblStockPrice;
-            double dblShiftedValue = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            double dblShiftedPrice = 1.01*dblStockPrice;
+            double dblShiftedValue = CalcBAWCall(dblShiftedPrice, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                         dblDividendRate, iModelType, dblForeignRate,
                                                         dblVolatility);
 
-            dblUpSlope = (dblBaseCall - dblShiftedValue)/(dblStockPrice - Up);
+            dblUpSlope = (dblBaseCall - dblShiftedValue)/(dblStockPrice - dblShiftedPrice);
 
-            Up = 0.99*dblStockPrice;
-            dblShiftedValue = CalcBAWCall(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            dblShiftedPrice = 0.99*dblStockPrice;
+            dblShiftedValue = CalcBAWCall(dblShiftedPrice, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                  dblDividendRate, iModelType, dblForeignRate, dblVolatility);
 
-            dblDownSlope = (dblBaseCall - dblShiftedValue)/(dblStockPrice - Up);
+            dblDownSlope = (dblBaseCall - dblShiftedValue)/(dblStockPrice - dblShiftedPrice);
             outputCallDelta = (dblUpSlope + dblDownSlope)/2;
 
             double dblBasePut = CalcBAWPut(dblStockPrice, dblExercisePrice, dblRiskFree,
@@ -466,20 +465,20 @@ namespace OptionsNet
                                                                     iModelType, dblForeignRate,
                                                                     dblVolatility);
 
-            Up = 1.01 *dblStockPrice;
+            dblShiftedPrice = 1.01 *dblStockPrice;
 
-            dblShiftedValue = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            dblShiftedValue = CalcBAWPut(dblShiftedPrice, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                        dblDividendRate, iModelType, dblForeignRate,
                                                        dblVolatility);
 
-            dblUpSlope = (dblBasePut - dblShiftedValue)/(dblStockPrice - Up);
+            dblUpSlope = (dblBasePut - dblShiftedValue)/(dblStockPrice - dblShiftedPrice);
 
-            Up = 0.99 *dblStockPrice;
-            dblShiftedValue = CalcBAWPut(Up, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
+            dblShiftedPrice = 0.99 *dblStockPrice;
+            dblShiftedValue = CalcBAWPut(dblShiftedPrice, dblExercisePrice, dblRiskFree, dblTimeToMaturity,
                                                        dblDividendRate, iModelType, dblForeignRate,
                                                        dblVolatility);
 
-            dblDownSlope = (dblBasePut - dblShiftedValue)/(dblStockPrice - Up);
+            dblDownSlope = (dblBasePut - dblShiftedValue)/(dblStockPrice - dblShiftedPrice);
             outputPutDelta = (dblUpSlope + dblDownSlope)/2;
         }
 
@@ -582,7 +581,7 @@ namespace OptionsNet
                     // the index goes out of range.
                     if (strLine != null && strLine.CompareTo("") != 0 && strLine.Substring(0, 1).CompareTo("%") != 0)
                     {
-                        dblArray[iRow] = Convert.ToDouble(strLine.Trim());
+                        dblArray[iRow] = Convert.ToDouble(strLine);
                         iRow = iRow + 1;
                     }
                 }
@@ -598,8 +597,8 @@ namespace OptionsNet
             StreamWriter OutStream = null;
             char chSeparator = ' ';
 
-            long I = zMatrix.GetLength(0);
-            long J = zMatrix.GetLength(1);
+            long iRows = zMatrix.GetLength(0);
+            long iColumns = zMatrix.GetLength(1);
 
             Stream OutFile = new FileStream(ZOutFile, FileMode.Create, FileAccess.Write, FileShare.Read);
             OutStream = new StreamWriter(OutFile);
@@ -620,14 +619,14 @@ namespace OptionsNet
                     break;
             }
 
-            for (long i = 0; i < I; i++)
+            for (long i = 0; i < iRows; i++)
             {
-                for (long j = 0; j < J; j++)
+                for (long j = 0; j < iColumns; j++)
                 {
                     // The separator goes only between values, and each row ends with '\n'. iDelimiter
                     // values 0 and 1 and 2 select space, comma and tab, and anything else falls
                     // back to space.
-                    OutStream.Write(zMatrix[i, j] + (j < J - 1 ? Convert.ToString(chSeparator) : ""));
+                    OutStream.Write(zMatrix[i, j] + (j < iColumns - 1 ? Convert.ToString(chSeparator) : ""));
                 }
                 OutStream.Write('\n');
             }
@@ -639,7 +638,7 @@ namespace OptionsNet
             StreamWriter OutStream = null;
             char chSeparator = ' ';
 
-            long I = zVector.GetLength(0);
+            long iCount = zVector.GetLength(0);
 
             Stream OutFile = new FileStream(ZOutFile, FileMode.Create, FileAccess.Write, FileShare.Read);
             OutStream = new StreamWriter(OutFile);
@@ -664,9 +663,9 @@ namespace OptionsNet
                     break;
             }
 
-            for (long i = 0; i < I; i++)
+            for (long i = 0; i < iCount; i++)
             {
-                OutStream.Write(zVector[i] + (i < I - 1 ? Convert.ToString(chSeparator) : ""));
+                OutStream.Write(zVector[i] + (i < iCount - 1 ? Convert.ToString(chSeparator) : ""));
             }
             OutStream.Close();
         }

@@ -15,8 +15,7 @@ namespace OptionsNet
 			long I = 0;
 			long Y = 0;
 			long m = 0;
-			double J = 0;
-			double K = 0;
+			double StepTime = 0;
 			double PrevStepTime = 0;
 
 			double Discount = 0;
@@ -35,7 +34,7 @@ namespace OptionsNet
 			Dt = TimeToMat / BinSteps;
 
 			Discount = Math.Exp(-IntRate * Dt);
-			// Up factor u = e^(sigma*sqrt(dt)) and down factor 1/u keep the tree recombining.
+			// The up factor u = e^(sigma*sqrt(dt)) and down factor 1/u keep the tree recombining.
 			// Example: sigma 0.2, 100 steps over 1 year gives dt 0.01, u = e^0.02 ≈ 1.0202, d ≈
 			// 0.9802.
 			UpFactor = Math.Exp(Volatility * Math.Sqrt(Dt));
@@ -48,7 +47,7 @@ namespace OptionsNet
 			// build the lattice of relative stock moves
 			Vstock[0, 0] = 1;
 			I = 1;
-			while (!(I > BinSteps)) {
+			while (I <= BinSteps) {
 
 				// Every loop polls EndThread so that a cancelled background run returns quickly,
 				// leaving the matrices partly filled.
@@ -57,7 +56,7 @@ namespace OptionsNet
 				}
 
 				Y = I;
-				while (!(Y < 1)) {
+				while (Y >= 1) {
 					Vstock[Y, I] = UpFactor * Vstock[Y - 1, I - 1];
 					Y -= 1;
 				}
@@ -67,7 +66,7 @@ namespace OptionsNet
 
 			SumDiv = 0;
         // Present value of all cash dividends is taken out of the spot before the multipliers are
-        // applied. K is still 0 here, so every dividend with a non-negative date is counted.
+        // applied. StepTime is still 0 here, so every dividend with a non-negative date is counted.
         if (ModelType == 1) 
         {
             for (m = nDividends - 1; m>=0; m--)
@@ -76,30 +75,29 @@ namespace OptionsNet
                     return;
                 }
 
-                if (K <= DivDate[m])
+                if (StepTime <= DivDate[m])
                 {
-                    SumDiv += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - 0));
+                    SumDiv += DivAmt[m] * Math.Exp(-IntRate * DivDate[m]);
                 }
             }
         }
 
 			I = 0;
 
-			while (!(I > BinSteps)) {
+			while (I <= BinSteps) {
 
 				if (EndThread) {
 					return;
 				}
 
-				// J and K both hold the time of step I; PrevStepTime holds the time of the step before,
+				// StepTime holds the time of step I; PrevStepTime holds the time of the step before,
 				// or the same time at step 0.
-				K = I * Dt;
-				J = I * Dt;
+				StepTime = I * Dt;
 
 				if (I > 0) {
 					PrevStepTime = (I - 1) * Dt;
 				} else {
-					PrevStepTime = K;
+					PrevStepTime = StepTime;
 				}
 
 				UnusedDivValue = 0;
@@ -114,7 +112,7 @@ namespace OptionsNet
                     return;
                 }
 
-                if (K <= DivDate[m])
+                if (StepTime <= DivDate[m])
                 {
                     UnusedDivValue += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - PrevStepTime));
                 }
@@ -128,9 +126,9 @@ namespace OptionsNet
                     return;
                 }
 
-                if (K <= DivDate[m])
+                if (StepTime <= DivDate[m])
                 {
-                    RemainingDivs += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - J));
+                    RemainingDivs += DivAmt[m] * Math.Exp(-IntRate * (DivDate[m] - StepTime));
                 }
             }
 
@@ -139,7 +137,7 @@ namespace OptionsNet
 
 				// set stock prices at step i
 				Y = 0;
-				for (; !(Y > I); Y++) {
+				for (; Y <= I; Y++) {
 					if (EndThread) {
 						return;
 					}
@@ -155,13 +153,13 @@ namespace OptionsNet
 
 			// option values at maturity
 			Y = 0;
-			while (!(Y > BinSteps)) {
+			while (Y <= BinSteps) {
 				if (EndThread) {
 					return;
 				}
 				// Terminal payoffs: the put is max(K - S, 0) and the call is max(S - K, 0).
-				Vput[Y, BinSteps] = Math.Max((Strike - Vstock[Y, BinSteps]), 0);
-				Vcall[Y, BinSteps] = Math.Max((Vstock[Y, BinSteps] - Strike), 0);
+				Vput[Y, BinSteps] = Math.Max(Strike - Vstock[Y, BinSteps], 0);
+				Vcall[Y, BinSteps] = Math.Max(Vstock[Y, BinSteps] - Strike, 0);
 
 				Y += 1;
 			}
@@ -176,7 +174,7 @@ namespace OptionsNet
 
                 // loop over all nodes to find American put and call value
             	I = BinSteps ;
-				for (; !(I < 1) ; I--) {
+				for (; I >= 1 ; I--) {
 
 					if (EndThread) {
 						return;
@@ -189,8 +187,8 @@ namespace OptionsNet
 					while (Y < BinSteps  ) {
 						// American rollback: the discounted expectation is compared with the
 						// intrinsic value at the node one step earlier, and the larger is kept.
-						Vput[Y, I - 1] = Math.Max((ProbUp * (Vput[Y + 1, I]) + (1 - ProbUp) * Vput[Y, I]) * Discount, Math.Max((Strike - Vstock[Y, I - 1]), 0));
-						Vcall[Y, I - 1] = Math.Max((ProbUp * (Vcall[Y + 1, I]) + (1 - ProbUp) * Vcall[Y, I]) * Discount, Math.Max((Vstock[Y, I - 1] - Strike), 0));
+						Vput[Y, I - 1] = Math.Max((ProbUp * Vput[Y + 1, I] + (1 - ProbUp) * Vput[Y, I]) * Discount, Math.Max(Strike - Vstock[Y, I - 1], 0));
+						Vcall[Y, I - 1] = Math.Max((ProbUp * Vcall[Y + 1, I] + (1 - ProbUp) * Vcall[Y, I]) * Discount, Math.Max(Vstock[Y, I - 1] - Strike, 0));
 						Y += 1;
 					}
 				}
@@ -201,7 +199,7 @@ namespace OptionsNet
                 //CASE OF EUROPEAN OPTION                 
             	// loop over all nodes to find EURO put and call value
             	I = BinSteps ;
-				for (; !(I < 1); I--) {
+				for (; I >= 1; I--) {
 
 					if (EndThread) {
 						return;
@@ -210,8 +208,8 @@ namespace OptionsNet
 
 					Y = 0;
 					while (Y < BinSteps  ) {
-						Vput[Y, I - 1] = ( ProbUp * (Vput[Y + 1, I]) + ( 1 - ProbUp) * Vput[Y, I]) * Discount;
-						Vcall[Y, I - 1] = ( ProbUp * (Vcall[Y + 1, I]) + (1 - ProbUp) * Vcall[Y, I]) * Discount;
+						Vput[Y, I - 1] = (ProbUp * Vput[Y + 1, I] + (1 - ProbUp) * Vput[Y, I]) * Discount;
+						Vcall[Y, I - 1] = (ProbUp * Vcall[Y + 1, I] + (1 - ProbUp) * Vcall[Y, I]) * Discount;
 						Y += 1;
 					}
 				}
@@ -236,14 +234,14 @@ namespace OptionsNet
 			}
 			else
 			{
-				double temp = 1;
+				double product = 1;
 				// Multiplies value down to 1. A negative value returns 1, because the loop then
 				// never runs.
 				for (int i = 0; i < value; i++)
 				{
-					temp = temp * (value - i);
+					product = product * (value - i);
 				}
-				return temp;
+				return product;
 			}
 		}
 
@@ -260,13 +258,13 @@ namespace OptionsNet
 		{
 			double BasePrice = CalcRGWCall(Price, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
 			double PriceUp = 1.01 * Price;
-			double Up = CalcRGWCall(PriceUp, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
+			double CallUp = CalcRGWCall(PriceUp, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
 			double PriceDown = 0.99 * Price;
-			double Down = CalcRGWCall(PriceDown, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
+			double CallDown = CalcRGWCall(PriceDown, Strike, IntRate, TimeToMat, div, DivTime, Volatility);
 			// A central second difference with a 1% bump each way. dS2 equals (0.01*Price)^2,
 			// which is zero when Price is 0.
 			double dS2 = (PriceUp - Price) * (Price - PriceDown);
-			gamma = (Up - 2 * BasePrice + Down) / dS2;
+			gamma = (CallUp - 2 * BasePrice + CallDown) / dS2;
 		}
 
 		private void CalcFR84Theta(int ModelType, double Price, double Strike, double IntRate, double DaysToMat, double DaysPerYear, double TradingDaysToMat, double TradingDaysPerYear, double Div, double Volatility, ref double CallTheta, ref double PutTheta)
@@ -284,13 +282,13 @@ namespace OptionsNet
 			// Time decay uses the trading-day year fraction, while discounting uses the calendar
 			// fraction T.
 			double TwoSqrtT = 2 * Math.Sqrt(TVol);
-			double Carry = CostOfCarry - IntRate;
-			double CarryFactor = Math.Exp(Carry * T);
+			double CarryMinusRate = CostOfCarry - IntRate;
+			double CarryFactor = Math.Exp(CarryMinusRate * T);
 			double Pdf = Z_PDF(d1);
 			double TimeDecay = -Price * CarryFactor * Pdf * Volatility / TwoSqrtT;
-			double CallCarry = -Carry * Price * Math.Exp(Carry * T) * Nd1;
+			double CallCarry = -CarryMinusRate * Price * Math.Exp(CarryMinusRate * T) * Nd1;
 			double CallRate = -IntRate * Strike * Math.Exp(-IntRate * T) * Nd2;
-			double PutCarry = Carry * Price * Math.Exp(Carry * T) * NMinusD1;
+			double PutCarry = CarryMinusRate * Price * Math.Exp(CarryMinusRate * T) * NMinusD1;
 			double PutRate = IntRate * Strike * Math.Exp(-IntRate * T) * NMinusD2;
 			CallTheta = TimeDecay + CallCarry + CallRate;
 			PutTheta = TimeDecay + PutCarry + PutRate;
@@ -298,8 +296,7 @@ namespace OptionsNet
 
 		private void CalcRGWRho(double Price, double Strike, double IntRate, double TimeToMat, double div, double DivTime, double Volatility, ref double rho)
 		{
-			double Tol = 0;
-			Tol = 0.000000000001;
+			double Tol = 0.000000000001;
 			// The rate is floored at 1e-12 so that the relative bumps of ±1% never divide by zero.
 			if (IntRate < Tol)
 			{
@@ -332,8 +329,7 @@ namespace OptionsNet
 
 		private void CalcBJEVega(double Price, double Strike, double IntRate, double TimeToMat, double div, int ModelType, double ForeignRate, double Volatility, ref double vega)
 		{
-			double Tol = 0;
-			Tol = 0.000000000001;
+			double Tol = 0.000000000001;
 			// A volatility near zero cannot be bumped relatively, so -999 is returned as a
 			// sentinel.
 			if (Math.Abs(Volatility) < Tol)
@@ -447,7 +443,7 @@ namespace OptionsNet
 			// Keeps the rate away from 0 at ±1e-8 before it is used in the pricing calls.
 			InterestRate = EnsureNonZero(InterestRate);
 			if (_errorNumber == 0) {
-				Message = "No error";
+				Message = NoErrorText;
 
 				switch (OptPricingType)
 				{
@@ -478,7 +474,7 @@ namespace OptionsNet
 							TrialVol = (Hi + Lo) / 2;
 							// Bisection assumes that the price rises with volatility: if the model
 							// is too high, the upper bound moves down.
-							if (System.Math.Abs(CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, TrialVol)) > CallPrice)
+							if (Math.Abs(CalcGBSCall(3, StockPrice, StrikePrice, InterestRate, ForeignInterestRate, TimeToMaturity, 0, TrialVol)) > CallPrice)
 							{
 								Hi = (Hi + Lo) / 2;
 							}
@@ -556,13 +552,13 @@ namespace OptionsNet
 
 			// Values in (-eps, eps) are pushed to ±eps while keeping their sign; an exact 0
 			// becomes +eps.
-			if ((x < 0)) {
-				if ((x > -eps)) {
-					return (-eps);
+			if (x < 0) {
+				if (x > -eps) {
+					return -eps;
 				} else {
 					return x;
 				}
-			} else if ((x < eps)) {
+			} else if (x < eps) {
 				return eps;
 			} else {
 				return x;
