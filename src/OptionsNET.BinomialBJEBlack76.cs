@@ -80,41 +80,41 @@ namespace OptionsNet {
       /// </summary>
       public void BinPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice) {
          var text = "Error in BinPrice";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallDelta = 0.0;
          var unusedPutDelta = 0.0;
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          // Empty dividend arrays stand for no discrete dividends. The Div variants pass the
          // caller's arrays in these slots.
-         var array = new double[0];
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
          // Operation codes for the Div variants are the plain code plus 20: 9 here and 29 in
          // BinPriceDiv, 1 in BinPutPrice and 21 in BinPutPriceDiv. Keep that pairing if codes are
          // added. The three zero arguments are the call value, the put value and the iteration
          // limit, which only the implied-volatility codes read.
-         BinCore(MethodPrices, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPrices, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice,  ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       public void BinPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice) {
          var text = "Error in BinPriceDiv";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallDelta = 0.0;
          var unusedPutDelta = 0.0;
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         BinCore(MethodPricesDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPricesDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       /// <summary>
       /// Returns price, delta, theta and gamma in one tree run. Vega and rho are computed only when
@@ -122,54 +122,54 @@ namespace OptionsNet {
       /// </summary>
       public void BinPriceGreeks(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice, ref double CDelta, ref double PDelta, ref double CTheta, ref double PTheta, ref double Gamma, bool DoVega, ref double Vega, bool DoRho, ref double CRho, ref double PRho) {
          var text = "Error in BinPriceGreeks";
-         var num = 0.0;
-         var array = new double[0];
+         var unusedVolatility = 0.0;
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
          // The ref order is fixed: call and put price, call and put delta, call and put theta,
          // gamma, vega flag and vega, rho flag, then call and put rho, then the implied-volatility
          // result.
-         BinCore(MethodPriceGreeks, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
+         BinCore(MethodPriceGreeks, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref unusedVolatility);
       }
       public void BinPriceGreeksDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CPrice, ref double PPrice, ref double CDelta, ref double PDelta, ref double CTheta, ref double PTheta, ref double Gamma, bool DoVega, ref double Vega, bool DoRho, ref double CRho, ref double PRho) {
          var text = "Error in BinPriceGreeksDiv";
-         var num = 0.0;
-         BinCore(MethodPriceGreeksDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref num);
+         var unusedVolatility = 0.0;
+         BinCore(MethodPriceGreeksDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref CPrice, ref PPrice, ref CDelta, ref PDelta, ref CTheta, ref PTheta, ref Gamma, DoVega, ref Vega, DoRho, ref CRho, ref PRho, ref unusedVolatility);
       }
       public void BinPutDelta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDelta";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var unusedCallDelta = 0.0;
-         var array = new double[0];
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
          // PDelta goes in the fourth ref slot, after a dummy call delta. Moving it one slot to the
          // left would return the call delta.
-         BinCore(MethodDelta, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodDelta, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       public void BinPutDeltaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PDelta) {
          var text = "Error in BinPutDeltaDiv";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var unusedCallDelta = 0.0;
-         BinCore(MethodDeltaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodDeltaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref PDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       /// <summary>
       /// Solves for the put volatility that reproduces PutValue on the tree, with at most MaxIter
@@ -185,7 +185,7 @@ namespace OptionsNet {
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
@@ -193,11 +193,11 @@ namespace OptionsNet {
          // This is the starting volatility for the iteration, passed in the volatility slot. The
          // market put goes in the put-value slot, and the call value is left at zero.
          var startVolatility = 0.1;
-         var array = new double[0];
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
          // Code 8 here is matched by 28 in the dividend variant. The solver's answer is read from
          // the final argument and not from the price slots.
-         BinCore(MethodImpliedVolatilityPut, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+         BinCore(MethodImpliedVolatilityPut, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
          return impliedVolatility;
       }
       public double BinPutImpliedVolatilityDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, double PutValue, int MaxIter) {
@@ -210,53 +210,53 @@ namespace OptionsNet {
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var startVolatility = 0.1;
-         BinCore(MethodImpliedVolatilityPutDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
+         BinCore(MethodImpliedVolatilityPutDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, startVolatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, PutValue, MaxIter, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref impliedVolatility);
          return impliedVolatility;
       }
       public void BinPutPrice(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate,  int BinSteps, int FlagEurAm, ref double PPrice) {
          var text = "Error in BinPutPrice";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallDelta = 0.0;
          var unusedPutDelta = 0.0;
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var unusedCallPrice = 0.0;
-         var array = new double[0];
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
          // The put price is the second price slot, so the first slot takes a dummy call price.
-         BinCore(MethodPutPrice, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPutPrice, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       public void BinPutPriceDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double PPrice) {
          var text = "Error in BinPutPriceDiv";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallDelta = 0.0;
          var unusedPutDelta = 0.0;
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
          var unusedCallPrice = 0.0;
-         BinCore(MethodPutPriceDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodPutPriceDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref PPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       public void BinRho(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRho";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallDelta = 0.0;
@@ -264,18 +264,18 @@ namespace OptionsNet {
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          // The rho flag is set here, though code 6 turns rho on whatever this flag says.
          var doRho = true;
-         var array = new double[0];
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
          // Rho comes back in the two slots after the rho flag. Every earlier slot is a dummy.
-         BinCore(MethodRho, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
+         BinCore(MethodRho, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref CRho, ref PRho, ref unusedVolatility);
       }
       public void BinRhoDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CRho, ref double PRho) {
          var text = "Error in BinRhoDiv";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallDelta = 0.0;
@@ -283,47 +283,47 @@ namespace OptionsNet {
          var unusedCallTheta = 0.0;
          var unusedPutTheta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = true;
-         BinCore(MethodRhoDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref CRho, ref PRho, ref num);
+         BinCore(MethodRhoDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref CRho, ref PRho, ref unusedVolatility);
       }
       public void BinTheta(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinTheta";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallDelta = 0.0;
          var unusedPutDelta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         var array = new double[0];
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
          // Theta takes the fifth and sixth ref slots, after the price and delta dummies.
-         BinCore(MethodTheta, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodTheta, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       public void BinThetaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes,  int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double CTheta, ref double PTheta) {
          var text = "Error in BinThetaDiv";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallDelta = 0.0;
          var unusedPutDelta = 0.0;
          var unusedGamma = 0.0;
-         var flag = false;
+         var doVega = false;
          var unusedVega = 0.0;
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         BinCore(MethodThetaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, flag, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodThetaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref CTheta, ref PTheta, ref unusedGamma, doVega, ref unusedVega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       public void BinVega(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVega";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallDelta = 0.0;
@@ -337,13 +337,13 @@ namespace OptionsNet {
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         var array = new double[0];
+         var noDividends = new double[0];
          var noDividendTimes = new double[0];
-         BinCore(MethodVega, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, array, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodVega, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, noDividends, noDividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       public void BinVegaDiv(double StockPrice, double ExercisePrice, double InterestRate, double TimeToMaturity, double Volatility, double DividendRate, ref double[] Dividends, ref double[] DividendTimes, int ModelType, double ForeignInterestRate, int BinSteps, int FlagEurAm, ref double Vega) {
          var text = "Error in BinVegaDiv";
-         var num = 0.0;
+         var unusedVolatility = 0.0;
          var unusedCallPrice = 0.0;
          var unusedPutPrice = 0.0;
          var unusedCallDelta = 0.0;
@@ -355,7 +355,7 @@ namespace OptionsNet {
          var doRho = false;
          var unusedCallRho = 0.0;
          var unusedPutRho = 0.0;
-         BinCore(MethodVegaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref num);
+         BinCore(MethodVegaDiv, text, StockPrice, ExercisePrice, InterestRate, TimeToMaturity, Volatility, DividendRate, Dividends, DividendTimes, ModelType, ForeignInterestRate, BinSteps, FlagEurAm, 0.0, 0.0, 0, ref unusedCallPrice, ref unusedPutPrice, ref unusedCallDelta, ref unusedPutDelta, ref unusedCallTheta, ref unusedPutTheta, ref unusedGamma, doVega, ref Vega, doRho, ref unusedCallRho, ref unusedPutRho, ref unusedVolatility);
       }
       /// <summary>
       /// Closed-form pricing with continuous dividend rate and foreign rate, for European exercise

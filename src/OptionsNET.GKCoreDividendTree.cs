@@ -352,13 +352,13 @@ namespace OptionsNet
 			}
 		}
 
-		private double Sign(double num)
+		private double Sign(double value)
 		{
-			if (num > 0)
+			if (value > 0)
 			{
 				return 1;
 			}
-			else if (num < 0)
+			else if (value < 0)
 			{
 				return -1;
 			}
